@@ -1,0 +1,17 @@
+using System.ComponentModel;
+using briredor.Tools;
+
+namespace norlelio.AdornerLayer
+{
+    /// <summary>
+    /// Each Description is the class path, under the assembly name, that AdornerCreat instantiates.
+    /// </summary>
+    public enum AdornerEnum
+    {
+        [Description("AdornerLayer.IconAdorner")]
+        IconAdorner,
+
+        [Description("AdornerLayer.FreeAdorner")]
+        FreeAdorner
+    }
+}

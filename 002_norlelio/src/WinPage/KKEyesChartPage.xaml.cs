@@ -1,0 +1,33 @@
+namespace norlelio.WinPage
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    using norlelio.ViewModel;
+
+    using LiveCharts;
+    using LiveCharts.Wpf;
+
+    /// <summary>
+    /// KKEyesChartPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class KKEyesChartPage : Page
+    {
+        public KKEyesChartPage()
+        {
+            this.InitializeComponent();
+            this.Loaded += this.KKEyesChartPage_Loaded;
+        }
+
+        private void KKEyesChartPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Set on Loaded rather than in the constructor, so it is assigned again each time the
+            // page loads.
+            DataContext = ViewModelLocator.KKeyes;
+        }
+
+        private void CartesianChart_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}

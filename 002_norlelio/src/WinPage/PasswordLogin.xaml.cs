@@ -1,0 +1,23 @@
+namespace norlelio.WinPage
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    
+    using GalaSoft.MvvmLight.Messaging;
+    using briredor.Messages.Elements;
+
+
+    /// <summary>
+    /// PasswordLogin.xaml 的交互逻辑
+    /// </summary>
+    public partial class PasswordLogin : Page
+    {
+        public PasswordLogin()
+        {
+            this.InitializeComponent();
+            // The view model comes from ViewModelLocator after InitializeComponent rather than
+            // being created per page.
+            this.DataContext = ViewModel.ViewModelLocator.PasswordLogin;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using norlelio.ViewModel;
+namespace norlelio.WinPage
+{
+	/// <summary>
+	/// PayFinishPage.xaml 的交互逻辑
+	/// </summary>
+	public partial class PayFinishPage : Page
+	{
+		/// <summary>
+		/// Only loads its XAML; the page has no logic of its own.
+		/// </summary>
+		public PayFinishPage()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using norlelio.ViewModel;
+using System;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace norlelio.Windows
+{
+    /// <summary>
+    /// PasswordAuthentification.xaml 的交互逻辑
+    /// </summary>
+    public partial class PasswordAuthentification : norlelio.UI.Windows.WindowBase
+    {
+        public PasswordAuthentification()
+        {
+            InitializeComponent();
+        }
+
+        private void Popup_Opened(object sender, EventArgs e)
+        {
+            // Captured when the popup opens, so the reset reaches this instance even if
+            // DataContext changes.
+            var viewModel = this.DataContext as PasswordAuthentificationViewModel;
+            // Period -1 fires this once, 1500 ms after opening, on a thread-pool thread rather
+            // than the UI thread.
+            new Timer(a =>
+            {
+                viewModel.ToolTips = false;
+            }, null, 1500, -1);
+        }
+    }
+}

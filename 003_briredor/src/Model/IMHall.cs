@@ -1,0 +1,174 @@
+using System;
+
+using Newtonsoft.Json;
+
+namespace briredor.Model
+{
+    /// <summary>
+    /// Chat hall. Icon is a JSON text whose "icon", "background" and "card" keys feed the three
+    /// image getters below.
+    /// </summary>
+    public class IMHall
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string ID { get; set; }
+        [JsonProperty(PropertyName = "admin_uid")]
+        public string Admin_Uid { get; set; }
+        [JsonProperty(PropertyName = "title")]
+        public string Title { get; set; }
+        [JsonProperty(PropertyName = "announcement")]
+        public string Announcement { get; set; }
+        [JsonProperty(PropertyName = "icon")]
+        public string Icon { get; set; }
+        /// <summary>
+        /// Sort is a string here, while IMRoom.Sort is an int.
+        /// </summary>
+        [JsonProperty(PropertyName = "sort")]
+        public string Sort { get; set; }
+        [JsonProperty(PropertyName = "yx_roomid")]
+        public string Yx_Roomid { get; set; }
+        [JsonProperty(PropertyName = "created_time")]
+        public string Created_Time { get; set; }
+        [JsonProperty(PropertyName = "im_roomid")]
+        public string Im_Roomid { get; set; }
+        [JsonProperty(PropertyName = "room_count")]
+        public int Room_Count { get; set; }
+        [JsonProperty(PropertyName = "im_room_detail")]
+        public RoomDetail Im_Room_Detail { get; set; }
+
+        /// <summary>
+        /// 大厅描述
+        /// </summary>
+        [JsonProperty(PropertyName = "description")]
+        public string Description { get; set; }
+
+        /// <summary>
+        /// Each read parses Icon again and loads the image again. The result is null on any
+        /// failure.
+        /// </summary>
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        [JsonIgnore]
+        public System.Windows.Media.ImageSource IconSource
+        {
+            get
+            {
+                System.Windows.Media.Imaging.BitmapImage bi = null;
+
+                try
+                {
+                    // The "images" subfolder is shared with the other hall and room images.
+                    var strsub = System.IO.Path.Combine("images");
+                    string hallcard = "";
+                    // Icon is parsed only when non-blank and valid JSON. Otherwise hallcard stays
+                    // empty and only the default resource path is passed.
+                    if (!string.IsNullOrWhiteSpace(Icon) && Tools.JsonSplit.IsJson(Icon))
+                    {
+                        hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "icon", "");
+                    }
+
+                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_icon.png");
+                    if (tempiamge != null)
+                    {
+                        // Invoke blocks until the image is built on the UI thread.
+                        System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                        new Action(
+                        delegate
+                        {
+                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                        }));
+                        // Disposal comes after Invoke has returned, so the stream stays open while
+                        // GetImageFromStream reads it.
+                        tempiamge.Dispose();
+                    }
+                    return bi;
+                }
+                catch
+                {
+                    return bi;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as IconSource, but reads the "background" key and falls back to
+        /// default_hall_list.png.
+        /// </summary>
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        [JsonIgnore]
+        public System.Windows.Media.ImageSource BackgroundSource
+        {
+            get
+            {
+                System.Windows.Media.Imaging.BitmapImage bi = null;
+
+                try
+                {
+                    var strsub = System.IO.Path.Combine("images");
+                    string hallcard = "";
+                    if (!string.IsNullOrWhiteSpace(Icon) && Tools.JsonSplit.IsJson(Icon))
+                    {
+                        hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "background", "");
+                    }
+
+                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_list.png");
+                    if (tempiamge != null)
+                    {
+                        System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                        new Action(
+                        delegate
+                        {
+                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                        }));
+                        tempiamge.Dispose();
+                    }
+                    return bi;
+                }
+                catch
+                {
+                    return bi;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as IconSource, but reads the "card" key and falls back to
+        /// default_hall_card.png.
+        /// </summary>
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        [JsonIgnore]
+        public System.Windows.Media.ImageSource CardSource
+        {
+            get
+            {
+                System.Windows.Media.Imaging.BitmapImage bi = null;
+
+                try
+                {
+                    var strsub = System.IO.Path.Combine("images");
+                    string hallcard = "";
+                    if (!string.IsNullOrWhiteSpace(Icon) && Tools.JsonSplit.IsJson(Icon))
+                    {
+                        hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "card", "");
+                    }
+
+                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_card.png");
+                    if (tempiamge != null)
+                    {
+                        System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                        new Action(
+                        delegate
+                        {
+                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                        }));
+                        tempiamge.Dispose();
+                    }
+                    return bi;
+                }
+                catch
+                {
+                    return bi;
+                }
+            }
+        }
+    }
+}

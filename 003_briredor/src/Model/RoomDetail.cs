@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace briredor.Model
+{
+    /// <summary>
+    /// Adds nothing to HallDetail and parses the same name, members and max_members keys.
+    /// </summary>
+    public class RoomDetail : HallDetail
+    {
+
+    }
+}
