@@ -17,6 +17,8 @@ namespace briredor.Model
     {
         init = 0,
         set = 1,
+        StartValue = 0,
+        TimeChanged = 1,
     }
 
     /// <summary>
@@ -55,5 +57,17 @@ namespace briredor.Model
 
         [System.ComponentModel.Description("update_mode")]
         Update = 2,
+
+        [System.ComponentModel.Description("by_node")]
+        By_Node = 3,
+
+        [System.ComponentModel.Description("common_pc")]
+        Common_Pc = 4,
+
+        [System.ComponentModel.Description("vip")]
+        VIP = 5,
+
+        [System.ComponentModel.Description("svip")]
+        SVIP = 6,
     }
 }

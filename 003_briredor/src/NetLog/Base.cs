@@ -114,7 +114,7 @@ namespace briredor.NetLog
             {
                 // Info is the same singleton, so its fields appear nested in addition to the
                 // top-level copies.
-                Info = ComputerInfo.Instance;
+                Info = BLL.Model.ComputerInfo.Instance;
             }
         }
     }
@@ -321,7 +321,7 @@ namespace briredor.NetLog
 
         public override string GetFullPath()
         {
-            return "https://log.example" + Path;
+            return LogServer.ServerAddress + Path;
         }
         public override string GetParameterData(bool urlEncode = false)
         {
@@ -395,6 +395,11 @@ namespace briredor.NetLog
     
     public sealed class LogServer
     {
+        /// <summary>
+        /// The log server the records are posted to.
+        /// </summary>
+        public static string ServerAddress { get; set; } = "https://log.example";
+
         /// <summary>
         /// Lazy&lt;T&gt; in its default mode creates exactly one instance even under concurrent
         /// first access.

@@ -1,6 +1,3 @@
-using briredor.Win32.WINUI;
-using Sharp.UI;
-using Sharp.UI.Window.WIN32;
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -330,5 +327,17 @@ namespace briredor.Tools
         }
 
         private bool disposedValue;
+    }
+
+    /// <summary>
+    /// ErrorHelper.ErrorPutting called on the exception itself (ex.ErrorPutting(name, ...)), the
+    /// form several of the client's files use.
+    /// </summary>
+    public static class ErrorHelperExtension
+    {
+        public static void ErrorPutting(this Exception error, string name, GlobalErrorType errorType = GlobalErrorType.warning, bool isPutError = true)
+        {
+            ErrorHelper.ErrorPutting(error, name, errorType, isPutError);
+        }
     }
 }

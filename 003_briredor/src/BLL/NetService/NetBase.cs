@@ -42,9 +42,13 @@ namespace briredor.BLL.NetService
     public bool DefaultProcess { get; set; } = true;
     public bool IsPutUIMessage { get; set; } = true;
 
+    /// <summary>
+    /// The account and game server every request goes to.
+    /// </summary>
+    public static string ServerAddress { get; set; } = "https://api.service.example";
     public virtual string GetFullPath()
     {
-      return "https://api.service.example" + Path;
+      return ServerAddress + Path;
     }
     public static Dictionary<string, Dictionary<string, bool>> DnsHost { get; set; } = new Dictionary<string, Dictionary<string, bool>>();
     private static bool IsSuperLog { get; set; } = false;

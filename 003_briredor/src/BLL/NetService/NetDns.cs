@@ -12,6 +12,10 @@ namespace briredor.BLL.NetService
     public string AlCode { get; set; }
     public string Host { get; set; }
     public string[] Ips { get; set; }
+    /// <summary>
+    /// The HTTP DNS service asked for a host's addresses.
+    /// </summary>
+    public static string DnsServerAddress { get; set; } = "https://203.107.1.33";
 
     protected override void ProcessData(JToken token)
     {
@@ -91,7 +95,7 @@ namespace briredor.BLL.NetService
     public NetDns(string dnshost)
     {
       this.timestamp = int.Parse(Snippets.ChinaTimeToTimestamp(DateTime.Now.AddHours(12.0).ToString()));
-      Path = string.Format("https://203.107.1.33/YOUR_ACCOUNT_ID/sign_d?host={0}&t={1}&s=", dnshost, (object)this.timestamp);
+      Path = string.Format(DnsServerAddress + "/YOUR_ACCOUNT_ID/sign_d?host={0}&t={1}&s=", dnshost, (object)this.timestamp);
       string str = Snippets.CreateMD5(string.Format("{0}-{1}-{2}", (object)dnshost, (object)key, (object)this.timestamp));
       Path += str;
       IsWithHeader = false;

@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+
+namespace briredor.Tools
+{
+    public static class EnumHelper
+    {
+        /// <summary>
+        /// The text of the value's Description attribute, or its name when it has none.
+        /// </summary>
+        public static string GetDescription(this Enum value)
+        {
+            string name = value.ToString();
+            FieldInfo field = value.GetType().GetField(name);
+            DescriptionAttribute attribute = field?.GetCustomAttribute<DescriptionAttribute>();
+            return attribute?.Description ?? name;
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using briredor.BLL.NetService;
+using briredor.Tools;
+using Xunit;
+
+namespace tests
+{
+    public class SignedRequestTests
+    {
+        [Fact]
+        public void UserInfoIsAskedWithTokenAndSignatureAndItsAnswerLands()
+        {
+            using (TestServer server = new TestServer(TestServer.WithToken(r =>
+                TestServer.Answer(200, "fine", "{\"uid\":\"42\",\"nickname\":\"\",\"mobile\":\"13800000000\",\"is_vip\":true,\"kcoin\":\"7\"}"))))
+            {
+                NetUserInfo info = new NetUserInfo(null);
+                info.Fire();
+
+                var paths = server.Requests.Select(x => x.Path).ToList();
+                Assert.Equal("/jsAPI/user/info", paths.Last());
+                Assert.Contains("/site/token", paths);
+                SeenRequest request = server.Seen("/jsAPI/user/info").Single();
+                var auth = request.Headers["X-AUTHORIZATION"].Split(';').Select(x => x.Split('=')).ToDictionary(x => x[0], x => x[1]);
+                Assert.Equal("acc", auth["access_token"]);
+                Assert.Equal(NetBase.GenerateSignature("/jsAPI/user/info", "", "GET", auth["timestamp"], "sec"), auth["signature"]);
+
+                Assert.Equal(NetCodeValue.Ok, info.Code.Value);
+                Assert.Equal("fine", info.Message);
+                Assert.Equal("42", info.User.UID);
+                Assert.True(info.User.Is_Vip);
+                Assert.Equal("13800000000", info.User.NickName);
+            }
+        }
+
+        [Fact]
+        public void AnHttpErrorOrNoServerIsReportedWithoutThrowing()
+        {
+            using (TestServer server = new TestServer(r => "{}") { StatusCode = 500 })
+            {
+                NetUserInfo info = new NetUserInfo(null);
+                info.Fire();
+                Assert.Equal(WebExceptionStatus.ProtocolError, info.WebExceptionStatusCode);
+                Assert.NotEqual(NetCodeValue.Ok, info.Code.Value);
+                Assert.Null(info.User);
+            }
+            NetUserInfo nobody = new NetUserInfo(null);
+            nobody.Fire();
+            Assert.Equal(WebExceptionStatus.ConnectFailure, nobody.WebExceptionStatusCode);
+            Assert.NotEqual(NetCodeValue.Ok, nobody.Code.Value);
+        }
+    }
+
+    public class LogHeplerTests
+    {
+        [Fact]
+        public void EntriesBelowTheOutputLevelAreDroppedAndOthersReachTheFile()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "test.log");
+            LogLevel kept = LogHepler.OutLogLevel;
+            try
+            {
+                LogHepler.SetLogLevel(LogLevel.Warn);
+                LogHepler.WriteLog("quiet entry", path, LogLevel.Info, asyn: false);
+                Assert.False(File.Exists(path));
+                LogHepler.WriteLog("loud entry", path, LogLevel.Error, asyn: false);
+                string text = File.ReadAllText(path);
+                Assert.Contains("loud entry", text);
+                Assert.Contains("[Error]", text);
+                Assert.DoesNotContain("quiet entry", text);
+            }
+            finally
+            {
+                LogHepler.SetLogLevel(kept);
+            }
+        }
+    }
+}
