@@ -11,7 +11,6 @@ using briredor.NetService;
 using briredor.Tools;
 using Newtonsoft.Json;
 using System.Diagnostics;
-using norlelio.BLL.Bird_AD;
 using briredor.KKLog;
 using static briredor.Tools.ErrorHelper;
 

@@ -16,15 +16,48 @@ namespace norlelio
         public FeedbackWin()
         {
             InitializeComponent();
-            // Only failed results sent with the "feedbackpage" token show a notice; all others are
-            // ignored.
+            // Failed local checks sent with the "feedbackpage" token show a notice; a sent
+            // feedback switches to its result page, and SwitchUp goes back to the form.
             Messenger.Default.Register<LocalModel.FeedbackPageResult>(this, "feedbackpage", rest =>
             {
                 if (rest.LocalCheck == LocalModel.LocalCheckStatues.Failed)
                 {
                     PushMessageBegin(rest.Message);
                 }
+                else if (rest.PageState == LocalModel.PageStatues.Switch)
+                {
+                    DispatcherHelper.CheckBeginInvokeOnUI(() => ShowPage(new WinPage.FeedBackSuccessPage(), rest.PageDataContext));
+                }
+                else if (rest.PageState == LocalModel.PageStatues.Unknow)
+                {
+                    DispatcherHelper.CheckBeginInvokeOnUI(() => ShowPage(new WinPage.FeedBackFailedPage(), rest.PageDataContext));
+                }
+                else if (rest.PageState == LocalModel.PageStatues.SwitchUp)
+                {
+                    DispatcherHelper.CheckBeginInvokeOnUI(ShowFormPage);
+                }
             });
+            DataContextChanged += (s, e) => ShowFormPage();
+            Closed += (s, e) => Messenger.Default.Unregister<LocalModel.FeedbackPageResult>(this, "feedbackpage");
+        }
+
+        /// <summary>
+        /// The form the window was opened for: a game request from the game lists, the general
+        /// feedback from the menu.
+        /// </summary>
+        private void ShowFormPage()
+        {
+            var feedback = DataContext as ViewModel.UserFeedBackViewModel;
+            ShowPage(feedback != null && feedback.GameFeedBack ? (Page)new WinPage.FeedBackGameAddPage() : new WinPage.FeedBackPage(), DataContext);
+        }
+
+        /// <summary>
+        /// A page in a Frame does not inherit the window's DataContext, so it is given its own.
+        /// </summary>
+        private void ShowPage(Page page, object dataContext)
+        {
+            page.DataContext = dataContext ?? DataContext;
+            FeedbackFrame.Content = page;
         }
         /// <summary>
         /// 消息数据源

@@ -8,7 +8,6 @@ using briredor.Tools;
 using Microsoft.Win32;
 using GalaSoft.MvvmLight.Command;
 using briredor.BLL.Mode;
-using static briredor.GlobalObject;
 
 namespace norlelio
 {
@@ -157,7 +156,7 @@ namespace norlelio
                     x => x.ID ==gameinfo.ID && x.Area == gameinfo.Area);
 
 
-            var shortpath = Snippets.GetShortPath(ViewModelLocator.LocalNode.Detail.Shortcut_Name);
+            var shortpath = Snippets.GetShortPath(ViewModelLocator.LocalNode.Detail?.Shortcut_Name);
 
             // The default path is the path from the local node's shortcut, or else the path that
             // Snippets.GetGamePath finds for this game.

@@ -1,47 +1,20 @@
 using GalaSoft.MvvmLight.Command;
 using HostsFileEditor;
-using norlelio.Core.AtomLibrary.Templates.Communication;
-using norlelio.DataProxyClient.Enum;
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using norlelio.Windows;
-using briredor.Datagram;
-using KKLog;
-using briredor.Network;
-using briredor.Timer;
 using briredor.Tools;
-using briredor.Network.BaseClient;
-using norlelio.DataProxyClient.Status;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Shapes;
 using briredor.KKLog;
 using briredor.Extension;
-using System.Net.NetworkInformation;
-using norlelio.Core.Business;
-using norlelio.ChannelRouteSelector;
-using System.IO.Pipes;
 using System.IO;
-using norlelio.ViewModel.Navigate;
 using System.Diagnostics;
-using norlelio.BLL.ClientStatusInput;
-using norlelio.BLL.SetupInfo;
-using norlelio.ViewModel.UserNest;
-using norlelio.DataProxyClient;
 using briredor.BLL.Model;
-using norlelio.Windows.View.Nav.BusinessUI;
-using norlelio.DataProxyClient.Model;
-using norlelio.UI.ShadowControl;
 using System.Reflection;
-using norlelio.DataProxyClient.BLL;
-using briredor.Win32;
 using norlelio.BLL.AcceleService;
-using norlelio.DataProxyClient.Enum.DataProxy.MonitorProxyEnum;
-using norlelio.DataProxyClient.BLL.Model;
-using norlelio.DataProxyClient.Status.Model;
-using norlelio.DataProxyClient.BLL.Processor;
 
 namespace norlelio
 {
@@ -101,7 +74,7 @@ namespace norlelio
             this.CommandBindings.Add(new CommandBinding(ResetNetwordCardCommand = new RelayCommand(ResetNetwordCard)));
             this.CommandBindings.Add(new CommandBinding(OpenLocalHostCommand = new RelayCommand(OpenLoaclHost)));
             this.CommandBindings.Add(new CommandBinding(ResetHostCommand = new RelayCommand(ResetHost)));
-            var osCaption = ComputerInfo.GetOSVersionAndCaption();
+            var osCaption = Snippets.GetOSVersionAndCaption();
             if (string.IsNullOrWhiteSpace(osCaption.Value))
             {
                 ErrorHelper.ErrorPutting(new Exception(), "NetToolsWin", GlobalErrorType.Waning, true);
@@ -114,7 +87,7 @@ namespace norlelio
                 // Keeps only the major part of the version string, so "10.0.19045" gives 10 and
                 // "6.1.7601" gives 6. If parsing fails, TryParse leaves osver at 0, which selects
                 // the pre-10 driver folders.
-                int.TryParse(osCaption?.Value?.Split('.')[0],out osver);
+                int.TryParse(osCaption.Value?.Split('.')[0],out osver);
             }
 
             InitializeComponent();

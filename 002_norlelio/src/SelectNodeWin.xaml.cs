@@ -161,7 +161,7 @@ namespace norlelio
 
             SelectModeType = ViewModelLocator.LocalNode.LocalAccelerModelSource.First();
 
-            if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.overseas)
+            if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Foreign)
             {
                 WinTitle = "选择节点";
                 SelectNodeCurrentPage = SelectNodePages["Foreign"];
@@ -198,7 +198,7 @@ namespace norlelio
 
             // Inland games need a server id. Without one nothing is fetched and the current list
             // stays.
-            if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.inland && string.IsNullOrWhiteSpace(serverid))
+            if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Inland && string.IsNullOrWhiteSpace(serverid))
             {
                 return;
             }
@@ -214,7 +214,7 @@ namespace norlelio
                 try
                 {
                     // Overseas games ask by game id and operator type, inland games by server id.
-                    NetGameDetail net_servicedetail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.overseas ? new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, type, (int)AccelerateServer.OperatorType) : new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, serverid, "0", type);
+                    NetGameDetail net_servicedetail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Foreign ? new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, type, (int)AccelerateServer.OperatorType) : new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, serverid, "0", type);
 
                     net_servicedetail.Fire();
 
@@ -223,7 +223,7 @@ namespace norlelio
                     // Nodes are built only on a 200 code with a non-empty list. Any other reply,
                     // or any exception thrown here, gives an empty list, so the UI step never sees
                     // a faulted task.
-                    if (net_servicedetail.Code.Value == 200 && net_servicedetail.GameNodeList.List.Count() > 0)
+                    if ((int)net_servicedetail.Code.Value == 200 && net_servicedetail.GameNodeList.List.Count() > 0)
                     {
                         ViewModelLocator.LocalNode.Detail = net_servicedetail;
 

@@ -42,6 +42,8 @@ namespace norlelio
 			this.CommandBindings.Add(new CommandBinding(CustomCommands.DeleteCardCommand = new RelayCommand<object>(DeleteCard)));
 			this.CommandBindings.Add(new CommandBinding(CustomCommands.GameAccelerStartedCommand = new RelayCommand<object>(GameAccelerStarted)));
 			this.CommandBindings.Add(new CommandBinding(CustomCommands.GameAccelerStopCommand = new RelayCommand<object>(GameAccelerStop)));
+			// The node choice starts with the card: its game goes to the accelerate page.
+			this.CommandBindings.Add(new CommandBinding(CustomCommands.GameAccelerStartCommand = new RelayCommand<object>(card => GameAccelerStarted((card as FrameworkElement)?.DataContext))));
 			//窗口拖动
 			this.MouseMove += new MouseEventHandler(AccelerMainWin_MouseMove);
 			InitializeComponent();
@@ -71,7 +73,7 @@ namespace norlelio
 		void GameAccelerStarted(object game)
 		{
 			// Nothing happens unless the user check passes.
-			if (ViewModelLocator.UserLogInfo.CheckUserInfo(showmessage: true))
+			if (ViewModelLocator.UserLogInfo.CheckUserInfo(true))
 			{
 				WindowManagementHelper.WinClose(Windows.WindowsResources.SelectNodeWin);
 				ViewModelLocator.AccelerMain.AccelerCurrentPage = new GameAccelerPage() { DataContext = ViewModelLocator.LocalNode };
@@ -114,7 +116,7 @@ namespace norlelio
 		}
 		void AddGameChanged(object game)
 		{
-			if (ViewModelLocator.UserLogInfo.CheckUserInfo(showmessage: true))
+			if (ViewModelLocator.UserLogInfo.CheckUserInfo(true))
 			{
 				AddGameCard item = game as AddGameCard;
 				item.IsExists = true;
@@ -147,7 +149,7 @@ namespace norlelio
 				if (TotrayExit || !ViewModelLocator.SettingConfig.SystemConfig.IsTotray)
 				{
 					//加速时强制退出提示
-					if (ViewModelLocator.LocalNode.AccelerateState != AccelerateStatus.STOPPED && AccelerateHeleper.StopTasks.Count == 0)
+					if (ViewModelLocator.LocalNode.AccelerateState != AccelerateStatus.NORMAL && AccelerateHeleper.StopTasks.Count == 0)
 					{
 						if ((WindowManagementHelper.MessageBox<MessageWin>(Windows.WindowsResources.MessageWin, new MessageWinViewModel { Message = "加速中如果退出可能导致游戏断线", IsCancel = true }) as MessageWinViewModel).Result == MessageBoxResult.Cancel)
 						{

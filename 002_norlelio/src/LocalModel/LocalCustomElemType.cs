@@ -9,6 +9,7 @@ namespace norlelio.LocalModel
         share_room,
         enter_room,
         exit_room,
-        kick_out
+        kick_out,
+        text
     }
 }

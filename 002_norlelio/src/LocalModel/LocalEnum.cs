@@ -1,19 +1,6 @@
 namespace norlelio.LocalModel
 {
     /// <summary>
-    /// 网站盾牌类型
-    /// </summary>
-    public enum SiteType
-    {
-        /// <summary>
-        /// Default is first and therefore zero, so an unset SiteEntity.SiteType is Default rather
-        /// than TCP.
-        /// </summary>
-        Default,
-        TCP,
-        UDP
-    }
-    /// <summary>
     /// PipStatus 插件状态码
     /// </summary>
     public enum PipStatus
@@ -39,7 +26,9 @@ namespace norlelio.LocalModel
         /// 正在加速
         /// </summary>
         Relaying,
-        Closed
+        Closed,
+        Start,//开始
+        Stop//停止
     }
     /// <summary>
     /// PageStatues 界面状态码
@@ -94,25 +83,8 @@ namespace norlelio.LocalModel
         /// <summary>
         /// 非客户端状态码
         /// </summary>
-        Unknow
-    }
-    /// <summary>
-    /// msg_type 输入网关过滤实体类型枚举
-    /// </summary>
-    public enum LocalCustomElemType
-    {
-        /// <summary>
-        /// Values are fixed explicitly, so reordering members keeps their numbers; changing a
-        /// number changes how received data is matched.
-        /// </summary>
-        Default = 0,
-        CONFIG_TEXT = 1,
-        CUSTOM_IMAGE = 2,
-        CONFIG_URL = 3,
-        LOCK_TEXT = 4,
-        INSTRUCTIONS_TEXT = 5,
-        INSTRUCTIONS_URL = 6,
-        INSTRUCTIONS_OPERATION_URL = 7,
-        IS_CONFIG = 8
+        Unknow,
+        PageLoaded,
+        PageClosed
     }
 }

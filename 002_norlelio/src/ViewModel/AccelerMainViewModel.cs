@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using norlelio.WinPage;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using norlelio.Utility;
 using norlelio.LocalModel;
 using norlelio.Windows;
 
@@ -158,7 +157,7 @@ namespace norlelio.ViewModel
                     //否则 初始化用户游戏列表
                     this.AllGamePage = new norlelio.WinPage.GameListPage();
                     // When not logged in, the current page is left as it is.
-                    if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == UserLoginStatus.Success)
+                    if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login)
                     {
                         InitUserGameList();
                     }
@@ -229,7 +228,7 @@ namespace norlelio.ViewModel
 
                 // The loading page is shown only for a logged-in user with a non-empty local game
                 // list.
-                if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == UserLoginStatus.Success 
+                if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login 
                     && norlelio.ViewModel.ViewModelLocator.UserGamesInfo.ConfigExists() 
                     && norlelio.ViewModel.ViewModelLocator.UserGamesInfo.LocalGames.Count > 0)
                 {
@@ -245,12 +244,17 @@ namespace norlelio.ViewModel
                 // All games shows the loading page until "usergamesupdate" replaces it or gives it
                 // a failure model.
                 this.AllGamePage = AccelerPages["GameLoading"];
+                // The voice tab (and with it the IM session) only where the IM switch allows it.
+                if (norlelio.ViewModel.ViewModelLocator.WinView.KKVoiceEnble && this.VoicePage == null)
+                {
+                    this.VoicePage = new WinPage.KKVoicePage();
+                }
                 //加载游戏列表
                 norlelio.ViewModel.ViewModelLocator.GameListInfo.UpdateGameList();
             }
             catch (Exception ex)
             {
-                ErrorHelper.ErrorPutting(ex);
+                ErrorHelper.ErrorPutting(ex, nameof(Init));
             }
         }
     }

@@ -1,5 +1,3 @@
-using norlelio.d3module;
-using norlelio.DataModel;
 
 namespace norlelio.ViewModel
 {

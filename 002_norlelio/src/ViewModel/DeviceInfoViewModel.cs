@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using norlelio.LocalModel;
-using norlelio.Pages;
 using System.Collections.ObjectModel;
 using System.Linq;
 using static norlelio.IM.TRTCManger;

@@ -6,7 +6,6 @@ using norlelio.Windows;
 using norlelio.ViewModel;
 using briredor.Tools;
 using GalaSoft.MvvmLight.Threading;
-using norlelio.Utility;
 
 namespace norlelio.ViewModel
 {
@@ -50,27 +49,45 @@ namespace norlelio.ViewModel
             // The request runs on a pool thread; the result is shown through the UI dispatcher.
             Task.Factory.StartNew<NetRedeemCode>(() =>
             {
-                NetRedeemCode netRedeemCode = new NetRedeemCode( ViewModelLocator.UserLogInfo.UserInfo.Token,ExchangeCode);
-                netRedeemCode.Fire();
-                return netRedeemCode;
+                return Redeem(ViewModelLocator.UserLogInfo.UserInfo.Token);
             }).ContinueWith(rest =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     // Only code 200 counts as success; any other code shows the server message.
-                    if ((int)rest.Result.Code == 200)
+                    if ((int)rest.Result.Code.Value == 200)
                     {
                         // Reloads the account data so it reflects the redeemed code.
                         ViewModelLocator.UserLogInfo.UpdateUserInfo();//更新
-                        ViewModelLocator.MessageWin.Message = "兑换成功！";
                     }
-                    else
-                    {
-                        ViewModelLocator.MessageWin.Message = "兑换失败：" + rest.Result.Message;
-                    }
+                    ViewModelLocator.MessageWin.Message = ResultMessage(rest.Result);
                     WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.ExchangeCodeWin, true, ViewModelLocator.MessageWin);
                 });
             });
+        }
+
+        /// <summary>
+        /// Sends the code to the server and returns the answered service; a blank code is never
+        /// sent (null).
+        /// </summary>
+        public NetRedeemCode Redeem(TokenInfo token)
+        {
+            if (string.IsNullOrWhiteSpace(ExchangeCode))
+            {
+                return null;
+            }
+            NetRedeemCode netRedeemCode = new NetRedeemCode(token, ExchangeCode);
+            netRedeemCode.Fire();
+            return netRedeemCode;
+        }
+
+        /// <summary>
+        /// The message shown for the server's answer: only code 200 counts as success; any other
+        /// code shows the server's message.
+        /// </summary>
+        public static string ResultMessage(NetRedeemCode result)
+        {
+            return (int)result.Code.Value == 200 ? "兑换成功！" : "兑换失败：" + result.Message;
         }
 
         /// <summary>

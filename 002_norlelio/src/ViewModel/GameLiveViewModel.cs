@@ -147,7 +147,7 @@ namespace norlelio.ViewModel
             var net = new NetLives(ViewModelLocator.UserLogInfo.UserInfo.Token, ids);
             net.Fire();
 
-            if (net.Code.Value == 200)
+            if ((int)net.Code.Value == 200)
                 return net.Lives;
             else
                 return new Dictionary<string, List<LiveInfo>>();

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
+using norlelio.BLL.NetService;
 using norlelio.LocalModel;
 using norlelio.Windows;
 using briredor.BLL.NetService;
@@ -274,7 +275,7 @@ namespace norlelio.ViewModel
             {
                 var result = new NetIMHallInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, hall.ID);
                 result.Fire();
-                if (result.Code == ApiCode.成功)
+                if (result.Code.Value == ApiCode.成功)
                 {
                     hall = CurrentHallInfo = result.HallInfo;
                     CurrentHallInfoChanged(hall);
@@ -313,7 +314,7 @@ namespace norlelio.ViewModel
                 // advances on success. A failed page that reports Has_Next is requested again with
                 // the same index.
                 t = roomresult.Has_Next;
-                if (roomresult.Code == ApiCode.成功)
+                if (roomresult.Code.Value == ApiCode.成功)
                 {
                     index++;
                     // Within each page the current user's own rooms are added before everyone
@@ -453,7 +454,7 @@ namespace norlelio.ViewModel
         {
             var result = new NetIMRoomHistory(ViewModelLocator.UserLogInfo.UserInfo.Token);
             result.Fire();
-            if (result.Code == ApiCode.成功 && result != null)
+            if (result.Code.Value == ApiCode.成功 && result != null)
             {
                 HistoryRooms = new ObservableCollection<IMRoom>(result.Rooms);
             }
@@ -463,7 +464,7 @@ namespace norlelio.ViewModel
         {
             var result = new NetIMRoomFavorites(ViewModelLocator.UserLogInfo.UserInfo.Token);
             result.Fire();
-            if (result.Code == ApiCode.成功 && result.Rooms != null)
+            if (result.Code.Value == ApiCode.成功 && result.Rooms != null)
             {
                 FavoritesRooms = new ObservableCollection<IMRoom>(result.Rooms);
             }
@@ -668,7 +669,7 @@ namespace norlelio.ViewModel
                 return result;
             }).ContinueWith((rest) =>
             {
-                if (rest.Result.Code == ApiCode.成功)
+                if (rest.Result.Code.Value == ApiCode.成功)
                 {
                     List<object> querylist = new List<object>();
                     querylist.AddRange(rest.Result.Halls);

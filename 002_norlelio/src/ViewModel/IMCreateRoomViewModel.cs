@@ -5,6 +5,7 @@ using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
+using norlelio.BLL.NetService;
 using norlelio.Windows;
 
 namespace norlelio.ViewModel
@@ -53,7 +54,7 @@ namespace norlelio.ViewModel
                 return;
             }
             // Every RoomEnum value other than CreateRoom takes the set-password branch.
-            if (RoomEnum == CreateRoomEnum.CreateRoom)
+            if (RoomEnum == CreateRoomEnum.create)
             {
                 IMHall hall = ViewModelLocator.CurrentHall.CurrentHallInfo;
                 NetIMRoomCreate netRoomCreate = new NetIMRoomCreate(ViewModelLocator.UserLogInfo.UserInfo.Token, hall.ID, IMRoomMembersNum, IMRoomName, IMRoomAnnouncement, IMRoomPassword);

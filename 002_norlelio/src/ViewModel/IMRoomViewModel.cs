@@ -250,7 +250,7 @@ namespace norlelio.ViewModel
             ViewModelLocator.IMAudio.QuitRoom(CurrentIMRoom.IM_RoomId, new TIMClient.GroupQuitDelegate(q =>
             {
                 if (q.code != 0)
-                    LogHepler.WriteLog($"room exit code：{q.code} desc:{q.desc}");
+                    LogHepler.WriteLog($"room exit code：{q.code} desc:{q.desc}", "log\\im.log");
             }));
             if (ViewModelLocator.CurrentHall.CurrentHallInfo != null)
             {
@@ -301,7 +301,7 @@ namespace norlelio.ViewModel
                 RoomSendMsg = string.Empty;
                 NetIMRoomInfo roominfo = new NetIMRoomInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, room.Display_Id);
                 roominfo.Fire();
-                if (roominfo.Code.Value == 200)
+                if ((int)roominfo.Code.Value == 200)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -420,7 +420,7 @@ namespace norlelio.ViewModel
                   else
                   {
                       CurrentMsgAdd(new IMContent { MsgType = IMMsgType.GroupSystem, SenderContent = "开启语音失败" });
-                      LogHepler.WriteLog($"enter_audio failed code {status}");
+                      LogHepler.WriteLog($"enter_audio failed code {status}", "log\\im.log");
                   }
 
               });
@@ -514,6 +514,7 @@ namespace norlelio.ViewModel
             TMessage tmessage = new TMessage();
             switch (filterData.MsgType)
             {
+                case LocalCustomElemType.none:
                 case LocalCustomElemType.text:
                     tmessage = new TMessage()
                     {

@@ -2,19 +2,15 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using norlelio.BLL.AcceleService;
 using norlelio.BLL.Model;
-using norlelio.Control;
 using norlelio.LocalModel;
 using norlelio.UI.Command;
 using norlelio.UI.CustomControl;
-using norlelio.UI.Tools;
 using briredor.BLL;
 using briredor.BLL.Mode;
 using briredor.BLL.Model;
-using briredor.BLL.Service;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
-using briredor.Win32.AIO;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -328,7 +324,7 @@ namespace norlelio.ViewModel
             // Auto takes the TCP port of the first configured site node, parsed from text, so a
             // non-numeric Tcp_Port throws here. Other site types use their own Port, which
             // SiteEnumToList sets to the enum's numeric value.
-            var tport = AccSelectSiteType.SiteType == SiteType.Auto ? int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) : AccSelectSiteType.Port;
+            var tport = AccSelectSiteType.SiteType == SiteType.Default ? int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) : AccSelectSiteType.Port;
             SiteEntity mode;
             // When no listed site has that port, a Default entry is built from the first config
             // node with "国际" removed from its name, e.g. "香港国际" becomes "香港".
@@ -362,19 +358,19 @@ namespace norlelio.ViewModel
         public void GetRelevanceGames(string game_id, NetworkArea networkArea, bool isconsole)
         {
             // Overseas lookups always pass false for isconsole.
-            List<GameInfo> gamelist = networkArea == NetworkArea.Domestic ? ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Domestic, isconsole) : ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Overseas, false);
+            List<GameInfo> gamelist = networkArea == NetworkArea.Foreign ? ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, isconsole) : ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false);
 
             var local_list = new List<LocalAggregateGameInfo>();
             // game_id is expected to be in gamelist. The fallback branch below reads
             // owner_gameinfo.Name outside any try block.
             var owner_gameinfo = gamelist.FirstOrDefault(g => g.ID == game_id);
-            if (networkArea == NetworkArea.Domestic)
+            if (networkArea == NetworkArea.Foreign)
             {
                 var game_agg = new NetGameAggregate(ViewModelLocator.UserLogInfo.UserInfo.Token, game_id);
                 game_agg.Fire();
                 // The aggregate list is used only when the call returns code 200 with at least one
                 // entry. Otherwise only the owner game is shown.
-                if (game_agg.Code.Value == 200 && game_agg.Game_Aggregates.Any())
+                if ((int)game_agg.Code.Value == 200 && game_agg.Game_Aggregates.Any())
                 {
                     try
                     {
@@ -442,8 +438,9 @@ namespace norlelio.ViewModel
                     local_list.Add(lagg);
                     // The detail is queried for the currently selected node's game in By_Pc mode.
                     // The second entry is added only when that game is not node-usage.
-                    var info = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, "0", "0", NetModeType.By_Pc);
+                    var info = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, "0", "0", NetModeType.Auto);
                     info.Fire();
+                    GameAreaSource = new ObservableCollection<GameAreaInfo>(info.GameAreaList);
                     // 2.4.13.5修复节点占用
                     if (info.GetUsage_Type() != Usage_Type.By_Node)
                         local_list.Add(new LocalAggregateGameInfo
@@ -536,7 +533,7 @@ namespace norlelio.ViewModel
             }
             // Domestic node-usage games are reset to the first site and have node-screen site
             // switching enabled.
-            if (SelectGamenNodeSource.GameInfo.GetUsage_Type() == Usage_Type.By_Node && SelectGamenNodeSource.GameInfo.Area != NetworkArea.Overseas)
+            if (SelectGamenNodeSource.GameInfo.GetUsage_Type() == Usage_Type.By_Node && SelectGamenNodeSource.GameInfo.Area != NetworkArea.Inland)
             {
                 /// 2.4.20指向第一个
                 SelectSiteType = LocalSiteModelSource[0];

@@ -105,10 +105,10 @@ namespace norlelio.ViewModel
             {
                 if (WeChatLoginTimer != null) WeChatLoginTimer.Stop();
                 var channel = AppHelper.GetChannel();
-                LogHepler.WriteLog("channel:" + channel, @"log\httplog.log", LogLevel.INFO, maxLogSize: 5242880, useSpiltFile: true);
+                LogHepler.WriteLog("channel:" + channel, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                 var wechat = new NetService.NetWeChatLogin(channel);
                 wechat.Fire();
-                if (wechat.Code == System.Net.HttpStatusCode.OK)
+                if (wechat.Code.Value == NetCodeValue.Ok)
                 {
                     tokenInfo = wechat.Token;
                     WeChatUrl = wechat.WeChatQRCode;
@@ -251,7 +251,7 @@ namespace norlelio.ViewModel
                             SetInfoText("正在验证登录信息...");
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                LogHepler.WriteLog("document:" + QrBrowser?.HTML, @"log\httplog.log", LogLevel.INFO, maxLogSize: 5242880, useSpiltFile: true);
+                                LogHepler.WriteLog("document:" + QrBrowser?.HTML, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                                 this.weburl = QrBrowser?.Url;
                                 this.webuid = QrBrowser?.HTML;
                             });
@@ -261,7 +261,7 @@ namespace norlelio.ViewModel
                                 HtmlDocument document = new HtmlDocument();
                                 document.LoadHtml(webuid);
                                 string bodystr = document.DocumentNode.SelectSingleNode("//body").InnerText;
-                                LogHepler.WriteLog("uid:" + bodystr + ";url:" + weburl, @"log\httplog.log", LogLevel.INFO, maxLogSize: 5242880, useSpiltFile: true);
+                                LogHepler.WriteLog("uid:" + bodystr + ";url:" + weburl, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                                 if (string.IsNullOrEmpty(bodystr) == false)
                                 {
                                     // A missing uid yields an empty string and polling goes on.
@@ -272,7 +272,7 @@ namespace norlelio.ViewModel
                                     {
                                         NetService.NetUserInfo net = new NetService.NetUserInfo(tokenInfo);
                                         net.Fire();
-                                        if (net.Code != System.Net.HttpStatusCode.OK)
+                                        if (net.Code.Value != NetCodeValue.Ok)
                                         {
                                             // A rejected user lookup shows the server's message
                                             // and leaves polling running.
@@ -284,8 +284,8 @@ namespace norlelio.ViewModel
                                             // Flags success so that the next InitQrCode builds a
                                             // fresh login timer.
                                             WeCharLogin = true;
-                                            LogServer.Instance.Log(new WeChatLogin((int)net.Code, net.Message, net.User.UID));
-                                            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new LocalModel.LoginPageResult(LocalModel.PageStatues.PageLoaded, LocalModel.LocalCheckStatues.Successful, LocalModel.LoginStatues.Successful, userInfo: net.User, tokeninfoboj: this), @"wechatloginpage");
+                                            LogServer.Instance.Log(new WeChatLogin((int)net.Code.Value, net.Message, net.User.UID));
+                                            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new LocalModel.LoginPageResult(LocalModel.PageStatues.PageLoaded, LocalModel.LocalCheckStatues.Successful, LocalModel.LoginStatues.Successful, resultData: net.User, pageDataContext: this), @"wechatloginpage");
                                             // Returning here skips the restart at the end, so
                                             // polling stops after a successful login.
                                             return;

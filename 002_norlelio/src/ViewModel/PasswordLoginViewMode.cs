@@ -118,12 +118,12 @@ namespace norlelio.ViewModel
                         // Every attempt is logged before its result is checked, whether it
                         // succeeded or not.
                         KKLogServer.Instance.LogPost(new KKLoginAction { Account = this._AccountString, Msg = netlogin.Message ,StatusCode = netlogin.Code.Value.ToString() }, netlogin.UID);
-                        if (netlogin.Code.Value == NetCodeValue.SUCCESSFUL)
+                        if (netlogin.Code.Value == NetCodeValue.Ok)
                         {
                             NetUserInfo info = new NetUserInfo(netlogin.Token);
                             info.Fire();
 
-                            if (info.Code.Value != NetCodeValue.SUCCESSFUL)
+                            if (info.Code.Value != NetCodeValue.Ok)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

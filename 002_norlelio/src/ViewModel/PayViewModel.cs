@@ -25,7 +25,6 @@ using briredor.BLL;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;
-using briredor.Message;
 using briredor.Tools;
 using norlelio.Windows;
 using QRCoder;
@@ -262,7 +261,7 @@ namespace norlelio.ViewModel
                 this.PayCardTypes.Clear();
                 var vipPriceService = new NetVIPPrice(ViewModelLocator.UserLogInfo.UserInfo.Token);
                 vipPriceService.Fire();
-                if (vipPriceService.Code.Value == 200)
+                if ((int)vipPriceService.Code.Value == 200)
                 {
                     this.PriceType = vipPriceService.VIPPriceList;
 
@@ -354,7 +353,7 @@ namespace norlelio.ViewModel
                         }
                         catch (Exception ex)
                         {
-                            ErrorHelper.ErrorPutting(ex, sourcename: nameof(OrderConfirmTimer), globalErrorType: GlobalErrorType.Netpay, isshowtraymessage: true);
+                            ErrorHelper.ErrorPutting(ex, nameof(OrderConfirmTimer), GlobalErrorType.Netpay, true);
                         }
                     };
 
@@ -371,7 +370,7 @@ namespace norlelio.ViewModel
             catch (Exception ex)
             {
                 ErrorHelper.ErrorPutting(ex, "PurchaseGuidePage",
-                    briredor.Tools.GlobalErrorType.Netpay, isshowtraymessage: true);
+                    briredor.Tools.GlobalErrorType.Netpay, true);
                 briredor.Tools.WindowManagementHelper.WinClose(WindowsResources.PurchaseWin);
 
                 return false;
@@ -397,9 +396,15 @@ namespace norlelio.ViewModel
 
             LogHepler.WriteLog($"select order status:{selectPurchaseOrderService.Code.Value}",
                     "log\\order_log.log", LogLevel.Assembly, (long)5 * 1024 * 1024, true, "nk");
+            // A closed order (cancelled or expired, as the server says) is polled no more.
+            if (selectPurchaseOrderService.IsClosed)
+            {
+                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
+                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
+            }
             // Any code other than 200, or any status other than 1, counts as unpaid, so polling
             // keeps going.
-            if (selectPurchaseOrderService.Code.Value == 200)
+            if ((int)selectPurchaseOrderService.Code.Value == 200)
             {
                 if (selectPurchaseOrderService.OrderStatus == 1)
                 {
@@ -441,10 +446,10 @@ namespace norlelio.ViewModel
                 try
                 {
                     var service = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, model.Months,
-                        PayMethod.ALIPAY, CarType.T);
+                        PayMethod.ALIPAY, CarType.months);
                     service.Fire();
 
-                    if (service.Code.Value == 200)
+                    if ((int)service.Code.Value == 200)
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -468,7 +473,7 @@ namespace norlelio.ViewModel
                 }
                 catch (Exception ex)
                 {
-                    ErrorHelper.ErrorPutting(ex, sourcename: "ALQrBuilder", globalErrorType: GlobalErrorType.Netpay, isshowtraymessage: true);
+                    ErrorHelper.ErrorPutting(ex, "ALQrBuilder", GlobalErrorType.Netpay, true);
                 }
             });
         }
@@ -517,10 +522,10 @@ namespace norlelio.ViewModel
                     try
                     {
                         var service = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, model.Months,
-                            PayMethod.WECHATPAY, CarType.T);
+                            PayMethod.WECHATPAY, CarType.months);
                         service.Fire();
 
-                        if (service.Code.Value == 200)
+                        if ((int)service.Code.Value == 200)
                         {
                             WeChatOrders?.Add(new PayOderDetailsModel()
                             {
@@ -535,12 +540,12 @@ namespace norlelio.ViewModel
                         }
                         else
                         {
-                            ErrorHelper.ErrorPutting(new System.Exception(service.Message ?? ""), sourcename: "WeChatQrBuilderFailed", globalErrorType: GlobalErrorType.Netpay, isshowtraymessage: true);
+                            ErrorHelper.ErrorPutting(new System.Exception(service.Message ?? ""), "WeChatQrBuilderFailed", GlobalErrorType.Netpay, true);
                         }
                     }
                     catch (Exception ex)
                     {
-                        ErrorHelper.ErrorPutting(ex, sourcename: "WeChatQrBuilder", globalErrorType: GlobalErrorType.Netpay, isshowtraymessage: true);
+                        ErrorHelper.ErrorPutting(ex, "WeChatQrBuilder", GlobalErrorType.Netpay, true);
                     }
                 }));
 

@@ -77,7 +77,7 @@ namespace norlelio.ViewModel
                 return netSignup;
             }).ContinueWith((rest) =>
             {
-                if (rest.Result.Code.Value == NetCodeValue.SUCCESSFUL)
+                if (rest.Result.Code.Value == NetCodeValue.Ok)
                 {
                     // The sign-up token is used for a user info request. The sign-up is logged,
                     // and the page told of success, only when that request also succeeds.
@@ -88,7 +88,7 @@ namespace norlelio.ViewModel
                         return info;
                     }).ContinueWith((userinforest) =>
                     {
-                        if (userinforest.Result.Code.Value == NetCodeValue.SUCCESSFUL)
+                        if (userinforest.Result.Code.Value == NetCodeValue.Ok)
                         {
                             KKLogServer.Instance.LogPost(new KKSignupAction { Account = this.AccountString, Invite = this.InvitationCode }, userinforest.Result.User.UID);
 
@@ -154,7 +154,7 @@ namespace norlelio.ViewModel
                 return sms;
             }).ContinueWith((rest) =>
             {
-                if (rest.Result.Code.Value != NetCodeValue.SUCCESSFUL)
+                if (rest.Result.Code.Value != NetCodeValue.Ok)
                 {
                     Messenger.Default.Send<LoginPageResult>(new LoginPageResult(PageStatues.PageLoaded, LocalCheckStatues.Failed, LoginStatues.Failed, null, "error：" + rest.Result.Message), "registerpage");
                     // A failed request enables the button again at once.

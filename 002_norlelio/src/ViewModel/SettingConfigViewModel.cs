@@ -4,6 +4,7 @@ namespace norlelio.ViewModel
     using System.Windows;
     using GalaSoft.MvvmLight;
     using norlelio.LocalModel;
+    using norlelio.Config;
     using norlelio.BLL.AcceleService;
     using briredor.BLL.Model.NetworkOperators;
     using briredor.KKLog;

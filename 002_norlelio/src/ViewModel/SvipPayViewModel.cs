@@ -456,6 +456,12 @@ namespace norlelio.ViewModel
             NetQueryPurchaseOrder recheckOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, orderid);
             recheckOrder.Fire();
             LogHepler.WriteLog($"select order status:{recheckOrder.Code.Value}", @"log\order_log.log", LogLevel.Info, 5 * 1024 * 1024);
+            // A closed order (cancelled or expired, as the server says) is polled no more.
+            if (recheckOrder.IsClosed)
+            {
+                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
+                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
+            }
             if (recheckOrder.Code.Value == LocalModel.NetErrorCodeEnum.OK)
             {
                 if (recheckOrder.OrderStatus == 1)
@@ -497,7 +503,7 @@ namespace norlelio.ViewModel
             {
                 try
                 {
-                    NetPurchaseOrder order = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, model.High_Vip_Days, PayMethod.ALIPAY, CarType.Normal);
+                    NetPurchaseOrder order = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, model.High_Vip_Days, PayMethod.ALIPAY, CarType.high_vip);
                     order.Fire();
                     if (order.Code.Value == LocalModel.NetErrorCodeEnum.OK)
                     {
@@ -561,7 +567,7 @@ namespace norlelio.ViewModel
                     {
 
                         NetPurchaseOrder order = new NetPurchaseOrder(
-                            ViewModelLocator.UserLogInfo.UserInfo.Token, model.High_Vip_Days, PayMethod.WECHATPAY, CarType.Normal);
+                            ViewModelLocator.UserLogInfo.UserInfo.Token, model.High_Vip_Days, PayMethod.WECHATPAY, CarType.high_vip);
                         order.Fire();
                         if (order.Code.Value == LocalModel.NetErrorCodeEnum.OK)
                         {

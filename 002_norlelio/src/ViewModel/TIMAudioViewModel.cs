@@ -530,7 +530,7 @@ namespace norlelio.ViewModel
 
             ViewModelLocator.CurrentHall.HallsSource = new ObservableCollection<IMHall>(halls);
 
-            ViewModelLocator.CurrentHall.SelectHall();
+            ViewModelLocator.CurrentHall.SelectHall("");
 
         }
 

@@ -286,6 +286,12 @@ namespace norlelio.ViewModel
         {
             NetQueryPurchaseOrder queryPurchaseOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, orderid);
             queryPurchaseOrder.Fire();
+            // A closed order (cancelled or expired, as the server says) is polled no more.
+            if (queryPurchaseOrder.IsClosed)
+            {
+                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
+                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
+            }
             if (queryPurchaseOrder.Code.Value == StateEnum.Success)
             {
                 if (queryPurchaseOrder.OrderStatus == 1)
@@ -327,7 +333,7 @@ namespace norlelio.ViewModel
                     NetPurchaseOrder order = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token,
                                                                     model.Minutes,
                                                                     PayMethod.ALIPAY,
-                                                                    CarType.Y);
+                                                                    CarType.minutes);
                     order.Fire();
                     if (order.Code.Value == StateEnum.Success)
                     {
@@ -395,7 +401,7 @@ namespace norlelio.ViewModel
                         NetPurchaseOrder order = new NetPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token,
                                                                         model.Minutes,
                                                                         PayMethod.WECHATPAY,
-                                                                        CarType.Y);
+                                                                        CarType.minutes);
                         order.Fire();
                         if (order.Code.Value == StateEnum.Success)
                         {

@@ -123,7 +123,7 @@ namespace norlelio.ViewModel
                 // dispatcher.
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    if (rest.Result.Code.Value == NetCodeValue.SUCCESSFUL)
+                    if (rest.Result.Code.Value == NetCodeValue.Ok)
                     {
                         // User info is refreshed before the success message is shown and the
                         // window is closed.
@@ -173,7 +173,7 @@ namespace norlelio.ViewModel
                 return sms;
             }).ContinueWith((rest) =>
             {
-                if (rest.Result.Code.Value != NetCodeValue.SUCCESSFUL)
+                if (rest.Result.Code.Value != NetCodeValue.Ok)
                 {
                     ViewModelLocator.MessageWin.Message = "error:" + rest.Result.Message;
                     WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.TransfercoinWin, true, ViewModelLocator.MessageWin);

@@ -231,8 +231,8 @@ namespace norlelio.ViewModel
             if (LocalGames.Count > 0)
             {
                 // A saved game matches a catalog game only when both ID and Area are equal.
-                var temp1 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Domestic, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
-                var temp2 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Overseas, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                var temp1 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                var temp2 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
                 List<GameInfo> glist = new List<GameInfo>();
                 glist = glist.Union(temp1).ToList();
                 glist = glist.Union(temp2).ToList();
@@ -240,7 +240,7 @@ namespace norlelio.ViewModel
                 // 10.
                 if (ViewModelLocator.WinView.IsWin10)
                 {
-                    var temp3 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Domestic, true).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                    var temp3 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, true).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
                     glist = glist.Union(temp3).ToList();
                 }
 

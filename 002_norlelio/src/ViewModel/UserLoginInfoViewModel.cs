@@ -117,7 +117,7 @@ namespace norlelio.ViewModel
             {
                 NetUserInfo netinfo = new NetUserInfo(UserInfo.Token);
                 netinfo.Fire();
-                if (netinfo.Code.Value == 200)
+                if (netinfo.Code.Value == NetCodeValue.Ok)
                 {
                     UserInfo = netinfo.User;
                 }
@@ -197,7 +197,7 @@ namespace norlelio.ViewModel
                     string msg = "";
                     // Data is refreshed only on 200, but the server message is shown either way.
                     // An empty message becomes a network hint.
-                    if (rest.Result.Code.Value == 200)
+                    if (rest.Result.Code.Value == NetCodeValue.Ok)
                     {
                         UpdateUserInfo();
                     }
@@ -248,7 +248,7 @@ namespace norlelio.ViewModel
             }).ContinueWith((rest) =>
             {
                 string msg = "";
-                if (rest.Result.Code.Value == 200)
+                if (rest.Result.Code.Value == NetCodeValue.Ok)
                 {
                     // The countdown stops only on 200, but data is refreshed in every case so
                     // Vip_Switch matches the server.
@@ -371,7 +371,7 @@ namespace norlelio.ViewModel
                 {
                     NetLogout logout = new NetLogout(token);
                     logout.Fire();
-                    if (logout.Code.Value != 200)
+                    if (logout.Code.Value != NetCodeValue.Ok)
                     {
 
                         LogHepler.WriteLog(string.Format("logout code is {0}", logout.Code.Value), $"log\\httplog.log", LogLevel.Warn, 5 * 1024 * 1024, true);

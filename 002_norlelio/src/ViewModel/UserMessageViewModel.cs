@@ -276,7 +276,7 @@ namespace norlelio.ViewModel
             try
             {
                 // When not logged in, a tick does nothing but rearm the timer.
-                if (ViewModelLocator.UserLogInfo.LoginState == LoginStates.LogedIn)
+                if (ViewModelLocator.UserLogInfo.LoginState == LocalModel.LoginStatus.Login)
                 {
                     var isNew = CheckNewMessage();
                     // Elapsed runs on a thread-pool thread, so the bound flag is set through the
@@ -403,7 +403,7 @@ namespace norlelio.ViewModel
 
                 // Returns an empty list when not logged in, or when the loop stops any other way
                 // than on a successful last page; pages already read are then dropped.
-                if (ViewModelLocator.UserLogInfo is { LoginState: LoginStates.LogedIn })
+                if (ViewModelLocator.UserLogInfo is { LoginState: LocalModel.LoginStatus.Login })
                 {
                     while (next)
                     {
@@ -431,7 +431,7 @@ namespace norlelio.ViewModel
 
                         // A successful page with Has_Next false ends paging, whatever next was set
                         // to above.
-                        if (fireMessage.Code.Value == ErrorStates.Successful_conn && fireMessage.Has_Next == false)
+                        if (fireMessage.Code.Value == NetCodeValue.Ok && fireMessage.Has_Next == false)
                         {
                             next = false;
                             // IDs are ordered as strings here. MaxID is left unchanged when

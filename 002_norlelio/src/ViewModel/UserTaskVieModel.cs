@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
 using norlelio.UI.Command;
 using norlelio.Windows;
-using briredor.NetModel;
 using briredor.NetService;
 using briredor.Tools;
 using System;
@@ -190,7 +189,7 @@ namespace norlelio.ViewModel
         {
             try
             {
-                if (ViewModelLocator.UserLogInfo.LoginState == Model.LoginState.LogedIn)
+                if (ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login)
                 {
                     var infos = this.TaskDataConent.ToList();
                     // Only a tick at the 1000 ms interval refreshes tasks. That tick lengthens the
@@ -314,7 +313,7 @@ namespace norlelio.ViewModel
         {
             try
             {
-                if (ViewModelLocator.UserLogInfo?.LoginState != Model.LoginState.LogedIn)
+                if (ViewModelLocator.UserLogInfo?.LoginState != LoginStatus.Login)
                 {
                     return new UserTaskInfo();
                 }

@@ -53,6 +53,10 @@ namespace norlelio.ViewModel
             SimpleIoc.Default.Register<GameLiveViewModel>();
             SimpleIoc.Default.Register<MiniWeChatLoginViewModel>();
             SimpleIoc.Default.Register<KKEyesViewModel>(true);
+            // The voice halls: built the first time a voice screen asks for them.
+            SimpleIoc.Default.Register<TIMAudioViewModel>();
+            SimpleIoc.Default.Register<HallViewModel>();
+            SimpleIoc.Default.Register<IMRoomViewModel>();
         }
 
         public static GameListInfoViewModel GameListInfo
@@ -208,6 +212,30 @@ namespace norlelio.ViewModel
             get
             {
                 return ServiceLocator.Current.GetInstance<KKEyesViewModel>();
+            }
+        }
+
+        public static TIMAudioViewModel IMAudio
+        {
+            get
+            {
+                return ServiceLocator.Current.GetInstance<TIMAudioViewModel>();
+            }
+        }
+
+        public static HallViewModel CurrentHall
+        {
+            get
+            {
+                return ServiceLocator.Current.GetInstance<HallViewModel>();
+            }
+        }
+
+        public static IMRoomViewModel CurrentRoom
+        {
+            get
+            {
+                return ServiceLocator.Current.GetInstance<IMRoomViewModel>();
             }
         }
     }

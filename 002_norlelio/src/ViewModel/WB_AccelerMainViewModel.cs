@@ -2,15 +2,12 @@ using GalaSoft.MvvmLight.Threading;
 using briredor.KKLog;
 using briredor.Tools;
 using norlelio.UI.Command;
-using norlelio.UI.Extension;
 using norlelio.Windows;
 using norlelio.WinPage;
 using System.Windows;
 using briredor.NetService;
 using briredor.BLL.NetService;
 using briredor.NetLog;
-using briredor.NetCapture;
-using briredor.Preferences;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -53,13 +50,13 @@ namespace norlelio.ViewModel
             var devid = mac + sn;
 
             Task.Factory.StartNew(() => {
-                var loginresult = new WB_NetDeviceLogin(devid.CreateMD5() ?? "");
+                var loginresult = new WB_NetDeviceLogin(Snippets.CreateMD5(devid) ?? "");
                 loginresult.Fire();
 
                 return loginresult;
             }).ContinueWith((task) => {
                 var login = task.Result;
-                if (login.Code.Value == HttpStatusCode.OK)
+                if (login.Code.Value == NetCodeValue.Ok)
                 {
                     KKLogServer.Instance.LogPost(new KKLoginAction()
                     {
@@ -74,7 +71,7 @@ namespace norlelio.ViewModel
 
                     // The profile is stored only on HTTP 200. A failed profile fetch shows no
                     // message.
-                    if (userinfomodel.Code.Value == HttpStatusCode.OK)
+                    if (userinfomodel.Code.Value == NetCodeValue.Ok)
                     {
                         ViewModelLocator.UserLogInfo.SetUserInfo(userinfomodel.User);
                     }

@@ -95,7 +95,7 @@ namespace norlelio.ViewModel
 
                 // The attempt has already been logged whatever the result; only code 200 counts as
                 // success.
-                if ((int)restbind.Result.Code == 200)
+                if ((int)restbind.Result.Code.Value == 200)
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -106,7 +106,7 @@ namespace norlelio.ViewModel
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code == 200)
+                        if ((int)userinforest.Result.Code.Value == 200)
                         {
                             Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                                 LocalModel.PageStatues.PageLoaded,
@@ -175,7 +175,7 @@ namespace norlelio.ViewModel
                 //写入用户日志
                 briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo.UserInfo.UID);
 
-                if ((int)restbind.Result.Code == 200)
+                if ((int)restbind.Result.Code.Value == 200)
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -185,7 +185,7 @@ namespace norlelio.ViewModel
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code == 200)
+                        if ((int)userinforest.Result.Code.Value == 200)
                         {
                             //全局消息
                             ViewModelLocator.MessageWin.Message = "手机号与微信绑定成功。";
@@ -308,7 +308,7 @@ namespace norlelio.ViewModel
             {
                 // On failure the button is re-enabled, but the timer keeps running and updating
                 // CodeMsg until it reaches zero.
-                if ((int)rest.Result.Code != 200)
+                if ((int)rest.Result.Code.Value != 200)
                 {
                     Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                         LocalModel.PageStatues.PageLoaded,

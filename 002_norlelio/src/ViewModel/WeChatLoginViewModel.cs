@@ -113,7 +113,7 @@ namespace norlelio.ViewModel
                 LogHepler.WriteLog("channel:" + channel, "log\\httplog.log", LogLevel.Vital);
                 var WeChatLoginHttp = new NetWeChatLogin(AppHelper.GetChannel( ));
                 WeChatLoginHttp.Fire( );
-                if( WeChatLoginHttp.Code.Value == Code.Succeed ) {
+                if( WeChatLoginHttp.Code.Value == NetCodeValue.Ok ) {
                     tokenInfo = WeChatLoginHttp.Token;
                     WeChatUrl = WeChatLoginHttp.WeChatQRCode;
                     // The timer fires on a pool thread, but the WinForms browser must be driven
@@ -223,7 +223,7 @@ namespace norlelio.ViewModel
                             if( !string.IsNullOrEmpty(webuid) && !string.IsNullOrEmpty(JToken.Parse(webuid).GetJSONValue<string>("uid", string.Empty)) ) {
                                 var UserInfoHttp = new NetUserInfo(this.tokenInfo);
                                 UserInfoHttp.Fire( );
-                                if( UserInfoHttp.Code.Value == Code.Succeed ) {
+                                if( UserInfoHttp.Code.Value == NetCodeValue.Ok ) {
                                     SetInfoText("登录成功");
                                     WeCharLogin = true;
                                     LogServer.Instance.Log(new WeChatLogin((int)UserInfoHttp.Code.Value, UserInfoHttp.Message, UserInfoHttp.User.UID));

@@ -7,13 +7,7 @@ using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Command;
 using System.Collections.ObjectModel;
 using norlelio.Windows;
-using norlelio.UI.AccelItem;
-using norlelio.Const;
-using briredor.Win32.Json;
 using norlelio.UI.ListBox;
-using briredor.Win32;
-using norlelio.Properties;
-using norlelio.UI.AccelNotify;
 using norlelio.UI.Command;
 using norlelio.UI.RadioButton;
 
@@ -104,7 +98,7 @@ namespace norlelio.WinPage
         {
             // Each time it opens, the feedback window gets a new view model and is tied to the
             // main accelerator window.
-            briredor.Tools.WindowManagementHelper.WinShow<FeedbackWin>(WindowsResources.FeedbackWin, WindowsResources.AccelerMain, false, new ViewModel.FeedBackGameViewModel());
+            briredor.Tools.WindowManagementHelper.WinShow<FeedbackWin>(WindowsResources.FeedbackWin, WindowsResources.AccelerMain, false, new ViewModel.UserFeedBackViewModel { GameFeedBack = true });
 
         }
         #region 游戏分类切换相关
@@ -122,7 +116,7 @@ namespace norlelio.WinPage
                 // A keyword search passes no category filter, so it matches across all categories.
                 ObservableCollection<briredor.BLL.Mode.GameInfo> list = new ObservableCollection<briredor.BLL.Mode.GameInfo>
                         (
-                         ViewModelLocator.GameListInfo.SelectGame(briredor.BLL.Mode.NetworkArea.CN_OL, false, null, null, this.GameKeyword)
+                         ViewModelLocator.GameListInfo.SelectGame(briredor.BLL.Mode.NetworkArea.Foreign, false, null, null, this.GameKeyword)
                          );
                 if (list.Count > 0)
                 {
@@ -233,7 +227,7 @@ namespace norlelio.WinPage
                     ObservableCollection<briredor.BLL.Mode.GameInfo> list =
                         new ObservableCollection<briredor.BLL.Mode.GameInfo>
                         (
-                         ViewModelLocator.GameListInfo.SelectGame(briredor.BLL.Mode.NetworkArea.CN_OL, false, radioitem.GameType as string[], null, "")
+                         ViewModelLocator.GameListInfo.SelectGame(briredor.BLL.Mode.NetworkArea.Foreign, false, radioitem.GameType as string[], null, "")
                          );
                     if (list?.Count > 0)
                     {
@@ -261,6 +255,7 @@ namespace norlelio.WinPage
             // The search box is cleared each time the page is shown. The displayed list is not
             // cleared.
             this.GameKeyword = string.Empty;
+            GameTypeListBoxLoaded(new RoutedEventArgs(LoadedEvent, GameSelelctType));
         }
 
         private void ForeignGameList_Unloaded(object sender, RoutedEventArgs e)

@@ -4,7 +4,6 @@ namespace norlelio.WinPage
     using System.Windows;
     using briredor.BLL;
     using briredor.BLL.Mode;
-    using norleLio.ViewModel.Game;
     using System.Collections.Generic;
     using norlelio.ViewModel;
     using briredor.Tools;
@@ -14,10 +13,7 @@ namespace norlelio.WinPage
     using norlelio.UI.Command;
     using GalaSoft.MvvmLight.Threading;
     using System.Windows.Input;
-    using norlelio.ViewModel.Message;
-    using norleLio.ViewModel;
     using norlelio.Windows;
-    using norleLio.WinPage;
 
     /// <summary>
     /// GameListPage.xaml 的交互逻辑

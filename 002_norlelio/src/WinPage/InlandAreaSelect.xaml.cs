@@ -12,7 +12,6 @@ namespace norlelio.WinPage
     using briredor.BLL.Mode;
     using norlelio.UI.Command;
     using briredor.BLL.Model;
-    using norleLio.ViewModel;
     using System.Linq.Expressions;
     using Newtonsoft.Json.Linq;
     using GalaSoft.MvvmLight.Ioc;
@@ -68,6 +67,7 @@ namespace norlelio.WinPage
                 SelectGameAreaInfo = node.SelectGameAreaInfo,
                 Port = node.Port
             };
+            CustomCommands.AreaPageChangedCommand?.Execute(null);
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ namespace norlelio.WinPage
     using Newtonsoft.Json.Linq;
     using briredor.BLL.Model;
     using norlelio.Windows;
-    using norleLio.ViewModel;
 
     /// <summary>
     /// InlandGameList.xaml 的交互逻辑
@@ -52,9 +51,9 @@ namespace norlelio.WinPage
         /// <param name="target">目标游戏</param>
         private void FeedBackGameAdd(object target)
         {
-            // Each call gets a new FeedBackGameViewModel, so no earlier feedback input carries
+            // Each call gets a new UserFeedBackViewModel, so no earlier feedback input carries
             // over.
-            WindowManagementHelper.WinShow<FeedbackWin>(Windows.WindowsResources.FeedbackWin, Windows.WindowsResources.AccelerMain, false, new FeedBackGameViewModel());
+            WindowManagementHelper.WinShow<FeedbackWin>(Windows.WindowsResources.FeedbackWin, Windows.WindowsResources.AccelerMain, false, new UserFeedBackViewModel { GameFeedBack = true });
         }
 
         private void InlandGameList_Unloaded(object sender, RoutedEventArgs e)
@@ -67,7 +66,7 @@ namespace norlelio.WinPage
             // The keyword is reset on every load, so returning to the page shows the full inland
             // list rather than the last search.
             GameKeyword = string.Empty;
-            var list = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.InlandGame, false, null, null, "");
+            var list = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false, null, null, "");
             // A new collection replaces the old one instead of refilling it.
             ViewModelLocator.UserGamesInfo.InlandGameList = new System.Collections.ObjectModel.ObservableCollection<briredor.BLL.Mode.GameInfo>(list);
         }
@@ -79,7 +78,7 @@ namespace norlelio.WinPage
         private void KeywordChanged(object item)
         {
             // Same query as on load, filtered by the current keyword.
-            var list = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.InlandGame, false, null, null, GameKeyword);
+            var list = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false, null, null, GameKeyword);
             ViewModelLocator.UserGamesInfo.InlandGameList = new System.Collections.ObjectModel.ObservableCollection<briredor.BLL.Mode.GameInfo>(list);
         }
 

@@ -13,7 +13,6 @@ namespace norlelio.WinPage
     using briredor.Tools;
     using norlelio.UI.Command;
     using briredor.BLL.Model;
-    using norleLio.ViewModel;
     using System.Linq.Expressions;
     using Newtonsoft.Json.Linq;
     using GalaSoft.MvvmLight.Ioc;

@@ -28,6 +28,11 @@ namespace norlelio.WinPage
 
         private void CartesianChart_Loaded(object sender, RoutedEventArgs e)
         {
+            // The delay of each round, as the view model keeps it (the last 11).
+            ((CartesianChart)sender).Series = new SeriesCollection
+            {
+                new LineSeries { Title = "延迟", Values = ViewModelLocator.KKeyes.DelaySource }
+            };
         }
     }
 }

@@ -1,7 +1,4 @@
 using GalaSoft.MvvmLight.Threading;
-using norlelio.Helper;
-using norlelio.Model;
-using norlelio.Pkg;
 using norlelio.UI.ListBox;
 using norlelio.UI.Windows;
 using norlelio.ViewModel;

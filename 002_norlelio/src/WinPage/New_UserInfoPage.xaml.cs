@@ -11,13 +11,11 @@ namespace norlelio.WinPage
     using briredor.Tools;
     using briredor.BLL;
     using briredor.BLL.Mode;
-    using norleLio.WinPage;
 
     using GalaSoft.MvvmLight.Command;
 
     using System.Windows.Forms;
     using System.Threading.Tasks;
-    using norleLio.ViewModel;
     /// <summary>
     /// New_UserInfoPage.xaml 的交互逻辑
     /// </summary>

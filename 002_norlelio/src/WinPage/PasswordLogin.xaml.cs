@@ -4,7 +4,6 @@ namespace norlelio.WinPage
     using System.Windows.Controls;
     
     using GalaSoft.MvvmLight.Messaging;
-    using briredor.Messages.Elements;
 
 
     /// <summary>

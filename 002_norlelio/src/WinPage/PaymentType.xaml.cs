@@ -1,4 +1,3 @@
-using ManageLiteAV;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -169,17 +168,17 @@ namespace norlelio.WinPage
 			// creation still run on the UI thread.
 			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate
 			{
-				briredor.BLL.NetService.NetPurchaseOrder netPurchaseOrder = new briredor.BLL.NetService.NetPurchaseOrder(purchaseInfo.userInfo.Token, purchaseInfo.months, payment, briredor.BLL.NetService.CarType.NULL);
+				briredor.BLL.NetService.NetPurchaseOrder netPurchaseOrder = new briredor.BLL.NetService.NetPurchaseOrder(purchaseInfo.userInfo.Token, purchaseInfo.months, payment, briredor.BLL.NetService.CarType.months);
 				netPurchaseOrder.Fire();
 				// With any other code, no window opens and nothing on the page changes.
-				if (netPurchaseOrder.Code == 200)
+				if ((int)netPurchaseOrder.Code.Value == 200)
 				{
 					// A window opens only when the server's method matches and its link is
 					// non-empty.
 					if (netPurchaseOrder.Order.PayMethod == briredor.BLL.Model.PayMethod.WECHATPAY && !string.IsNullOrEmpty(netPurchaseOrder.Order.WeChatpayLink))
 					{
 						orderID = netPurchaseOrder.Order.OrderID;
-						Windows.WeChatPayWin win = briredor.Tools.WindowManagementHelper.WinShow<Windows.WeChatPayWin>(Windows.WindowsResources.WeChatPayWin, Windows.WindowsResources.PurchaseWin, boolCloseParentOrNot: true, new ViewModel.PurchaseOrderViewModel
+						Windows.WeChatPayWin win = briredor.Tools.WindowManagementHelper.WinShow<Windows.WeChatPayWin>(Windows.WindowsResources.WeChatPayWin, Windows.WindowsResources.PurchaseWin, true, new ViewModel.PurchaseOrderViewModel
 						{
 							Data = netPurchaseOrder.Order.WeChatpayLink,
 							Method = briredor.BLL.Model.PayMethod.WECHATPAY,
@@ -199,7 +198,7 @@ namespace norlelio.WinPage
 					else if (netPurchaseOrder.Order.PayMethod == briredor.BLL.Model.PayMethod.ALIPAY && !string.IsNullOrEmpty(netPurchaseOrder.Order.AlipayLink))
 					{
 						orderID = netPurchaseOrder.Order.OrderID;
-						Windows.ALPayWin win2 = briredor.Tools.WindowManagementHelper.WinShow<Windows.ALPayWin>(Windows.WindowsResources.AlpayWin, Windows.WindowsResources.PurchaseWin, boolCloseParentOrNot: true, new ViewModel.PurchaseOrderViewModel
+						Windows.ALPayWin win2 = briredor.Tools.WindowManagementHelper.WinShow<Windows.ALPayWin>(Windows.WindowsResources.AlpayWin, Windows.WindowsResources.PurchaseWin, true, new ViewModel.PurchaseOrderViewModel
 						{
 							Data = netPurchaseOrder.Order.AlipayLink,
 							Method = briredor.BLL.Model.PayMethod.ALIPAY,

@@ -1,4 +1,3 @@
-using norlelio.UI.RadioButton;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;
@@ -47,7 +46,7 @@ namespace norlelio.WinPage
 			{
 				NetVIPPrice netVIPPrice = new NetVIPPrice(userInfo.Token);
 				netVIPPrice.Fire();
-				if (netVIPPrice.Code == 200)
+				if ((int)netVIPPrice.Code.Value == 200)
 				{
 					VIPPriceList = netVIPPrice.VIPPriceList;
 					// Keys are month counts matching the months values sent by the click handlers.
@@ -94,7 +93,7 @@ namespace norlelio.WinPage
 			}
 			catch (Exception ex)
 			{
-				ErrorHelper.ErrorPutting(ex, "PurchaseGuidePage", GlobalErrorType.LogFile, boolShowUserOrNot: true);
+				ErrorHelper.ErrorPutting(ex, "PurchaseGuidePage", GlobalErrorType.LogFile, true);
 				NetWorkTimeOutHandler?.Invoke(this, null);
 			}
 		}

@@ -1,5 +1,4 @@
 using norlelio.LocalModel;
-using norlelio.UI.RadioButton;
 using norlelio.Windows;
 using briredor.BLL.NetService;
 using briredor.Tools;
@@ -85,7 +84,7 @@ namespace norlelio.WinPage
 						{
 							// p.Result rethrows Init's failure; first stays set, so no retry
 							// follows.
-							ErrorHelper.ErrorPutting(ex, "timepay_load", GlobalErrorType.LogFile, boolShowUserOrNot: true);
+							ErrorHelper.ErrorPutting(ex, "timepay_load", GlobalErrorType.LogFile, true);
 						}
 					});
 				});

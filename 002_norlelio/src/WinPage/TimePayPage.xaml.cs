@@ -10,11 +10,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using briredor.UI;
 using System.Threading.Tasks;
-using norlelio.UI.Controls;
 using briredor.BLL.NetService;
-using norlelio.ViewModel.ActionData;
 
 namespace norlelio.WinPage
 {

@@ -6,14 +6,12 @@ using norlelio.BLL.Model;
 using norlelio.ViewModel;
 using briredor.KKLog;
 using briredor.Tools;
-using briredor.UI;
 using briredor.BLL.NetService;
 using GalaSoft.MvvmLight.Command;
 using norlelio.Windows;
 using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
 using norlelio.UI.Windows;
-using norlelio.ViewModel.ActionData;
 
 namespace norlelio.WinPage
 {

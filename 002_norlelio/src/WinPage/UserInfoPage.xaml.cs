@@ -6,10 +6,8 @@ using norlelio.ViewModel;
 using norlelio.Windows;
 using briredor.KKLog;
 using briredor.Tools;
-using norlelio.ViewModel.ActionData;
 using norlelio.BLL.AcceleService;
 using norlelio.BLL.Model;
-using briredor.UI.SendMessageSystem;
 
 namespace norlelio.WinPage
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
-using norlelio.UI.RoundedControl;
 using norlelio.ViewModel;
 
 namespace norlelio.WinPage

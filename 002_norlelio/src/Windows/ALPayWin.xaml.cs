@@ -6,12 +6,10 @@ using norlelio.BLL;
 using norlelio.BLL.Model;
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
-using norlelio.ViewModel.ActionData;
 using briredor.BLL.NetService;
 using briredor.BLL.Model;
 using briredor.KKLog;
 using briredor.Tools;
-using briredor.UI;
 using System.Diagnostics;
 using norlelio.LocalModel;
 using GalaSoft.MvvmLight.Threading;
@@ -60,7 +58,7 @@ namespace norlelio.Windows
             {
                 NetQueryPurchaseOrder queryOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, (DataContext as PurchaseOrderViewModel).OrderID);
                 queryOrder.Fire();
-                if (queryOrder.Code == NetStatusCode.OK)
+                if (queryOrder.Code.Value == NetStatusCode.OK)
                 {
                     // Status 1 counts as paid, which stops polling and sets IsFinish. Any other
                     // status logs WAITING on every tick. A non-OK response is ignored and polling
@@ -69,6 +67,11 @@ namespace norlelio.Windows
                     {
                         payTimer.Stop();
                         (DataContext as PurchaseOrderViewModel).IsFinish = true;
+                    }
+                    // A closed order (cancelled or expired, as the server says) ends the poll unpaid.
+                    else if (queryOrder.IsClosed)
+                    {
+                        payTimer.Stop();
                     }
                     else
                     {

@@ -1,9 +1,4 @@
 using System.Windows.Controls;
-using briredor;
-using System.Windows.Forms;
-using norlelio.Controllers;
-using norlelio.Properties;
-using norlelio.Models;
 using System.Windows;
 
 namespace norlelio.Windows {

@@ -16,7 +16,6 @@ using briredor.Extension;
 using briredor.BLL.Model;
 using norlelio.LocalModel;
 using briredor.BLL.NetService;
-using briredor.ContorlWindow;
 using norlelio.BLL.AcceleService;
 using norlelio.UI.Command;
 using System.Collections.ObjectModel;
@@ -59,7 +58,7 @@ namespace norlelio.Windows
         }
 
         public static readonly DependencyProperty AccTypeSelectIndexProperty =
-            DependencyProperty.Register("AccTypeSelectIndex", typeof(int), typeof(SelectNodeWin), new PropertyMetadata(0));
+            DependencyProperty.Register("AccTypeSelectIndex", typeof(int), typeof(SelectNodeWinNew), new PropertyMetadata(0));
 
         private readonly Dictionary<string, Page> SelectNodePages = new Dictionary<string, Page>();
 
@@ -67,7 +66,7 @@ namespace norlelio.Windows
         /// The default mode is "Auto" (NoMode). InitializeSource replaces it with the first mode of
         /// the current game.
         /// </summary>
-        public static readonly DependencyProperty SelectModeTypeProperty = DependencyProperty.Register("SelectModeType", typeof(LocalAccelerModel), typeof(SelectNodeWinNew), new PropertyMetadata(new LocalAccelerModel { ModeName = "自动", ModeType = NetModeType.NoMode }));
+        public static readonly DependencyProperty SelectModeTypeProperty = DependencyProperty.Register("SelectModeType", typeof(LocalAccelerModel), typeof(SelectNodeWinNew), new PropertyMetadata(new LocalAccelerModel { ModeName = "自动", ModeType = NetModeType.Auto }));
 
 
         /// <summary>
@@ -114,6 +113,7 @@ namespace norlelio.Windows
             // before InitializeComponent so the XAML bindings read them.
             CommandBindings.Add(new CommandBinding(ModeSelectionChangedCommand = new RelayCommand(ModeSelectionChanged)));
             CommandBindings.Add(new CommandBinding(RefreshCommand = new RelayCommand<object>(RefreshNodes)));
+            CommandBindings.Add(new CommandBinding(CustomCommands.AreaPageChangedCommand = new RelayCommand<object>(o => SelectNodes())));
             GameAccelerStartCommand = new RelayCommand(GameAccelerStart);
             SelectRelevanceGameChangedCommand = new RelayCommand<object>(SelectRelevanceGameChanged);
             InitializeComponent();
@@ -181,7 +181,7 @@ namespace norlelio.Windows
             }
             if (!SelectNodePages.ContainsKey("Inland"))
             {
-                SelectNodePages.Add("Inland", new NodeSelectPage());
+                SelectNodePages.Add("Inland", new InlandNodeSelectPage());
             }
             ViewModelLocator.LocalNode.InitCurrentGameInfoMode();
             SelectModeType = ViewModelLocator.LocalNode.LocalAccelerModelSource.First();
@@ -198,6 +198,7 @@ namespace norlelio.Windows
             WinTitle = "选择区服节点";
             SelectNodeCurrentPage = SelectNodePages["Inland"];
             ViewModelLocator.LocalNode.GetRelevanceGames(ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, NetworkArea.Inland, false);
+            SelectNodeCurrentPage.DataContext = ViewModelLocator.LocalNode;
             SelectNodes();
         }
 
@@ -215,7 +216,7 @@ namespace norlelio.Windows
             NetModeType netModeType = ViewModelLocator.LocalNode.LocalAccelerModelSource.First(x => x.ModeName == SelectModeType.ModeName).ModeType;
             // "Auto" (NoMode) resolves to the second entry of the mode list, so that list needs at
             // least two entries.
-            if (netModeType == NetModeType.NoMode)
+            if (netModeType == NetModeType.Auto)
             {
                 netModeType = ViewModelLocator.LocalNode.LocalAccelerModelSource[1].ModeType;
             }
@@ -329,7 +330,7 @@ namespace norlelio.Windows
                         {
                             nodes.Add(new LocalGameNode
                             {
-                                NodeName = (ViewModelLocator.LocalNode.SelectSiteType != null && ViewModelLocator.LocalNode.SelectSiteType.SiteType != SiteServerType.COM) ? $"{item.Item1.Item1.Name.GetSitName(EnumHelper.GetDescription(ViewModelLocator.LocalNode.SelectSiteType?.SiteType))}国际" : item.Item1.Item1.Name,
+                                NodeName = (ViewModelLocator.LocalNode.SelectSiteType != null && ViewModelLocator.LocalNode.SelectSiteType.SiteType != SiteType.Default) ? $"{item.Item1.Item1.Name.GetSitName(EnumHelper.GetDescription(ViewModelLocator.LocalNode.SelectSiteType?.SiteType))}国际" : item.Item1.Item1.Name,
                                 Mode = EnumHelper.GetDescription(netModeType),
                                 IP = item.Item1.Item1.IP,
                                 Delay = item.Item1.Item2 == long.MaxValue ? "..." : item.Item1.Item2.ToString(),

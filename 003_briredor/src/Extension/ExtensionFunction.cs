@@ -42,6 +42,15 @@ namespace briredor.Extension
         }
 
         /// <summary>
+        /// The items of source whose key was not seen before, in order (the first of each key stays).
+        /// </summary>
+        public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+        {
+            HashSet<TKey> seen = new HashSet<TKey>();
+            return source.Where(x => seen.Add(keySelector(x)));
+        }
+
+        /// <summary>
         /// The value under key converted to T, or defaultValue when the token is not an object,
         /// the key is absent or null, or the value does not convert.
         /// </summary>

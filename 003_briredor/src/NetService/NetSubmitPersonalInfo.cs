@@ -36,8 +36,8 @@ namespace briredor.NetService
                 tupleList.Add(briredor.Extension.Tuple.Create("gender", urlEncode ? HttpUtility.UrlEncode(UserInfo.Gender) : UserInfo.Gender));
                 tupleList.Add(briredor.Extension.Tuple.Create("birthday", urlEncode ? HttpUtility.UrlEncode(UserInfo.Birthday) : UserInfo.Birthday));
                 // The ?. turns a missing Contact_Address into a null address instead of throwing.
-                tupleList.Add(briredor.Extension.Tuple.Create("contact_address", SerializationHelper.GetSerialization(
-                    new { address = UserInfo.Contact_Address?.Address })));
+                string address = SerializationHelper.GetSerialization(new { address = UserInfo.Contact_Address?.Address });
+                tupleList.Add(briredor.Extension.Tuple.Create("contact_address", urlEncode ? HttpUtility.UrlEncode(address) : address));
 
                 string parameter = tupleList.JointString();
                 return parameter;

@@ -31,11 +31,13 @@ namespace briredor.NetService
 
         /// <summary>
         /// Left out of JSON and hidden from the debugger, because reading it loads an image. Each
-        /// read repeats the load, and nothing is stored on this object.
+        /// read repeats the load, and nothing is stored on this object. Typed object (an
+        /// ImageSource or null, which an Image binds as is) so that reading the task's members
+        /// (Json.NET does) needs no WPF assembly.
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource IconSource
+        public object IconSource
         {
             get
             {

@@ -13,7 +13,6 @@ using briredor.Tools;
 using norlelio.ViewModel;
 using static norlelio.BLL.AcceleService.AccelerateServer;
 using static norlelio.Windows.WindowsResources;
-using briredor.BLL.GameService;
 
 
 #nullable disable
@@ -76,14 +75,14 @@ namespace norlelio.BLL.AcceleService
                     {
                         // This request uses Process mode and source ID "0" only to read the usage
                         // type, before a real mode is chosen.
-                        NetGameDetail detail = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource?.SelectGameAreaInfo?.ServerID, "0", NetModeType.Process);
+                        NetGameDetail detail = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource?.SelectGameAreaInfo?.ServerID, "0", NetModeType.Auto);
                         ((NetBase)detail).Fire();
                         if (detail.GetUsage_Type() == Usage_Type.SVIP && !ViewModelLocator.UserLogInfo.UserInfo.Is_Svip)
                         {
                             ViewModelLocator.MessageWin.Message = "该功能为SVIP用户专享，请办理SVIP后重新尝试。";
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                WindowManagementHelper.WinShow<MessageWin>(MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
+                                WindowManagementHelper.WinShow<MessageWin>(Windows.WindowsResources.MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
                             });
                             CheckErrorStop();
                             return;
@@ -98,7 +97,7 @@ namespace norlelio.BLL.AcceleService
                         ViewModelLocator.MessageWin.Message = ViewModelLocator.UserLogInfo.UserInfo.Vip_Minutes > 0 ? "请右上角恢复时间后重新尝试。" : "抱歉您的会员时长已到期请续费后尝试。";
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
-                            WindowManagementHelper.WinShow<MessageWin>(MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
+                            WindowManagementHelper.WinShow<MessageWin>(Windows.WindowsResources.MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
                         });
                         CheckErrorStop();
                         return;
@@ -112,7 +111,7 @@ namespace norlelio.BLL.AcceleService
                             ViewModelLocator.MessageWin.Message = "您的会员时长已不足10分钟,现在续费即可享受您的专属优惠";
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                WindowManagementHelper.WinShow<MessageWin>(MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
+                                WindowManagementHelper.WinShow<MessageWin>(Windows.WindowsResources.MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
                             });
                         }
                     }
@@ -125,7 +124,7 @@ namespace norlelio.BLL.AcceleService
                             ViewModelLocator.MessageWin.Message = "您的会员时长已不足一天,现在续费即可享受您的专属优惠。";
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                WindowManagementHelper.WinShow<MessageWin>(MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
+                                WindowManagementHelper.WinShow<MessageWin>(Windows.WindowsResources.MessageWin, AccelerMain, true, ViewModelLocator.MessageWin);
                             });
                         }
                     }
@@ -147,8 +146,8 @@ namespace norlelio.BLL.AcceleService
                     if (!string.IsNullOrWhiteSpace(ViewModelLocator.LocalNode?.SelectGamenNodeSource?.Mode))
                     {
                         var fireModes = new ObservableCollection<NetModeType>(modes);
-                        var mode = (ViewModelLocator.LocalNode?.SelectGamenNodeSource?.Mode).GetEnumName<NetModeType>();
-                        if (mode != NetModeType.NoMode)
+                        var mode = fireModes.FirstOrDefault(x => x.GetDescription() == ViewModelLocator.LocalNode?.SelectGamenNodeSource?.Mode);
+                        if (mode != NetModeType.Auto)
                         {
                             fireModes.Move(fireModes.IndexOf(mode), 0);
                         }
@@ -167,7 +166,7 @@ namespace norlelio.BLL.AcceleService
                     // fetches when no nodes are present.
                     if (ViewModelLocator.LocalNode.Detail is null)
                     {
-                        ViewModelLocator.LocalNode.Detail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.National ?
+                        ViewModelLocator.LocalNode.Detail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Foreign ?
                             new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, modes[0], (int)OperatorType) : new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource?.SelectGameAreaInfo?.ServerID, "0", modes[0]);
                     }
                     //没有节点资料的
@@ -176,7 +175,7 @@ namespace norlelio.BLL.AcceleService
                         //遍历所有加速模式获取资料知道有资料为止
                         foreach (NetModeType x in modes)
                         {
-                            ViewModelLocator.LocalNode.Detail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.National ?
+                            ViewModelLocator.LocalNode.Detail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Foreign ?
                                 new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, x, (int)OperatorType) : new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource.SelectGameAreaInfo?.ServerID, ViewModelLocator.LocalNode.SelectGamenNodeSource.SelectGameAreaInfo?.SrcID, x);
                             //获取游戏详细的资料
                             ((NetBase)ViewModelLocator.LocalNode.Detail).Fire();
@@ -194,7 +193,7 @@ namespace norlelio.BLL.AcceleService
                 {
                     // Any failure while fetching reports the error and sends the Stop signal, and
                     // acceleration does not start.
-                    e.ErrorPutting(e.TargetSite.Name, responseship: true);
+                    e.ErrorPutting(e.TargetSite.Name, isPutError: true);
                     CheckErrorStop();
                     return;
                 }
@@ -216,17 +215,9 @@ namespace norlelio.BLL.AcceleService
                     _Usage_Type = game._Usage_Type,
                     KK_Eyes_Open = game.KK_Eyes_Open
                 };
-                //没有节点资料的
-                if (ViewModelLocator.LocalNode.Detail?.GameNodeList != null)
+                if (!CheckDetailNodes(ViewModelLocator.LocalNode.Detail, gameinfo, current_card))
                 {
-                    // When the list is empty for a VIP-only game, subscribers get a detail error
-                    // instead, and Accelerate is never called.
-                    if (ViewModelLocator.LocalNode.Detail?.GameNodeList.List.Count == 0 && ViewModelLocator.LocalNode.Detail.GetUsage_Type() == Usage_Type.VIP)
-                    {
-                        //单线游戏ID为null获取ID
-                        Messenger.Default.Send<AccelerateEventArgs>(new AccelerateEventArgs(gameinfo, AccelerateEvent.GameDetailNotAnynoneError), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
-                        return;
-                    }
+                    return;
                 }
                 // The last argument is true only when a fetched detail reports VIP usage. It is
                 // false when Detail is null.
@@ -244,10 +235,39 @@ namespace norlelio.BLL.AcceleService
             {
                 GameInfo game = ViewModelLocator.LocalNode?.SelectGamenNodeSource?.GameInfo;
                 GameInfo current_card = ViewModelLocator.LocalNode.CurrentGameCard.DataContext as GameInfo;
-                // The token is the card's ID, Name and Area joined with no separator. It must
-                // match the token the receivers registered with.
-                Messenger.Default?.Send<AccelerateEventArgs>(new AccelerateEventArgs(new LocalGameInfo() { ID = game.ID, Name = game.Name, Area = game.Area, Domain = game.Domain }, AccelerateEvent.Stop), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
+                SendStop(game, current_card);
             });
+        }
+
+        /// <summary>
+        /// Sends Stop for game to the card's receivers.
+        /// </summary>
+        public static void SendStop(GameInfo game, GameInfo current_card)
+        {
+            // The token is the card's ID, Name and Area joined with no separator. It must
+            // match the token the receivers registered with.
+            Messenger.Default?.Send<AccelerateEventArgs>(new AccelerateEventArgs(new LocalGameInfo() { ID = game.ID, Name = game.Name, Area = game.Area, Domain = game.Domain }, AccelerateEvent.Stop), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
+        }
+
+        /// <summary>
+        /// False, with the detail error sent to the card, when a VIP-only game's detail has an
+        /// empty node list.
+        /// </summary>
+        public static bool CheckDetailNodes(NetGameDetail detail, LocalGameInfo gameinfo, GameInfo current_card)
+        {
+            //没有节点资料的
+            if (detail?.GameNodeList != null)
+            {
+                // When the list is empty for a VIP-only game, subscribers get a detail error
+                // instead, and Accelerate is never called.
+                if (detail?.GameNodeList.List.Count == 0 && detail.GetUsage_Type() == Usage_Type.VIP)
+                {
+                    //单线游戏ID为null获取ID
+                    Messenger.Default.Send<AccelerateEventArgs>(new AccelerateEventArgs(gameinfo, AccelerateEvent.GameDetailNotAnynoneError), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -260,14 +280,14 @@ namespace norlelio.BLL.AcceleService
             {
                 if (ViewModelLocator.LocalNode != null && ViewModelLocator.LocalNode.GamenNodeSource.Any())
                 {
-                    return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType().FirstOrDefault(x => x.GetDescription() == ViewModelLocator.LocalNode.GamenNodeSource.First().Mode) ?? NetModeType.NoMode;
+                    return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType().FirstOrDefault(x => x.GetDescription() == ViewModelLocator.LocalNode.GamenNodeSource.First().Mode) ?? NetModeType.Auto;
                 }
                 else
                 {
-                    return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType()[0] ?? NetModeType.NoMode;
+                    return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType()[0] ?? NetModeType.Auto;
                 }
             }
-            return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType().FirstOrDefault(x => x.GetDescription() == ViewModelLocator.LocalNode?.SelectGamenNodeSource.Mode) ?? NetModeType.NoMode;
+            return ViewModelLocator.LocalNode?.SelectGamenNodeSource.GameInfo.GameAccType().FirstOrDefault(x => x.GetDescription() == ViewModelLocator.LocalNode?.SelectGamenNodeSource.Mode) ?? NetModeType.Auto;
         }
         #endregion
 
@@ -279,6 +299,7 @@ namespace norlelio.BLL.AcceleService
             // The KKeyes object is disposed before the server stops, whether or not the stop runs
             // on a task.
             ViewModelLocator.KKeyes.Dispose();
+            ViewModelLocator.LocalNode.AccelerateState = norlelio.BLL.Model.AccelerateStatus.STOPPED;
             if (task)
             {
                 // Background stops are kept in StopTasks so other code can wait for them to

@@ -37,16 +37,16 @@ namespace norlelio.BLL.AcceleService
             {
                 // Any NetModeType value not listed here leaves Mode null, and GetJson then writes
                 // it as null.
-                case NetModeType.wfp:
+                case NetModeType.WFP:
                     this.SetMode(accmode: "wfp");
                     break;
-                case NetModeType.kkwfp:
+                case NetModeType.KKWFP:
                     this.SetMode(accmode: "kkwfp");
                     break;
-                case NetModeType.tap:
+                case NetModeType.TAP:
                     this.SetMode(accmode: "tap");
                     break;
-                case NetModeType.wfp2:
+                case NetModeType.WFPNoLocal:
                     this.SetMode(accmode: "wfp2");
                     break;
             }

@@ -146,7 +146,7 @@ namespace norlelio.BLL.AcceleService
                     return;
                 }
 
-                LogHepler.WriteLog(message: $"kkeyes is connected", path: "log\\kk_eyes.log", LogLevel.Debug, 5242880, true, "nk", true, true);
+                LogHepler.WriteLog(log: $"kkeyes is connected", path: "log\\kk_eyes.log", LogLevel.Debug, 5242880, true, "nk", true, true);
 
                 // A host name is resolved here, and its first address replaces kk_server, so later
                 // connections send the IP. If resolution fails, the name is sent unchanged.
@@ -162,7 +162,7 @@ namespace norlelio.BLL.AcceleService
                     }
                     catch (Exception e)
                     {
-                        ErrorHelper.ErrorPutting(e, e?.TargetSite?.Name,Type:GlobalErrorType.Controller);
+                        ErrorHelper.ErrorPutting(e, e?.TargetSite?.Name,errorType:GlobalErrorType.Controller);
                     }
 
                 }
@@ -177,7 +177,7 @@ namespace norlelio.BLL.AcceleService
                     server_port = kk_port,
                     time_space = kk_time,
                     kk_count = kk_count,
-                    defaultgateway = AccelerateHeleper.Instance.DefaultGateway.ToString()
+                    defaultgateway = AccelerateHeleper.Instance.DefaultGateway?.ToString()
                 });
 
 
@@ -227,19 +227,27 @@ namespace norlelio.BLL.AcceleService
                     }
                 }
 
-                KKLogServer.Instance.LogPost(new KKEyesDataAction
-                {
-                    GameID = game_info.ID,
-                    NodeIP = game_node,
-                    Delay = kPingTest.avg_delay.ToString(),
-                    Loss = kPingTest.loss.ToString(),
-                    Mode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource.Mode
-                }, uid: ViewModelLocator.UserLogInfo?.UserInfo?.UID);
+                PostDelay(kPingTest);
             }
             catch (Exception e)
             {
                 ErrorHelper.ErrorPutting(e, e?.TargetSite?.Name);
             }
+        }
+
+        /// <summary>
+        /// Logs one result to the server with the mode of the game being accelerated.
+        /// </summary>
+        private static void PostDelay(KKeyesData kPingTest)
+        {
+            KKLogServer.Instance.LogPost(new KKEyesDataAction
+            {
+                GameID = game_info.ID,
+                NodeIP = game_node,
+                Delay = kPingTest.avg_delay.ToString(),
+                Loss = kPingTest.loss.ToString(),
+                Mode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource.Mode
+            }, uid: ViewModelLocator.UserLogInfo?.UserInfo?.UID);
         }
 
         private static void Instance_ErrorDataReceived(object sender, DataReceivedEventArgs e)

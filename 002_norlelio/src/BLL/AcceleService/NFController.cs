@@ -1,6 +1,5 @@
 using norlelio.LocalModel;
 using briredor.BLL.Model;
-using briredor.Properyt;
 using briredor.Tools;
 using Microsoft.Win32.SafeHandles;
 using NamedPipeWrapper;
@@ -254,9 +253,8 @@ namespace norlelio.BLL.AcceleService
             {
                 // A failure here is reported but not fatal. Default_Gateway and DNS then keep
                 // whatever they held before.
-                var adapterInfo = ComputerInfo.GetDefNetworkDetails();
-                Default_Gateway = adapterInfo?.IPv4Gateway;
-                DNS = adapterInfo?.DNS;
+                Default_Gateway = Snippets.GetGatewayForDestination(IPAddress.Any)?.ToString();
+                DNS = NetworkInterface.GetAllNetworkInterfaces().Where(x => x.OperationalStatus == OperationalStatus.Up).SelectMany(x => x.GetIPProperties().DnsAddresses).FirstOrDefault(x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)?.ToString();
             }
             catch (Exception ex)
             {

@@ -185,7 +185,7 @@ namespace norlelio.BLL.AcceleService
                         string console = "";
                         while (string.IsNullOrEmpty(console))
                         {
-                            console = NetworkHelper.getRemoteMac(netBar: ComputerInfo.Instance.LocalIp, localAddress: FilterAddress);
+                            console = NetworkHelper.getRemoteMac(ComputerInfo.Instance.LocalIp, FilterAddress);
                             Thread.Sleep(5 * 1000);
                         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using briredor.BLL.Model;
-using briredor.Properyt;
 using briredor.Tools;
 
 namespace norlelio.BLL.AcceleService

@@ -61,7 +61,7 @@ namespace norlelio.BLL.AcceleService
                     Thread.Sleep(500);
                 }
                 if (Process.GetProcessesByName("kkproxy").Count() > 0) throw new Exception("kkproxy 未能正确关闭.");
-                LogHepler.WriteLog($"ss local listening port is {port}", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, share: true);
+                LogHepler.WriteLog($"ss local listening port is {port}", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
                 Instance = Snippets.GetProcess();
                 Instance.StartInfo.FileName = $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
                 // Placeholders map {0} to Proxy, {1} to Port, {2} and {3} to the fixed strings,
@@ -96,12 +96,12 @@ namespace norlelio.BLL.AcceleService
                         return true;
                     else if (State == norlelio.BLL.AcceleService.State.Stopped)
                     {
-                        LogHepler.WriteLog($"SS 进程启动失败", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, share: true);
+                        LogHepler.WriteLog($"SS 进程启动失败", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
                         Stop();
                         return false;
                     }
                 }
-                LogHepler.WriteLog($"SS 进程启动超时", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, share: true);
+                LogHepler.WriteLog($"SS 进程启动超时", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
                 Stop();
             }
             catch (Exception ex) {
@@ -133,7 +133,7 @@ namespace norlelio.BLL.AcceleService
             {
                 if (EntryPoint.IsSuperMode)
                 {
-                    LogHepler.WriteLog(e.Data, $@"log\kksocks.log", share: true);
+                    LogHepler.WriteLog(e.Data, $@"log\kksocks.log");
                 }
                 // Only lines seen during Starting change State; later output is only logged, and
                 // only in super mode.

@@ -57,12 +57,12 @@ namespace norlelio.BLL.AcceleService
                 // leaving IsOpen unchanged.
                 if (siteConfig == null || siteConfig.SiteNodes.Count == 0)
                 {
-                    LogHepler.WriteLog("not find any side", $@"log\site.log", LogLevel.INFO, share: true);
+                    LogHepler.WriteLog("not find any side", $@"log\site.log", LogLevel.INFO);
                     return;
                 }
                 foreach (var site in siteConfig.SiteNodes)
                 {
-                    LogHepler.WriteLog($"site node {site.Name},name is{site.Domain},port is{site.Tcp_Port}", $@"log\site.log", share: true);
+                    LogHepler.WriteLog($"site node {site.Name},name is{site.Domain},port is{site.Tcp_Port}", $@"log\site.log");
                 }
                 // The upper bound is exclusive, so the random index is always a valid node
                 // position.
@@ -117,12 +117,12 @@ namespace norlelio.BLL.AcceleService
                     islog = EntryPoint.IsDebug,
                     isgoback=goback
                 };
-                LogHepler.WriteLog($"goback is {CurrentSocksConfig.isgoback}", $@"log\site.log", share: true);
+                LogHepler.WriteLog($"goback is {CurrentSocksConfig.isgoback}", $@"log\site.log");
                 // Initialize, then TcpRelayChangedRegister, then Start; ChangePort repeats this
                 // same sequence.
                 shadowsocksController.Initialize(CurrentSocksConfig);//调用第一次初始化
                
-                LogHepler.WriteLog($"select site node is {SSserver},name is{SSname} ip:{siteConfig.SiteNodes[ss_index].IP.FormatIP()} port:{Port}", $@"log\site.log", share: true);
+                LogHepler.WriteLog($"select site node is {SSserver},name is{SSname} ip:{siteConfig.SiteNodes[ss_index].IP.FormatIP()} port:{Port}", $@"log\site.log");
                 shadowsocksController.TcpRelayChangedRegister();
                 // The domain log is wired only in debug mode; Shadowsocksstop detaches it so a
                 // restart does not add it twice.
@@ -136,7 +136,7 @@ namespace norlelio.BLL.AcceleService
             }
             catch (Exception ex)
             {
-                LogHepler.WriteLog($"site start failed", $@"log\site.log", share: true);
+                LogHepler.WriteLog($"site start failed", $@"log\site.log");
                 ErrorHelper.ErrorPutting(ex, "shadowsocksstart");
             }
 
@@ -146,7 +146,7 @@ namespace norlelio.BLL.AcceleService
         {
             try
             {
-                LogHepler.WriteLog(domain ?? "", $@"log\domain.log", share: true);
+                LogHepler.WriteLog(domain ?? "", $@"log\domain.log");
             }
             catch
             {
@@ -172,7 +172,7 @@ namespace norlelio.BLL.AcceleService
 
                 shadowsocksController.Initialize(CurrentSocksConfig);//更改端口直接重新初始化
 
-                LogHepler.WriteLog($"port change {SSserver},name is{SSname} port:{port}", $@"log\site.log", share: true);
+                LogHepler.WriteLog($"port change {SSserver},name is{SSname} port:{port}", $@"log\site.log");
                 shadowsocksController.TcpRelayChangedRegister();
                 if (EntryPoint.IsDebug)
                     SocksRuntimeDeploy.DomainVisitEvent += SocksRuntimeDeploy_DomainVisitEvent;
@@ -180,7 +180,7 @@ namespace norlelio.BLL.AcceleService
                 IsOpen = true;
             }catch(Exception ex)
             {
-                LogHepler.WriteLog($"change port  failed", $@"log\site.log", share: true);
+                LogHepler.WriteLog($"change port  failed", $@"log\site.log");
                 ErrorHelper.ErrorPutting(ex, "changeport");
             }
         }
@@ -193,7 +193,7 @@ namespace norlelio.BLL.AcceleService
             // Before a first start there is nothing to recover, so only a warning is logged.
             if (CurrentServerConfig == null)
             {
-                LogHepler.WriteLog($"current server config is null", $@"log\site.log", LogLevel.WARN, share: true);
+                LogHepler.WriteLog($"current server config is null", $@"log\site.log", LogLevel.WARN);
                 return;
             }
             // Calling ChangePort with the current port restarts the runtime with its settings

@@ -9,6 +9,7 @@ namespace norlelio.BLL.Model
         STARTING,
         OTHERWORK,
         RUNNING,
-        Checking
+        Checking,
+        STOPPED
     }
 }

@@ -1,6 +1,5 @@
 using norlelio.LocalModel;
 using norlelio.ViewModel;
-using briredor.Framework;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

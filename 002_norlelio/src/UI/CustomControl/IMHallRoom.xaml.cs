@@ -3,12 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using norlelio.ViewModel;
 using System.Windows.Threading;
-using briredor.Extended;
-using briredor.Sql.ImageManageSql;
 using Microsoft.Win32;
 using briredor.Tools;
-using norlelio.Helpers;
-using norlelio.UI.Dialog;
 
 namespace norlelio.UI.CustomControl
 {

@@ -7,7 +7,6 @@ using norlelio.UI.CustomControl;
 using norlelio.ViewModel;
 using norlelio.Windows;
 using briredor.Tools;
-using Microsoft.Windows.Shell;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -395,12 +394,12 @@ namespace norlelio.UI.TitileBar
                         case "退出登录":
                             {
                                 // Logs out locally without notifying the server.
-                                ViewModelLocator.UserLogInfo.LogOut(isNotifyServer: false);
+                                ViewModelLocator.UserLogInfo.LogOut();
                                 break;
                             }
                         case "问题反馈":
                             {
-                                WindowManagementHelper.WinShow<FeedbackWin>(WindowsResources.FeedbackWin, WindowsResources.AccelerMain, false, new FeedBackViewModel());
+                                WindowManagementHelper.WinShow<FeedbackWin>(WindowsResources.FeedbackWin, WindowsResources.AccelerMain, false, new UserFeedBackViewModel());
                                 break;
                             }
                         case "远程协助":
@@ -432,7 +431,7 @@ namespace norlelio.UI.TitileBar
             // Login state picks which menu to show. Both menus come from application resources and
             // are shared, so the placement target is reset on every click to anchor the menu to
             // the button pressed.
-            if (ViewModelLocator.UserLogInfo.LoginState == LoginState.Login)
+            if (ViewModelLocator.UserLogInfo.LoginState == LocalModel.LoginStatus.Login)
             {
                 param.ContextMenu = (ContextMenu)Application.Current.Resources["LoginMenu"];
                 param.ContextMenu.PlacementTarget = param;

@@ -14,5 +14,6 @@ namespace briredor.BLL.Mode
         /// </summary>
         Foreign = 0,      //国外
         Inland = 1,      //国内
+        OpenEmu = 2,     //免费皮肤服
     }
 }

@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using briredor.Tools;
+using Microsoft.Win32;
+
+namespace norlelio.BLL.AcceleService
+{
+    /// <summary>
+    /// The site proxy: runs the local shadowsocks program (kkproxy) towards the configured server,
+    /// writes the PAC file built from the site rules and points the system proxy at it. Stop ends
+    /// the program and clears the system proxy.
+    /// </summary>
+    public class SocksRuntimeDeploy
+    {
+        public delegate void DomainVisit(string domain);
+
+        /// <summary>
+        /// A host the proxy connected to, read from its output.
+        /// </summary>
+        public static event DomainVisit DomainVisitEvent;
+
+        private SocksConfig config;
+        private Process instance;
+
+        private static string ProxyPath => $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
+
+        /// <summary>
+        /// The PAC file written by Initialize.
+        /// </summary>
+        public string PacPath { get; private set; }
+
+        /// <summary>
+        /// Keeps the configuration, writes its PAC file and prepares the proxy process for the
+        /// selected server.
+        /// </summary>
+        public void Initialize(SocksConfig socksConfig)
+        {
+            Stop();
+            config = socksConfig;
+            var server = config.config.configs[config.config.index];
+            Directory.CreateDirectory(config.config.tempPath);
+            PacPath = Path.Combine(config.config.tempPath, "pac.txt");
+            File.WriteAllText(PacPath, BuildPac(), Encoding.UTF8);
+
+            instance = Snippets.GetProcess();
+            instance.StartInfo.FileName = ProxyPath;
+            instance.StartInfo.Arguments = string.Format("-s {0} -p {1} -b 127.0.0.1 -l {2} -m {3} -k \"{4}\" -u{5}",
+                server.server, server.server_port, config.config.localPort, server.method, server.password, config.islog ? " -v" : "");
+        }
+
+        /// <summary>
+        /// Reads the proxy's output: each "connect to host:port" line is a visited domain.
+        /// </summary>
+        public void TcpRelayChangedRegister()
+        {
+            instance.OutputDataReceived += OnOutputDataReceived;
+            instance.ErrorDataReceived += OnOutputDataReceived;
+        }
+
+        /// <summary>
+        /// Starts the proxy and sets the system proxy to the PAC file. Throws when the proxy
+        /// program is missing.
+        /// </summary>
+        public void Start()
+        {
+            if (!File.Exists(ProxyPath))
+                throw new FileNotFoundException("kkproxy not found", ProxyPath);
+            instance.Start();
+            instance.BeginOutputReadLine();
+            instance.BeginErrorReadLine();
+            if (config.config.enabled)
+            {
+                RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                registry.SetValue("ProxyEnable", 0);
+                registry.SetValue("AutoConfigURL", new Uri(Path.GetFullPath(PacPath)).AbsoluteUri);
+                ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
+                ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
+            }
+        }
+
+        public void Stop()
+        {
+            try
+            {
+                if (instance != null)
+                {
+                    instance.OutputDataReceived -= OnOutputDataReceived;
+                    instance.ErrorDataReceived -= OnOutputDataReceived;
+                    if (!instance.HasExited)
+                        instance.Kill();
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                // The process was never started.
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.ErrorPutting(ex, "SocksRuntimeDeploy.Stop");
+            }
+            if (config != null && config.config.enabled)
+                ShadowsockServiceHelper.ClosedProxy();
+        }
+
+        private void OnOutputDataReceived(object sender, DataReceivedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.Data))
+                return;
+            int at = e.Data.IndexOf("connect to ", StringComparison.OrdinalIgnoreCase);
+            if (at >= 0)
+            {
+                string host = e.Data.Substring(at + "connect to ".Length).Trim();
+                int colon = host.LastIndexOf(':');
+                DomainVisitEvent?.Invoke(colon > 0 ? host.Substring(0, colon) : host);
+            }
+        }
+
+        /// <summary>
+        /// The PAC script: "@@" rules go direct, the other rules through the proxy; in global or
+        /// go-back mode every host not on the white list goes through the proxy.
+        /// </summary>
+        private string BuildPac()
+        {
+            string proxy = $"SOCKS5 127.0.0.1:{config.config.localPort}; SOCKS 127.0.0.1:{config.config.localPort}; DIRECT";
+            string rules = string.Join(",", config.pacbuilder?._userrules ?? new string[0]);
+            bool all = config.config.global || config.isgoback;
+            return new StringBuilder()
+                .AppendLine($"var proxy = \"{proxy}\";")
+                .AppendLine($"var rules = [{rules}];")
+                .AppendLine($"var all = {(all ? "true" : "false")};")
+                .AppendLine("function hit(rule, host) {")
+                .AppendLine("  var d = rule.replace(/^@@/, '').replace(/^\\|\\|?/, '').replace(/^\\./, '');")
+                .AppendLine("  return host == d || host.substr(host.length - d.length - 1) == '.' + d;")
+                .AppendLine("}")
+                .AppendLine("function FindProxyForURL(url, host) {")
+                .AppendLine("  for (var i = 0; i < rules.length; i++) if (rules[i].indexOf('@@') == 0 && hit(rules[i], host)) return 'DIRECT';")
+                .AppendLine("  if (all) return proxy;")
+                .AppendLine("  for (var j = 0; j < rules.length; j++) if (rules[j].indexOf('@@') != 0 && hit(rules[j], host)) return proxy;")
+                .AppendLine("  return 'DIRECT';")
+                .AppendLine("}")
+                .ToString();
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using briredor.Tools;
+using Newtonsoft.Json;
+
+namespace norlelio.Config
+{
+    /// <summary>
+    /// The accounts that signed in on this computer, kept as JSON in the config folder. The last
+    /// one stored comes first.
+    /// </summary>
+    public class AccountStore
+    {
+        /// <summary>
+        /// The store's file; by default accounts.json in the client's config folder.
+        /// </summary>
+        public static string FilePath { get; set; } = Path.Combine(ConfigHelper.GetConfigPath(), "accounts.json");
+
+        public List<AccountItem> Instances { get; set; } = new List<AccountItem>();
+
+        /// <summary>
+        /// The stored accounts, or null when there is no store or it cannot be read.
+        /// </summary>
+        public static AccountStore Get()
+        {
+            try
+            {
+                if (!File.Exists(FilePath))
+                    return null;
+                AccountStore store = JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(FilePath));
+                if (store != null && store.Instances == null)
+                    store.Instances = new List<AccountItem>();
+                return store;
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.ErrorPutting(ex, "AccountStore.Get");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Puts the account first in the store with the password given (already protected, or
+        /// empty), replacing an earlier entry of the same account.
+        /// </summary>
+        public static void Store(string account, string password)
+        {
+            AccountStore store = Get() ?? new AccountStore();
+            store.Instances.RemoveAll(x => string.Equals(x.Account, account, StringComparison.OrdinalIgnoreCase));
+            store.Instances.Insert(0, new AccountItem { Account = account, Password = password ?? string.Empty });
+            string dir = Path.GetDirectoryName(FilePath);
+            if (!string.IsNullOrEmpty(dir))
+                Directory.CreateDirectory(dir);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(store, Formatting.Indented));
+        }
+    }
+}

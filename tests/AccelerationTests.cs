@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using briredor.BLL.Mode;
+using briredor.BLL.Model;
+using briredor.BLL.NetService;
+using briredor.Log;
+using briredor.Model;
+using briredor.NetLog;
+using GalaSoft.MvvmLight.Messaging;
+using NamedPipeWrapper;
+using norlelio.BLL.AcceleService;
+using norlelio.BLL.Model;
+using norlelio.ViewModel;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// Acceleration start and stop and the network monitor, through the rules, the engine and the
+    /// controller the acceleration page and its view models call.
+    /// </summary>
+    public class AccelerationTests
+    {
+        private static List<AccelerateEventArgs> Listen(GameInfo card, object recipient)
+        {
+            List<AccelerateEventArgs> seen = new List<AccelerateEventArgs>();
+            // Kept alive: the Messenger holds a lambda's target only weakly.
+            Messenger.Default.Register<AccelerateEventArgs>(recipient, AccelerateServer.CardToken(card), e =>
+            {
+                lock (seen)
+                    seen.Add(e);
+            }, true);
+            return seen;
+        }
+
+        [Fact]
+        public void NotSignedInSendsStopAndNeverReachesTheEngine()
+        {
+            GameInfo card = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
+            object recipient = new object();
+            List<AccelerateEventArgs> seen = Listen(card, recipient);
+            try
+            {
+                // AccelerateStart's first check, then its stop for a user who is not signed in.
+                UserLoginInfoViewModel user = new UserLoginInfoViewModel();
+                Assert.False(user.CheckUserInfo(false));
+                AccelerateHeleper.SendStop(card, card);
+
+                AccelerateEventArgs stop = Assert.Single(seen);
+                Assert.Equal(AccelerateEvent.Stop, stop.Event);
+                Assert.Equal("1", stop.GameInfo.ID);
+                Assert.Equal(AccelerateStatus.STOPPED, AccelerateHeleper.Instance.Status);
+            }
+            finally
+            {
+                Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
+            }
+        }
+
+        [Fact]
+        public void AVipOnlyGameWhoseDetailHasNoNodesGetsTheDetailError()
+        {
+            GameInfo card = new GameInfo { ID = "7", Name = "Racer", Area = NetworkArea.Foreign };
+            object recipient = new object();
+            List<AccelerateEventArgs> seen = Listen(card, recipient);
+            string nodes = "[]";
+            using (TestServer server = new TestServer(TestServer.WithToken(r =>
+                TestServer.Answer(200, "ok", "{\"usage_type\":\"vip\",\"nodes\":" + nodes + "}"))))
+            {
+                try
+                {
+                    NetGameDetail detail = new NetGameDetail(null, "7", NetModeType.KKWFP, 1);
+                    detail.Fire();
+                    LocalGameInfo gameinfo = new LocalGameInfo { ID = "7", Name = "Racer", Area = NetworkArea.Foreign };
+                    Assert.False(AccelerateHeleper.CheckDetailNodes(detail, gameinfo, card));
+                    Assert.Equal(AccelerateEvent.GameDetailNotAnynoneError, Assert.Single(seen).Event);
+
+                    // With a node the start goes on to the engine and nothing is sent.
+                    nodes = "[{\"name\":\"A\",\"ip\":\"127.0.0.2\",\"udp_port\":\"7000\"}]";
+                    detail = new NetGameDetail(null, "7", NetModeType.KKWFP, 1);
+                    detail.Fire();
+                    Assert.True(AccelerateHeleper.CheckDetailNodes(detail, gameinfo, card));
+                    Assert.Single(seen);
+                }
+                finally
+                {
+                    Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
+                }
+            }
+        }
+
+        [Fact]
+        public void EachModeHasItsControllers()
+        {
+            Assert.Equal(new[] { "SSController", "NFController" }, AccelerateServer.ControllerSet(NetModeType.KKWFP, false));
+            Assert.Equal(new[] { "NFController" }, AccelerateServer.ControllerSet(NetModeType.WFPNoLocal, false));
+            Assert.Equal(new[] { "WFPServer" }, AccelerateServer.ControllerSet(NetModeType.WFP, false));
+            Assert.Equal(new[] { "SSController", "NFSController" }, AccelerateServer.ControllerSet(NetModeType.WFPNoLocal, true));
+            Assert.Empty(AccelerateServer.ControllerSet(NetModeType.TAP, false));
+        }
+
+        private static NetGameDetail DetailWithNode()
+        {
+            NetGameDetail detail = new NetGameDetail(null, "9", "0", "0", NetModeType.WFPNoLocal);
+            detail.GameNodeList = new GameNodeList { List = { new GameNodeInfo { Name = "A", IP = "127.0.0.2", Udp_Port = "7000", Tcp_Port = "7001" } } };
+            return detail;
+        }
+
+        [Fact]
+        public void ARedirectorThatCannotStartIsReportedAndLeavesTheStatusStopped()
+        {
+            GameInfo card = new GameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland };
+            object recipient = new object();
+            List<AccelerateEventArgs> seen = Listen(card, recipient);
+            try
+            {
+                // The redirector program is not here, so mode two cannot start.
+                AccelerateServer server = new AccelerateServer();
+                LocalGameInfo game = new LocalGameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland, IP = "127.0.0.2", NodeName = "A", Port = "7000", ModeType = NetModeType.WFPNoLocal };
+                server.Accelerate(null, null, game, card, DetailWithNode(), false);
+
+                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+                Assert.Empty(server.Controllers);
+                AccelerateEvent[] events = seen.Select(x => x.Event).ToArray();
+                Assert.Equal(AccelerateEvent.Checking, events.First());
+                Assert.Contains(AccelerateEvent.Starting, events);
+                Assert.DoesNotContain(AccelerateEvent.Running, events);
+                Assert.Equal(AccelerateEvent.AccelerateTryFailed, events.Last());
+                Assert.Equal("NFController", seen.Last().Message);
+
+                // Mode three has no controller here: the network card error, still stopped.
+                seen.Clear();
+                game.ModeType = NetModeType.TAP;
+                server.Accelerate(null, null, game, card, DetailWithNode(), false);
+                Assert.Equal(AccelerateEvent.AccelerateNetCardError, seen.Last().Event);
+                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+
+                // No detail at all.
+                seen.Clear();
+                server.Accelerate(null, null, game, card, null, false);
+                Assert.Equal(AccelerateEvent.GameDetailNoneError, seen.Last().Event);
+                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+
+                // Stopping what never ran reports nothing.
+                seen.Clear();
+                server.Stop();
+                Assert.Empty(seen);
+            }
+            finally
+            {
+                Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
+            }
+        }
+
+        [Fact]
+        public void TheMonitorTurnsEachProbeResultIntoAnEvent()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "accel_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string cwd = Environment.CurrentDirectory;
+            ConcurrentQueue<KKeyesData> events = new ConcurrentQueue<KKeyesData>();
+            ConcurrentQueue<KKEyesOptions> options = new ConcurrentQueue<KKEyesOptions>();
+            EventHandler<KKEventArs> handler = (s, e) => events.Enqueue(e.Data);
+            KKEyeController.KKEyesDataChanged += handler;
+            TestServer logs = new TestServer(r => TestServer.Answer(200, "ok", null));
+            LogServer.ServerAddress = logs.Url;
+            try
+            {
+                // No kk_eyes program in this folder: the test stands for it on the pipe.
+                Environment.CurrentDirectory = dir;
+                LocalGameInfo game = new LocalGameInfo { ID = "3", Name = "Dungeon", IP = "127.0.0.2" };
+                KKEyeController.StartKKEyes(game, "127.0.0.1", "7000", 60000);
+                Process started = (Process)typeof(KKEyeController).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                string pipe = Regex.Match(started.StartInfo.Arguments, "-e \"([^\"]+)\"").Groups[1].Value;
+
+                NamedPipeClient<object> probe = new NamedPipeClient<object>(pipe);
+                probe.ServerMessage += (c, m) => options.Enqueue((KKEyesOptions)m);
+                probe.Start(TimeSpan.FromSeconds(5));
+                Assert.True(SpinWait.SpinUntil(() => options.Count > 0, 10000));
+                Assert.True(options.TryDequeue(out KKEyesOptions first));
+                Assert.Equal("3", first.gameid);
+                Assert.Equal("127.0.0.2", first.game_node);
+                Assert.Equal("127.0.0.1", first.server);
+                Assert.Equal(7000, first.server_port);
+                Assert.Equal(60000, first.time_space);
+
+                foreach (int delay in new[] { 40, 60, -1 })
+                    probe.PushMessage(new KKeyesData { avg_delay = delay, loss = delay < 0 ? 100 : 0 });
+                Assert.True(SpinWait.SpinUntil(() => events.Count == 3, 10000));
+                Assert.Equal(new[] { 40, 60, -1 }, events.Select(x => x.avg_delay).ToArray());
+                Assert.Equal(new[] { 0, 0, 100 }, events.Select(x => x.loss).ToArray());
+
+                // The monitor window asks for a round every second.
+                KKEyeController.SetKKeyesTimes(1000);
+                Assert.True(SpinWait.SpinUntil(() => options.Count > 0, 10000));
+                Assert.True(options.TryDequeue(out KKEyesOptions changed));
+                Assert.Equal(OptionStatus.TimeChanged, changed.optionStatus);
+                Assert.Equal(1000, changed.time_space);
+            }
+            finally
+            {
+                KKEyeController.KKEyesDataChanged -= handler;
+                KKEyeController.Stop();
+                Environment.CurrentDirectory = cwd;
+                logs.Dispose();
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using briredor.BLL.Mode;
+using briredor.BLL.Model;
+using briredor.BLL.NetService;
+using briredor.Model;
+using briredor.NetService;
+using briredor.Tools;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Threading;
+using norlelio.ViewModel;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// The game library, the user's own games and the node choice, through the services, stores
+    /// and rules their view models call.
+    /// </summary>
+    public class GamesTests
+    {
+        private const string Catalogue = "{\"hot\":[{\"id\":\"1\",\"name\":\"Legends\",\"search_key\":\"lol,moba\"},{\"id\":\"2\",\"name\":\"Racer\"}],"
+            + "\"rpg\":[{\"id\":\"1\",\"name\":\"Legends\",\"search_key\":\"lol,moba\"},{\"id\":\"3\",\"name\":\"Dungeon\"}]}";
+
+        private static void Container()
+        {
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            DispatcherHelper.Initialize();
+            if (!SimpleIoc.Default.IsRegistered<UserGamesInfo>()) SimpleIoc.Default.Register<UserGamesInfo>();
+            if (!SimpleIoc.Default.IsRegistered<UserLoginInfoViewModel>()) SimpleIoc.Default.Register<UserLoginInfoViewModel>();
+            if (!SimpleIoc.Default.IsRegistered<GameLiveViewModel>()) SimpleIoc.Default.Register<GameLiveViewModel>();
+        }
+
+        [Fact]
+        public void TheGameListIsFetchedParsedAndSearched()
+        {
+            Container();
+            using (TestServer server = new TestServer(TestServer.WithToken(r =>
+                r.Path == "/jsAPI/games/domestic" ? TestServer.Answer(200, "ok", Catalogue) : TestServer.Answer(404, "none", null))))
+            {
+                NetGameList net = new NetGameList(null, NetworkArea.Inland);
+                net.Fire();
+                Assert.Equal(new[] { "hot", "rpg" }, net.GameList.Dic.Keys.ToArray());
+                Assert.All(net.GameList.Dic.Values.SelectMany(x => x), g => Assert.Equal(NetworkArea.Inland, g.Area));
+
+                GameListInfoViewModel list = new GameListInfoViewModel { InlandGameList = net.GameList };
+                // A game filed under two categories is listed once.
+                Assert.Equal(new[] { "1", "2", "3" }, list.SelectGame(NetworkArea.Inland).Select(x => x.ID).ToArray());
+                Assert.Equal(new[] { "1" }, list.SelectGame(NetworkArea.Inland, false, null, null, "LOL").Select(x => x.ID).ToArray());
+                Assert.Equal(new[] { "3" }, list.SelectGame(NetworkArea.Inland, false, new[] { "rpg" }, null, "dun").Select(x => x.ID).ToArray());
+                Assert.Empty(list.SelectGame(NetworkArea.Inland, false, null, null, "no such game"));
+                // The foreign list was never fetched.
+                Assert.Empty(list.SelectGame(NetworkArea.Foreign, false, null, null, "lol"));
+            }
+        }
+
+        [Fact]
+        public void AFailedGameListLeavesNoList()
+        {
+            using (TestServer server = new TestServer(TestServer.WithToken(r => "{}")) { StatusCode = 500 })
+            {
+                NetGameList net = new NetGameList(null, NetworkArea.Foreign);
+                net.Fire();
+                Assert.Null(net.GameList);
+            }
+        }
+
+        [Fact]
+        public void MyGamesAreAddedDeletedMovedAndReadBackFromGamesConfig()
+        {
+            Container();
+            string uid = "games-test-" + Guid.NewGuid().ToString("N");
+            ViewModelLocator.UserLogInfo.UserInfo = new UserInfo { UID = uid };
+            string file = $"{ConfigHelper.GetConfigPath()}\\{uid}\\games.config";
+            using (TestServer server = new TestServer(TestServer.WithToken(r => TestServer.Answer(200, "ok", "{}"))))
+            {
+                try
+                {
+                    UserGamesInfo games = new UserGamesInfo();
+                    GameInfo a = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
+                    GameInfo b = new GameInfo { ID = "2", Name = "Racer", Area = NetworkArea.Foreign };
+                    GameInfo c = new GameInfo { ID = "3", Name = "Dungeon", Area = NetworkArea.Foreign, IsConsoleGame = true };
+
+                    games.AddLocalGameInfo(a);
+                    games.AddLocalGameInfo(b);
+                    games.AddLocalGameInfo(c);
+                    Assert.True(a.IsExists);
+                    Assert.Equal(new[] { "3", "2", "1" }, games.LocalGames.Select(x => x.ID).ToArray());
+
+                    games.DeleteLocalGameInfo(b);
+                    Assert.False(b.IsExists);
+                    games.MoveLocalGameInfo(a);
+                    Assert.Equal(new[] { "1", "3" }, games.LocalGames.Select(x => x.ID).ToArray());
+                    Assert.True(games.ConfigExists());
+
+                    UserGamesInfo again = new UserGamesInfo();
+                    again.LoadLocalGames();
+                    Assert.Equal(new[] { "1", "3" }, again.LocalGames.Select(x => x.ID).ToArray());
+                    Assert.Equal(new[] { NetworkArea.Inland, NetworkArea.Foreign }, again.LocalGames.Select(x => x.Area).ToArray());
+                    Assert.True(again.LocalGames[1].IsConsoleGame);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        private const string Detail = "{\"usage_type\":\"vip\",\"shortcut_name\":\"Legends\",\"ss_conf\":{\"server\":\"127.0.0.1\"},"
+            + "\"areas\":[{\"server_id\":\"11\",\"server_name\":\"East\",\"src_id\":\"5\"},{\"server_id\":\"12\",\"server_name\":\"West\"}],"
+            + "\"nodes\":[{\"name\":\"A\",\"ip\":\"127.0.0.2\",\"is_real\":\"real\",\"udp_port\":\"7000\"},{\"name\":\"B\",\"ip\":\"127.0.0.3\",\"is_real\":\"real\"},"
+            + "{\"name\":\"A2\",\"ip\":\"127.0.0.2\",\"is_real\":\"virtual\"}]}";
+
+        [Fact]
+        public void ANodeChoiceComesFromAGameDetailWithAreasAndNodes()
+        {
+            using (TestServer server = new TestServer(TestServer.WithToken(r => TestServer.Answer(200, "ok", Detail))))
+            {
+                // An inland game: the areas come first (server "0"), then the nodes of the chosen area.
+                NetGameDetail areas = new NetGameDetail(null, "1", "0", "0", NetModeType.Auto);
+                areas.Fire();
+                Assert.Equal(new[] { "East", "West" }, areas.GameAreaList.Select(x => x.ServerName).ToArray());
+                GameAreaInfo area = areas.GameAreaList[0];
+
+                NetGameDetail detail = new NetGameDetail(null, "1", area.ServerID, area.SrcID, NetModeType.KKWFP);
+                detail.Fire();
+                string query = server.Seen("/jsAPI/games/detail").Last().Query;
+                Assert.Contains("game_id=1", query);
+                Assert.Contains("server_id=11", query);
+                Assert.Contains("src_id=5", query);
+                Assert.Contains("mode=1", query);
+                Assert.Equal(Usage_Type.VIP, detail.GetUsage_Type());
+                Assert.Equal("Legends", detail.Shortcut_Name);
+                Assert.Contains("127.0.0.1", detail.SS_Conf);
+
+                // The window's rule: real nodes are measured, the others take their twin's delay
+                // plus one, and the weighted list puts the best first.
+                var real = detail.GameNodeList.List.Where(x => x.Is_Real == "real")
+                    .Select(x => briredor.Extension.Tuple.Create(x, x.Name == "A" ? 40L : 20L)).ToList();
+                var twins = detail.GameNodeList.List.Where(x => x.Is_Real != "real")
+                    .Select(n => briredor.Extension.Tuple.Create(n, real.First(r => r.Item1.IP == n.IP).Item2 + 1));
+                var ranked = real.Union(twins).ToArray().SelectNodeGetWeightedIP(false);
+                Assert.Equal(new[] { "B", "A", "A2" }, ranked.Select(x => x.Item1.Item1.Name).ToArray());
+                Assert.Equal(new[] { 20L, 40L, 41L }, ranked.Select(x => x.Item2).ToArray());
+
+                // A foreign game asks by operator; the modes offered are "自动" then each of the game's modes.
+                NetGameDetail foreign = new NetGameDetail(null, "2", NetModeType.TAP, 3);
+                foreign.Fire();
+                query = server.Seen("/jsAPI/games/detail").Last().Query;
+                Assert.Contains("operator_type=3", query);
+                Assert.Contains("mode=3", query);
+                GameInfo game = new GameInfo { ID = "2", AccModes = new System.Collections.Generic.List<NetModeType> { NetModeType.TAP, NetModeType.WFP } };
+                Assert.Equal(new[] { "模式三", "模式四" }, game.GameAccType().Select(x => x.GetDescription()).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ADetailWithNoNodesIsReportedAsSuch()
+        {
+            using (TestServer server = new TestServer(TestServer.WithToken(r =>
+                r.Query.Contains("game_id=1&") ? TestServer.Answer(200, "ok", "{\"nodes\":[],\"areas\":[]}") : TestServer.Answer(-2000, "no line for this game", null))))
+            {
+                NetGameDetail empty = new NetGameDetail(null, "1", NetModeType.WFP, 0);
+                empty.Fire();
+                Assert.Equal(200, (int)empty.Code.Value);
+                Assert.Empty(empty.GameNodeList.List);
+                Assert.Empty(empty.GameAreaList);
+
+                NetGameDetail refused = new NetGameDetail(null, "2", NetModeType.WFP, 0);
+                refused.Fire();
+                Assert.Equal(-2000, (int)refused.Code.Value);
+                Assert.Equal("no line for this game", refused.Message);
+                Assert.Null(refused.GameNodeList);
+            }
+        }
+    }
+}
