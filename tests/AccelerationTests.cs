@@ -56,7 +56,7 @@ namespace tests
                 AccelerateEventArgs stop = Assert.Single(seen);
                 Assert.Equal(AccelerateEvent.Stop, stop.Event);
                 Assert.Equal("1", stop.GameInfo.ID);
-                Assert.Equal(AccelerateStatus.STOPPED, AccelerateHeleper.Instance.Status);
+                Assert.Equal(AccelerateStatus.NORMAL, AccelerateHeleper.Instance.Status);
             }
             finally
             {
@@ -126,7 +126,7 @@ namespace tests
                 LocalGameInfo game = new LocalGameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland, IP = "127.0.0.2", NodeName = "A", Port = "7000", ModeType = NetModeType.WFPNoLocal };
                 server.Accelerate(null, null, game, card, DetailWithNode(), false);
 
-                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+                Assert.Equal(AccelerateStatus.NORMAL, server.Status);
                 Assert.Empty(server.Controllers);
                 AccelerateEvent[] events = seen.Select(x => x.Event).ToArray();
                 Assert.Equal(AccelerateEvent.Checking, events.First());
@@ -140,13 +140,13 @@ namespace tests
                 game.ModeType = NetModeType.TAP;
                 server.Accelerate(null, null, game, card, DetailWithNode(), false);
                 Assert.Equal(AccelerateEvent.AccelerateNetCardError, seen.Last().Event);
-                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+                Assert.Equal(AccelerateStatus.NORMAL, server.Status);
 
                 // No detail at all.
                 seen.Clear();
                 server.Accelerate(null, null, game, card, null, false);
                 Assert.Equal(AccelerateEvent.GameDetailNoneError, seen.Last().Event);
-                Assert.Equal(AccelerateStatus.STOPPED, server.Status);
+                Assert.Equal(AccelerateStatus.NORMAL, server.Status);
 
                 // Stopping what never ran reports nothing.
                 seen.Clear();

@@ -53,7 +53,7 @@ namespace norlelio.ViewModel
                         netIMHallInfo.Fire();
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
-                            CurrentRoomBackground = netIMHallInfo?.HallInfo?.BackgroundSource;
+                            CurrentRoomBackground = netIMHallInfo?.HallInfo?.BackgroundSource as ImageSource;
                         });
                     });
                 }

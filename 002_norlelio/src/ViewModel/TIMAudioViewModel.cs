@@ -98,12 +98,12 @@ namespace norlelio.ViewModel
         {
             if (page == VoicePages["HallRoomPage"])
             {
-                MainBackground = ViewModelLocator.CurrentHall?.CurrentHallInfo?.BackgroundSource;
+                MainBackground = ViewModelLocator.CurrentHall?.CurrentHallInfo?.BackgroundSource as ImageSource;
             }
             if (page == VoicePages["RoomPage"])
             {
                 var hall = ViewModelLocator.CurrentHall?.HallsSource.FirstOrDefault(x => x.ID == ViewModelLocator.CurrentRoom?.CurrentIMRoom?.Hall_Id);
-                MainBackground = hall?.BackgroundSource;
+                MainBackground = hall?.BackgroundSource as ImageSource;
             }
             if (page == VoicePages["HallListPage"])
             {

@@ -350,6 +350,9 @@ namespace norlelio.ViewModel
             LoginState = LoginStatus.UnLogin;
             if (!mandatory_logout)
                 NetLogout(UserInfo?.Token);
+            // The user's IM session ends with the log-in session (only if the voice tab began one).
+            if (SimpleIoc.Default.ContainsCreated<TIMAudioViewModel>())
+                ViewModelLocator.IMAudio.TIMULogout();
             UserInfo = null;
             ViewModelLocator.UserTask.NewTask = false;
             SimpleIoc.Default.Unregister<UserMessageViewModel>();

@@ -82,6 +82,9 @@ namespace norlelio.ViewModel
                         KKLogServer.Instance.Wait(3000);
                         //停止加速
                         AccelerateHeleper.AccelerateStop(true);
+                        // The IM and voice SDKs are left (only if the voice tab began a session).
+                        if (GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.ContainsCreated<TIMAudioViewModel>())
+                            ViewModelLocator.IMAudio.Dispose();
                     }
                 ).ContinueWith(
                     ( res ) => {

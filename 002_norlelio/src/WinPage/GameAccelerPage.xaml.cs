@@ -125,7 +125,7 @@ namespace norlelio.WinPage
         private void BackToList(string message)
         {
             DisposeTimers();
-            // STOPPED, or the state of another game's acceleration still running.
+            // NORMAL, or the state of another game's acceleration still running.
             ViewModelLocator.LocalNode.AccelerateState = AccelerateHeleper.Instance.Status;
             if (ViewModelLocator.AccelerMain.AccelerCurrentPage == this)
             {

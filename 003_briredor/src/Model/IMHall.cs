@@ -42,13 +42,15 @@ namespace briredor.Model
         [JsonProperty(PropertyName = "description")]
         public string Description { get; set; }
 
+        // The image properties are typed object (their value is an ImageSource) so that Json.NET can
+        // reflect over the model where WPF is absent, as in the tests under Mono.
         /// <summary>
         /// Each read parses Icon again and loads the image again. The result is null on any
         /// failure.
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource IconSource
+        public object IconSource
         {
             get
             {
@@ -95,7 +97,7 @@ namespace briredor.Model
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource BackgroundSource
+        public object BackgroundSource
         {
             get
             {
@@ -136,7 +138,7 @@ namespace briredor.Model
         /// </summary>
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource CardSource
+        public object CardSource
         {
             get
             {

@@ -74,9 +74,11 @@ namespace briredor.Model
         [JsonProperty(PropertyName = "description")]
         public string Description { get; set; }
 
+        // The image properties are typed object (their value is an ImageSource) so that Json.NET can
+        // reflect over the model where WPF is absent, as in the tests under Mono.
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource IconSource
+        public object IconSource
         {
             get
             {
@@ -107,7 +109,7 @@ namespace briredor.Model
 
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         [JsonIgnore]
-        public System.Windows.Media.ImageSource CardSource
+        public object CardSource
         {
             get
             {

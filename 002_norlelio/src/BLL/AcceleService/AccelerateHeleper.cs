@@ -299,7 +299,7 @@ namespace norlelio.BLL.AcceleService
             // The KKeyes object is disposed before the server stops, whether or not the stop runs
             // on a task.
             ViewModelLocator.KKeyes.Dispose();
-            ViewModelLocator.LocalNode.AccelerateState = norlelio.BLL.Model.AccelerateStatus.STOPPED;
+            ViewModelLocator.LocalNode.AccelerateState = norlelio.BLL.Model.AccelerateStatus.NORMAL;
             if (task)
             {
                 // Background stops are kept in StopTasks so other code can wait for them to

@@ -29,7 +29,7 @@ namespace norlelio.BLL.AcceleService
         /// </summary>
         public static NetworkOperatorType OperatorType { get; set; }
 
-        public AccelerateStatus Status { get; private set; } = AccelerateStatus.STOPPED;
+        public AccelerateStatus Status { get; private set; } = AccelerateStatus.NORMAL;
 
         /// <summary>
         /// The game being accelerated, with its node and mode.
@@ -103,13 +103,13 @@ namespace norlelio.BLL.AcceleService
 
         /// <summary>
         /// Accelerates gameinfo through its node. A failure stops what was started, leaves the
-        /// status STOPPED and reports the cause.
+        /// status NORMAL and reports the cause.
         /// </summary>
         public void Accelerate(TokenInfo token, string ss_conf, LocalGameInfo gameinfo, GameInfo card, NetGameDetail detail, bool isVip)
         {
             lock (sync)
             {
-                if (Status != AccelerateStatus.STOPPED && Status != AccelerateStatus.NORMAL)
+                if (Status != AccelerateStatus.NORMAL)
                 {
                     Messenger.Default.Send(new AccelerateEventArgs(gameinfo, AccelerateEvent.HasOne), CardToken(card));
                     return;
@@ -206,8 +206,8 @@ namespace norlelio.BLL.AcceleService
                     ShadowsockServiceHelper.Shadowsocksstop();
                 }
                 StopControllers();
-                bool wasRunning = Status != AccelerateStatus.STOPPED && Status != AccelerateStatus.NORMAL;
-                Status = AccelerateStatus.STOPPED;
+                bool wasRunning = Status != AccelerateStatus.NORMAL;
+                Status = AccelerateStatus.NORMAL;
                 if (wasRunning && GameInfo != null)
                 {
                     Report(AccelerateEvent.Stop);
@@ -304,7 +304,7 @@ namespace norlelio.BLL.AcceleService
         private void Fail(AccelerateEvent failure, string message = null)
         {
             StopControllers();
-            Status = AccelerateStatus.STOPPED;
+            Status = AccelerateStatus.NORMAL;
             LogHepler.WriteLog($"accelerate failed {failure} {message}", acceleratelog, LogLevel.Warn);
             Report(failure, message);
         }

@@ -9,7 +9,6 @@ namespace norlelio.BLL.Model
         STARTING,
         OTHERWORK,
         RUNNING,
-        Checking,
-        STOPPED
+        Checking
     }
 }
