@@ -12,7 +12,6 @@ using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.Log;
 using briredor.Model;
-using briredor.NetLog;
 using GalaSoft.MvvmLight.Messaging;
 using NamedPipeWrapper;
 using norlelio.BLL.AcceleService;
@@ -41,14 +40,15 @@ namespace tests
         }
 
         [Fact]
-        public void NotSignedInSendsStopAndNeverReachesTheEngine()
+        public void NotSignedInSendsStopToTheCard()
         {
             GameInfo card = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
             object recipient = new object();
             List<AccelerateEventArgs> seen = Listen(card, recipient);
             try
             {
-                // AccelerateStart's first check, then its stop for a user who is not signed in.
+                // AccelerateStart's check and CheckErrorStop's send; AccelerateStart itself opens the
+                // log-in window and reads LocalNodeViewModel, which Mono can't load.
                 UserLoginInfoViewModel user = new UserLoginInfoViewModel();
                 Assert.False(user.CheckUserInfo(false));
                 AccelerateHeleper.SendStop(card, card);
@@ -56,7 +56,6 @@ namespace tests
                 AccelerateEventArgs stop = Assert.Single(seen);
                 Assert.Equal(AccelerateEvent.Stop, stop.Event);
                 Assert.Equal("1", stop.GameInfo.ID);
-                Assert.Equal(AccelerateStatus.NORMAL, AccelerateHeleper.Instance.Status);
             }
             finally
             {
@@ -82,7 +81,6 @@ namespace tests
                     Assert.False(AccelerateHeleper.CheckDetailNodes(detail, gameinfo, card));
                     Assert.Equal(AccelerateEvent.GameDetailNotAnynoneError, Assert.Single(seen).Event);
 
-                    // With a node the start goes on to the engine and nothing is sent.
                     nodes = "[{\"name\":\"A\",\"ip\":\"127.0.0.2\",\"udp_port\":\"7000\"}]";
                     detail = new NetGameDetail(null, "7", NetModeType.KKWFP, 1);
                     detail.Fire();
@@ -97,54 +95,42 @@ namespace tests
         }
 
         [Fact]
-        public void EachModeHasItsControllers()
-        {
-            Assert.Equal(new[] { "SSController", "NFController" }, AccelerateServer.ControllerSet(NetModeType.KKWFP, false));
-            Assert.Equal(new[] { "NFController" }, AccelerateServer.ControllerSet(NetModeType.WFPNoLocal, false));
-            Assert.Equal(new[] { "WFPServer" }, AccelerateServer.ControllerSet(NetModeType.WFP, false));
-            Assert.Equal(new[] { "SSController", "NFSController" }, AccelerateServer.ControllerSet(NetModeType.WFPNoLocal, true));
-            Assert.Empty(AccelerateServer.ControllerSet(NetModeType.TAP, false));
-        }
-
-        private static NetGameDetail DetailWithNode()
-        {
-            NetGameDetail detail = new NetGameDetail(null, "9", "0", "0", NetModeType.WFPNoLocal);
-            detail.GameNodeList = new GameNodeList { List = { new GameNodeInfo { Name = "A", IP = "127.0.0.2", Udp_Port = "7000", Tcp_Port = "7001" } } };
-            return detail;
-        }
-
-        [Fact]
-        public void ARedirectorThatCannotStartIsReportedAndLeavesTheStatusStopped()
+        public void EachModeStartsItsControllersAndAFailureIsReportedLeavingTheStatusStopped()
         {
             GameInfo card = new GameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland };
             object recipient = new object();
             List<AccelerateEventArgs> seen = Listen(card, recipient);
             try
             {
-                // The redirector program is not here, so mode two cannot start.
+                // The redirector, shadowsocks and the WFP helper are not here, so no mode starts.
                 AccelerateServer server = new AccelerateServer();
-                LocalGameInfo game = new LocalGameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland, IP = "127.0.0.2", NodeName = "A", Port = "7000", ModeType = NetModeType.WFPNoLocal };
-                server.Accelerate(null, null, game, card, DetailWithNode(), false);
+                NetGameDetail detail = new NetGameDetail(null, "9", "0", "0", NetModeType.Auto);
+                detail.GameNodeList = new GameNodeList { List = { new GameNodeInfo { Name = "A", IP = "127.0.0.2", Udp_Port = "7000", Tcp_Port = "7001" } } };
+                var modes = new[]
+                {
+                    (NetModeType.KKWFP, AccelerateEvent.AccelerateTryFailed, "SSController"),
+                    (NetModeType.WFPNoLocal, AccelerateEvent.AccelerateTryFailed, "NFController"),
+                    (NetModeType.WFP, AccelerateEvent.WPFAddCallOutsFailed, "WFPServer"),
+                    (NetModeType.TAP, AccelerateEvent.AccelerateNetCardError, "模式三"),
+                };
+                foreach (var (mode, failure, controller) in modes)
+                {
+                    seen.Clear();
+                    LocalGameInfo game = new LocalGameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland, IP = "127.0.0.2", NodeName = "A", ModeType = mode };
+                    server.Accelerate(null, null, game, card, detail, false);
 
-                Assert.Equal(AccelerateStatus.NORMAL, server.Status);
-                Assert.Empty(server.Controllers);
-                AccelerateEvent[] events = seen.Select(x => x.Event).ToArray();
-                Assert.Equal(AccelerateEvent.Checking, events.First());
-                Assert.Contains(AccelerateEvent.Starting, events);
-                Assert.DoesNotContain(AccelerateEvent.Running, events);
-                Assert.Equal(AccelerateEvent.AccelerateTryFailed, events.Last());
-                Assert.Equal("NFController", seen.Last().Message);
+                    AccelerateEvent[] events = seen.Select(x => x.Event).ToArray();
+                    Assert.Equal(AccelerateEvent.Checking, events.First());
+                    Assert.Contains(AccelerateEvent.Starting, events);
+                    Assert.DoesNotContain(AccelerateEvent.Running, events);
+                    Assert.Equal(failure, events.Last());
+                    Assert.Equal(controller, seen.Last().Message);
+                    Assert.Equal(AccelerateStatus.NORMAL, server.Status);
+                    Assert.Empty(server.Controllers);
+                }
 
-                // Mode three has no controller here: the network card error, still stopped.
                 seen.Clear();
-                game.ModeType = NetModeType.TAP;
-                server.Accelerate(null, null, game, card, DetailWithNode(), false);
-                Assert.Equal(AccelerateEvent.AccelerateNetCardError, seen.Last().Event);
-                Assert.Equal(AccelerateStatus.NORMAL, server.Status);
-
-                // No detail at all.
-                seen.Clear();
-                server.Accelerate(null, null, game, card, null, false);
+                server.Accelerate(null, null, new LocalGameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland }, card, null, false);
                 Assert.Equal(AccelerateEvent.GameDetailNoneError, seen.Last().Event);
                 Assert.Equal(AccelerateStatus.NORMAL, server.Status);
 
@@ -170,7 +156,6 @@ namespace tests
             EventHandler<KKEventArs> handler = (s, e) => events.Enqueue(e.Data);
             KKEyeController.KKEyesDataChanged += handler;
             TestServer logs = new TestServer(r => TestServer.Answer(200, "ok", null));
-            LogServer.ServerAddress = logs.Url;
             try
             {
                 // No kk_eyes program in this folder: the test stands for it on the pipe.

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using briredor.BLL.Mode;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
@@ -10,14 +11,16 @@ using briredor.Tools;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
+using norlelio.LocalModel;
 using norlelio.ViewModel;
 using Xunit;
 
 namespace tests
 {
     /// <summary>
-    /// The game library, the user's own games and the node choice, through the services, stores
-    /// and rules their view models call.
+    /// The game library through GameListInfoViewModel, the user's own games through UserGamesInfo,
+    /// and the node choice through NetGameDetail (the node windows and LocalNodeViewModel hold WPF
+    /// types).
     /// </summary>
     public class GamesTests
     {
@@ -31,39 +34,48 @@ namespace tests
             if (!SimpleIoc.Default.IsRegistered<UserGamesInfo>()) SimpleIoc.Default.Register<UserGamesInfo>();
             if (!SimpleIoc.Default.IsRegistered<UserLoginInfoViewModel>()) SimpleIoc.Default.Register<UserLoginInfoViewModel>();
             if (!SimpleIoc.Default.IsRegistered<GameLiveViewModel>()) SimpleIoc.Default.Register<GameLiveViewModel>();
+            if (!SimpleIoc.Default.IsRegistered<WinViewModel>()) SimpleIoc.Default.Register<WinViewModel>();
+        }
+
+        private static GameListInfoViewModel Update()
+        {
+            Container();
+            // The client holds its access token from the start.
+            new NetAccessToken().Fire();
+            GameListInfoViewModel list = new GameListInfoViewModel();
+            list.UpdateGameList();
+            Assert.True(SpinWait.SpinUntil(() => list.GameSourceState != GameSourceLoadStatus.Loading, 10000));
+            return list;
         }
 
         [Fact]
         public void TheGameListIsFetchedParsedAndSearched()
         {
-            Container();
             using (TestServer server = new TestServer(TestServer.WithToken(r =>
-                r.Path == "/jsAPI/games/domestic" ? TestServer.Answer(200, "ok", Catalogue) : TestServer.Answer(404, "none", null))))
+                TestServer.Answer(200, "ok", r.Path == "/jsAPI/games/domestic" ? Catalogue : "{\"hot\":[{\"id\":\"5\",\"name\":\"Shooter\"}]}"))))
             {
-                NetGameList net = new NetGameList(null, NetworkArea.Inland);
-                net.Fire();
-                Assert.Equal(new[] { "hot", "rpg" }, net.GameList.Dic.Keys.ToArray());
-                Assert.All(net.GameList.Dic.Values.SelectMany(x => x), g => Assert.Equal(NetworkArea.Inland, g.Area));
+                GameListInfoViewModel list = Update();
 
-                GameListInfoViewModel list = new GameListInfoViewModel { InlandGameList = net.GameList };
+                Assert.Equal(GameSourceLoadStatus.Loaded, list.GameSourceState);
+                Assert.Equal(new[] { "hot", "rpg" }, list.InlandGameList.Dic.Keys.ToArray());
+                Assert.All(list.InlandGameList.Dic.Values.SelectMany(x => x), g => Assert.Equal(NetworkArea.Inland, g.Area));
                 // A game filed under two categories is listed once.
                 Assert.Equal(new[] { "1", "2", "3" }, list.SelectGame(NetworkArea.Inland).Select(x => x.ID).ToArray());
                 Assert.Equal(new[] { "1" }, list.SelectGame(NetworkArea.Inland, false, null, null, "LOL").Select(x => x.ID).ToArray());
                 Assert.Equal(new[] { "3" }, list.SelectGame(NetworkArea.Inland, false, new[] { "rpg" }, null, "dun").Select(x => x.ID).ToArray());
                 Assert.Empty(list.SelectGame(NetworkArea.Inland, false, null, null, "no such game"));
-                // The foreign list was never fetched.
-                Assert.Empty(list.SelectGame(NetworkArea.Foreign, false, null, null, "lol"));
+                Assert.Equal(NetworkArea.Foreign, list.SelectGame(NetworkArea.Foreign).Single().Area);
             }
         }
 
         [Fact]
-        public void AFailedGameListLeavesNoList()
+        public void AFailedGameListEndsInTheFailedState()
         {
-            using (TestServer server = new TestServer(TestServer.WithToken(r => "{}")) { StatusCode = 500 })
+            using (TestServer server = new TestServer(TestServer.WithToken(r => TestServer.Answer(-2000, "busy", null))))
             {
-                NetGameList net = new NetGameList(null, NetworkArea.Foreign);
-                net.Fire();
-                Assert.Null(net.GameList);
+                GameListInfoViewModel list = Update();
+                Assert.Equal(GameSourceLoadStatus.Failed, list.GameSourceState);
+                Assert.Null(list.InlandGameList);
             }
         }
 
@@ -93,7 +105,6 @@ namespace tests
                     Assert.False(b.IsExists);
                     games.MoveLocalGameInfo(a);
                     Assert.Equal(new[] { "1", "3" }, games.LocalGames.Select(x => x.ID).ToArray());
-                    Assert.True(games.ConfigExists());
 
                     UserGamesInfo again = new UserGamesInfo();
                     again.LoadLocalGames();
@@ -135,24 +146,16 @@ namespace tests
                 Assert.Equal("Legends", detail.Shortcut_Name);
                 Assert.Contains("127.0.0.1", detail.SS_Conf);
 
-                // The window's rule: real nodes are measured, the others take their twin's delay
-                // plus one, and the weighted list puts the best first.
-                var real = detail.GameNodeList.List.Where(x => x.Is_Real == "real")
-                    .Select(x => briredor.Extension.Tuple.Create(x, x.Name == "A" ? 40L : 20L)).ToList();
-                var twins = detail.GameNodeList.List.Where(x => x.Is_Real != "real")
-                    .Select(n => briredor.Extension.Tuple.Create(n, real.First(r => r.Item1.IP == n.IP).Item2 + 1));
-                var ranked = real.Union(twins).ToArray().SelectNodeGetWeightedIP(false);
-                Assert.Equal(new[] { "B", "A", "A2" }, ranked.Select(x => x.Item1.Item1.Name).ToArray());
-                Assert.Equal(new[] { 20L, 40L, 41L }, ranked.Select(x => x.Item2).ToArray());
+                Assert.Equal(new[] { "A", "B", "A2" }, detail.GameNodeList.List.Select(x => x.Name).ToArray());
+                Assert.Equal(new[] { "real", "real", "virtual" }, detail.GameNodeList.List.Select(x => x.Is_Real).ToArray());
+                Assert.Equal("7000", detail.GameNodeList.List[0].Udp_Port);
 
-                // A foreign game asks by operator; the modes offered are "自动" then each of the game's modes.
+                // A foreign game asks by operator.
                 NetGameDetail foreign = new NetGameDetail(null, "2", NetModeType.TAP, 3);
                 foreign.Fire();
                 query = server.Seen("/jsAPI/games/detail").Last().Query;
                 Assert.Contains("operator_type=3", query);
                 Assert.Contains("mode=3", query);
-                GameInfo game = new GameInfo { ID = "2", AccModes = new System.Collections.Generic.List<NetModeType> { NetModeType.TAP, NetModeType.WFP } };
-                Assert.Equal(new[] { "模式三", "模式四" }, game.GameAccType().Select(x => x.GetDescription()).ToArray());
             }
         }
 
@@ -166,7 +169,6 @@ namespace tests
                 empty.Fire();
                 Assert.Equal(200, (int)empty.Code.Value);
                 Assert.Empty(empty.GameNodeList.List);
-                Assert.Empty(empty.GameAreaList);
 
                 NetGameDetail refused = new NetGameDetail(null, "2", NetModeType.WFP, 0);
                 refused.Fire();

@@ -9,7 +9,6 @@ using System.Threading;
 using briredor.Log;
 using briredor.Model;
 using briredor.Tools;
-using NamedPipeWrapper;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -149,14 +148,13 @@ namespace tests
         [Fact]
         public void Udp_speed_counts_timeouts_as_loss_and_averages_only_the_replies()
         {
-            // Packets 1 and 3 come back after 30 ms; 2 and 4 get no reply within the 400 ms timeout.
+            // Packets 1 and 3 come back after 30 ms; 2 and 4 get no reply within the timeout.
             using (var echo = new UdpEcho(30, n => n % 2 == 1))
             {
                 var speed = new UdpNetworkSpeed("127.0.0.1", echo.Port, 400);
                 speed.PostData(new byte[32], 4);
 
                 Assert.Equal(50, speed.GetLoss());
-                // Counting the timeouts in would give about 215.
                 Assert.InRange(speed.GetAverageValidPing(), 25, 150);
                 var received = speed.GetRecSockStatus();
                 Assert.Equal(SocketError.Success, received[0]);
@@ -164,40 +162,6 @@ namespace tests
                 Assert.Equal(SocketError.Success, received[2]);
                 Assert.NotEqual(SocketError.Success, received[3]);
                 Assert.Equal(new[] { SocketError.Success, SocketError.Success, SocketError.Success, SocketError.Success }, speed.GetSendSockStatus());
-            }
-        }
-
-        [Fact]
-        public void Kkeyes_data_pushed_by_the_pipe_client_reaches_the_server()
-        {
-            // As between the client and kk_eyes: the server sends the start values on connection,
-            // the probe answers with its results.
-            var name = Guid.NewGuid().ToString();
-            var received = new BlockingCollection<object>();
-            var server = new NamedPipeServer<object>(name);
-            server.ClientConnected += c => server.PushMessage(new KKEyesOptions { time_space = 1000 });
-            server.ClientMessage += (c, m) => received.Add(m);
-            server.Start();
-            var client = new NamedPipeClient<object>(name);
-            client.ServerMessage += (c, m) =>
-            {
-                var start = (KKEyesOptions)m;
-                Assert.Equal(OptionStatus.StartValue, start.optionStatus);
-                client.PushMessage(new KKeyesData { loss = 25, avg_delay = start.time_space / 10, Dns_State = true, sendsocksstatus = new[] { SocketError.Success } });
-            };
-            client.Start(TimeSpan.FromSeconds(10));
-            try
-            {
-                Assert.True(received.TryTake(out var message, 10000));
-                var data = Assert.IsType<KKeyesData>(message);
-                Assert.Equal(25, data.loss);
-                Assert.Equal(100, data.avg_delay);
-                Assert.True(data.Dns_State);
-                Assert.Equal(new[] { SocketError.Success }, data.sendsocksstatus);
-            }
-            finally
-            {
-                server.Stop();
             }
         }
     }

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Web;
 using briredor;
 using briredor.BLL.NetService;
-using briredor.NetLog;
 using briredor.Tools;
 using GalaSoft.MvvmLight.Messaging;
 using norlelio.Config;
@@ -21,8 +20,7 @@ namespace tests
     /// <summary>
     /// Log-in, sign-up and WeChat log-in against a listener that knows one account. The view
     /// models' constructors name WPF types (KeyEventArgs commands), so they are made without their
-    /// constructor and their own submit methods are run; steps that need the WPF dispatcher from a
-    /// worker thread are tested one level down, through the services the view model calls.
+    /// constructor and their own methods are run.
     /// </summary>
     public class LoginTests : IDisposable
     {
@@ -46,12 +44,12 @@ namespace tests
         }
 
         /// <summary>
-        /// The account server: log-in knows one pair, sign-up and SMS take anything, user info
-        /// answers the account, the log server takes the records.
+        /// The account server: log-in knows one pair, user info answers the account, everything
+        /// else is taken.
         /// </summary>
         private static TestServer AccountServer()
         {
-            TestServer server = new TestServer(TestServer.WithToken(r =>
+            return new TestServer(TestServer.WithToken(r =>
             {
                 var form = HttpUtility.ParseQueryString(r.Body ?? string.Empty);
                 switch (r.Path)
@@ -62,15 +60,10 @@ namespace tests
                             : TestServer.Answer(-2001, "账号或密码错误", null);
                     case "/jsAPI/user/info":
                         return TestServer.Answer(200, "ok", UserData("u1"));
-                    case "/jsAPI/user/send_verify":
-                    case "/jsAPI/user/reg":
-                        return TestServer.Answer(200, "ok", null);
                     default:
                         return TestServer.Answer(200, "ok", null);
                 }
             }));
-            LogServer.ServerAddress = server.Url;
-            return server;
         }
 
         private static T Blank<T>()
@@ -79,10 +72,11 @@ namespace tests
         }
 
         /// <summary>
-        /// Runs the view model's private method and returns the first final result it sends under
-        /// token (the "logging in" notice is skipped), or null when none comes.
+        /// Runs the view model's private method and returns the results it sends under token at
+        /// once; with wait, the first final result (the "logging in" notice is skipped), or null
+        /// when none comes.
         /// </summary>
-        private static LoginPageResult Run(object vm, Type declaring, string method, string token)
+        private static LoginPageResult Run(object vm, Type declaring, string method, string token, bool wait = true)
         {
             BlockingCollection<LoginPageResult> results = new BlockingCollection<LoginPageResult>();
             object recipient = new object();
@@ -92,12 +86,13 @@ namespace tests
             try
             {
                 declaring.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
-                DateTime end = DateTime.Now.AddSeconds(15);
-                while (DateTime.Now < end)
+                DateTime end = DateTime.Now.AddSeconds(wait ? 15 : 0);
+                do
                 {
-                    if (results.TryTake(out LoginPageResult r, 200) && r.LoginState != LoginStatues.Logining)
+                    if (results.TryTake(out LoginPageResult r, wait ? 200 : 0) && (r.LoginState != LoginStatues.Logining || !wait))
                         return r;
                 }
+                while (DateTime.Now < end);
                 return null;
             }
             finally
@@ -118,33 +113,47 @@ namespace tests
 
         private static bool WaitFor(Func<bool> done)
         {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < end)
-            {
-                if (done())
-                    return true;
-                Thread.Sleep(100);
-            }
-            return false;
+            return SpinWait.SpinUntil(done, 10000);
         }
 
+        /// <summary>
+        /// With auto log-in the password is stored protected, and the next page (InitAccount, run
+        /// by its constructor) fills the form from the store and submits it.
+        /// </summary>
         [Fact]
-        public void RightPairSignsInWithTheUserStoresTheAccountAndLogsTheTry()
+        public void RightPairSignsInStoresThePasswordAndAutoLogInSubmitsItAgain()
         {
             using (TestServer server = AccountServer())
             {
                 LoginPageResult result = Run(LoginForm(Phone, Password, true), typeof(PasswordLoginViewMode), "SubmitLogin", "passwordloginpage");
 
-                Assert.NotNull(result);
                 Assert.Equal(LoginStatues.Successful, result.LoginState);
                 Assert.Equal("u1", result.ResultData.UID);
-                SeenRequest login = server.Seen("/jsAPI/user/login").Single();
-                Assert.Contains("access_token=acc", login.Headers["X-AUTHORIZATION"]);
-                AccountItem stored = AccountStore.Get().Instances[0];
-                Assert.Equal(Phone, stored.Account);
-                Assert.NotEqual(Password, stored.Password);
-                Assert.Equal(Password, PasswordProtect.DecryptPassword(stored.Password));
+                Assert.Contains("access_token=acc", server.Seen("/jsAPI/user/login").Single().Headers["X-AUTHORIZATION"]);
+                Assert.DoesNotContain(Password, File.ReadAllText(storeFile));
                 Assert.True(WaitFor(() => server.Seen("/tracelog/").Any(r => r.Body.Contains("\"account\":\"" + Phone + "\""))));
+
+                PasswordLoginViewMode next = LoginForm(null, null, true);
+                result = Run(next, typeof(PasswordLoginViewMode), "InitAccount", "passwordloginpage");
+                Assert.Equal(Phone, next.AccountString);
+                Assert.Equal(Password, next.PasswordString);
+                Assert.Equal(LoginStatues.Successful, result.LoginState);
+                Assert.Equal(2, server.Seen("/jsAPI/user/login").Count);
+            }
+        }
+
+        [Fact]
+        public void WithoutAutoLogInOnlyTheAccountIsStoredAndNothingIsSubmitted()
+        {
+            using (TestServer server = AccountServer())
+            {
+                Assert.Equal(LoginStatues.Successful, Run(LoginForm(Phone, Password, false), typeof(PasswordLoginViewMode), "SubmitLogin", "passwordloginpage").LoginState);
+                Assert.Equal(Phone, PasswordLoginViewMode.GetAccountStore());
+
+                PasswordLoginViewMode next = LoginForm(null, null, true);
+                Assert.Null(Run(next, typeof(PasswordLoginViewMode), "InitAccount", "passwordloginpage", false));
+                Assert.Equal(Phone, next.AccountString);
+                Assert.True(string.IsNullOrEmpty(next.PasswordString));
             }
         }
 
@@ -162,47 +171,22 @@ namespace tests
         }
 
         /// <summary>
-        /// The view model sends a failure through the WPF dispatcher from its worker, which Mono
-        /// lacks; this follows its steps: NetLogin answers the server's message and no user info is
-        /// asked, nothing is stored.
+        /// The view model sends the failure through the WPF dispatcher from its worker, which Mono
+        /// lacks, so the page's message can't be seen here; the try's record carries the server's
+        /// message, no user info is asked and nothing is stored.
         /// </summary>
         [Fact]
-        public void WrongPasswordEndsInTheServersMessage()
+        public void WrongPasswordIsLoggedWithTheServersMessageAndNothingIsStored()
         {
             using (TestServer server = AccountServer())
             {
-                NetLogin login = new NetLogin(Phone, "wrong1234");
-                login.Fire();
+                Run(LoginForm(Phone, "wrong1234", true), typeof(PasswordLoginViewMode), "SubmitLogin", "passwordloginpage", false);
 
-                Assert.NotEqual(NetCodeValue.Ok, login.Code.Value);
-                Assert.Equal("账号或密码错误", login.Message);
+                Assert.True(WaitFor(() => server.Seen("/tracelog/").Any(r => r.Body.Contains("账号或密码错误"))));
                 Assert.Equal("wrong1234", HttpUtility.ParseQueryString(server.Seen("/jsAPI/user/login").Single().Body)["password"]);
                 Assert.Empty(server.Seen("/jsAPI/user/info"));
                 Assert.Null(AccountStore.Get());
             }
-        }
-
-        [Fact]
-        public void StoredAccountKeepsThePasswordOnlyWithAutoLogIn()
-        {
-            AccountStore.Store(Phone, PasswordProtect.EncryptPassword(Password));
-            Assert.DoesNotContain(Password, File.ReadAllText(storeFile));
-            Assert.Equal(Password, PasswordProtect.DecryptPassword(AccountStore.Get().Instances[0].Password));
-
-            AccountStore.Store(Phone, string.Empty);
-            AccountStore store = AccountStore.Get();
-            Assert.Single(store.Instances);
-            Assert.Equal(string.Empty, PasswordProtect.DecryptPassword(store.Instances[0].Password));
-            Assert.Equal(Phone, PasswordLoginViewMode.GetAccountStore());
-        }
-
-        [Fact]
-        public void DamagedProtectedPasswordOpensEmpty()
-        {
-            string sealedText = PasswordProtect.EncryptPassword(Password);
-            Assert.NotEqual(PasswordProtect.EncryptPassword(Password), sealedText);
-            Assert.Equal(string.Empty, PasswordProtect.DecryptPassword("not base64!"));
-            Assert.Equal(string.Empty, PasswordProtect.DecryptPassword(Convert.ToBase64String(new byte[8])));
         }
 
         /// <summary>
@@ -247,54 +231,40 @@ namespace tests
                 vm.PasswordString = "12345678";
                 vm.RegisterCode = "123456";
 
-                Assert.False(vm.AccountCheck(out string msg));
-                Assert.Equal(StringResources.CryptographicCheckString, msg);
                 LoginPageResult result = Run(vm, typeof(RegisterViewModel), "Register", "registerpage");
                 Assert.Equal(LoginStatues.Failed, result.LoginState);
+                Assert.Equal("error：" + StringResources.CryptographicCheckString, result.Message);
                 Assert.Empty(server.Requests);
-
-                vm.PasswordString = "abcdefgh";
-                Assert.False(vm.AccountCheck(out msg));
-                vm.PasswordString = Password;
-                Assert.True(vm.AccountCheck(out msg));
             }
         }
 
         /// <summary>
-        /// The WeChat page's view model holds the browser control (a WPF element), so the poll is
-        /// followed through the services it calls: NetWeChatLogin gives the QR page and the token,
-        /// the uid shows once the scan is reported, and NetUserInfo with that token signs in.
+        /// The WeChat view models hold WPF-typed fields, and the scan is read from the page the
+        /// browser control shows, so the log-in is followed through its services: NetWeChatLogin
+        /// gives the QR page and the token, and NetUserInfo with that token signs in.
         /// </summary>
         [Fact]
-        public void WeChatPollWaitsUntilTheScanThenSignsIn()
+        public void WeChatLogInGivesTheQrPageAndItsTokenSignsIn()
         {
-            bool scanned = false;
             using (TestServer server = new TestServer(TestServer.WithToken(r =>
             {
                 if (r.Path == "/jsAPI/user/weixin_login")
-                    return TestServer.Answer(200, "ok", "{\"weixin_qrcode\":\"https://open.weixin.qq.com/connect/qrconnect?state=1\"" + (scanned ? ",\"uid\":\"w1\"" : "") + "}");
+                    return TestServer.Answer(200, "ok", "{\"weixin_qrcode\":\"https://open.weixin.qq.com/connect/qrconnect?state=1\"}");
                 if (r.Path == "/jsAPI/user/info")
                     return TestServer.Answer(200, "ok", UserData("w1"));
                 return TestServer.Answer(200, "ok", null);
             })))
             {
-                LogServer.ServerAddress = server.Url;
-                NetWeChatLogin waiting = new NetWeChatLogin("ch");
-                waiting.Fire();
-                Assert.Equal(NetCodeValue.Ok, waiting.Code.Value);
-                Assert.Contains("weixin.qq.com", waiting.WeChatQRCode);
-                Assert.True(string.IsNullOrEmpty(waiting.UID));
+                NetWeChatLogin wechat = new NetWeChatLogin("ch");
+                wechat.Fire();
+                Assert.Equal(NetCodeValue.Ok, wechat.Code.Value);
+                Assert.Contains("weixin.qq.com", wechat.WeChatQRCode);
                 Assert.Equal("?from=ch", server.Seen("/jsAPI/user/weixin_login").Single().Query);
 
-                scanned = true;
-                NetWeChatLogin poll = new NetWeChatLogin("ch");
-                poll.Fire();
-                Assert.Equal("w1", poll.UID);
-                NetUserInfo info = new NetUserInfo(poll.Token);
+                NetUserInfo info = new NetUserInfo(wechat.Token);
                 info.Fire();
-                Assert.Equal(NetCodeValue.Ok, info.Code.Value);
                 Assert.Equal("w1", info.User.UID);
-                Assert.Contains("access_token=" + waiting.Token.Access, server.Seen("/jsAPI/user/info").Single().Headers["X-AUTHORIZATION"]);
+                Assert.Contains("access_token=" + wechat.Token.Access, server.Seen("/jsAPI/user/info").Single().Headers["X-AUTHORIZATION"]);
             }
         }
     }

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Web;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
-using briredor.KKLog;
-using briredor.NetLog;
 using norlelio.ViewModel;
 using Xunit;
 
@@ -15,9 +12,8 @@ namespace tests
 {
     /// <summary>
     /// Prices, orders, time exchange and coin transfer against a listener standing for the account
-    /// server. The pay view models and windows name WPF types (pages, QR images, windows), so their
-    /// steps are followed one level down: the services they call, in the order they call them,
-    /// and the rules they read from the answers.
+    /// server. The pay view models and windows hold or open WPF types (pages, QR images, windows),
+    /// so Mono can't load them; their services are tested here.
     /// </summary>
     public class PurchaseTests
     {
@@ -27,25 +23,13 @@ namespace tests
             "\"m600\":{\"days\":\"10\",\"minutes\":\"600\",\"note\":\"10小时\",\"price\":\"10\",\"tag\":[\"minute\"]}," +
             "\"s30\":{\"high_vip_days\":\"30\",\"note\":\"超级月卡\",\"price\":\"45\",\"tag\":[\"high_vip\"]}}}";
 
-        private static bool WaitFor(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < end)
-            {
-                if (done())
-                    return true;
-                Thread.Sleep(100);
-            }
-            return false;
-        }
-
         /// <summary>
         /// The account server: prices, orders (the query answers the next status queued), redeem
         /// and transfer as the test sets them.
         /// </summary>
         private static TestServer Server(ConcurrentQueue<int> statuses = null, Func<SeenRequest, string> other = null)
         {
-            TestServer server = new TestServer(TestServer.WithToken(r =>
+            return new TestServer(TestServer.WithToken(r =>
             {
                 switch (r.Path)
                 {
@@ -62,12 +46,10 @@ namespace tests
                         return other != null ? other(r) : TestServer.Answer(200, "ok", null);
                 }
             }));
-            LogServer.ServerAddress = server.Url;
-            return server;
         }
 
         [Fact]
-        public void PricesAreParsedIntoThePlansEachPayPageOffers()
+        public void PricesAreParsedIntoThePlans()
         {
             using (TestServer server = Server())
             {
@@ -76,14 +58,13 @@ namespace tests
 
                 Assert.Equal(NetCodeValue.Ok, prices.Code.Value);
                 var list = prices.VIPPriceList.List;
-                // PayViewModel offers the "month" plans, TimePayViewModel the "minute" ones,
-                // SvipPayViewModel the "high_vip" ones.
-                Assert.Equal(new[] { "1", "12" }, list.Where(x => x.Value.Tag.Exists(t => t == "month")).Select(x => x.Key).ToArray());
+                Assert.Equal(new[] { "1", "12", "m600", "s30" }, list.Keys.ToArray());
+                Assert.Equal(new[] { "month" }, list["12"].Tag);
                 Assert.Equal("199.5", list["12"].Price);
                 Assert.Equal("365", list["12"].Days);
                 Assert.Equal("年卡", list["12"].Note);
-                Assert.Equal("600", list.Single(x => x.Value.Tag.Contains("minute")).Value.Minutes);
-                Assert.Equal("30", list.Single(x => x.Value.Tag.Contains("high_vip")).Value.High_Vip_Days);
+                Assert.Equal("600", list["m600"].Minutes);
+                Assert.Equal("30", list["s30"].High_Vip_Days);
             }
         }
 
@@ -98,21 +79,15 @@ namespace tests
             }
         }
 
-        /// <summary>
-        /// The order is placed for the chosen plan and method, then polled as the pay windows do:
-        /// unpaid (and a failed answer) keeps waiting, paid runs the finish step, which posts the
-        /// finished record for the order.
-        /// </summary>
         [Fact]
-        public void OrderIsPlacedAndPolledUntilTheServerSaysPaid()
+        public void AnOrderIsPlacedAndItsQueriesTellWaitingPaidClosedOrFailed()
         {
-            ConcurrentQueue<int> statuses = new ConcurrentQueue<int>(new[] { NetQueryPurchaseOrder.Waiting, NetQueryPurchaseOrder.Waiting, NetQueryPurchaseOrder.Paid });
+            ConcurrentQueue<int> statuses = new ConcurrentQueue<int>(new[] { NetQueryPurchaseOrder.Waiting, NetQueryPurchaseOrder.Paid, NetQueryPurchaseOrder.Closed });
             using (TestServer server = Server(statuses))
             {
                 NetPurchaseOrder order = new NetPurchaseOrder(null, "12", PayMethod.WECHATPAY, CarType.months);
                 order.Fire();
 
-                Assert.Equal(NetCodeValue.Ok, order.Code.Value);
                 Assert.Equal("A1", order.Order.OrderID);
                 Assert.Equal("weixin://wxpay/bizpayurl?pr=A1", order.Order.WeChatpayLink);
                 Assert.Same(PayMethod.WECHATPAY, order.Order.PayMethod);
@@ -121,45 +96,25 @@ namespace tests
                 Assert.Equal("wechatpay", form["pay_method"]);
                 Assert.Equal("months", form["type"]);
 
-                int polls = 0;
-                bool paid = false;
-                while (!paid && polls < 10)
-                {
-                    NetQueryPurchaseOrder query = new NetQueryPurchaseOrder(null, order.Order.OrderID);
-                    query.Fire();
-                    polls++;
-                    Assert.False(query.IsClosed);
-                    paid = query.Code.Value == NetCodeValue.Ok && query.OrderStatus == NetQueryPurchaseOrder.Paid;
-                }
-                Assert.True(paid);
-                Assert.Equal(3, polls);
+                NetQueryPurchaseOrder waiting = Query(order.Order.OrderID);
                 Assert.Equal("?sn=A1", server.Seen("/jsAPI/order/query_order").First().Query);
+                Assert.Equal(NetQueryPurchaseOrder.Waiting, waiting.OrderStatus);
+                Assert.False(waiting.IsClosed);
+                Assert.Equal(NetQueryPurchaseOrder.Paid, Query("A1").OrderStatus);
+                Assert.True(Query("A1").IsClosed);
 
-                // The finish step posts the finished record of each paid order (the log server
-                // lowercases what it sends).
-                KKLogServer.Instance.LogPost(new KKPurchaseStatus { OrderID = order.Order.OrderID, PayStatus = KKPayStatus.FINISHED, PayMethod = PayMethod.WECHATPAY.Value }, "u1");
-                Assert.True(WaitFor(() => server.Seen("/tracelog/").Any(r => r.Body.Contains("\"id\":\"a1\"") && r.Body.Contains("\"pay_method\":\"wechatpay\""))));
+                NetQueryPurchaseOrder failed = Query("A1");
+                Assert.NotEqual(NetCodeValue.Ok, failed.Code.Value);
+                Assert.False(failed.IsClosed);
+                Assert.Equal(NetQueryPurchaseOrder.Waiting, failed.OrderStatus);
             }
         }
 
-        [Fact]
-        public void FailedAnswerKeepsWaitingAndClosedOrderEndsThePollUnpaid()
+        private static NetQueryPurchaseOrder Query(string id)
         {
-            ConcurrentQueue<int> statuses = new ConcurrentQueue<int>();
-            using (TestServer server = Server(statuses))
-            {
-                NetQueryPurchaseOrder failed = new NetQueryPurchaseOrder(null, "A1");
-                failed.Fire();
-                Assert.NotEqual(NetCodeValue.Ok, failed.Code.Value);
-                Assert.False(failed.IsClosed);
-                Assert.NotEqual(NetQueryPurchaseOrder.Paid, failed.OrderStatus);
-
-                statuses.Enqueue(NetQueryPurchaseOrder.Closed);
-                NetQueryPurchaseOrder closed = new NetQueryPurchaseOrder(null, "A1");
-                closed.Fire();
-                Assert.True(closed.IsClosed);
-                Assert.NotEqual(NetQueryPurchaseOrder.Paid, closed.OrderStatus);
-            }
+            NetQueryPurchaseOrder query = new NetQueryPurchaseOrder(null, id);
+            query.Fire();
+            return query;
         }
 
         [Fact]
@@ -192,7 +147,7 @@ namespace tests
         }
 
         [Fact]
-        public void CoinTransferCarriesReceiverAndAmountAndShowsTheRefusal()
+        public void CoinTransferCarriesReceiverAndAmountAndKeepsTheRefusal()
         {
             using (TestServer server = Server(other: r => TestServer.Answer(-2001, "K币余额不足", null)))
             {

@@ -26,8 +26,8 @@ namespace tests
     }
 
     /// <summary>
-    /// An HTTP listener on 127.0.0.1 standing for the account server: it answers each path from
-    /// the handler the test gives and keeps every request. The services are pointed at it.
+    /// An HTTP listener on 127.0.0.1 standing for the account and log servers: it answers each
+    /// path from the handler the test gives and keeps every request. The services are pointed at it.
     /// </summary>
     public class TestServer : IDisposable
     {
@@ -47,6 +47,7 @@ namespace tests
             thread = new Thread(Serve) { IsBackground = true };
             thread.Start();
             NetBase.ServerAddress = Url;
+            briredor.NetLog.LogServer.ServerAddress = Url;
             NetAccessToken.NetToken = null;
         }
 

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Web;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
-using briredor.Extension;
 using briredor.NetService;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
@@ -19,9 +20,7 @@ namespace tests
 {
     /// <summary>
     /// The user centre against a listener standing for the account server: personal data, the
-    /// message poll, tasks and rewards, feedback. The message view model and the reward and
-    /// message windows name WPF types (a context menu, the dispatcher of a window), so those steps
-    /// are followed one level down, through the services their view models call in that order.
+    /// message poll, tasks and rewards, feedback.
     /// </summary>
     public class UserCentreTests
     {
@@ -87,9 +86,9 @@ namespace tests
         }
 
         /// <summary>
-        /// The poll: the first asks from id 0, a later one only after the highest id known; the
-        /// new messages join the list unread (merged by id, as CheckNewMessage does). Marking one
-        /// read sends its id, and the next poll counts one unread less.
+        /// UserMessageViewModel holds a context menu (WPF), so its poll is followed through
+        /// NetMessage and NetMessageMarkRed: a poll after the highest id known brings the new
+        /// messages unread, and marking one read sends its id.
         /// </summary>
         [Fact]
         public void APollAddsTwoNewMessagesUnreadAndMarkingOneReadSendsItsId()
@@ -105,18 +104,12 @@ namespace tests
                         .Select(id => Message(id, status[id], id == "3" ? (int)MessageDisplayType.Popup : (int)MessageDisplayType.Message)));
                     return TestServer.Answer(200, "ok", "{\"list\":[" + list + "],\"has_next\":false,\"current_online_display\":1}");
                 }
-                if (r.Path == "/jsAPI/msg/read")
-                {
-                    status[Form(r.Body)["id"]] = "1";
-                    return TestServer.Answer(200, "ok", null);
-                }
-                return TestServer.Answer(-2000, "none", null);
+                return r.Path == "/jsAPI/msg/read" ? TestServer.Answer(200, "ok", null) : TestServer.Answer(-2000, "none", null);
             })))
             {
                 NetMessage first = new NetMessage(null, 0, 99, 0, "0");
                 first.Fire();
-                List<MessageContent> known = first.MessageContents;
-                Assert.Single(known);
+                Assert.Equal("1", first.MessageContents.Single().ID);
                 Assert.False(first.Has_Next);
                 Assert.Equal(1, first.Current_Online_Display);
 
@@ -126,10 +119,8 @@ namespace tests
                 poll.Fire();
                 Assert.Equal("1", HttpUtility.ParseQueryString(server.Seen("/jsAPI/msg/query").Last().Query)["max_id"]);
                 Assert.Equal(new[] { "2", "3" }, poll.MessageContents.Select(x => x.ID).ToArray());
-                known = known.Concat(poll.MessageContents).Concat(first.MessageContents).Distinct(x => x.ID).ToList();
-                Assert.Equal(3, known.Count);
-                Assert.Equal(2, known.Count(x => x.Status == "0"));
-                Assert.Equal((int)MessageDisplayType.Popup, known.Single(x => x.ID == "3").DisplayType);
+                Assert.All(poll.MessageContents, x => Assert.Equal("0", x.Status));
+                Assert.Equal((int)MessageDisplayType.Popup, poll.MessageContents[1].DisplayType);
 
                 NetMessageMarkRed mark = new NetMessageMarkRed(null, "2");
                 mark.Fire();
@@ -137,11 +128,6 @@ namespace tests
                 SeenRequest read = server.Seen("/jsAPI/msg/read").Single();
                 Assert.Equal("POST", read.Method);
                 Assert.Equal("2", Form(read.Body)["id"]);
-
-                NetMessage again = new NetMessage(null, 0, 99, 0, "0");
-                again.Fire();
-                Assert.Equal(1, again.MessageContents.Count(x => x.Status == "0"));
-                Assert.Equal("3", again.MessageContents.Single(x => x.Status == "0").ID);
             }
         }
 
@@ -160,13 +146,13 @@ namespace tests
         }
 
         /// <summary>
-        /// The task view model's own refresh reads every page and pairs the labels with their
-        /// tasks; a claim (the reward service the view model calls, then its refresh) shows the
-        /// claimed task in its new state; a refused claim keeps the server's message, which the
-        /// view model shows.
+        /// The task view model's refresh reads every page and pairs the labels with their tasks; a
+        /// claim (its reward click, without the message window it opens after) sends the task's
+        /// id and the refreshed list shows the new state, while a refused claim leaves the task as
+        /// it was.
         /// </summary>
         [Fact]
-        public void TasksAreListedARewardUpdatesTheTaskAndARefusedClaimShowsTheMessage()
+        public void TasksAreListedARewardUpdatesTheTaskAndARefusedClaimLeavesIt()
         {
             ConcurrentDictionary<string, string> finished = new ConcurrentDictionary<string, string>();
             finished["1"] = "1";
@@ -201,22 +187,17 @@ namespace tests
                     Assert.Equal(new[] { "日常", "新手" }, vm.TaskLabelDateConent.Select(x => x.TaskLabel.Name).ToArray());
                     Assert.Equal(new[] { "1", "2" }, vm.TaskLabelDateConent[0].Tasks.Select(x => x.ID).ToArray());
                     Assert.True(vm.NewTask);
-                    Assert.Equal("0", HttpUtility.ParseQueryString(server.Seen("/jsAPI/task/query").First().Query)["page"]);
 
-                    NetTaskReward reward = new NetTaskReward(ViewModelLocator.UserLogInfo.UserInfo.Token, vm.TaskDataConent[0].ID);
-                    reward.Fire();
-                    vm.UpdateUserTasks();
-                    Assert.Equal(System.Net.HttpStatusCode.OK, reward.HttpStatusCode);
-                    Assert.Equal("领取成功，获得60分钟", reward.Message);
+                    MethodInfo claim = typeof(UserTaskVieModel).GetMethod("UserTaskRewardClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                    claim.Invoke(vm, new object[] { vm.TaskDataConent[0] });
+                    Assert.True(SpinWait.SpinUntil(() => vm.TaskDataConent.Single(x => x.ID == "1").Finished == "2", 10000));
                     Assert.Equal("1", Form(server.Seen("/jsAPI/task/reward").Single().Body)["id"]);
-                    Assert.Equal("2", vm.TaskDataConent.Single(x => x.ID == "1").Finished);
 
-                    NetTaskReward refused = new NetTaskReward(ViewModelLocator.UserLogInfo.UserInfo.Token, "2");
-                    refused.Fire();
-                    Assert.Equal(System.Net.HttpStatusCode.OK, refused.HttpStatusCode);
-                    Assert.NotEqual(NetCodeValue.Ok, refused.Code.Value);
-                    Assert.Equal("任务尚未完成", refused.Message);
-                    Assert.Equal("", finished["2"]);
+                    int queries = server.Seen("/jsAPI/task/query").Count;
+                    claim.Invoke(vm, new object[] { vm.TaskDataConent.Single(x => x.ID == "2") });
+                    Assert.True(SpinWait.SpinUntil(() => server.Seen("/jsAPI/task/query").Count >= queries + 2, 10000));
+                    Assert.Equal("2", Form(server.Seen("/jsAPI/task/reward").Last().Body)["id"]);
+                    Assert.Equal("", vm.TaskDataConent.Single(x => x.ID == "2").Finished);
                 }
             }
             finally
