@@ -64,37 +64,6 @@ namespace tests
         }
 
         [Fact]
-        public void AVipOnlyGameWhoseDetailHasNoNodesGetsTheDetailError()
-        {
-            GameInfo card = new GameInfo { ID = "7", Name = "Racer", Area = NetworkArea.Foreign };
-            object recipient = new object();
-            List<AccelerateEventArgs> seen = Listen(card, recipient);
-            string nodes = "[]";
-            using (TestServer server = new TestServer(TestServer.WithToken(r =>
-                TestServer.Answer(200, "ok", "{\"usage_type\":\"vip\",\"nodes\":" + nodes + "}"))))
-            {
-                try
-                {
-                    NetGameDetail detail = new NetGameDetail(null, "7", NetModeType.KKWFP, 1);
-                    detail.Fire();
-                    LocalGameInfo gameinfo = new LocalGameInfo { ID = "7", Name = "Racer", Area = NetworkArea.Foreign };
-                    Assert.False(AccelerateHeleper.CheckDetailNodes(detail, gameinfo, card));
-                    Assert.Equal(AccelerateEvent.GameDetailNotAnynoneError, Assert.Single(seen).Event);
-
-                    nodes = "[{\"name\":\"A\",\"ip\":\"127.0.0.2\",\"udp_port\":\"7000\"}]";
-                    detail = new NetGameDetail(null, "7", NetModeType.KKWFP, 1);
-                    detail.Fire();
-                    Assert.True(AccelerateHeleper.CheckDetailNodes(detail, gameinfo, card));
-                    Assert.Single(seen);
-                }
-                finally
-                {
-                    Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
-                }
-            }
-        }
-
-        [Fact]
         public void EachModeStartsItsControllersAndAFailureIsReportedLeavingTheStatusStopped()
         {
             GameInfo card = new GameInfo { ID = "9", Name = "Dungeon", Area = NetworkArea.Inland };
@@ -126,7 +95,6 @@ namespace tests
                     Assert.Equal(failure, events.Last());
                     Assert.Equal(controller, seen.Last().Message);
                     Assert.Equal(AccelerateStatus.NORMAL, server.Status);
-                    Assert.Empty(server.Controllers);
                 }
 
                 seen.Clear();

@@ -26,11 +26,11 @@ namespace tests
     {
         private const string Phone = "13800000000";
         private const string Password = "abc12345";
-        private readonly string storeFile = Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        private readonly string storeFile = Path.Combine(ConfigHelper.CreateConfigDirectory(""), "accounts.json");
 
         public LoginTests()
         {
-            AccountStore.FilePath = storeFile;
+            File.Delete(storeFile);
         }
 
         public void Dispose()

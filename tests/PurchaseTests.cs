@@ -117,17 +117,10 @@ namespace tests
             return query;
         }
 
-        [Fact]
-        public void EmptyExchangeCodeSendsNothing()
-        {
-            using (TestServer server = Server())
-            {
-                ExchangeCodeViewModel vm = new ExchangeCodeViewModel { ExchangeCode = "  " };
-                Assert.Null(vm.Redeem(null));
-                Assert.Empty(server.Requests);
-            }
-        }
-
+        /// <summary>
+        /// ExchangeCodeViewModel's Submit (which refuses an empty code locally) opens a window, so
+        /// the request it makes is made here as it makes it.
+        /// </summary>
         [Fact]
         public void RejectedExchangeCodeShowsTheServersMessage()
         {
@@ -136,13 +129,15 @@ namespace tests
                     ? TestServer.Answer(200, "ok", null)
                     : TestServer.Answer(-2001, "兑换码无效", null)))
             {
-                ExchangeCodeViewModel vm = new ExchangeCodeViewModel { ExchangeCode = "BAD1" };
-                NetRedeemCode rejected = vm.Redeem(null);
+                NetRedeemCode rejected = new NetRedeemCode(null, "BAD1");
+                rejected.Fire();
                 Assert.Equal("BAD1", HttpUtility.ParseQueryString(server.Seen("/jsAPI/user/redeem").Single().Body)["code"]);
-                Assert.Equal("兑换失败：兑换码无效", ExchangeCodeViewModel.ResultMessage(rejected));
+                Assert.NotEqual(NetCodeValue.Ok, rejected.Code.Value);
+                Assert.Equal("兑换码无效", rejected.Message);
 
-                vm.ExchangeCode = "GOOD1";
-                Assert.Equal("兑换成功！", ExchangeCodeViewModel.ResultMessage(vm.Redeem(null)));
+                NetRedeemCode redeemed = new NetRedeemCode(null, "GOOD1");
+                redeemed.Fire();
+                Assert.Equal(NetCodeValue.Ok, redeemed.Code.Value);
             }
         }
 

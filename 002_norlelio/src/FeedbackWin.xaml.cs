@@ -38,7 +38,6 @@ namespace norlelio
                 }
             });
             DataContextChanged += (s, e) => ShowFormPage();
-            Closed += (s, e) => Messenger.Default.Unregister<LocalModel.FeedbackPageResult>(this, "feedbackpage");
         }
 
         /// <summary>

@@ -1,12 +1,11 @@
 // Stand-in for the TRTC voice SDK ManageLiteAV (not served by any registry here): only the members this client calls.
-// Keeps the room entered, the mute states, the devices it was told of (none until told), the
-// selected devices and their volumes, and the listeners added. Volumes reported to the listeners
-// are the selected device's set volume, or 0 when muted or no device is selected; no other user
-// is in the room, so only the local user is reported.
+// Keeps the room entered, the mute states, the device volumes set and the listeners added. It
+// sees no audio device: the device lists are empty, no device is or can be selected, and every
+// level it reports (the voice volume and the device tests) is 0. No other user is in the room, so
+// only the local user is reported.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 
 namespace ManageLiteAV
@@ -24,14 +23,10 @@ namespace ManageLiteAV
 
         private readonly object sync = new object();
         private readonly List<ITRTCCloudCallback> callbacks = new List<ITRTCCloudCallback>();
-        private readonly List<TRTCDeviceInfo> mics = new List<TRTCDeviceInfo>();
-        private readonly List<TRTCDeviceInfo> speakers = new List<TRTCDeviceInfo>();
         private readonly HashSet<string> mutedRemoteUsers = new HashSet<string>();
         private TRTCParams room;
         private bool localAudioMuted;
         private bool allRemoteAudioMuted;
-        private TRTCDeviceInfo currentMic;
-        private TRTCDeviceInfo currentSpeaker;
         private uint micVolume = 100;
         private uint speakerVolume = 100;
         private Timer volumeTimer;
@@ -183,74 +178,44 @@ namespace ManageLiteAV
 
         public TRTCDeviceInfo[] getMicDevicesList()
         {
-            lock (sync)
-            {
-                return mics.ToArray();
-            }
+            return new TRTCDeviceInfo[0];
         }
 
         public TRTCDeviceInfo[] getSpeakerDevicesList()
         {
-            lock (sync)
-            {
-                return speakers.ToArray();
-            }
+            return new TRTCDeviceInfo[0];
         }
 
         /// <summary>
-        /// Null when no microphone is known.
+        /// Null: no microphone is selected.
         /// </summary>
         public TRTCDeviceInfo getCurrentMicDevice()
         {
-            lock (sync)
-            {
-                return currentMic;
-            }
+            return null;
         }
 
         /// <summary>
-        /// Null when no speaker is known.
+        /// Null: no speaker is selected.
         /// </summary>
         public TRTCDeviceInfo getCurrentSpeakerDevice()
         {
-            lock (sync)
-            {
-                return currentSpeaker;
-            }
+            return null;
         }
 
         /// <summary>
-        /// 0 when the device was selected, -1 when no known microphone has that id.
+        /// -1: no microphone has that id.
         /// </summary>
         public int setCurrentMicDevice(string deviceId)
         {
-            lock (sync)
-            {
-                var device = mics.FirstOrDefault(x => x.devicePID == deviceId);
-                if (device == null)
-                {
-                    return -1;
-                }
-                currentMic = device;
-                return 0;
-            }
+            return -1;
         }
 
         /// <summary>
-        /// 0 when the device was selected, -1 when no known speaker has that id.
+        /// -1: no speaker has that id.
         /// </summary>
         public int setCurrentSpeakerDevice(string deviceId)
         {
-            lock (sync)
-            {
-                var device = speakers.FirstOrDefault(x => x.devicePID == deviceId);
-                if (device == null)
-                {
-                    return -1;
-                }
-                currentSpeaker = device;
-                return 0;
-            }
+            return -1;
         }
 
         public uint getCurrentMicDeviceVolume()
@@ -292,23 +257,15 @@ namespace ManageLiteAV
         }
 
         /// <summary>
-        /// Every interval milliseconds until stopped (once when 0), onTestMicVolume reports the selected
-        /// microphone's volume, or 0 when none is selected.
+        /// Every interval milliseconds until stopped (once when 0), onTestMicVolume reports the
+        /// level heard, 0 without a microphone.
         /// </summary>
         public void startMicDeviceTest(uint interval)
         {
             lock (sync)
             {
                 micTestTimer?.Dispose();
-                micTestTimer = new Timer(_ =>
-                {
-                    uint volume;
-                    lock (sync)
-                    {
-                        volume = currentMic == null ? 0 : micVolume;
-                    }
-                    Notify(c => c.onTestMicVolume(volume));
-                }, null, interval, interval);
+                micTestTimer = new Timer(_ => Notify(c => c.onTestMicVolume(0)), null, interval, interval);
             }
         }
 
@@ -322,23 +279,14 @@ namespace ManageLiteAV
         }
 
         /// <summary>
-        /// Until stopped, onTestSpeakerVolume reports the selected speaker's volume, or 0 when
-        /// none is selected.
+        /// Until stopped, onTestSpeakerVolume reports the level played, 0 without a speaker.
         /// </summary>
         public void startSpeakerDeviceTest()
         {
             lock (sync)
             {
                 speakerTestTimer?.Dispose();
-                speakerTestTimer = new Timer(_ =>
-                {
-                    uint volume;
-                    lock (sync)
-                    {
-                        volume = currentSpeaker == null ? 0 : speakerVolume;
-                    }
-                    Notify(c => c.onTestSpeakerVolume(volume));
-                }, null, SpeakerTestInterval, SpeakerTestInterval);
+                speakerTestTimer = new Timer(_ => Notify(c => c.onTestSpeakerVolume(0)), null, SpeakerTestInterval, SpeakerTestInterval);
             }
         }
 
@@ -352,53 +300,18 @@ namespace ManageLiteAV
         }
 
         /// <summary>
-        /// Not an SDK call: takes the place of the system telling the SDK that a device was
-        /// plugged in or removed. The first device of a type becomes the selected one, and a
-        /// removed selected device gives way to the next one left. Listeners get onDeviceChange
-        /// when the list changed.
+        /// While in a room, the local user's level: 0 without a microphone.
         /// </summary>
-        public void notifyDeviceChange(TRTCDeviceType type, TRTCDeviceState state, string deviceId, string deviceName)
-        {
-            lock (sync)
-            {
-                var list = type == TRTCDeviceType.TRTCDeviceTypeMic ? mics : speakers;
-                var known = list.FirstOrDefault(x => x.devicePID == deviceId);
-                if (state == TRTCDeviceState.TRTCDeviceStateAdd && known == null)
-                {
-                    list.Add(new TRTCDeviceInfo(deviceId, deviceName));
-                }
-                else if (state == TRTCDeviceState.TRTCDeviceStateRemove && known != null)
-                {
-                    list.Remove(known);
-                }
-                else
-                {
-                    return;
-                }
-                if (type == TRTCDeviceType.TRTCDeviceTypeMic)
-                {
-                    currentMic = mics.Contains(currentMic) ? currentMic : mics.FirstOrDefault();
-                }
-                else
-                {
-                    currentSpeaker = speakers.Contains(currentSpeaker) ? currentSpeaker : speakers.FirstOrDefault();
-                }
-            }
-            Notify(c => c.onDeviceChange(deviceId, type, state));
-        }
-
         private void ReportVoiceVolume()
         {
-            uint volume;
             lock (sync)
             {
                 if (room == null)
                 {
                     return;
                 }
-                volume = localAudioMuted || currentMic == null ? 0 : micVolume;
             }
-            Notify(c => c.onUserVoiceVolume(new[] { new TRTCVolumeInfo { userId = "", volume = volume } }, 1, volume));
+            Notify(c => c.onUserVoiceVolume(new[] { new TRTCVolumeInfo { userId = "", volume = 0 } }, 1, 0));
         }
 
         private void Notify(Action<ITRTCCloudCallback> call)

@@ -2,16 +2,18 @@
 // Types passed to and from TRTCCloud and its listeners.
 namespace ManageLiteAV
 {
+    /// <summary>
+    /// The kind of device onDeviceChange names; the client names no value.
+    /// </summary>
     public enum TRTCDeviceType
     {
-        TRTCDeviceTypeMic = 0,
-        TRTCDeviceTypeSpeaker = 1,
     }
 
+    /// <summary>
+    /// What onDeviceChange says happened to the device; the client names no value.
+    /// </summary>
     public enum TRTCDeviceState
     {
-        TRTCDeviceStateAdd = 0,
-        TRTCDeviceStateRemove = 1,
     }
 
     public class TRTCParams
@@ -37,12 +39,6 @@ namespace ManageLiteAV
 
     public class TRTCDeviceInfo
     {
-        public TRTCDeviceInfo(string devicePID, string deviceName)
-        {
-            this.devicePID = devicePID;
-            this.deviceName = deviceName;
-        }
-
         public string devicePID { get; }
 
         public string deviceName { get; }
@@ -62,6 +58,9 @@ namespace ManageLiteAV
 
         void onUserVoiceVolume(TRTCVolumeInfo[] userVolumes, uint userVolumesCount, uint totalVolume);
 
+        /// <summary>
+        /// Not raised: the stand-in sees no device come or go.
+        /// </summary>
         void onDeviceChange(string deviceId, TRTCDeviceType type, TRTCDeviceState state);
 
         void onTestMicVolume(uint volume);

@@ -38,7 +38,7 @@ namespace NamedPipeWrapper
 
         public bool IsConnected => _closed == 0 && _stream.IsConnected;
 
-        public void PushMessage(TWrite message)
+        internal void PushMessage(TWrite message)
         {
             var buffer = new MemoryStream();
             _formatter.Serialize(buffer, message);

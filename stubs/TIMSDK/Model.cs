@@ -73,13 +73,6 @@ namespace TIMSDK.Model
         public string kTIMUserProfileFaceUrl { get; set; }
     }
 
-    public class UserProfileItem
-    {
-        public string kTIMUserProfileItemNickName { get; set; }
-
-        public string kTIMUserProfileItemFaceUrl { get; set; }
-    }
-
     public class GroupBaseInfo
     {
         public string kTIMGroupBaseInfoGroupId { get; set; }

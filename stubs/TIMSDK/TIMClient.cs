@@ -19,7 +19,6 @@ namespace TIMSDK.Core.Client
         public delegate void MsgGetMsgListDelgate(IMMsgListResult result);
         public delegate void GroupGetMemberInfoListResultDelegate(IMGroupMemberInfoListResult result);
         public delegate void UserProfileHandleDelegate(IMUserProfileListResult result);
-        public delegate void ProfileModifyDelegate(IMResult result);
         public delegate void GroupDeleteMemberDelegate(IMGroupDeleteMemberResult result);
         public delegate void MsgSendNewMsgDelgate(IMResult result);
 
@@ -374,32 +373,6 @@ namespace TIMSDK.Core.Client
                 }
             }
             Log("IMProfileGetUserProfileList", r);
-            cb?.Invoke(r);
-        }
-
-        /// <summary>
-        /// Sets the logged-in user's nick and face url; a null item field leaves that value.
-        /// </summary>
-        public static void IMProfileModifySelfUserProfile(UserProfileItem item, ProfileModifyDelegate cb)
-        {
-            var r = new IMResult();
-            lock (Sync)
-            {
-                if (LoggedIn(r))
-                {
-                    if (item == null)
-                    {
-                        Fail(r, ERR_INVALID_PARAMETERS, "profile item is empty");
-                    }
-                    else
-                    {
-                        var profile = Profiles[LoginUser];
-                        profile.kTIMUserProfileNickName = item.kTIMUserProfileItemNickName ?? profile.kTIMUserProfileNickName;
-                        profile.kTIMUserProfileFaceUrl = item.kTIMUserProfileItemFaceUrl ?? profile.kTIMUserProfileFaceUrl;
-                    }
-                }
-            }
-            Log("IMProfileModifySelfUserProfile", r);
             cb?.Invoke(r);
         }
 

@@ -7,15 +7,12 @@ using Newtonsoft.Json;
 namespace norlelio.Config
 {
     /// <summary>
-    /// The accounts that signed in on this computer, kept as JSON in the config folder. The last
-    /// one stored comes first.
+    /// The accounts that signed in on this computer, kept as JSON in the config folder
+    /// (accounts.json). The last one stored comes first.
     /// </summary>
     public class AccountStore
     {
-        /// <summary>
-        /// The store's file; by default accounts.json in the client's config folder.
-        /// </summary>
-        public static string FilePath { get; set; } = Path.Combine(ConfigHelper.GetConfigPath(), "accounts.json");
+        private static string FilePath => Path.Combine(ConfigHelper.CreateConfigDirectory(""), "accounts.json");
 
         public List<AccountItem> Instances { get; set; } = new List<AccountItem>();
 
@@ -28,10 +25,7 @@ namespace norlelio.Config
             {
                 if (!File.Exists(FilePath))
                     return null;
-                AccountStore store = JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(FilePath));
-                if (store != null && store.Instances == null)
-                    store.Instances = new List<AccountItem>();
-                return store;
+                return JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(FilePath));
             }
             catch (Exception ex)
             {
@@ -48,10 +42,7 @@ namespace norlelio.Config
         {
             AccountStore store = Get() ?? new AccountStore();
             store.Instances.RemoveAll(x => string.Equals(x.Account, account, StringComparison.OrdinalIgnoreCase));
-            store.Instances.Insert(0, new AccountItem { Account = account, Password = password ?? string.Empty });
-            string dir = Path.GetDirectoryName(FilePath);
-            if (!string.IsNullOrEmpty(dir))
-                Directory.CreateDirectory(dir);
+            store.Instances.Insert(0, new AccountItem { Account = account, Password = password });
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(store, Formatting.Indented));
         }
     }

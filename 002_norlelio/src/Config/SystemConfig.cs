@@ -82,7 +82,7 @@ namespace norlelio.Config
         /// <summary>
         /// Writes the settings to the config folder.
         /// </summary>
-        public void Save()
+        private void Save()
         {
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(this, Formatting.Indented));
         }

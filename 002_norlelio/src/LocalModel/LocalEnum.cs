@@ -1,36 +1,6 @@
 namespace norlelio.LocalModel
 {
     /// <summary>
-    /// PipStatus 插件状态码
-    /// </summary>
-    public enum PipStatus
-    {
-        /// <summary>
-        /// This status is sent to the service inside PipValusModel; without explicit numbers each
-        /// member's value follows declaration order, so add new members at the end.
-        /// </summary>
-        Default,
-        /// <summary>
-        /// 命中卡密
-        /// </summary>
-        Hit,
-        /// <summary>
-        /// 启动加速成功
-        /// </summary>
-        StartSuccess,
-        /// <summary>
-        /// 停止加速
-        /// </summary>
-        StopRelay,
-        /// <summary>
-        /// 正在加速
-        /// </summary>
-        Relaying,
-        Closed,
-        Start,//开始
-        Stop//停止
-    }
-    /// <summary>
     /// PageStatues 界面状态码
     /// </summary>
     public enum PageStatues
@@ -84,7 +54,6 @@ namespace norlelio.LocalModel
         /// 非客户端状态码
         /// </summary>
         Unknow,
-        PageLoaded,
-        PageClosed
+        PageLoaded
     }
 }

@@ -22,14 +22,6 @@ namespace norlelio.ViewModel
             set { Set(() => PersonalInfo, ref _PersonalInfo, value); }
         }
 
-        private bool _IsSubmitting;
-
-        public bool IsSubmitting
-        {
-            get { return _IsSubmitting; }
-            set { Set(() => IsSubmitting, ref _IsSubmitting, value); }
-        }
-
         public RelayCommand SubmitCommand { get; set; }
 
         public AddUserInfoViewModel()
@@ -67,19 +59,10 @@ namespace norlelio.ViewModel
 
         private void Submit()
         {
-            if (IsSubmitting)
-            {
-                return;
-            }
-            IsSubmitting = true;
             Task.Factory.StartNew(() =>
             {
                 var ok = SubmitPersonalInfo(out string message);
-                DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                {
-                    IsSubmitting = false;
-                    ViewModelLocator.UserInfoContent.FeedBackShow(ok, message);
-                });
+                DispatcherHelper.CheckBeginInvokeOnUI(() => ViewModelLocator.UserInfoContent.FeedBackShow(ok, message));
             });
         }
     }

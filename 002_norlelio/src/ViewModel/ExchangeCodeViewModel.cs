@@ -49,7 +49,9 @@ namespace norlelio.ViewModel
             // The request runs on a pool thread; the result is shown through the UI dispatcher.
             Task.Factory.StartNew<NetRedeemCode>(() =>
             {
-                return Redeem(ViewModelLocator.UserLogInfo.UserInfo.Token);
+                NetRedeemCode netRedeemCode = new NetRedeemCode( ViewModelLocator.UserLogInfo.UserInfo.Token,ExchangeCode);
+                netRedeemCode.Fire();
+                return netRedeemCode;
             }).ContinueWith(rest =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -59,35 +61,15 @@ namespace norlelio.ViewModel
                     {
                         // Reloads the account data so it reflects the redeemed code.
                         ViewModelLocator.UserLogInfo.UpdateUserInfo();//更新
+                        ViewModelLocator.MessageWin.Message = "兑换成功！";
                     }
-                    ViewModelLocator.MessageWin.Message = ResultMessage(rest.Result);
+                    else
+                    {
+                        ViewModelLocator.MessageWin.Message = "兑换失败：" + rest.Result.Message;
+                    }
                     WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.ExchangeCodeWin, true, ViewModelLocator.MessageWin);
                 });
             });
-        }
-
-        /// <summary>
-        /// Sends the code to the server and returns the answered service; a blank code is never
-        /// sent (null).
-        /// </summary>
-        public NetRedeemCode Redeem(TokenInfo token)
-        {
-            if (string.IsNullOrWhiteSpace(ExchangeCode))
-            {
-                return null;
-            }
-            NetRedeemCode netRedeemCode = new NetRedeemCode(token, ExchangeCode);
-            netRedeemCode.Fire();
-            return netRedeemCode;
-        }
-
-        /// <summary>
-        /// The message shown for the server's answer: only code 200 counts as success; any other
-        /// code shows the server's message.
-        /// </summary>
-        public static string ResultMessage(NetRedeemCode result)
-        {
-            return (int)result.Code.Value == 200 ? "兑换成功！" : "兑换失败：" + result.Message;
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace norlelio.ViewModel
                 ShowMessage("房间名不能为空，请填写您要创建的房间名。");
                 return;
             }
-            // Every RoomEnum value other than CreateRoom takes the set-password branch.
+            // Every RoomEnum value other than create takes the set-password branch.
             if (RoomEnum == CreateRoomEnum.create)
             {
                 IMHall hall = ViewModelLocator.CurrentHall.CurrentHallInfo;

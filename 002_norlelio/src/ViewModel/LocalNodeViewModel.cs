@@ -321,7 +321,7 @@ namespace norlelio.ViewModel
                 else ShadowsockServiceHelper.ClosedProxy();
                 return;
             }
-            // Auto takes the TCP port of the first configured site node, parsed from text, so a
+            // Default takes the TCP port of the first configured site node, parsed from text, so a
             // non-numeric Tcp_Port throws here. Other site types use their own Port, which
             // SiteEnumToList sets to the enum's numeric value.
             var tport = AccSelectSiteType.SiteType == SiteType.Default ? int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) : AccSelectSiteType.Port;
@@ -436,7 +436,7 @@ namespace norlelio.ViewModel
                         Tag = true
                     };
                     local_list.Add(lagg);
-                    // The detail is queried for the currently selected node's game in By_Pc mode.
+                    // The detail is queried for the currently selected node's game in Auto mode.
                     // The second entry is added only when that game is not node-usage.
                     var info = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, "0", "0", NetModeType.Auto);
                     info.Fire();

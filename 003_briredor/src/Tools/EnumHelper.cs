@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 
 namespace briredor.Tools
@@ -15,6 +16,14 @@ namespace briredor.Tools
             FieldInfo field = value.GetType().GetField(name);
             DescriptionAttribute attribute = field?.GetCustomAttribute<DescriptionAttribute>();
             return attribute?.Description ?? name;
+        }
+
+        /// <summary>
+        /// The value of T whose Description or name is text; the first value when none is.
+        /// </summary>
+        internal static T GetValue<T>(string text) where T : Enum
+        {
+            return Enum.GetValues(typeof(T)).Cast<T>().FirstOrDefault(x => x.GetDescription() == text || x.ToString() == text);
         }
     }
 }

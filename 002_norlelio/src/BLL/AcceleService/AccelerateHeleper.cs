@@ -73,7 +73,7 @@ namespace norlelio.BLL.AcceleService
                     //是皮肤服判断否有下SVIP，2没SVIP弹窗，3有SVIP就正常下发
                     if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.OpenEmu)
                     {
-                        // This request uses Process mode and source ID "0" only to read the usage
+                        // This request uses Auto mode and source ID "0" only to read the usage
                         // type, before a real mode is chosen.
                         NetGameDetail detail = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource?.SelectGameAreaInfo?.ServerID, "0", NetModeType.Auto);
                         ((NetBase)detail).Fire();
@@ -215,9 +215,17 @@ namespace norlelio.BLL.AcceleService
                     _Usage_Type = game._Usage_Type,
                     KK_Eyes_Open = game.KK_Eyes_Open
                 };
-                if (!CheckDetailNodes(ViewModelLocator.LocalNode.Detail, gameinfo, current_card))
+                //没有节点资料的
+                if (ViewModelLocator.LocalNode.Detail?.GameNodeList != null)
                 {
-                    return;
+                    // When the list is empty for a VIP-only game, subscribers get a detail error
+                    // instead, and Accelerate is never called.
+                    if (ViewModelLocator.LocalNode.Detail?.GameNodeList.List.Count == 0 && ViewModelLocator.LocalNode.Detail.GetUsage_Type() == Usage_Type.VIP)
+                    {
+                        //单线游戏ID为null获取ID
+                        Messenger.Default.Send<AccelerateEventArgs>(new AccelerateEventArgs(gameinfo, AccelerateEvent.GameDetailNotAnynoneError), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
+                        return;
+                    }
                 }
                 // The last argument is true only when a fetched detail reports VIP usage. It is
                 // false when Detail is null.
@@ -250,29 +258,8 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// False, with the detail error sent to the card, when a VIP-only game's detail has an
-        /// empty node list.
-        /// </summary>
-        public static bool CheckDetailNodes(NetGameDetail detail, LocalGameInfo gameinfo, GameInfo current_card)
-        {
-            //没有节点资料的
-            if (detail?.GameNodeList != null)
-            {
-                // When the list is empty for a VIP-only game, subscribers get a detail error
-                // instead, and Accelerate is never called.
-                if (detail?.GameNodeList.List.Count == 0 && detail.GetUsage_Type() == Usage_Type.VIP)
-                {
-                    //单线游戏ID为null获取ID
-                    Messenger.Default.Send<AccelerateEventArgs>(new AccelerateEventArgs(gameinfo, AccelerateEvent.GameDetailNotAnynoneError), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
         /// When no mode is selected, the mode of the first node source is used, or failing that the
-        /// game's first mode. NoMode is returned when no description matches.
+        /// game's first mode. Auto is returned when no description matches.
         /// </summary>
         private static NetModeType GetModeType()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using GalaSoft.MvvmLight.Messaging;
@@ -34,16 +33,9 @@ namespace norlelio.BLL.AcceleService
         /// <summary>
         /// The game being accelerated, with its node and mode.
         /// </summary>
-        public LocalGameInfo GameInfo { get; private set; }
+        private LocalGameInfo GameInfo { get; set; }
 
-        public NetModeType Mode { get; private set; }
-
-        public TokenInfo Token { get; private set; }
-
-        /// <summary>
-        /// The game is for VIP users only.
-        /// </summary>
-        public bool IsVip { get; private set; }
+        private NetModeType Mode { get; set; }
 
         /// <summary>
         /// The gateway towards the node, given to the monitor and the console filter.
@@ -60,11 +52,6 @@ namespace norlelio.BLL.AcceleService
         /// </summary>
         public string FilterAddress { get; private set; }
 
-        /// <summary>
-        /// The controllers started for the running acceleration, in the order started.
-        /// </summary>
-        public List<string> Controllers { get; } = new List<string>();
-
         private readonly object sync = new object();
         private string messengerToken;
         private Netfilter netfilter;
@@ -76,7 +63,7 @@ namespace norlelio.BLL.AcceleService
         /// two the redirector straight to the node, mode four the WFP helper, a console game the
         /// relay proxy and the gateway filter. Mode three (the network card) has none here.
         /// </summary>
-        public static string[] ControllerSet(NetModeType mode, bool console)
+        private static string[] ControllerSet(NetModeType mode, bool console)
         {
             if (console)
                 return new[] { nameof(SSController), nameof(NFSController) };
@@ -116,8 +103,6 @@ namespace norlelio.BLL.AcceleService
                 }
                 Status = AccelerateStatus.Checking;
             }
-            Token = token;
-            IsVip = isVip;
             GameInfo = gameinfo;
             messengerToken = CardToken(card);
             FilterAddress = null;
@@ -153,7 +138,7 @@ namespace norlelio.BLL.AcceleService
                     : gameinfo.GameAccType().FirstOrDefault(x => x != NetModeType.Auto);
                 gameinfo.ModeType = Mode;
 
-                SSconfig ss = SSconfig.Parse(ss_conf) ?? new SSconfig();
+                SSconfig ss = ParseConf<SSconfig>(ss_conf);
                 if (string.IsNullOrWhiteSpace(ss.Proxy))
                 {
                     // Without a relay of its own the local proxy connects to the node.
@@ -161,7 +146,7 @@ namespace norlelio.BLL.AcceleService
                     int.TryParse(tcpport, out int port);
                     ss.Port = port;
                 }
-                SitConfig = ParseSiteConfig(ss_conf);
+                SitConfig = ParseConf<SiteConfig>(ss_conf);
                 DefaultGateway = Snippets.GetGatewayForDestination(IPAddress.TryParse(gameinfo.IP, out IPAddress destination) ? destination : IPAddress.Any);
 
                 Status = AccelerateStatus.STARTING;
@@ -235,7 +220,6 @@ namespace norlelio.BLL.AcceleService
                     return false;
                 }
                 nfsrfilter = new NFSrFilter();
-                Controllers.AddRange(set);
                 if (!NFSrFilter.Init())
                 {
                     failure = AccelerateEvent.DirverStatus;
@@ -251,15 +235,13 @@ namespace norlelio.BLL.AcceleService
             {
                 case NetModeType.KKWFP:
                     netfilter = new Netfilter();
-                    Controllers.AddRange(set);
-                    if (ss.Strategy != null ? netfilter.Start(ss, ss.Strategy, true, gameinfo.IP) : netfilter.Start(ss.Processes, ss, true, ingress_address: gameinfo.IP))
+                        if (ss.Strategy != null ? netfilter.Start(ss, ss.Strategy, true, gameinfo.IP) : netfilter.Start(ss.Processes, ss, true, ingress_address: gameinfo.IP))
                         return true;
                     failed = netfilter.pSSController.State == State.Started ? nameof(NFController) : nameof(SSController);
                     return false;
                 case NetModeType.WFPNoLocal:
                     netfilter = new Netfilter();
-                    Controllers.AddRange(set);
-                    if (netfilter.Start(ss.Processes, gameinfo.IP, tcpport, ss.Strategy?.Limit_Processes, ss.Strategy?.Limit_Speed ?? 0, ss.Strategy?.BypassDns ?? false, ss.Strategy?.DNS_Server ?? "", gameinfo.IP))
+                        if (netfilter.Start(ss.Processes, gameinfo.IP, tcpport, ss.Strategy?.Limit_Processes, ss.Strategy?.Limit_Speed ?? 0, ss.Strategy?.BypassDns ?? false, ss.Strategy?.DNS_Server ?? "", gameinfo.IP))
                         return true;
                     failed = nameof(NFController);
                     return false;
@@ -267,8 +249,7 @@ namespace norlelio.BLL.AcceleService
                     int.TryParse(udpport, out int udp);
                     int.TryParse(tcpport, out int tcp);
                     wfpserver = new WFPServer("127.0.0.1", Snippets.GetPort(19729), gameinfo.IP, udp, tcp);
-                    Controllers.AddRange(set);
-                    failed = nameof(WFPServer);
+                        failed = nameof(WFPServer);
                     if (!wfpserver.Addcallouts())
                     {
                         failure = AccelerateEvent.WPFAddCallOutsFailed;
@@ -298,7 +279,6 @@ namespace norlelio.BLL.AcceleService
                 wfpserver.Dispose();
                 wfpserver = null;
             }
-            Controllers.Clear();
         }
 
         private void Fail(AccelerateEvent failure, string message = null)
@@ -315,17 +295,19 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// The site part of ss_conf (its site_nodes, method, password and PAC rules).
+        /// ss_conf read as T: the relay part (SSconfig) or the site part (SiteConfig, with its
+        /// site_nodes, method, password and PAC rules); an empty T when it is empty or not such an
+        /// object.
         /// </summary>
-        private static SiteConfig ParseSiteConfig(string ss_conf)
+        private static T ParseConf<T>(string ss_conf) where T : class, new()
         {
             try
             {
-                return (string.IsNullOrWhiteSpace(ss_conf) ? null : JsonConvert.DeserializeObject<SiteConfig>(ss_conf)) ?? new SiteConfig();
+                return (string.IsNullOrWhiteSpace(ss_conf) ? null : JsonConvert.DeserializeObject<T>(ss_conf)) ?? new T();
             }
             catch (JsonException)
             {
-                return new SiteConfig();
+                return new T();
             }
         }
     }

@@ -23,23 +23,6 @@ namespace norlelio.BLL.AcceleService
         public AccStrategy Strategy { get; set; }
 
         /// <summary>
-        /// The ss_conf text as an SSconfig; null when it is empty or not such an object.
-        /// </summary>
-        public static SSconfig Parse(string ss_conf)
-        {
-            if (string.IsNullOrWhiteSpace(ss_conf))
-                return null;
-            try
-            {
-                return JsonConvert.DeserializeObject<SSconfig>(ss_conf);
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
-        }
-
-        /// <summary>
         /// The processes of the strategy, an empty list when there are none.
         /// </summary>
         [JsonIgnore]

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using briredor.Tools;
 using Microsoft.Win32;
@@ -25,12 +24,10 @@ namespace norlelio.BLL.AcceleService
         private SocksConfig config;
         private Process instance;
 
-        private static string ProxyPath => $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
-
         /// <summary>
         /// The PAC file written by Initialize.
         /// </summary>
-        public string PacPath { get; private set; }
+        private string pacPath;
 
         /// <summary>
         /// Keeps the configuration, writes its PAC file and prepares the proxy process for the
@@ -42,11 +39,11 @@ namespace norlelio.BLL.AcceleService
             config = socksConfig;
             var server = config.config.configs[config.config.index];
             Directory.CreateDirectory(config.config.tempPath);
-            PacPath = Path.Combine(config.config.tempPath, "pac.txt");
-            File.WriteAllText(PacPath, BuildPac(), Encoding.UTF8);
+            pacPath = Path.Combine(config.config.tempPath, "pac.txt");
+            File.WriteAllText(pacPath, BuildPac(), Encoding.UTF8);
 
             instance = Snippets.GetProcess();
-            instance.StartInfo.FileName = ProxyPath;
+            instance.StartInfo.FileName = $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
             instance.StartInfo.Arguments = string.Format("-s {0} -p {1} -b 127.0.0.1 -l {2} -m {3} -k \"{4}\" -u{5}",
                 server.server, server.server_port, config.config.localPort, server.method, server.password, config.islog ? " -v" : "");
         }
@@ -66,8 +63,6 @@ namespace norlelio.BLL.AcceleService
         /// </summary>
         public void Start()
         {
-            if (!File.Exists(ProxyPath))
-                throw new FileNotFoundException("kkproxy not found", ProxyPath);
             instance.Start();
             instance.BeginOutputReadLine();
             instance.BeginErrorReadLine();
@@ -75,7 +70,7 @@ namespace norlelio.BLL.AcceleService
             {
                 RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 registry.SetValue("ProxyEnable", 0);
-                registry.SetValue("AutoConfigURL", new Uri(Path.GetFullPath(PacPath)).AbsoluteUri);
+                registry.SetValue("AutoConfigURL", new Uri(Path.GetFullPath(pacPath)).AbsoluteUri);
                 ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
                 ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
             }

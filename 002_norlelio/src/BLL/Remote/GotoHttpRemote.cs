@@ -13,7 +13,7 @@ namespace norlelio.BLL.Remote
         /// <summary>
         /// The remote-assistance page.
         /// </summary>
-        public static string RemoteAddress { get; set; } = "https://accelerator.example/#/remote";
+        private const string RemoteAddress = "https://accelerator.example/#/remote";
 
         /// <summary>
         /// Hands the address to the shell; a failure is logged and not rethrown.

@@ -167,12 +167,11 @@ namespace norlelio.UI.Windows
                     ShowAcclerwin(rest);//跳入资源加速界面
                 }
             }, true);
-            // With auto log-in on, the password tab is shown and its view model made now (its
-            // constructor submits the stored account), after the handlers above are in place.
+            // With auto log-in on, the password tab is shown: its page makes the view model, whose
+            // constructor submits the stored account to the handlers above.
             if (ViewModelLocator.SettingConfig.SystemConfig.AutoLogin)
             {
                 LoginMode = 1;
-                _ = ViewModelLocator.PasswordLogin;
             }
         }
 

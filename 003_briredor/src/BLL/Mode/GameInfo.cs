@@ -124,8 +124,7 @@ namespace briredor.BLL.Mode
         /// </summary>
         public Usage_Type GetUsage_Type()
         {
-            return Enum.GetValues(typeof(Usage_Type)).Cast<Usage_Type>()
-                .FirstOrDefault(x => x.GetDescription() == _Usage_Type || x.ToString() == _Usage_Type);
+            return EnumHelper.GetValue<Usage_Type>(_Usage_Type);
         }
 
         public object Clone()

@@ -41,7 +41,10 @@ namespace briredor.BLL.Model
                 .FirstOrDefault(x => x.Address.AddressFamily == AddressFamily.InterNetwork)?.Address.ToString() ?? string.Empty;
         }
 
-        private static string ReadWmi(string wmiClass, string property)
+        /// <summary>
+        /// The first value of property that WMI gives for wmiClass; empty when there is none.
+        /// </summary>
+        internal static string ReadWmi(string wmiClass, string property)
         {
             try
             {

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace briredor.BLL.NetService
 {
@@ -66,8 +65,7 @@ namespace briredor.BLL.NetService
         /// </summary>
         public Usage_Type GetUsage_Type()
         {
-            return Enum.GetValues(typeof(Usage_Type)).Cast<Usage_Type>()
-                .FirstOrDefault(x => x.GetDescription() == _Usage_Type || x.ToString() == _Usage_Type);
+            return EnumHelper.GetValue<Usage_Type>(_Usage_Type);
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using System.ComponentModel;
-
 namespace briredor.BLL.Model.NetworkOperators
 {
     /// <summary>
@@ -8,19 +6,10 @@ namespace briredor.BLL.Model.NetworkOperators
     /// </summary>
     public enum NetworkOperatorType
     {
-        [Description("自动")]
         Auto = 0,
-
-        [Description("电信")]
         Telecom = 1,
-
-        [Description("联通")]
         Unicom = 2,
-
-        [Description("移动")]
         Mobile = 3,
-
-        [Description("其他")]
         Other = 4,
     }
 }
