@@ -1,8 +1,12 @@
 using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
 using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
+using briredor.Tools;
+using System;
+using System.Diagnostics;
 using System.Threading.Tasks;
 
 namespace norlelio.ViewModel
@@ -20,6 +24,21 @@ namespace norlelio.ViewModel
             get { return _AdvInfos; }
             set { Set(() => AdvInfos, ref _AdvInfos, value); }
         }
+
+        /// <summary>
+        /// Opens an advert's address in the default browser; a failure is logged.
+        /// </summary>
+        public RelayCommand<string> OpenAdvCommand { get; } = new RelayCommand<string>(url =>
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo(url));
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.ErrorPutting(ex, "OpenAdv", GlobalErrorType.File, true);
+            }
+        });
 
         public void Init()
         {

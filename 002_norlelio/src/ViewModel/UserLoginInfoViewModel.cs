@@ -65,6 +65,12 @@ namespace norlelio.ViewModel
             get { return _UserInfo; }
             set { Set(() => UserInfo, ref _UserInfo, value); }
         }
+
+        /// <summary>
+        /// The message view model of the current log-in (each log-in registers a new one), for the
+        /// title bar.
+        /// </summary>
+        public UserMessageViewModel UserMessager => ViewModelLocator.UserMessager;
         private bool _FirstWebBrowers;
         public bool FirstWebBrowers
         {
@@ -285,6 +291,7 @@ namespace norlelio.ViewModel
                 StartUserTimer(false);
                 if (ViewModelLocator.UserMessager == null)
                     SimpleIoc.Default.Register<UserMessageViewModel>(true);
+                RaisePropertyChanged(() => UserMessager);
                 ViewModelLocator.AdvInfo.Init();
                 ViewModelLocator.UserGamesInfo.LoadLocalGames();
                 Messenger.Default.Send<object>(UserInfo, "usergameinfoupdate");
@@ -356,6 +363,7 @@ namespace norlelio.ViewModel
             UserInfo = null;
             ViewModelLocator.UserTask.NewTask = false;
             SimpleIoc.Default.Unregister<UserMessageViewModel>();
+            RaisePropertyChanged(() => UserMessager);
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 WindowManagementHelper.WinShow<UI.Windows.Login>(WindowsResources.LoginWin, WindowsResources.AccelerMain, true);
