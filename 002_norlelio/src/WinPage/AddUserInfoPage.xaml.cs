@@ -16,8 +16,8 @@ namespace norlelio.WinPage
         public RelayCommand UserInfoClickCommand { get; set; }
         public AddUserInfoPage()
         {
-            InitializeComponent();
             this.CommandBindings.Add(new CommandBinding(UserInfoClickCommand = new RelayCommand(UserInfoClick,false)));
+            InitializeComponent();
             this.Loaded += AddUserInfoPage_Loaded;
         }
 

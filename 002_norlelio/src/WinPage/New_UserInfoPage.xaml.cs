@@ -23,16 +23,15 @@ namespace norlelio.WinPage
     {
         public New_UserInfoPage()
         {
-            this.InitializeComponent();
-            // Unlike the other pages, commands here are created after InitializeComponent; markup
-            // that reads them while loading sees null, since these auto-properties raise no change
-            // notification.
+            // Commands are created before InitializeComponent: these auto-properties raise no change
+            // notification, so the markup must find them already set.
             this.CommandBindings.Add(new CommandBinding((PurhaseClickCommand = new RelayCommand(this.PurhaseClick))));
             this.CommandBindings.Add(new CommandBinding((UserLogOutClickCommand = new RelayCommand(this.UserLogOutClick))));
             this.CommandBindings.Add(new CommandBinding((UserTaskClickCommand = new RelayCommand(this.UserTaskClick))));
             this.CommandBindings.Add(new CommandBinding((AddUserInfoClickCommand = new RelayCommand(this.AddUserInfoClick))));
             this.CommandBindings.Add(new CommandBinding((this.UserHideNickNameClickCommand = new RelayCommand(this.UserHideNickNameClick))));
             this.CommandBindings.Add(new CommandBinding((BindingMobileCommand = new RelayCommand(BindingMoblie))));
+            this.InitializeComponent();
             this.Loaded += this.UserInfoPage_Loaded;
             this.Unloaded += this.New_UserInfoPage_Unloaded;
         }
