@@ -113,7 +113,8 @@ namespace norlelio.ViewModel
                 Set(() => PayTypeIndex, ref _PayTypeIndex, value);
             }
         }
-        public List<PayOderDetailsModel> PayFinishOrders { get; set; }
+        private List<PayOderDetailsModel> _PayFinishOrders;
+        public List<PayOderDetailsModel> PayFinishOrders { get { return _PayFinishOrders; } set { Set(() => PayFinishOrders, ref _PayFinishOrders, value); } }
 
         public readonly Dictionary<string, Page> AccelerPages = new Dictionary<string, Page>();
 

@@ -243,7 +243,8 @@ namespace norlelio.ViewModel
                 Set(() => MainPage, ref _MainPage, value);
             }
         }
-        public List<PayOderDetailsModel> PayFinishOrders { get; set; }
+        private List<PayOderDetailsModel> _PayFinishOrders;
+        public List<PayOderDetailsModel> PayFinishOrders { get { return _PayFinishOrders; } set { Set(() => PayFinishOrders, ref _PayFinishOrders, value); } }
 
         public System.Timers.Timer OrderConfirmTimer { get; set; }
         public ICommand PayCardTypeChangedCommand

@@ -110,7 +110,8 @@ namespace norlelio.ViewModel
         public List<PayOderDetailsModel> WeChatOrders = new List<PayOderDetailsModel>();
         private List<Task> ALPayQrBuilderTasks = new List<Task>();
         public List<PayOderDetailsModel> ALPayOrders = new List<PayOderDetailsModel>();
-        public List<PayOderDetailsModel> PayFinishOrders { get; set; }
+        private List<PayOderDetailsModel> _PayFinishOrders;
+        public List<PayOderDetailsModel> PayFinishOrders { get { return _PayFinishOrders; } set { Set(() => PayFinishOrders, ref _PayFinishOrders, value); } }
 
         public System.Timers.Timer OrderConfirmTimer { get; set; }
 
