@@ -80,9 +80,9 @@ namespace tests
         }
 
         [Fact]
-        public void AnOrderIsPlacedAndItsQueriesTellWaitingPaidClosedOrFailed()
+        public void AnOrderIsPlacedAndItsQueriesTellWaitingPaidOrFailed()
         {
-            ConcurrentQueue<int> statuses = new ConcurrentQueue<int>(new[] { NetQueryPurchaseOrder.Waiting, NetQueryPurchaseOrder.Paid, NetQueryPurchaseOrder.Closed });
+            ConcurrentQueue<int> statuses = new ConcurrentQueue<int>(new[] { NetQueryPurchaseOrder.Waiting, NetQueryPurchaseOrder.Paid });
             using (TestServer server = Server(statuses))
             {
                 NetPurchaseOrder order = new NetPurchaseOrder(null, "12", PayMethod.WECHATPAY, CarType.months);
@@ -99,13 +99,10 @@ namespace tests
                 NetQueryPurchaseOrder waiting = Query(order.Order.OrderID);
                 Assert.Equal("?sn=A1", server.Seen("/jsAPI/order/query_order").First().Query);
                 Assert.Equal(NetQueryPurchaseOrder.Waiting, waiting.OrderStatus);
-                Assert.False(waiting.IsClosed);
                 Assert.Equal(NetQueryPurchaseOrder.Paid, Query("A1").OrderStatus);
-                Assert.True(Query("A1").IsClosed);
 
                 NetQueryPurchaseOrder failed = Query("A1");
                 Assert.NotEqual(NetCodeValue.Ok, failed.Code.Value);
-                Assert.False(failed.IsClosed);
                 Assert.Equal(NetQueryPurchaseOrder.Waiting, failed.OrderStatus);
             }
         }

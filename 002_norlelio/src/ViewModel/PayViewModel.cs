@@ -397,12 +397,6 @@ namespace norlelio.ViewModel
 
             LogHepler.WriteLog($"select order status:{selectPurchaseOrderService.Code.Value}",
                     "log\\order_log.log", LogLevel.Assembly, (long)5 * 1024 * 1024, true, "nk");
-            // A closed order (cancelled or expired, as the server says) is polled no more.
-            if (selectPurchaseOrderService.IsClosed)
-            {
-                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
-                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
-            }
             // Any code other than 200, or any status other than 1, counts as unpaid, so polling
             // keeps going.
             if ((int)selectPurchaseOrderService.Code.Value == 200)

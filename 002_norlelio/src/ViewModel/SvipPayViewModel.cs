@@ -457,12 +457,6 @@ namespace norlelio.ViewModel
             NetQueryPurchaseOrder recheckOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, orderid);
             recheckOrder.Fire();
             LogHepler.WriteLog($"select order status:{recheckOrder.Code.Value}", @"log\order_log.log", LogLevel.Info, 5 * 1024 * 1024);
-            // A closed order (cancelled or expired, as the server says) is polled no more.
-            if (recheckOrder.IsClosed)
-            {
-                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
-                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
-            }
             if (recheckOrder.Code.Value == LocalModel.NetErrorCodeEnum.OK)
             {
                 if (recheckOrder.OrderStatus == 1)

@@ -287,12 +287,6 @@ namespace norlelio.ViewModel
         {
             NetQueryPurchaseOrder queryPurchaseOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, orderid);
             queryPurchaseOrder.Fire();
-            // A closed order (cancelled or expired, as the server says) is polled no more.
-            if (queryPurchaseOrder.IsClosed)
-            {
-                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
-                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
-            }
             if (queryPurchaseOrder.Code.Value == StateEnum.Success)
             {
                 if (queryPurchaseOrder.OrderStatus == 1)

@@ -68,11 +68,6 @@ namespace norlelio.Windows
                         payTimer.Stop();
                         (DataContext as PurchaseOrderViewModel).IsFinish = true;
                     }
-                    // A closed order (cancelled or expired, as the server says) ends the poll unpaid.
-                    else if (queryOrder.IsClosed)
-                    {
-                        payTimer.Stop();
-                    }
                     else
                     {
                         var vm = DataContext as PurchaseOrderViewModel;

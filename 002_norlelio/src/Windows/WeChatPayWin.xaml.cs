@@ -22,8 +22,6 @@ namespace norlelio.Windows
         {
             this.InitializeComponent();
             this.Loaded += WeChatPayWin_Loaded;
-            // Polling ends with the window.
-            this.Closed += (o, s) => payTimer?.Stop();
         }
 
         /// <summary>
@@ -66,11 +64,6 @@ namespace norlelio.Windows
                         payTimer.Stop();
                         (this.DataContext as PurchaseOrderViewModel).IsFinish = true;
                        
-                    }
-                    // A closed order (cancelled or expired, as the server says) ends the poll unpaid.
-                    else if (_netQueryPurchase.IsClosed)
-                    {
-                        payTimer.Stop();
                     }
                     else
                     {

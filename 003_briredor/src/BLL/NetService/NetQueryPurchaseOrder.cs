@@ -13,11 +13,10 @@ namespace briredor.BLL.NetService
     public class NetQueryPurchaseOrder : NetBase
     {
         /// <summary>
-        /// The server's order states: waiting for payment, paid, closed (cancelled or expired).
+        /// The server's order states: waiting for payment, paid.
         /// </summary>
         public const int Waiting = 0;
         public const int Paid = 1;
-        public const int Closed = 2;
 
         public string OrderID { get; protected set; }
 
@@ -25,14 +24,6 @@ namespace briredor.BLL.NetService
         /// Raw status from the reply; 0 (waiting) until a reply is read.
         /// </summary>
         public int OrderStatus { get; protected set; }
-
-        /// <summary>
-        /// True only when the server answered and said the order is closed.
-        /// </summary>
-        public bool IsClosed
-        {
-            get { return Code.Value == NetCodeValue.Ok && OrderStatus == Closed; }
-        }
 
         public NetQueryPurchaseOrder(TokenInfo token, string order_id)
         {
