@@ -86,12 +86,14 @@ namespace tests
         }
 
         /// <summary>
-        /// UserMessageViewModel holds a context menu (WPF), so its poll is followed through
-        /// NetMessage and NetMessageMarkRed: a poll after the highest id known brings the new
-        /// messages unread, and marking one read sends its id.
+        /// UserMessageViewModel does not load under Mono (its context-menu field is a WPF type), so
+        /// its poll's own rules (newest id kept, merge, unread flag, popup) are not reached here;
+        /// what it calls is: a query sends the id it asks after and reads the page (messages with
+        /// their status and display type, has_next, the online-display setting), and marking one
+        /// read sends its id.
         /// </summary>
         [Fact]
-        public void APollAddsTwoNewMessagesUnreadAndMarkingOneReadSendsItsId()
+        public void AMessageQuerySendsItsLastIdAndReadsThePageAndMarkingOneReadSendsItsId()
         {
             ConcurrentDictionary<string, string> status = new ConcurrentDictionary<string, string>();
             status["1"] = "1";
