@@ -110,7 +110,8 @@ namespace norlelio.ViewModel
         public List<PayOderDetailsModel> WeChatOrders = new List<PayOderDetailsModel>();
         private List<Task> ALPayQrBuilderTasks = new List<Task>();
         public List<PayOderDetailsModel> ALPayOrders = new List<PayOderDetailsModel>();
-        public List<PayOderDetailsModel> PayFinishOrders { get; set; }
+        private List<PayOderDetailsModel> _PayFinishOrders;
+        public List<PayOderDetailsModel> PayFinishOrders { get { return _PayFinishOrders; } set { Set(() => PayFinishOrders, ref _PayFinishOrders, value); } }
 
         public System.Timers.Timer OrderConfirmTimer { get; set; }
 
@@ -286,12 +287,6 @@ namespace norlelio.ViewModel
         {
             NetQueryPurchaseOrder queryPurchaseOrder = new NetQueryPurchaseOrder(ViewModelLocator.UserLogInfo.UserInfo.Token, orderid);
             queryPurchaseOrder.Fire();
-            // A closed order (cancelled or expired, as the server says) is polled no more.
-            if (queryPurchaseOrder.IsClosed)
-            {
-                WeChatOrders?.RemoveAll(order => order.OrderID == orderid);
-                ALPayOrders?.RemoveAll(order => order.OrderID == orderid);
-            }
             if (queryPurchaseOrder.Code.Value == StateEnum.Success)
             {
                 if (queryPurchaseOrder.OrderStatus == 1)
