@@ -1,8 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using briredor.BLL.NetService;
 using briredor.NetService;
+using TIMSDK;
+using TIMSDK.API.Core.Command;
+using TIMSDK.Core.Client;
+using TIMSDK.Enum;
+using TIMSDK.Model;
 using Xunit;
 
 namespace tests
@@ -17,6 +23,73 @@ namespace tests
         {
             return "{\"id\":\"" + displayId + "\",\"uid\":\"owner\",\"hall_id\":\"1\",\"title\":\"Room " + displayId + "\",\"display_id\":\"" + displayId
                 + "\",\"user_limit\":\"10\",\"im_roomid\":\"" + imRoomId + "\",\"join_pass\":\"" + pass + "\"}";
+        }
+
+        /// <summary>
+        /// TIMAudioViewModel.InitTIM and InitIMInfo: the IM service set up and the user logged in.
+        /// </summary>
+        private static void ImLogin(string user)
+        {
+            TIMClient.IMInit(0, new SdKConfig());
+            TIMGlobal.RegisterTIMCallBack();
+            TIMClient.IMLogin(user, "sig", null);
+        }
+
+        /// <summary>
+        /// IMRoomViewModel.SendMsg adds its own copy to the room's messages, then sends through
+        /// TIMAudioViewModel.SendIMMsg, whose receive handler adds what comes in for the room. Neither
+        /// loads under Mono, so this goes one level down, to the TIMClient calls they make.
+        /// </summary>
+        [Fact]
+        public void AMessageSentInARoomIsInItsMessagesOnce()
+        {
+            ImLogin("u1");
+            TIMClient.IMGroupJoin("room1", "", null);
+            List<TMessage> messages = new List<TMessage>();
+            EventHandler<TIMAddRecvNewMsgArgs> received = (s, e) => messages.AddRange(e.MsgArray.Where(m => m.kTIMMsgConvId == "room1"));
+            TIMGlobal.TIMAddRecvNewMsgChangedHandler += received;
+            try
+            {
+                TMessage msg = new TMessage { kTIMMsgElemArray = new List<Elem> { new TextElem { kTIMElemType = TIMElemType.TIM_TEXT_ELEM, kTIMTextElemContent = "hi" } } };
+                messages.Add(msg);
+                int code = -1;
+                TIMClient.IMMsgSendNewMsg("room1", TIMConvType.TIM_GROUP, msg, r => code = r.code);
+                Assert.Equal(0, code);
+                Assert.Single(messages);
+            }
+            finally
+            {
+                TIMGlobal.TIMAddRecvNewMsgChangedHandler -= received;
+            }
+        }
+
+        /// <summary>
+        /// HallViewModel's join: once joined, GetHallUsers and GetHallUserInfo take the members'
+        /// profiles as the member list. The join tip has no sender, so TIMAudioViewModel.CheckUsersInfo
+        /// finds none and calls GetHallUserInfo with an empty list. The view models don't load under
+        /// Mono, so this goes one level down, to the TIMClient calls they make.
+        /// </summary>
+        [Fact]
+        public void JoiningAHallKeepsItsMemberListWhenTheJoinTipHasNoSender()
+        {
+            ImLogin("u2");
+            List<string> members = null;
+            Action<List<string>> getHallUserInfo = ids => TIMClient.IMProfileGetUserProfileList(new GetProfileListParam { kTIMFriendShipGetProfileListParamIdentifierArray = ids }, u =>
+            {
+                if (u.code == 0) members = u.UserProfiles.Select(x => x.kTIMUserProfileIdentifier).ToList();
+            });
+            EventHandler<TIMGroupTipsEventArgs> tip = (s, e) => getHallUserInfo(new List<string>());
+            TIMGlobal.TIMGroupTipsEventHandler += tip;
+            try
+            {
+                TIMClient.IMGroupJoin("hall1", "", j => TIMClient.IMGroupGetMemberInfoList(new GroupGetMemberInfoListParam { kTIMGroupGetMemberInfoListParamGroupId = "hall1" },
+                    g => getHallUserInfo(g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultInfoArray.Select(x => x.kTIMGroupMemberInfoIdentifier).ToList())));
+                Assert.Equal(new[] { "u2" }, members);
+            }
+            finally
+            {
+                TIMGlobal.TIMGroupTipsEventHandler -= tip;
+            }
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Stand-in for the TIM IM SDK (not served by any registry here): only the members this client calls.
 // Keeps in this process what the server would: the logged-in user, groups with their members
 // (the first user to join a group creates it and owns it), messages per group and user profiles.
-// Group messages go back to the members through TIMGlobal, as the server echoes them.
+// A sent message goes to the group's other members only, as the server delivers it; the sender
+// gets no copy back, and this process holds no other user, so no receive event is raised.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -256,8 +257,8 @@ namespace TIMSDK.Core.Client
         }
 
         /// <summary>
-        /// Only a member may send into a group. The message is kept with the group and echoed to
-        /// the receive-message event before the callback runs.
+        /// Only a member may send into a group. The message is kept with the group; it is not
+        /// handed back to the sender.
         /// </summary>
         public static void IMMsgSendNewMsg(string convId, TIMConvType convType, TMessage msg, MsgSendNewMsgDelgate cb)
         {
@@ -291,10 +292,6 @@ namespace TIMSDK.Core.Client
                         kept.Add(msg);
                     }
                 }
-            }
-            if (r.code == 0)
-            {
-                TIMGlobal.NewMsg(msg);
             }
             Log("IMMsgSendNewMsg", r);
             cb?.Invoke(r);
@@ -353,7 +350,7 @@ namespace TIMSDK.Core.Client
 
         /// <summary>
         /// Profiles of the listed users that are known (every user that has logged in); unknown
-        /// users are left out.
+        /// users are left out. An empty list is refused like a missing one.
         /// </summary>
         public static void IMProfileGetUserProfileList(GetProfileListParam param, UserProfileHandleDelegate cb)
         {
@@ -362,7 +359,7 @@ namespace TIMSDK.Core.Client
             {
                 if (LoggedIn(r))
                 {
-                    if (param?.kTIMFriendShipGetProfileListParamIdentifierArray == null)
+                    if (param?.kTIMFriendShipGetProfileListParamIdentifierArray == null || param.kTIMFriendShipGetProfileListParamIdentifierArray.Count == 0)
                     {
                         Fail(r, ERR_INVALID_PARAMETERS, "identifier array is empty");
                     }

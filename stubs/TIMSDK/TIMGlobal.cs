@@ -1,7 +1,6 @@
 // Stand-in for the TIM IM SDK (not served by any registry here): only the members this client calls.
 // Events of the SDK; they are raised only after RegisterTIMCallBack, until IMUninit.
 using System;
-using System.Collections.Generic;
 using TIMSDK.API.Core.Command;
 using TIMSDK.Enum;
 using TIMSDK.Model;
@@ -23,11 +22,11 @@ namespace TIMSDK
 
         public static event EventHandler<TIMLogArgs> TIMLogHandler;
 
-#pragma warning disable CS0067 // the stand-in has no network, so its status never changes
+#pragma warning disable CS0067 // the stand-in has no network, so its status never changes, and no other user to send a message
         public static event EventHandler<TIMNetworkStatusListenerArgs> TIMNetworkStatusListenerChangedHandler;
-#pragma warning restore CS0067
 
         public static event EventHandler<TIMAddRecvNewMsgArgs> TIMAddRecvNewMsgChangedHandler;
+#pragma warning restore CS0067
 
         public static event EventHandler<TIMGroupTipsEventArgs> TIMGroupTipsEventHandler;
 
@@ -41,14 +40,6 @@ namespace TIMSDK
             if (Registered)
             {
                 TIMLogHandler?.Invoke(null, new TIMLogArgs { LogLevel = level, Log = log });
-            }
-        }
-
-        internal static void NewMsg(TMessage msg)
-        {
-            if (Registered)
-            {
-                TIMAddRecvNewMsgChangedHandler?.Invoke(null, new TIMAddRecvNewMsgArgs { MsgArray = new List<TMessage> { msg } });
             }
         }
 
