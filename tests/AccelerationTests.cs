@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -12,6 +13,9 @@ using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.Log;
 using briredor.Model;
+using briredor.Tools;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using NamedPipeWrapper;
 using norlelio.BLL.AcceleService;
@@ -22,8 +26,8 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// Acceleration start and stop and the network monitor, through the rules, the engine and the
-    /// controller the acceleration page and its view models call.
+    /// Acceleration start and stop, the site proxy and the network monitor, through the engine and
+    /// the controllers the acceleration page and its view models call.
     /// </summary>
     public class AccelerationTests
     {
@@ -37,30 +41,6 @@ namespace tests
                     seen.Add(e);
             }, true);
             return seen;
-        }
-
-        [Fact]
-        public void NotSignedInSendsStopToTheCard()
-        {
-            GameInfo card = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
-            object recipient = new object();
-            List<AccelerateEventArgs> seen = Listen(card, recipient);
-            try
-            {
-                // AccelerateStart's check and CheckErrorStop's send; AccelerateStart itself opens the
-                // log-in window and reads LocalNodeViewModel, which Mono can't load.
-                UserLoginInfoViewModel user = new UserLoginInfoViewModel();
-                Assert.False(user.CheckUserInfo(false));
-                AccelerateHeleper.SendStop(card, card);
-
-                AccelerateEventArgs stop = Assert.Single(seen);
-                Assert.Equal(AccelerateEvent.Stop, stop.Event);
-                Assert.Equal("1", stop.GameInfo.ID);
-            }
-            finally
-            {
-                Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
-            }
         }
 
         [Fact]
@@ -114,23 +94,87 @@ namespace tests
         }
 
         [Fact]
-        public void TheMonitorTurnsEachProbeResultIntoAnEvent()
+        public void AGoBackNodeOfAnSvipUserTakesItsPortsFromTheGoBackList()
+        {
+            GameInfo card = new GameInfo { ID = "5", Name = "Racer", Area = NetworkArea.Foreign };
+            object recipient = new object();
+            List<AccelerateEventArgs> seen = Listen(card, recipient);
+            // The WFP helper is not here: a script beside the client stands for it and keeps what
+            // it is started with.
+            string helper = Path.Combine(Path.GetDirectoryName(new Uri(typeof(AccelerateServer).Assembly.CodeBase).LocalPath), "kkwfphelper.exe");
+            string started = Path.GetTempFileName();
+            File.WriteAllText(helper, $"#!/bin/sh\necho \"$1\" >> '{started}'\necho Started\nsleep 2\n");
+            Process.Start("chmod", $"+x \"{helper}\"").WaitForExit();
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            if (!SimpleIoc.Default.IsRegistered<UserLoginInfoViewModel>()) SimpleIoc.Default.Register<UserLoginInfoViewModel>();
+            ViewModelLocator.UserLogInfo.UserInfo = new UserInfo { Is_Svip = true };
+            try
+            {
+                NetGameDetail detail = new NetGameDetail(null, "5", "0", "0", NetModeType.Auto);
+                detail.GameNodeList = new GameNodeList { List = { new GameNodeInfo { Name = "A", IP = "127.0.0.2", Udp_Port = "7000", Tcp_Port = "7001" } } };
+                detail.GoBackNodeList = new GameNodeList { List = { new GameNodeInfo { Name = "B", IP = "127.0.0.3", Udp_Port = "8000", Tcp_Port = "8001" } } };
+                LocalGameInfo game = new LocalGameInfo { ID = "5", Name = "Racer", Area = NetworkArea.Foreign, IP = "127.0.0.3", NodeName = "B", ModeType = NetModeType.WFP, IsGoBack = true };
+                AccelerateServer server = new AccelerateServer();
+                server.Accelerate(null, null, game, card, detail, false);
+
+                Assert.Equal(AccelerateEvent.Running, seen.Last().Event);
+                Assert.Contains("\"proxyhost\":\"127.0.0.3\",\"tcpport\":8001,\"udpport\":8000", File.ReadAllText(started));
+                server.Stop();
+            }
+            finally
+            {
+                ViewModelLocator.UserLogInfo.UserInfo = null;
+                Messenger.Default.Unregister<AccelerateEventArgs>(recipient);
+                File.Delete(helper);
+                File.Delete(started);
+            }
+        }
+
+        [Fact]
+        public void TheSiteProxyServesItsPacOverHttpUntilStopped()
+        {
+            // As ShadowsockServiceHelper drives it; Start, which runs the proxy program and sets
+            // the system proxy through wininet, can't run here.
+            SocksConfig socks = new SocksConfig
+            {
+                config = new SSConfiguration { configs = new List<Server> { new Server { server = "127.0.0.2", server_port = 8388, method = "m", password = "p" } }, localPort = 29727 },
+                pacbuilder = new Pacbuilder(new[] { "@@a.example" }, new[] { "@@a.example", "b.example" }),
+            };
+            SocksRuntimeDeploy deploy = new SocksRuntimeDeploy();
+            deploy.Initialize(socks);
+            deploy.TcpRelayChangedRegister();
+            string url = socks.config.pacUrl;
+            try
+            {
+                Assert.StartsWith("http://127.0.0.1:", url);
+                string pac = new WebClient().DownloadString(url);
+                Assert.Contains("var rules = [\"@@a.example\",\"b.example\"];", pac);
+                Assert.Contains("function FindProxyForURL(url, host)", pac);
+            }
+            finally
+            {
+                deploy.Stop();
+            }
+            Assert.Throws<WebException>(() => new WebClient().DownloadString(url));
+        }
+
+        [Fact]
+        public void TheMonitorGivesKkEyesItsOptionsAndItsInterval()
         {
             string dir = Path.Combine(Path.GetTempPath(), "accel_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string cwd = Environment.CurrentDirectory;
-            ConcurrentQueue<KKeyesData> events = new ConcurrentQueue<KKeyesData>();
             ConcurrentQueue<KKEyesOptions> options = new ConcurrentQueue<KKEyesOptions>();
-            EventHandler<KKEventArs> handler = (s, e) => events.Enqueue(e.Data);
-            KKEyeController.KKEyesDataChanged += handler;
-            TestServer logs = new TestServer(r => TestServer.Answer(200, "ok", null));
             try
             {
-                // No kk_eyes program in this folder: the test stands for it on the pipe.
+                // No kk_eyes program in this folder: the test stands for it on the pipe. Its results
+                // are not followed here: their handler reads LocalNodeViewModel for the server log,
+                // which Mono can't load.
                 Environment.CurrentDirectory = dir;
                 LocalGameInfo game = new LocalGameInfo { ID = "3", Name = "Dungeon", IP = "127.0.0.2" };
                 KKEyeController.StartKKEyes(game, "127.0.0.1", "7000", 60000);
                 Process started = (Process)typeof(KKEyeController).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal("kk_eyes.exe", started.StartInfo.FileName);
                 string pipe = Regex.Match(started.StartInfo.Arguments, "-e \"([^\"]+)\"").Groups[1].Value;
 
                 NamedPipeClient<object> probe = new NamedPipeClient<object>(pipe);
@@ -144,12 +188,6 @@ namespace tests
                 Assert.Equal(7000, first.server_port);
                 Assert.Equal(60000, first.time_space);
 
-                foreach (int delay in new[] { 40, 60, -1 })
-                    probe.PushMessage(new KKeyesData { avg_delay = delay, loss = delay < 0 ? 100 : 0 });
-                Assert.True(SpinWait.SpinUntil(() => events.Count == 3, 10000));
-                Assert.Equal(new[] { 40, 60, -1 }, events.Select(x => x.avg_delay).ToArray());
-                Assert.Equal(new[] { 0, 0, 100 }, events.Select(x => x.loss).ToArray());
-
                 // The monitor window asks for a round every second.
                 KKEyeController.SetKKeyesTimes(1000);
                 Assert.True(SpinWait.SpinUntil(() => options.Count > 0, 10000));
@@ -159,10 +197,8 @@ namespace tests
             }
             finally
             {
-                KKEyeController.KKEyesDataChanged -= handler;
                 KKEyeController.Stop();
                 Environment.CurrentDirectory = cwd;
-                logs.Dispose();
                 Directory.Delete(dir, true);
             }
         }

@@ -83,6 +83,7 @@ namespace kk_eyes
                             server_port = x.server_port
                    ,
                             time_space = x.time_space,
+                            timeout = x.timeout,
                             localudp = x.localudp,
                             defaultgateway = x.defaultgateway
                         });

@@ -236,7 +236,7 @@ namespace norlelio.ViewModel
                 List<GameInfo> glist = new List<GameInfo>();
                 glist = glist.Union(temp1).ToList();
                 glist = glist.Union(temp2).ToList();
-                // Games from the Domestic list selected with true are only looked up on Windows
+                // Foreign console games (selected with true) are only looked up on Windows
                 // 10.
                 if (ViewModelLocator.WinView.IsWin10)
                 {

@@ -71,7 +71,6 @@ namespace norlelio.WinPage
                         case AccelerateEvent.AccelerateInit:
                         case AccelerateEvent.Starting:
                         case AccelerateEvent.GameNodeInfo:
-                        case AccelerateEvent.AccelerateAgainTryOtherMode:
                             ViewModelLocator.LocalNode.AccelerateState = AccelerateStatus.STARTING;
                             statustext.Text = "正在启动加速..." + (e.Message ?? "");
                             break;
@@ -80,9 +79,6 @@ namespace norlelio.WinPage
                             break;
                         case AccelerateEvent.Running:
                             Running(e.GameInfo, e.Message);
-                            break;
-                        case AccelerateEvent.ReassignNode:
-                            CustomCommands.GameAccelerStopCommand?.Execute("reassign_node");
                             break;
                         case AccelerateEvent.Stop:
                             BackToList(null);
@@ -107,7 +103,6 @@ namespace norlelio.WinPage
             statustext.Text = "加速中";
             nodename.Text = game.NodeName;
             modename.Text = game.ModeType.GetDescription();
-            kkeyesbutton.IsEnabled = KKEyeController.IsRun;
             startTime = DateTime.Now;
             timeTimer.Start();
             delayTimer.Start();
@@ -168,10 +163,12 @@ namespace norlelio.WinPage
         }
 
         /// <summary>
-        /// Without the monitor, the delay is a TCP connect to the node every few seconds.
+        /// The monitor button follows the monitor, which starts after Running. Without the
+        /// monitor, the delay is a TCP connect to the node every few seconds.
         /// </summary>
         private void DelayTimer_Tick(object sender, EventArgs e)
         {
+            kkeyesbutton.IsEnabled = KKEyeController.IsRun;
             if (KKEyeController.IsRun || running == null || !int.TryParse(running.Port, out _))
                 return;
             string ip = running.IP;

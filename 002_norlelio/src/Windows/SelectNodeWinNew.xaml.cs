@@ -117,6 +117,8 @@ namespace norlelio.Windows
             GameAccelerStartCommand = new RelayCommand(GameAccelerStart);
             SelectRelevanceGameChangedCommand = new RelayCommand<object>(SelectRelevanceGameChanged);
             InitializeComponent();
+            // A change of mode fetches the nodes of that mode.
+            netType.SelectionChanged += (s, e) => ModeSelectionChangedCommand.Execute(null);
             Closing += new CancelEventHandler(SelectNodeWin_Closing);
             DataContextChanged += SelectNodeWinNew_DataContextChanged;
         }

@@ -243,18 +243,10 @@ namespace norlelio.BLL.AcceleService
             {
                 GameInfo game = ViewModelLocator.LocalNode?.SelectGamenNodeSource?.GameInfo;
                 GameInfo current_card = ViewModelLocator.LocalNode.CurrentGameCard.DataContext as GameInfo;
-                SendStop(game, current_card);
+                // The token is the card's ID, Name and Area joined with no separator. It must
+                // match the token the receivers registered with.
+                Messenger.Default?.Send<AccelerateEventArgs>(new AccelerateEventArgs(new LocalGameInfo() { ID = game.ID, Name = game.Name, Area = game.Area, Domain = game.Domain }, AccelerateEvent.Stop), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
             });
-        }
-
-        /// <summary>
-        /// Sends Stop for game to the card's receivers.
-        /// </summary>
-        public static void SendStop(GameInfo game, GameInfo current_card)
-        {
-            // The token is the card's ID, Name and Area joined with no separator. It must
-            // match the token the receivers registered with.
-            Messenger.Default?.Send<AccelerateEventArgs>(new AccelerateEventArgs(new LocalGameInfo() { ID = game.ID, Name = game.Name, Area = game.Area, Domain = game.Domain }, AccelerateEvent.Stop), ($"{current_card.ID}{current_card.Name}{current_card.Area}"));
         }
 
         /// <summary>

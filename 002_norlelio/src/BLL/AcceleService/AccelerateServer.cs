@@ -9,6 +9,7 @@ using briredor.BLL.NetService;
 using briredor.Tools;
 using Newtonsoft.Json;
 using norlelio.BLL.Model;
+using norlelio.ViewModel;
 
 namespace norlelio.BLL.AcceleService
 {
@@ -114,11 +115,14 @@ namespace norlelio.BLL.AcceleService
                     Fail(AccelerateEvent.GameDetailNoneError);
                     return;
                 }
+                // The node window's list: the go-back nodes for a go-back game of an SVIP user,
+                // the game's nodes otherwise.
+                GameNodeList nodes = gameinfo.IsGoBack && ViewModelLocator.UserLogInfo.UserInfo.Is_Svip ? detail.GoBackNodeList : detail.GameNodeList;
                 if (string.IsNullOrWhiteSpace(gameinfo.IP))
                 {
-                    // No node chosen: the first node of the detail is the advised one.
+                    // No node chosen: the first node of that list is the advised one.
                     Report(AccelerateEvent.CheckBestNode);
-                    GameNodeInfo best = detail.GameNodeList?.List?.FirstOrDefault();
+                    GameNodeInfo best = nodes?.List?.FirstOrDefault();
                     if (best == null)
                     {
                         Fail(AccelerateEvent.GameNodeNoneError);
@@ -128,7 +132,7 @@ namespace norlelio.BLL.AcceleService
                     gameinfo.NodeName = best.Name;
                     gameinfo.Domain = best.Domain;
                 }
-                GameNodeInfo node = detail.GameNodeList?.List?.FirstOrDefault(x => x.IP == gameinfo.IP);
+                GameNodeInfo node = nodes?.List?.FirstOrDefault(x => x.IP == gameinfo.IP);
                 string udpport = !string.IsNullOrWhiteSpace(gameinfo.Port) ? gameinfo.Port : node?.Udp_Port;
                 string tcpport = node?.Tcp_Port ?? udpport;
                 Report(AccelerateEvent.GameNodeInfo, $"{gameinfo.NodeName} {gameinfo.IP}");

@@ -227,27 +227,19 @@ namespace norlelio.BLL.AcceleService
                     }
                 }
 
-                PostDelay(kPingTest);
+                KKLogServer.Instance.LogPost(new KKEyesDataAction
+                {
+                    GameID = game_info.ID,
+                    NodeIP = game_node,
+                    Delay = kPingTest.avg_delay.ToString(),
+                    Loss = kPingTest.loss.ToString(),
+                    Mode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource.Mode
+                }, uid: ViewModelLocator.UserLogInfo?.UserInfo?.UID);
             }
             catch (Exception e)
             {
                 ErrorHelper.ErrorPutting(e, e?.TargetSite?.Name);
             }
-        }
-
-        /// <summary>
-        /// Logs one result to the server with the mode of the game being accelerated.
-        /// </summary>
-        private static void PostDelay(KKeyesData kPingTest)
-        {
-            KKLogServer.Instance.LogPost(new KKEyesDataAction
-            {
-                GameID = game_info.ID,
-                NodeIP = game_node,
-                Delay = kPingTest.avg_delay.ToString(),
-                Loss = kPingTest.loss.ToString(),
-                Mode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource.Mode
-            }, uid: ViewModelLocator.UserLogInfo?.UserInfo?.UID);
         }
 
         private static void Instance_ErrorDataReceived(object sender, DataReceivedEventArgs e)

@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
-using System.IO;
+using System.Net;
 using System.Text;
+using System.Threading;
 using briredor.Tools;
 using Microsoft.Win32;
 
@@ -9,8 +10,8 @@ namespace norlelio.BLL.AcceleService
 {
     /// <summary>
     /// The site proxy: runs the local shadowsocks program (kkproxy) towards the configured server,
-    /// writes the PAC file built from the site rules and points the system proxy at it. Stop ends
-    /// the program and clears the system proxy.
+    /// serves the PAC script built from the site rules over http on 127.0.0.1 and points the
+    /// system proxy at it. Stop ends the program and the serving and clears the system proxy.
     /// </summary>
     public class SocksRuntimeDeploy
     {
@@ -25,12 +26,12 @@ namespace norlelio.BLL.AcceleService
         private Process instance;
 
         /// <summary>
-        /// The PAC file written by Initialize.
+        /// Serves the PAC script from Initialize to Stop at the configuration's pacUrl.
         /// </summary>
-        private string pacPath;
+        private HttpListener pacServer;
 
         /// <summary>
-        /// Keeps the configuration, writes its PAC file and prepares the proxy process for the
+        /// Keeps the configuration, serves its PAC script and prepares the proxy process for the
         /// selected server.
         /// </summary>
         public void Initialize(SocksConfig socksConfig)
@@ -38,9 +39,14 @@ namespace norlelio.BLL.AcceleService
             Stop();
             config = socksConfig;
             var server = config.config.configs[config.config.index];
-            Directory.CreateDirectory(config.config.tempPath);
-            pacPath = Path.Combine(config.config.tempPath, "pac.txt");
-            File.WriteAllText(pacPath, BuildPac(), Encoding.UTF8);
+            byte[] pac = Encoding.UTF8.GetBytes(BuildPac());
+            // The port after the proxy's own, or the next free one.
+            string prefix = $"http://127.0.0.1:{Snippets.GetPort(config.config.localPort + 1)}/";
+            HttpListener listener = pacServer = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            config.config.pacUrl = prefix + "pac.txt";
+            new Thread(() => ServePac(listener, pac)) { IsBackground = true }.Start();
 
             instance = Snippets.GetProcess();
             instance.StartInfo.FileName = $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
@@ -58,7 +64,7 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// Starts the proxy and sets the system proxy to the PAC file. Throws when the proxy
+        /// Starts the proxy and sets the system proxy to the PAC address. Throws when the proxy
         /// program is missing.
         /// </summary>
         public void Start()
@@ -70,7 +76,7 @@ namespace norlelio.BLL.AcceleService
             {
                 RegistryKey registry = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 registry.SetValue("ProxyEnable", 0);
-                registry.SetValue("AutoConfigURL", new Uri(Path.GetFullPath(pacPath)).AbsoluteUri);
+                registry.SetValue("AutoConfigURL", config.config.pacUrl);
                 ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
                 ShadowsockServiceHelper.InternetSetOption(IntPtr.Zero, ShadowsockServiceHelper.INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
             }
@@ -96,8 +102,31 @@ namespace norlelio.BLL.AcceleService
             {
                 ErrorHelper.ErrorPutting(ex, "SocksRuntimeDeploy.Stop");
             }
+            pacServer?.Close();
+            pacServer = null;
             if (config != null && config.config.enabled)
                 ShadowsockServiceHelper.ClosedProxy();
+        }
+
+        /// <summary>
+        /// Answers every request with the PAC script until Stop closes the listener.
+        /// </summary>
+        private static void ServePac(HttpListener listener, byte[] pac)
+        {
+            while (listener.IsListening)
+            {
+                try
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    context.Response.ContentType = "application/x-ns-proxy-autoconfig";
+                    context.Response.OutputStream.Write(pac, 0, pac.Length);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    // Stop closed the listener, or the caller left before the answer.
+                }
+            }
         }
 
         private void OnOutputDataReceived(object sender, DataReceivedEventArgs e)

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using briredor.BLL.Mode;
@@ -10,7 +11,7 @@ namespace norlelio.UI.CustomControl
 {
     /// <summary>
     /// A game of the user's own list (its DataContext): opens the node choice for it, its path
-    /// setting, or deletes it.
+    /// setting or, while it is live, its live; or deletes it.
     /// </summary>
     public partial class GameCard : UserControl
     {
@@ -41,6 +42,16 @@ namespace norlelio.UI.CustomControl
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
             CustomCommands.DeleteCardCommand?.Execute(DataContext);
+        }
+
+        /// <summary>
+        /// The live's link, from the lives GameLiveViewModel fetched, opens in the browser.
+        /// </summary>
+        private void Live_Click(object sender, RoutedEventArgs e)
+        {
+            if (!(DataContext is GameInfo game))
+                return;
+            Process.Start(new ProcessStartInfo(ViewModelLocator.GameLive.GetGameLiveInfo(game.ID).Link));
         }
     }
 }
