@@ -19,6 +19,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using NamedPipeWrapper;
 using norlelio.BLL.AcceleService;
+using norlelio.LocalModel;
 using norlelio.BLL.Model;
 using norlelio.ViewModel;
 using Xunit;
@@ -41,6 +42,20 @@ namespace tests
                     seen.Add(e);
             }, true);
             return seen;
+        }
+
+        /// <summary>
+        /// AccelerateHeleper.AccelerateStart stops at once when its log-in check fails. AccelerateStart
+        /// and the Stop it then sends (CheckErrorStop) read LocalNodeViewModel, which Mono can't load,
+        /// so this goes one level down, to that check (without its log-in window, a WPF type).
+        /// </summary>
+        [Fact]
+        public void NotSignedInTheStartIsRefused()
+        {
+            UserLoginInfoViewModel user = new UserLoginInfoViewModel();
+            Assert.False(user.CheckUserInfo(false));
+            user.LoginState = LoginStatus.Login;
+            Assert.True(user.CheckUserInfo(false));
         }
 
         [Fact]
