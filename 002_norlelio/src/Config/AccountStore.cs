@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using briredor.Tools;
-using Newtonsoft.Json;
 
 namespace norlelio.Config
 {
@@ -23,9 +22,7 @@ namespace norlelio.Config
         {
             try
             {
-                if (!File.Exists(FilePath))
-                    return null;
-                return JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(FilePath));
+                return SerializationHelper.DeserializeFileToData<AccountStore>(FilePath);
             }
             catch (Exception ex)
             {
@@ -43,7 +40,7 @@ namespace norlelio.Config
             AccountStore store = Get() ?? new AccountStore();
             store.Instances.RemoveAll(x => string.Equals(x.Account, account, StringComparison.OrdinalIgnoreCase));
             store.Instances.Insert(0, new AccountItem { Account = account, Password = password });
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(store, Formatting.Indented));
+            SerializationHelper.SerializationDataToFile(store, FilePath);
         }
     }
 }

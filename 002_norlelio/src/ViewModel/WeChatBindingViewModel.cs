@@ -194,7 +194,7 @@ namespace norlelio.ViewModel
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
                                 //显示消息弹出层
-                                WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.WeChatBindingWin, true, ViewModelLocator.MessageWin);
+                                WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.AccelerMain, true, ViewModelLocator.MessageWin);
 
                                 //关闭微信登录窗体
                                 Windows.WeChatBindingWin wechatbindingwin = WindowManagementHelper.GetWin<Windows.WeChatBindingWin>(WindowsResources.WeChatBindingWin);
@@ -247,8 +247,7 @@ namespace norlelio.ViewModel
         private void SubCode()
         {
             string msg;
-            // Validation errors go to "wechatloginpage", while a failed send below goes to
-            // "wechatloginpage_win".
+            // Validation errors and a failed send below go to the binding window's token.
             if (!SMSCheck(out msg))
             {
                 Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
@@ -257,7 +256,7 @@ namespace norlelio.ViewModel
                     LoginStatues.Failed,
                     null,
                     "error：" + msg,
-                    null), "wechatloginpage");
+                    null), "wechatbindigpage_win");
                 return;
             }
 
@@ -316,7 +315,7 @@ namespace norlelio.ViewModel
                         LoginStatues.Failed,
                         null,
                         "error：" + rest.Result.Message,
-                        null), "wechatloginpage_win");
+                        null), "wechatbindigpage_win");
 
                     CodeButtonEnabled = true;
                 }

@@ -35,15 +35,15 @@ namespace briredor.BLL.NetService
         }
 
         /// <summary>
-        /// Form body in fixed order: mobile, password. Values are URL-encoded only when urlEncode
-        /// is true (the signature is made over the plain form).
+        /// Form body in fixed order: mobile, password. Values are always URL-encoded, so the
+        /// signature is made over the form as sent.
         /// </summary>
         public override string GetParameterData(bool urlEncode = false)
         {
             List<Tuple<string, string>> jointList = new List<Tuple<string, string>>();
             jointList.Add(Tuple.Create("mobile", Account));
             jointList.Add(Tuple.Create("password", Password));
-            return jointList.JointString(urlEncode, "&", "=");
+            return jointList.JointString(true, "&", "=");
         }
 
         public NetLogin(string account, string password)
