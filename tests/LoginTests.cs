@@ -10,6 +10,7 @@ using briredor;
 using briredor.BLL.NetService;
 using briredor.Tools;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using norlelio.Config;
 using norlelio.LocalModel;
 using norlelio.ViewModel;
@@ -72,11 +73,18 @@ namespace tests
         }
 
         /// <summary>
-        /// Runs the view model's private method and returns the results it sends under token at
-        /// once; with wait, the first final result (the "logging in" notice is skipped), or null
-        /// when none comes.
+        /// Runs the view model's private method through Take.
         /// </summary>
         private static LoginPageResult Run(object vm, Type declaring, string method, string token, bool wait = true)
+        {
+            return Take(() => declaring.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null), token, wait);
+        }
+
+        /// <summary>
+        /// Runs run and returns the results it sends under token at once; with wait, the first
+        /// final result (the "logging in" notice is skipped), or null when none comes.
+        /// </summary>
+        private static LoginPageResult Take(Action run, string token, bool wait = true)
         {
             BlockingCollection<LoginPageResult> results = new BlockingCollection<LoginPageResult>();
             object recipient = new object();
@@ -85,7 +93,7 @@ namespace tests
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             try
             {
-                declaring.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, null);
+                run();
                 DateTime end = DateTime.Now.AddSeconds(wait ? 15 : 0);
                 do
                 {
@@ -114,6 +122,22 @@ namespace tests
         private static bool WaitFor(Func<bool> done)
         {
             return SpinWait.SpinUntil(done, 10000);
+        }
+
+        /// <summary>
+        /// Runs on this thread the step (the lambda returning returns) that the declaring type's
+        /// method hands to its worker: on value when the step is the type's own, else on the
+        /// method's closure holding value in its captured field.
+        /// </summary>
+        private static object RunStep(Type declaring, string method, Type returns, string field, object value)
+        {
+            MethodInfo step = declaring.GetNestedTypes(BindingFlags.NonPublic).Append(declaring).SelectMany(t => t.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                .Single(m => m.Name.StartsWith("<" + method + ">") && m.ReturnType == returns);
+            if (step.DeclaringType == declaring)
+                return step.Invoke(value, null);
+            object closure = Activator.CreateInstance(step.DeclaringType);
+            step.DeclaringType.GetField(field).SetValue(closure, value);
+            return step.Invoke(closure, null);
         }
 
         /// <summary>
@@ -171,17 +195,22 @@ namespace tests
         }
 
         /// <summary>
-        /// The view model sends the failure through the WPF dispatcher from its worker, which Mono
-        /// lacks, so the page's message can't be seen here; the try's record carries the server's
-        /// message, no user info is asked and nothing is stored.
+        /// SubmitLogin's worker sends the refusal through DispatcherHelper, which under Mono can't
+        /// post from a worker to the UI thread; one level down, the worker runs on this thread as
+        /// the UI thread, where DispatcherHelper sends it at once. The page's token gets the
+        /// server's message, the try's record carries it, no user info is asked, nothing is stored.
         /// </summary>
         [Fact]
-        public void WrongPasswordIsLoggedWithTheServersMessageAndNothingIsStored()
+        public void WrongPasswordShowsTheServersMessageOnThePageAndNothingIsStored()
         {
             using (TestServer server = AccountServer())
             {
-                Run(LoginForm(Phone, "wrong1234", true), typeof(PasswordLoginViewMode), "SubmitLogin", "passwordloginpage", false);
+                DispatcherHelper.Reset();
+                DispatcherHelper.Initialize();
+                LoginPageResult result = Take(() => RunStep(typeof(PasswordLoginViewMode), "SubmitLogin", typeof(NetUserInfo), null, LoginForm(Phone, "wrong1234", true)), "passwordloginpage");
 
+                Assert.Equal(LoginStatues.Failed, result.LoginState);
+                Assert.Equal("账号或密码错误", result.Message);
                 Assert.True(WaitFor(() => server.Seen("/tracelog/").Any(r => r.Body.Contains("账号或密码错误"))));
                 Assert.Equal("wrong1234", HttpUtility.ParseQueryString(server.Seen("/jsAPI/user/login").Single().Body)["password"]);
                 Assert.Empty(server.Seen("/jsAPI/user/info"));
@@ -190,22 +219,22 @@ namespace tests
         }
 
         /// <summary>
-        /// The SMS step's countdown is a WPF DispatcherTimer, so its request is made as the view
-        /// model makes it; the sign-up itself runs through RegisterViewModel.
+        /// RegisterViewModel.SubCode (发送验证码) starts its countdown on WPF's Application, so Mono
+        /// can't run it; one level down, the request SubCode hands to its worker runs on SubCode's
+        /// closure. The sign-up itself runs through RegisterViewModel.
         /// </summary>
         [Fact]
         public void SignUpSendsTheFormsFieldsAndSignsIn()
         {
             using (TestServer server = AccountServer())
             {
-                NetSMSCode sms = new NetSMSCode(Phone, NetSMSCodeType.REG);
-                sms.Fire();
+                RegisterViewModel vm = Blank<RegisterViewModel>();
+                vm.AccountString = Phone;
+                RunStep(typeof(RegisterViewModel), "SubCode", typeof(NetSMSCode), "<>4__this", vm);
                 var smsForm = HttpUtility.ParseQueryString(server.Seen("/jsAPI/user/send_verify").Single().Body);
                 Assert.Equal(Phone, smsForm["mobile"]);
                 Assert.Equal("reg", smsForm["type"]);
 
-                RegisterViewModel vm = Blank<RegisterViewModel>();
-                vm.AccountString = Phone;
                 vm.PasswordString = Password;
                 vm.RegisterCode = "123456";
                 vm.InvitationCode = "INV1";
@@ -235,6 +264,22 @@ namespace tests
                 Assert.Equal(LoginStatues.Failed, result.LoginState);
                 Assert.Equal("error：" + StringResources.CryptographicCheckString, result.Message);
                 Assert.Empty(server.Requests);
+            }
+        }
+
+        /// <summary>
+        /// UserLoginInfoViewModel's log-out (LogOut, ClearLogin, NetLogout) names the message box
+        /// result and view models with WPF-typed fields (voice, WeChat log-in), so Mono can't run
+        /// it, nor see the state or the cached token change; one level down, the server's log-out
+        /// call that NetLogout hands to its worker runs on NetLogout's closure with the session's token.
+        /// </summary>
+        [Fact]
+        public void LogOutTellsTheServerWithTheSessionsToken()
+        {
+            using (TestServer server = AccountServer())
+            {
+                RunStep(typeof(UserLoginInfoViewModel), "NetLogout", typeof(void), "token", new TokenInfo { Access = "user", Secret = "s" });
+                Assert.Contains("access_token=user", server.Seen("/jsAPI/user/logout").Single().Headers["X-AUTHORIZATION"]);
             }
         }
 
