@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Text;
-using System.Threading;
 using briredor.Tools;
 using Microsoft.Win32;
 
@@ -46,7 +45,7 @@ namespace norlelio.BLL.AcceleService
             listener.Prefixes.Add(prefix);
             listener.Start();
             config.config.pacUrl = prefix + "pac.txt";
-            new Thread(() => ServePac(listener, pac)) { IsBackground = true }.Start();
+            listener.BeginGetContext(request => ServePac(listener, pac, request), null);
 
             instance = Snippets.GetProcess();
             instance.StartInfo.FileName = $"wfp\\runtime\\{(Snippets.Is64BitOS() ? "x64" : "x86")}\\kkproxy.exe";
@@ -109,23 +108,22 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// Answers every request with the PAC script until Stop closes the listener.
+        /// Answers a request with the PAC script and waits for the next, until Stop closes the
+        /// listener.
         /// </summary>
-        private static void ServePac(HttpListener listener, byte[] pac)
+        private static void ServePac(HttpListener listener, byte[] pac, IAsyncResult request)
         {
-            while (listener.IsListening)
+            try
             {
-                try
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    context.Response.ContentType = "application/x-ns-proxy-autoconfig";
-                    context.Response.OutputStream.Write(pac, 0, pac.Length);
-                    context.Response.Close();
-                }
-                catch (Exception)
-                {
-                    // Stop closed the listener, or the caller left before the answer.
-                }
+                HttpListenerContext context = listener.EndGetContext(request);
+                listener.BeginGetContext(next => ServePac(listener, pac, next), null);
+                context.Response.ContentType = "application/x-ns-proxy-autoconfig";
+                context.Response.OutputStream.Write(pac, 0, pac.Length);
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+                // Stop closed the listener, or the caller left before the answer.
             }
         }
 
