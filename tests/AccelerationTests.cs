@@ -146,6 +146,53 @@ namespace tests
         }
 
         [Fact]
+        public void AGatewayThatCannotStartIsReportedAsFailed()
+        {
+            // gwhost.exe is there but is no program, so the gateway can't start.
+            string gateway = Path.Combine(Environment.CurrentDirectory, "gwhost.exe");
+            File.WriteAllText(gateway, "");
+            NFSController controller = new NFSController();
+            try
+            {
+                Assert.False(controller.PipStart("127.0.0.2", "7000", "127.0.0.3"));
+            }
+            finally
+            {
+                controller.Stop();
+                File.Delete(gateway);
+            }
+        }
+
+        [Fact]
+        public void ASendWithNoPipeServerCompletesAsFailed()
+        {
+            PipeServer pipe = new PipeServer();
+            System.Threading.Tasks.Task<TaskResult> sent = pipe.SendMessage(pipe.ServerId, "{}");
+            Assert.True(sent.Wait(5000));
+            Assert.False(sent.Result.IsSuccess);
+        }
+
+        [Fact]
+        public void TheDriverSetupSucceedsOnlyOnItsSuccessCode()
+        {
+            // The driver setup is not here: a script beside the client stands for it and prints
+            // its result code.
+            string setup = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gwds.exe");
+            try
+            {
+                File.WriteAllText(setup, "#!/bin/sh\necho 1060\n");
+                Process.Start("chmod", $"+x \"{setup}\"").WaitForExit();
+                Assert.False(NFSrFilter.InstallDirver());
+                File.WriteAllText(setup, "#!/bin/sh\necho 0\n");
+                Assert.True(NFSrFilter.InstallDirver());
+            }
+            finally
+            {
+                File.Delete(setup);
+            }
+        }
+
+        [Fact]
         public void TheSiteProxyServesItsPacOverHttpUntilStopped()
         {
             // As ShadowsockServiceHelper drives it; Start, which runs the proxy program and sets

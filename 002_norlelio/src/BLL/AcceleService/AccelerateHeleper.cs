@@ -130,7 +130,14 @@ namespace norlelio.BLL.AcceleService
                     }
                 }
                 Acceler(current_card);
-            });
+            }).ContinueWith(t =>
+            {
+                // A throw outside Acceler's own catch is reported the same way, and the Stop
+                // signal takes the card out of its accelerating state.
+                Exception e = t.Exception.GetBaseException();
+                e.ErrorPutting(e.TargetSite?.Name, isPutError: true);
+                CheckErrorStop();
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private static void Acceler(GameInfo current_card)

@@ -92,9 +92,13 @@ namespace norlelio.BLL.AcceleService
         public Task<TaskResult> SendMessage(string message)
         {
             var taskCompletionSource = new TaskCompletionSource<TaskResult>();
-            // With no client connected nothing is written, and the returned task is never
-            // completed.
-            if (_pipeServer.IsConnected)
+            // With no client connected nothing is written, and the returned task completes as
+            // failed.
+            if (!_pipeServer.IsConnected)
+            {
+                taskCompletionSource.SetResult(new TaskResult { IsSuccess = false, ErrorMessage = "no client connected" });
+            }
+            else
             {
                 var buffer = Encoding.UTF8.GetBytes(message);
 
@@ -147,14 +151,25 @@ namespace norlelio.BLL.AcceleService
 
         private void EndReadCallBack(IAsyncResult result)
         {
-            var bytesRead = _pipeServer.EndRead(result);
+            int bytesRead;
+            try
+            {
+                bytesRead = _pipeServer.EndRead(result);
+            }
+            catch (Exception) when (_isStopping)
+            {
+                // Stop closed the stream under this pending read; there is nothing left to read.
+                return;
+            }
 
             // Zero bytes means the client closed its end.
             if (bytesRead > 0)
             {
                 var info = (Info)result.AsyncState;
 
-                info.StringBuilder.Append(Encoding.UTF8.GetString(info.Buffer, 0, bytesRead));
+                // The decoder holds the bytes of a character split between two reads until the
+                // next read completes it.
+                info.StringBuilder.Append(info.Chars, 0, info.Decoder.GetChars(info.Buffer, 0, bytesRead, info.Chars, 0));
                 if (!_pipeServer.IsMessageComplete)
                 {
                     BeginRead(info);
@@ -218,17 +233,23 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// One message in progress: the raw read buffer and the text gathered so far.
+        /// One message in progress: the raw read buffer, its decoder and the text gathered so far.
         /// </summary>
         private class Info
         {
             public readonly byte[] Buffer;
+
+            public readonly char[] Chars;
+
+            public readonly Decoder Decoder;
 
             public readonly StringBuilder StringBuilder;
 
             public Info()
             {
                 Buffer = new byte[BufferSize];
+                Chars = new char[Encoding.UTF8.GetMaxCharCount(BufferSize)];
+                Decoder = Encoding.UTF8.GetDecoder();
                 StringBuilder = new StringBuilder();
             }
         }

@@ -57,8 +57,9 @@ namespace norlelio.BLL.AcceleService
             RedirectorAddress = remote_ip + ":" + remote_port;
             FilterAddress = filter_address;
             Limit_Speed = limit_speed;
-            // Returns false when gwhost.exe is missing or the helper disconnects before
-            // connecting. It returns true once the pipe reports a connection.
+            // Returns false when gwhost.exe is missing, the helper disconnects or does not connect
+            // within the wait, or the start throws. It returns true once the pipe reports a
+            // connection.
             if (!File.Exists(NF_Filter))
             {
                 LogHepler.WriteLog("Not Found gwhost.exe", path: netfilterlog, LogLevel.Debug, 5242880, true, "nk", true, true);
@@ -133,8 +134,11 @@ namespace norlelio.BLL.AcceleService
                 LogHepler.WriteLog($"GWNF 进程启动超时", AppDomain.CurrentDomain.BaseDirectory + $@"\{netfilterlog}", LogLevel.Debug, 5242880, true, "nk", true, true);
                 Stop();
             }
-            catch { }
-            return true;
+            catch (Exception e)
+            {
+                ErrorHelper.ErrorPutting(e, e.TargetSite?.Name);
+            }
+            return false;
         }
 
         public void Stop()

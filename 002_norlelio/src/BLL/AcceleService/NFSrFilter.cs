@@ -103,7 +103,8 @@ namespace norlelio.BLL.AcceleService
                 pro.StartInfo.CreateNoWindow = true;        //不显示程序窗口
                 pro.Start();
                 string output = pro.StandardOutput.ReadToEnd();
-                if (output.IndexOf("0") > -1 || output.IndexOf("1056") > -1)
+                // The setup prints its result code: 0, or 1056 when the service already runs.
+                if (output.Trim() == "0" || output.Trim() == "1056")
                 {
                     result = true;
                     LogHepler.WriteLog($"driversetup succeed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netsrfilterinitlog, LogLevel.Warning);
@@ -151,7 +152,9 @@ namespace norlelio.BLL.AcceleService
             catch { }
             var folder = Snippets.Is64BitOS() ? "x64" : "x86";
             string dllFile = System.IO.Directory.GetCurrentDirectory() + "\\" + dirverDir + @"\" + folder + "\\gwfilter.sys";
-            string dstdllFile = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\Sysnative\drivers\" + NF_DirverName + ".sys";
+            // Sysnative exists only for a 32-bit process on a 64-bit OS; otherwise System32 is the
+            // real folder.
+            string dstdllFile = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + (Snippets.Is64BitOS() && !Environment.Is64BitProcess ? @"\Sysnative" : @"\System32") + @"\drivers\" + NF_DirverName + ".sys";
             if (isValidFileContent(dstdllFile, dllFile))
             {
                 LogHepler.WriteLog($"driver is latest version", netsrfilterinitlog, LogLevel.Info);

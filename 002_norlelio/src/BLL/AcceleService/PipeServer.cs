@@ -105,7 +105,8 @@ namespace norlelio.BLL.AcceleService
         }
 
         /// <summary>
-        /// Sends to the server registered under ID; an unknown id sends nothing.
+        /// Sends to the server registered under ID and returns that server's task; an unknown id
+        /// sends nothing and its task completes as failed.
         /// </summary>
         public Task<TaskResult> SendMessage(string ID, string message)
         {
@@ -114,8 +115,9 @@ namespace norlelio.BLL.AcceleService
             {
                 var server = _servers[ID];
                 if (server != null)
-                    server.SendMessage(message);
+                    return server.SendMessage(message);
             }
+            taskCompletionSource.SetResult(new TaskResult { IsSuccess = false, ErrorMessage = "no server " + ID });
             return taskCompletionSource.Task;
         }
 
