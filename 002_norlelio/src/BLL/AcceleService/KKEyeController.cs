@@ -261,14 +261,14 @@ namespace norlelio.BLL.AcceleService
         {
             try
             {
-                // The pipe is stopped only when the process was still running. IsRun is cleared
-                // even when stopping throws.
+                // The pipe is stopped whether or not the process was still running. IsRun is
+                // cleared even when stopping throws.
                 if (Instance != null && Instance.HasExited == false)
                 {
                     Instance.Kill();
                     Instance.WaitForExit();
-                    kkeyes_pipe.Stop();
                 }
+                kkeyes_pipe?.Stop();
             }
             catch (Exception e)
             {

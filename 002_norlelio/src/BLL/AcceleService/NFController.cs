@@ -565,23 +565,20 @@ namespace norlelio.BLL.AcceleService
                 Proc.StartInfo.Arguments = strBuilder.ToString();
                 //允许窗体隐藏
                 Proc.StartInfo.CreateNoWindow = true;
-                // A line is parsed as {code, errormessage} only if the process has already exited.
-                // Code 0 means success, and lines that arrive earlier are dropped.
+                // Each line is parsed as {code, errormessage}, whether or not the process has
+                // exited yet. Code 0 means success.
                 Proc.OutputDataReceived += (object o, DataReceivedEventArgs e) =>
                 {
                     if (!String.IsNullOrEmpty(e.Data))
                     {
-                        if (Proc.HasExited)
+                        var def = new { code = 0, errormessage = "" };
+                        var ret = JsonConvert.DeserializeAnonymousType(e.Data.ToString(), def);
+                        setupstatus = ret.code == 0 ? true : false;
+                        if (ret.code != 0)
                         {
-                            var def = new { code = 0, errormessage = "" };
-                            var ret = JsonConvert.DeserializeAnonymousType(e.Data.ToString(), def);
-                            setupstatus = ret.code == 0 ? true : false;
-                            if (ret.code != 0)
-                            {
-                                ErrorHelper.ErrorPutting(new Exception(ret.errormessage), "Setupdirver", GlobalErrorType.Error);
-                            }
-                            LogHepler.WriteLog(ret.errormessage, AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
+                            ErrorHelper.ErrorPutting(new Exception(ret.errormessage), "Setupdirver", GlobalErrorType.Error);
                         }
+                        LogHepler.WriteLog(ret.errormessage, AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
                     }
                 };
                 Proc.ErrorDataReceived += (object o, DataReceivedEventArgs e) =>
@@ -594,6 +591,7 @@ namespace norlelio.BLL.AcceleService
                 };
                 Proc.Start();
                 Proc.BeginOutputReadLine();
+                Proc.BeginErrorReadLine();
                 // Waits at most 60 s, then carries on even if setup is still running.
                 Proc.WaitForExit(60 * 1000);
                 // If sc qc names netfilter2, the service is registered. That returns true whatever
@@ -668,7 +666,13 @@ namespace norlelio.BLL.AcceleService
         {
             try
             {
-                if (!String.IsNullOrEmpty(e.Data))
+                // The null that ends a stream before any status word means the redirector has
+                // gone.
+                if (e.Data == null && this.State == State.Starting)
+                {
+                    this.State = State.Stopped;
+                }
+                else if (!String.IsNullOrEmpty(e.Data))
                 {
                     if (EntryPoint.IsSuperMode)
                     {

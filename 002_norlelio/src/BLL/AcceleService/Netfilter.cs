@@ -66,15 +66,15 @@ namespace norlelio.BLL.AcceleService
         {
             //获取可用端口
             int proxyport = Snippets.GetPort(int.Parse("19728"));
-            // This line logs to the absolute path under BaseDirectory. The failure messages below
-            // pass the relative path, which resolves against the current working directory.
+            // This line and the failure messages below log to the absolute path under
+            // BaseDirectory.
             LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
 
             //启动sscontroller
             bool ss = this.pSSController.Start(ssconfig, isTcpNodelay, true, proxyport);
             if (ss == false)
             {
-                LogHepler.WriteLog("start sscontroller failed", Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
                 // Nothing else has been started yet, so there is nothing to stop.
                 return false;
             }
@@ -83,7 +83,7 @@ namespace norlelio.BLL.AcceleService
             bool ret = this.pNFController.PipStart(processes, "127.0.0.1", proxyport.ToString(), limit_processes, limit_speed, bypassdns, false, dnsserver, ingress_address: ingress_address);
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
                 // Stop shuts down both controllers, so the proxy started above is closed as well.
                 this.Stop();
             }
@@ -106,7 +106,7 @@ namespace norlelio.BLL.AcceleService
             // and port, and ICMP is always passed as off.
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
                 this.Stop();
             }
 
@@ -131,7 +131,7 @@ namespace norlelio.BLL.AcceleService
             // Same order as the first overload: proxy first, then the redirector pointed at it.
             if (ss == false)
             {
-                LogHepler.WriteLog("start sscontroller failed", Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
                 return false;
             }
 
@@ -141,7 +141,7 @@ namespace norlelio.BLL.AcceleService
             // address.
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
                 this.Stop();
             }
 

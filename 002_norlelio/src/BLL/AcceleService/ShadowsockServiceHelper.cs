@@ -67,7 +67,8 @@ namespace norlelio.BLL.AcceleService
                 // The upper bound is exclusive, so the random index is always a valid node
                 // position.
                 var ss_index= ran.Next(0, siteConfig.SiteNodes.Count);//随机找一个
-                if (!string.IsNullOrWhiteSpace(ip))
+                // An ip that matches no node keeps the random one.
+                if (!string.IsNullOrWhiteSpace(ip) && siteConfig.SiteNodes.Exists(x => x.IP == ip))
                     ss_index = siteConfig.SiteNodes.FindIndex(x => x.IP == ip);
                 // PacFile is a JSON array of rule strings, for example
                 // ["@@@a.com","@@b.com","c.com"].

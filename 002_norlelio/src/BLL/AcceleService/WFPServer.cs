@@ -296,11 +296,12 @@ namespace norlelio.BLL.AcceleService
 
         public void OnOutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            // Empty lines, including the null that ends a stream, are ignored, and only the first
-            // deciding line counts; after Started or Stopped later output never changes State.
-            if (!string.IsNullOrEmpty(e.Data) && State == State.Starting)
+            // Empty lines are ignored; the null that ends a stream means the helper has gone. Only
+            // the first deciding line counts; after Started or Stopped later output never changes
+            // State.
+            if (e.Data != string.Empty && State == State.Starting)
             {
-                if (Instance.HasExited)
+                if (e.Data == null || Instance.HasExited)
                 {
                     State = State.Stopped;
                 }
