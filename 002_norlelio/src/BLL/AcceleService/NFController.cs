@@ -591,7 +591,6 @@ namespace norlelio.BLL.AcceleService
                 };
                 Proc.Start();
                 Proc.BeginOutputReadLine();
-                Proc.BeginErrorReadLine();
                 // Waits at most 60 s, then carries on even if setup is still running.
                 Proc.WaitForExit(60 * 1000);
                 // If sc qc names netfilter2, the service is registered. That returns true whatever
