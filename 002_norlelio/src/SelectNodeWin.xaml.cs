@@ -65,6 +65,11 @@ namespace norlelio
 
         readonly Dictionary<string, Page> SelectNodePages = new Dictionary<string, Page>();
 
+        /// <summary>
+        /// Counts the node fetches; only the latest one may set the list and Detail.
+        /// </summary>
+        int nodesFetch;
+
         public RelayCommand<object> RefreshCommand { get; set; }
         public RelayCommand ModeSelectionChangedCommand { get; set; }
 
@@ -208,6 +213,7 @@ namespace norlelio
             ViewModelLocator.LocalNode.GamenNodeSource = new ObservableCollection<LocalGameNode>();
 
             NodeSelectRunning = true;
+            int fetch = ++nodesFetch;
 
             Task.Factory.StartNew(() =>
             {
@@ -225,7 +231,9 @@ namespace norlelio
                     // a faulted task.
                     if ((int)net_servicedetail.Code.Value == 200 && net_servicedetail.GameNodeList.List.Count() > 0)
                     {
-                        ViewModelLocator.LocalNode.Detail = net_servicedetail;
+                        // A fetch that a newer one has replaced leaves Detail to it.
+                        if (fetch == nodesFetch)
+                            ViewModelLocator.LocalNode.Detail = net_servicedetail;
 
                         List<Tuple<GameNodeInfo, Int64>> localnodes = new List<Tuple<GameNodeInfo, long>>();
 
@@ -267,8 +275,10 @@ namespace norlelio
 
                         // Each non-real node takes the delay of the real node with the same IP,
                         // plus 1, so it ranks just behind that node. For example, a real node at
-                        // 30 ms gives its non-real twin 31.
-                        var git_nodes = net_servicedetail.GameNodeList.List.Where(x => !x.Is_Real.Equals("real")).Select(n => new Tuple<GameNodeInfo, long>(n, localnodes.First(rn => rn.Item1.IP == n.IP).Item2 + 1)).ToList();
+                        // 30 ms gives its non-real twin 31, and an unpinged one (Int64.MaxValue)
+                        // gives it Int64.MaxValue. A non-real node whose real node timed out and
+                        // was removed is dropped with it.
+                        var git_nodes = net_servicedetail.GameNodeList.List.Where(x => !x.Is_Real.Equals("real") && localnodes.Any(rn => rn.Item1.IP == x.IP)).Select(n => new Tuple<GameNodeInfo, long>(n, Math.Min(localnodes.First(rn => rn.Item1.IP == n.IP).Item2, Int64.MaxValue - 1) + 1)).ToList();
 
                         foreach (var stree in Snippets.SelectNodeGetWeightedIP(localnodes.Union(git_nodes).ToArray(), EntryPoint.IsSuperMode))
                         {
@@ -321,6 +331,9 @@ namespace norlelio
                    // bound to controls.
                    DispatcherHelper.CheckBeginInvokeOnUI(() =>
                    {
+                       // A newer fetch has started since; its result is the one shown.
+                       if (fetch != nodesFetch)
+                           return;
                        try
                        {
                            NodeSelectRunning = false;

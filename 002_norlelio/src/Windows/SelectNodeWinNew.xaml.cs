@@ -98,6 +98,11 @@ namespace norlelio.Windows
         }
         private bool NodeTimeOut { get; set; } = false;
 
+        /// <summary>
+        /// Counts the node fetches; only the latest one may set the list and Detail.
+        /// </summary>
+        private int nodesFetch;
+
         public RelayCommand<object> RefreshCommand { get; set; }
 
         public RelayCommand<object> SelectRelevanceGameChangedCommand { get; set; }
@@ -234,6 +239,7 @@ namespace norlelio.Windows
             ViewModelLocator.LocalNode.GamenNodeSource = new ObservableCollection<LocalGameNode>();
             NodeSelectRunning = true;
             NodeTimeOut = false;
+            int fetch = ++nodesFetch;
             // Fetching and probing run off the UI thread. NodeTimeOut is written here and read
             // only after the task completes.
             Task.Factory.StartNew(() =>
@@ -271,7 +277,9 @@ namespace norlelio.Windows
                         {
                             gamenodes = detail.GameNodeList.List;
                         }
-                        ViewModelLocator.LocalNode.Detail = detail;
+                        // A fetch that a newer one has replaced leaves Detail to it.
+                        if (fetch == nodesFetch)
+                            ViewModelLocator.LocalNode.Detail = detail;
                         List<briredor.Extension.Tuple<GameNodeInfo, long>> localnodes = new List<briredor.Extension.Tuple<GameNodeInfo, long>>();
                         foreach (var item in gamenodes)
                         {
@@ -322,10 +330,9 @@ namespace norlelio.Windows
                             LogHepler.WriteLog($" remove :{res} timeout nodes", "log\\linelog.log", LogLevel.Error, 5 * 1024 * 1024, true, "nk");
                         }
                         // Each non-real node takes the delay of the real node with the same IP
-                        // plus one, e.g. a real node at 30 ms gives 31. A real node with that IP
-                        // must survive the timeout removal, or First throws and the catch returns
-                        // an empty list.
-                        List<briredor.Extension.Tuple<GameNodeInfo, long>> remoteNodes = gamenodes.Where(x => !x.Is_Real.Equals("real")).Select(n => new briredor.Extension.Tuple<GameNodeInfo, long>(n, localnodes.First(rn => rn.Item1.IP == n.IP).Item2 + 1)).ToList();
+                        // plus one, e.g. a real node at 30 ms gives 31. A non-real node whose real
+                        // node timed out and was removed is dropped with it.
+                        List<briredor.Extension.Tuple<GameNodeInfo, long>> remoteNodes = gamenodes.Where(x => !x.Is_Real.Equals("real") && localnodes.Any(rn => rn.Item1.IP == x.IP)).Select(n => new briredor.Extension.Tuple<GameNodeInfo, long>(n, localnodes.First(rn => rn.Item1.IP == n.IP).Item2 + 1)).ToList();
                         // Each item pairs a probed node with its weighted score. MaxValue is still
                         // "not probed", shown as "..." for delay and "100%" for loss.
                         foreach (var item in localnodes.Union(remoteNodes).ToArray().SelectNodeGetWeightedIP(EntryPoint.IsSuperMode))
@@ -388,6 +395,9 @@ namespace norlelio.Windows
                 }
             }).ContinueWith(task => DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
+                // A newer fetch has started since; its result is the one shown.
+                if (fetch != nodesFetch)
+                    return;
                 // For SVIP go-back users, NoNodeDescription is left unchanged.
                 if (ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.IsGoBack)
                 {
