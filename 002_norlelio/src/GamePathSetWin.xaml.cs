@@ -114,12 +114,15 @@ namespace norlelio
         /// </summary>
         private void Submit()
         {
-            // Requires LocalGames to hold an entry with the same ID and Area. When gameinfo is
-            // null, nothing is saved and the window still closes.
+            // The path goes on the LocalGames entry with the same ID and Area, which is added when
+            // there is none yet. When gameinfo is null, nothing is saved and the window still
+            // closes.
             if (gameinfo != null)
             {
-                ViewModelLocator.UserGamesInfo.LocalGames.FirstOrDefault(x => x.ID ==gameinfo.ID &&x.Area == gameinfo.Area)
-                    .LocalPath = GameLocalPath;
+                var localgame = ViewModelLocator.UserGamesInfo.LocalGames.FirstOrDefault(x => x.ID ==gameinfo.ID &&x.Area == gameinfo.Area);
+                if (localgame == null)
+                    ViewModelLocator.UserGamesInfo.LocalGames.Add(localgame = new Config.LocalGames { ID = gameinfo.ID, Area = gameinfo.Area, Name = gameinfo.Name, IsConsoleGame = gameinfo.IsConsoleGame });
+                localgame.LocalPath = GameLocalPath;
 
                 ViewModelLocator.UserGamesInfo.SaveLocalGames();
             }

@@ -252,6 +252,8 @@ namespace norlelio
             ptah = System.IO.Path.Combine(ptah, "Driver");
             ptah = System.IO.Path.Combine(ptah, briredor.Tools.Snippets.Is64BitOS() ? osver < 10 ? "x64" : "x64_ver" : osver < 10 ? "x86" : "x86_ver");
             ptah = System.IO.Path.Combine(ptah, "devcon.exe");
+            // Stays -1, meaning failure, unless devcon exits with 0.
+            int lusun = -1;
             try
             {
                 Process p = new Process()
@@ -265,6 +267,9 @@ namespace norlelio
                 };
                 p.Start();
                 p.WaitForExit(10000);
+                // If devcon has not exited after 10 s, reading ExitCode throws and failure is
+                // reported.
+                lusun = p.ExitCode;
             }
             catch (Exception ex)
             {
@@ -272,12 +277,14 @@ namespace norlelio
             }
             finally
             {
-                // The message is shown after every attempt. Exceptions from logging or showing the
-                // window are swallowed so they do not leave the command.
+                // The message is shown after every attempt; only a removal that exited with 0 is
+                // reported and logged as a success. Exceptions from logging or showing the window
+                // are swallowed so they do not leave the command.
                 try
                 {
-                    string message = "移除成功";
-                    KKLogServer.Instance.LogPost(new KKLocalNetOperateAction() { NetOperateStatus = LocalNetOperater.UninstallSuccess }, ViewModelLocator.UserLogInfo?.UserInfo?.UID);
+                    string message = lusun == 0 ? "移除成功" : "移除失败";
+                    if (lusun == 0)
+                        KKLogServer.Instance.LogPost(new KKLocalNetOperateAction() { NetOperateStatus = LocalNetOperater.UninstallSuccess }, ViewModelLocator.UserLogInfo?.UserInfo?.UID);
                     ViewModelLocator.MessageWin.Message = message;
                     WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.NetToolsWin, true, ViewModelLocator.MessageWin);
 

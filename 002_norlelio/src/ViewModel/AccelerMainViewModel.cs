@@ -133,17 +133,19 @@ namespace norlelio.ViewModel
             //当游戏列表数据更新后
             Messenger.Default.Register<object>(this, "usergamesupdate", (rest) =>
             {
-                // When the current page is the shared GameLoading page, both assignments below
+                // The current page gets the failure model only when it is the GameLoading page
+                // (AddGame, shown when not logged in, keeps its own). Then both assignments below
                 // replace the DataContext of the same Page instance.
                 if (norlelio.ViewModel.ViewModelLocator.GameListInfo.GameSourceState == GameSourceLoadStatus.Failed)
                 {
                     //如果加载失败就显示失败消息
-                    this.AccelerCurrentPage.DataContext = new norlelio.ViewModel.LoadGamePageViewModel
-                    {
-                        IsLoading = false,
-                        IsRefresh = true,
-                        LoadMessage = "加载失败请重新刷新"
-                    };
+                    if (this.AccelerCurrentPage is norlelio.WinPage.GameLoadPage)
+                        this.AccelerCurrentPage.DataContext = new norlelio.ViewModel.LoadGamePageViewModel
+                        {
+                            IsLoading = false,
+                            IsRefresh = true,
+                            LoadMessage = "加载失败请重新刷新"
+                        };
 
                     this.AllGamePage.DataContext = new norlelio.ViewModel.LoadGamePageViewModel
                     {

@@ -69,7 +69,8 @@ namespace norlelio.ViewModel
                 WeChatLoginTimer.Interval = 500;
                 WeChatLoginTimer.Elapsed += WeChatLoginTimer_Elapsed;
                 // AutoReset is off, so each tick runs once. The handler restarts the timer only on
-                // a non-OK response, so it retries every 500 ms until a QR URL arrives.
+                // a non-OK response or an exception, so it retries every 500 ms until a QR URL
+                // arrives.
                 WeChatLoginTimer.AutoReset = false;
                 WeChatLoginTimer.Start();
                 WeCharLogin = false;
@@ -128,14 +129,14 @@ namespace norlelio.ViewModel
                 }
                 else
                 {
-                    // An exception in this method is swallowed without a restart, so only a non-OK
-                    // response leads to another attempt.
+                    // A non-OK response, like an exception below, leads to another attempt.
                     if (WeChatLoginTimer != null) WeChatLoginTimer.Start();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ErrorHelper.ErrorPutting(ex, nameof(WeChatLoginTimer_Elapsed));
+                if (WeChatLoginTimer != null) WeChatLoginTimer.Start();
             }
         }
         /// <summary>
@@ -249,7 +250,8 @@ namespace norlelio.ViewModel
                             // Any URL outside the WeChat domain is treated as the callback page,
                             // whose body is expected to be JSON like {"uid":"..."}.
                             SetInfoText("正在验证登录信息...");
-                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                            // Waited for, so the check below reads what the browser holds now.
+                            DispatcherHelper.UIDispatcher.Invoke(() =>
                             {
                                 LogHepler.WriteLog("document:" + QrBrowser?.HTML, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                                 this.weburl = QrBrowser?.Url;

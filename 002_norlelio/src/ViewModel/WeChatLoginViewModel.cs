@@ -130,11 +130,14 @@ namespace norlelio.ViewModel
                      );
                 }
                 else {
-                    // Failed token requests retry every 500 ms with no limit until Code.Succeed.
+                    // Failed token requests, like ones that throw, retry every 500 ms with no limit
+                    // until Code.Succeed.
                     WeChatLoginTimer.Start( );
                 }
             }
-            catch( Exception ) {
+            catch( Exception ex ) {
+                ErrorHelper.ErrorPutting(ex, nameof(WeChatLoginTimer_Elapsed), GlobalErrorType.Error, true);
+                WeChatLoginTimer?.Start( );
             }
         }
         private void QrBrowser_DocumentCompleted( object sender, WebBrowserDocumentCompletedEventArgs e )
@@ -158,9 +161,12 @@ namespace norlelio.ViewModel
         {
             try {
                 if( QrBrowser != null ) {
-                    if( QrBrowser?.Url != null ) {
+                    // The tick runs on a pool thread, and the WinForms browser may only be read on
+                    // the UI thread, so its URL is read there and waited for.
+                    var url = DispatcherHelper.UIDispatcher.Invoke(( ) => QrBrowser?.Url);
+                    if( url != null ) {
                         //微信页面
-                        if( ( QrBrowser?.Url?.Host ).ContainsEx("weixin.qq.com", StringComparison.OrdinalIgnoreCase) ) {
+                        if( url.Host.ContainsEx("weixin.qq.com", StringComparison.OrdinalIgnoreCase) ) {
                             DispatcherHelper.CheckBeginInvokeOnUI(
                                   ( ) => {
                                       try {
@@ -209,9 +215,9 @@ namespace norlelio.ViewModel
                               );
                         }
                         else {
-                            // This read is queued, not awaited. The log and parse below use
-                            // whatever weburl and webuid hold when they run.
-                            DispatcherHelper.CheckBeginInvokeOnUI(
+                            // This read runs on the UI thread and is waited for, so the log and
+                            // parse below use what the browser holds now.
+                            DispatcherHelper.UIDispatcher.Invoke(
                                   ( ) => {
                                       weburl = QrBrowser?.Url?.AbsoluteUri;
                                       webuid = QrBrowser?.DocumentText;

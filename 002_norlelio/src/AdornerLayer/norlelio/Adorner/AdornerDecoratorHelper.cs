@@ -44,7 +44,7 @@ namespace norlelio.AdornerLayer.norlelio.Adorner
         /// 把设置的dependencyProperty附到AdornerLayer属性上，默认为null
         /// </summary>
         public static readonly DependencyProperty AdornerLayerProperty =
-             DependencyProperty.RegisterAttached("AdornerLayer", typeof(DependencyObject), typeof(AdornerDecoratorHelper), new UIPropertyMetadata(null, ControlEnble));
+             DependencyProperty.RegisterAttached("AdornerLayer", typeof(DependencyProperty), typeof(AdornerDecoratorHelper), new UIPropertyMetadata(null, ControlEnble));
         /// <summary>
         /// Setting AdornerLayer to any value only arms creation on the control's Loaded event; the
         /// value itself is never read.
