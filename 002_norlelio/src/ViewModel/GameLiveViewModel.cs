@@ -96,13 +96,16 @@ namespace norlelio.ViewModel
                 {
                     if (res.Result.Count > 0)
                     {
+                        // The cache that others may be reading is never changed: a copy is
+                        // changed and then replaces it.
+                        var lives = new Dictionary<string, List<LiveInfo>>(Lives);
                         res.Result.ToList().ForEach(x =>
                         {
                             // Removing the returned keys first lets fresh entries replace old
                             // ones. ToDictionary would otherwise throw on the duplicate keys.
-                            Lives.Remove(x.Key);
+                            lives.Remove(x.Key);
                         });
-                        Lives = Lives?.Concat(res.Result).ToDictionary(k => k.Key, v => v.Value);
+                        Lives = lives.Concat(res.Result).ToDictionary(k => k.Key, v => v.Value);
                         RefreshLocalGameInfo();
                     }
                 }

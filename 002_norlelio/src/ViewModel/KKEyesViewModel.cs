@@ -130,6 +130,11 @@ namespace norlelio.ViewModel
             }
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
+                // Dispose may have run between the check above and this queued work.
+                if (!IsEnabled)
+                {
+                    return;
+                }
                 try
                 {
                     // A negative average is shown as 999. Values of 180 or more are shown 30
@@ -203,6 +208,8 @@ namespace norlelio.ViewModel
             CurrentGetwayLossPacket = 0;
             CurrentIngroussDelay = 0;
             CurrentIngroussLossPacket = 0;
+            CurrentServerDelay = 0;
+            CurrentServerLossPacket = 0;
         }
     }
 }

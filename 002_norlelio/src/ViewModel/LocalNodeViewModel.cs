@@ -450,21 +450,21 @@ namespace norlelio.ViewModel
                             Server = "国服加速",
                             GameInfo = owner_gameinfo
                         });
-                    // SVIP users get the go-back entry and others get the domestic entry. With
-                    // only one entry, index 1 throws and the empty catch leaves the selection
-                    // unchanged.
+                    // SVIP users get the go-back entry and others the last entry: the domestic
+                    // one, or the go-back one when a node-usage game has no domestic entry.
                     ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo =
                         ViewModelLocator.UserLogInfo.UserInfo.Is_Svip ?
-                        local_list[0].GameInfo : local_list[1].GameInfo;
+                        local_list[0].GameInfo : local_list.Last().GameInfo;
                 }
                 catch (Exception)
                 {
                 }
-                // This index is set for every non-SVIP user, even when the block above failed.
+                // This index, of the entry selected above (-1 when the block failed before), is
+                // set for every non-SVIP user.
                 if (!ViewModelLocator.UserLogInfo.UserInfo.Is_Svip)
                 {
                     /// 2.2.6.58 本地选择线路没有切换问题
-                    SelectRelevanceIndex = 1;
+                    SelectRelevanceIndex = local_list.FindIndex(x => x.GameInfo == ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo);
                 }
             }
 
