@@ -458,7 +458,7 @@ namespace norlelio.ViewModel
                             {
                                 OrderID = service.Order.OrderID,
                                 OrderTimestamp = DateTime.Now.Ticks,
-                                CardType = SelectCardType.Months,
+                                CardType = model.Months,
                                 PayType = PayMethod.ALIPAY,
                                 Price = model.Price
                             });
@@ -527,7 +527,7 @@ namespace norlelio.ViewModel
                                 OrderID = service.Order.OrderID,
                                 Qrlink = service.Order.WeChatpayLink,
                                 OrderTimestamp = DateTime.Now.Ticks,
-                                CardType = SelectCardType.Months,
+                                CardType = model.Months,
                                 PayType = PayMethod.WECHATPAY,
                                 Price = model.Price
                             });

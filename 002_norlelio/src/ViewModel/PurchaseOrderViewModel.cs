@@ -112,7 +112,7 @@ namespace norlelio.ViewModel
                             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
                             {
                                 PayStatus = KKPayStatus.PAYSTATUS_FAILED_WINCLOSED_REPAY,
-                                PayMethod = this.Method.Value,
+                                PayMethod = (this.Method ?? PayMethod.WECHATPAY).Value,
                                 OrderID = this.OrderID
                             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
                         }
@@ -123,7 +123,7 @@ namespace norlelio.ViewModel
 
         /// <summary>
         /// Logged under a different status than a retry from the failure window, and without the
-        /// order ID. Method must be set, since its Value is read.
+        /// order ID. A null Method is logged as WeChat Pay, the window it stands for.
         /// </summary>
         private void RepayOrder()
         {
@@ -131,7 +131,7 @@ namespace norlelio.ViewModel
             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
             {
                 PayStatus = KKPayStatus.PAYSTATUS_FAILED_PAY_REPAY,
-                PayMethod = this.Method.Value
+                PayMethod = (this.Method ?? PayMethod.WECHATPAY).Value
             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
 
             //关闭此窗口

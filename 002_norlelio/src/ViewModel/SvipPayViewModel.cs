@@ -506,9 +506,9 @@ namespace norlelio.ViewModel
                         {
                             ALPayQr = null;
                             webBrowser.Url = order.Order.AlipayLink;
-                            // CardType is read from SelectCardType when this callback runs, which
-                            // can differ from model if the selection changed in between.
-                            ALPayOrders?.Add(new PayOderDetailsModel { OrderID = order.Order.OrderID, OrderTimestamp = DateTime.Now.Ticks, CardType = SelectCardType.High_Vip_Days, PayType = PayMethod.ALIPAY, Price = model.Price });
+                            // CardType is the plan the order was requested for, even if the
+                            // selection changed in between.
+                            ALPayOrders?.Add(new PayOderDetailsModel { OrderID = order.Order.OrderID, OrderTimestamp = DateTime.Now.Ticks, CardType = model.High_Vip_Days, PayType = PayMethod.ALIPAY, Price = model.Price });
                         });
                     }
 
@@ -566,7 +566,7 @@ namespace norlelio.ViewModel
                         order.Fire();
                         if (order.Code.Value == LocalModel.NetErrorCodeEnum.OK)
                         {
-                            WeChatOrders?.Add(new PayOderDetailsModel { OrderID = order.Order.OrderID, Qrlink = order.Order.WeChatpayLink, OrderTimestamp = DateTime.Now.Ticks, CardType = SelectCardType.High_Vip_Days, PayType = PayMethod.WECHATPAY, Price = model.Price });
+                            WeChatOrders?.Add(new PayOderDetailsModel { OrderID = order.Order.OrderID, Qrlink = order.Order.WeChatpayLink, OrderTimestamp = DateTime.Now.Ticks, CardType = model.High_Vip_Days, PayType = PayMethod.WECHATPAY, Price = model.Price });
 
                         }
                         else

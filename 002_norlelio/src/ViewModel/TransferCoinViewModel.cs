@@ -173,12 +173,19 @@ namespace norlelio.ViewModel
                 return sms;
             }).ContinueWith((rest) =>
             {
-                if (rest.Result.Code.Value != NetCodeValue.Ok)
+                // The continuation runs off the UI thread, so the failure is shown through the
+                // dispatcher. It ends the countdown, so a new request starts a fresh one.
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    ViewModelLocator.MessageWin.Message = "error:" + rest.Result.Message;
-                    WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.TransfercoinWin, true, ViewModelLocator.MessageWin);
-                    CodeButtonEnabled = true;
-                }
+                    if (rest.Result.Code.Value != NetCodeValue.Ok)
+                    {
+                        smsTimer.Stop();
+                        CodeMsg = "重新发送验证码";
+                        ViewModelLocator.MessageWin.Message = "error:" + rest.Result.Message;
+                        WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.TransfercoinWin, true, ViewModelLocator.MessageWin);
+                        CodeButtonEnabled = true;
+                    }
+                });
             });
         }
 

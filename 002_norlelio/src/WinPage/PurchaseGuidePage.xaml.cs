@@ -30,8 +30,9 @@ namespace norlelio.WinPage
 		}
 
 		/// <summary>
-		/// Prices are requested here in the constructor. A failure is logged, shown to the user and
-		/// reported through NetWorkTimeOutHandler.
+		/// Prices are requested here in the constructor. A request that throws is logged and shown
+		/// to the user. Any failure is reported through NetWorkTimeOutHandler once the constructor
+		/// has returned, so the creator has subscribed by then.
 		/// </summary>
 		public PurchaseGuidePage(UserInfo userInfo)
 		{
@@ -90,18 +91,26 @@ namespace norlelio.WinPage
 						month.Mantissa = ((array4.Count() > 1) ? ("." + array4[1]) : ".00");
 					}
 				}
+				else
+				{
+					Dispatcher.BeginInvoke(new Action(() => NetWorkTimeOutHandler?.Invoke(this, null)));
+				}
 			}
 			catch (Exception ex)
 			{
 				ErrorHelper.ErrorPutting(ex, "PurchaseGuidePage", GlobalErrorType.LogFile, true);
-				NetWorkTimeOutHandler?.Invoke(this, null);
+				Dispatcher.BeginInvoke(new Action(() => NetWorkTimeOutHandler?.Invoke(this, null)));
 			}
 		}
 
 		private void Year_OnPayClick(object sender, RoutedEventArgs e)
 		{
-			// Needs a subscriber and a VIPPriceList containing "12"; with no list loaded, vipInfo
-			// is null.
+			// Needs a subscriber. With no list loaded, vipInfo is null; a loaded list without "12"
+			// has no such tier for sale, so the click does nothing.
+			if (VIPPriceList?.List.ContainsKey("12") == false)
+			{
+				return;
+			}
 			SelectCadTypeHandler.Invoke(this, new PurchaseEventArgs
 			{
 				PurchaseInfo = new PurchaseInfo
@@ -115,6 +124,10 @@ namespace norlelio.WinPage
 
 		private void Season_OnPayClick(object sender, RoutedEventArgs e)
 		{
+			if (VIPPriceList?.List.ContainsKey("3") == false)
+			{
+				return;
+			}
 			SelectCadTypeHandler.Invoke(this, new PurchaseEventArgs
 			{
 				PurchaseInfo = new PurchaseInfo
@@ -128,6 +141,10 @@ namespace norlelio.WinPage
 
 		private void Halfyear_OnPayClick(object sender, RoutedEventArgs e)
 		{
+			if (VIPPriceList?.List.ContainsKey("6") == false)
+			{
+				return;
+			}
 			SelectCadTypeHandler.Invoke(this, new PurchaseEventArgs
 			{
 				PurchaseInfo = new PurchaseInfo
@@ -141,6 +158,10 @@ namespace norlelio.WinPage
 
 		private void Month_OnPayClick(object sender, RoutedEventArgs e)
 		{
+			if (VIPPriceList?.List.ContainsKey("1") == false)
+			{
+				return;
+			}
 			SelectCadTypeHandler.Invoke(this, new PurchaseEventArgs
 			{
 				PurchaseInfo = new PurchaseInfo
