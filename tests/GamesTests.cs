@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -11,6 +12,7 @@ using briredor.Tools;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
+using norlelio.Config;
 using norlelio.LocalModel;
 using norlelio.ViewModel;
 using Xunit;
@@ -111,6 +113,35 @@ namespace tests
                     Assert.Equal(new[] { "1", "3" }, again.LocalGames.Select(x => x.ID).ToArray());
                     Assert.Equal(new[] { NetworkArea.Inland, NetworkArea.Foreign }, again.LocalGames.Select(x => x.Area).ToArray());
                     Assert.True(again.LocalGames[1].IsConsoleGame);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
+        public void ReloadingAnEmptySavedListEmptiesThePagesToo()
+        {
+            Container();
+            string uid = "games-test-" + Guid.NewGuid().ToString("N");
+            ViewModelLocator.UserLogInfo.UserInfo = new UserInfo { UID = uid };
+            string file = $"{ConfigHelper.GetConfigPath()}\\{uid}\\games.config";
+            using (TestServer server = new TestServer(TestServer.WithToken(r => TestServer.Answer(200, "ok", "{}"))))
+            {
+                try
+                {
+                    UserGamesInfo games = new UserGamesInfo();
+                    games.AddLocalGameInfo(new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland });
+                    Assert.Single(games.LocalPageSource);
+
+                    // Signed in again, the saved list is empty.
+                    SerializationHelper.SerializationDataToFile(new List<LocalGames>(), file);
+                    games.LoadLocalGames();
+                    games.SynchronizationLoadUserLocalGames();
+                    Assert.Empty(games.LocalGameInfoSource);
+                    Assert.Empty(games.LocalPageSource);
                 }
                 finally
                 {

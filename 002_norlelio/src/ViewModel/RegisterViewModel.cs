@@ -157,7 +157,10 @@ namespace norlelio.ViewModel
                 if (rest.Result.Code.Value != NetCodeValue.Ok)
                 {
                     Messenger.Default.Send<LoginPageResult>(new LoginPageResult(PageStatues.PageLoaded, LocalCheckStatues.Failed, LoginStatues.Failed, null, "error：" + rest.Result.Message), "registerpage");
-                    // A failed request enables the button again at once.
+                    // A failed request ends the countdown and enables the button again at once,
+                    // so a new request starts a fresh countdown.
+                    smsTimer.Stop();
+                    CodeMsg = "重新发送验证码";
                     CodeButtonEnabled = true;
 
                 }

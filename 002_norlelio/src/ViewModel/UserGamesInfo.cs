@@ -227,7 +227,8 @@ namespace norlelio.ViewModel
         {
             //如果需要重新登录，清除以前的游戏列表
             LocalGameInfoSource = new ObservableCollection<GameInfo>();
-            // With no saved games, the list stays empty and neither Paging nor UpdataLive runs.
+            // With no saved games, the list stays empty, Paging empties the pages and UpdataLive
+            // does not run.
             if (LocalGames.Count > 0)
             {
                 // A saved game matches a catalog game only when both ID and Area are equal.
@@ -252,6 +253,10 @@ namespace norlelio.ViewModel
                 Paging();
 
                 ViewModelLocator.GameLive.UpdataLive();
+            }
+            else
+            {
+                Paging();
             }
             // Returns this instance so the call can be chained.
             return this;

@@ -340,6 +340,8 @@ namespace norlelio.ViewModel
             catch (Exception ex)
             {
                 ex.ErrorPutting(ex.TargetSite?.Name, GlobalErrorType.Error, true);
+                // A failed tick rearms the timer too, so polling goes on.
+                MessageTimer.Start();
             }
         }
 
@@ -410,6 +412,13 @@ namespace norlelio.ViewModel
                         var fireMessage = new NetMessage(ViewModelLocator.UserLogInfo?.UserInfo?.Token, currpagindex, limit, isnew, maxid);
                         fireMessage.Fire();
 
+                        // A failed page ends paging, so the call returns instead of asking for
+                        // ever higher pages.
+                        if (fireMessage.Code.Value != NetCodeValue.Ok)
+                        {
+                            break;
+                        }
+
                         fireMessage.MessageContents?.ForEach(x => messageContents.Add(x));
                         Current_Online_Display = fireMessage.Current_Online_Display;
 
@@ -434,9 +443,10 @@ namespace norlelio.ViewModel
                         if (fireMessage.Code.Value == NetCodeValue.Ok && fireMessage.Has_Next == false)
                         {
                             next = false;
-                            // IDs are ordered as strings here. MaxID is left unchanged when
+                            // IDs are numbers sent as strings, so they are ordered by length and
+                            // then as strings: "100" is above "99". MaxID is left unchanged when
                             // nothing was fetched.
-                            var max = messageContents?.OrderByDescending(x => x.ID)?.FirstOrDefault()?.ID;
+                            var max = messageContents?.OrderByDescending(x => x.ID?.Length).ThenByDescending(x => x.ID)?.FirstOrDefault()?.ID;
                             if (!string.IsNullOrWhiteSpace(max))
                             {
                                 MaxID = max;

@@ -221,9 +221,9 @@ namespace norlelio.ViewModel
             try
             {
                 var taskresult = QueryUserTaskConents();
-                TaskDataConent = new ObservableCollection<TaskInfo>(taskresult.Tasks);
+                TaskDataConent = new ObservableCollection<TaskInfo>(taskresult.Tasks ?? new List<TaskInfo>());
                 List<UserTaskLabelInfoBinding> tempLables = new List<UserTaskLabelInfoBinding>();
-                taskresult.TaskLabels.ForEach((x) => {
+                taskresult.TaskLabels?.ForEach((x) => {
                     tempLables.Add(new UserTaskLabelInfoBinding()
                     {
                         TaskLabel = x,
