@@ -97,6 +97,12 @@ namespace TIMSDK.Model
     public class GroupGetMemberInfoListParam
     {
         public string kTIMGroupGetMemberInfoListParamGroupId { get; set; }
+
+        /// <summary>
+        /// Where the member list goes on: 0 for the first page, else the next sequence the
+        /// previous page gave back.
+        /// </summary>
+        public ulong kTIMGroupGetMemberInfoListParamNextSeq { get; set; }
     }
 
     public class GetProfileListParam

@@ -475,7 +475,7 @@ namespace norlelio.ViewModel
         /// </summary>
         public void GetHallUsers(IMHall hall, int page_index = 0)
         {
-            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = hall.Im_Roomid }, (g) =>
+            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = hall.Im_Roomid, kTIMGroupGetMemberInfoListParamNextSeq = (ulong)page_index }, (g) =>
             {
                 if (g.code == 0)
                 {

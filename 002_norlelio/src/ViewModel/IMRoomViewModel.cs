@@ -473,16 +473,17 @@ namespace norlelio.ViewModel
             CurrentIMRoom.Fav = false;
         }
 
-        public void GetRoomUsers(int page_index = 0)
+        public void GetRoomUsers(int page_index = 0, List<GroupMemberInfo> earlierUsers = null)
         {
-            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = CurrentIMRoom.IM_RoomId }, new TIMClient.GroupGetMemberInfoListResultDelegate(g =>
+            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = CurrentIMRoom.IM_RoomId, kTIMGroupGetMemberInfoListParamNextSeq = (ulong)page_index }, new TIMClient.GroupGetMemberInfoListResultDelegate(g =>
             {
                 if (g.code == 0)
                 {
-                    var groupUsers = g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultInfoArray;
+                    var groupUsers = (earlierUsers ?? new List<GroupMemberInfo>()).Concat(g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultInfoArray).ToList();
                     if (g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq != 0)
                     {
-                        GetRoomUsers((int)g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq);
+                        GetRoomUsers((int)g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq, groupUsers);
+                        return;
                     }
 
                     List<string> user_id = groupUsers.Select((x) => x.kTIMGroupMemberInfoIdentifier).ToList();
