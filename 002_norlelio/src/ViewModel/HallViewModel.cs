@@ -393,14 +393,14 @@ namespace norlelio.ViewModel
                         if (msg.code == 0)
                         {
                             int index = 0;
-                            // Messages are sorted by server time, oldest first, before filtering,
-                            // so the replayed history is in ascending order.
-                            foreach (var item in msg.IMMessage_Array.OrderBy(x => x.kTIMMsgServerTime).ToList())
+                            // The 11 most recent text messages are picked, newest first, and then
+                            // replayed oldest first, so the history is in ascending order.
+                            foreach (var item in msg.IMMessage_Array.OrderByDescending(x => x.kTIMMsgServerTime).Where(x => x.kTIMMsgElemArray.Exists(e => e.kTIMElemType == TIMElemType.kTIMElem_Text)).Take(11).Reverse().ToList())
                             {
                                 // Reading stops at the first message whose conversation differs
-                                // from the current hall, so later matching messages in the batch
-                                // are not shown.
-                                if (item.kTIMMsgConvId != CurrentHallInfo.Im_Roomid)
+                                // from this hall, so later matching messages in the batch are not
+                                // shown.
+                                if (item.kTIMMsgConvId != hall.Im_Roomid)
                                 {
                                     break;
                                 }
@@ -454,7 +454,7 @@ namespace norlelio.ViewModel
         {
             var result = new NetIMRoomHistory(ViewModelLocator.UserLogInfo.UserInfo.Token);
             result.Fire();
-            if (result.Code.Value == ApiCode.成功 && result != null)
+            if (result.Code.Value == ApiCode.成功 && result.Rooms != null)
             {
                 HistoryRooms = new ObservableCollection<IMRoom>(result.Rooms);
             }
