@@ -226,8 +226,12 @@ namespace norlelio.ViewModel
         /// <param name="e"></param>
         private void FreedomSpeakChecked(object e)
         {   //通话
-            // This unmutes without checking CurrentMike, unlike the push-to-talk branch.
-            ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            // The microphone is unmuted only when CurrentMike is set, as the push-to-talk branch
+            // mutes it. The room flag is set in both cases.
+            if (ViewModelLocator.CurrentRoom.CurrentMike)
+            {
+                ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            }
             ViewModelLocator.CurrentRoom.FreedomSpeak = true;
 
         }

@@ -225,7 +225,8 @@ namespace norlelio.ViewModel
         private void PressKeySpeakChecked(object e)
         {
             if(CurrentMike)
-            ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(true);
+            FreedomSpeak = false;
         }
         /// <summary>
         /// 自由说话被选中
@@ -233,7 +234,9 @@ namespace norlelio.ViewModel
         /// <param name="e"></param>
         private void FreedomSpeakChecked(object e)
         {
+            if (CurrentMike)
             ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            FreedomSpeak = true;
         }
 
         private void BackCurrentRoom()
@@ -391,7 +394,11 @@ namespace norlelio.ViewModel
                 }
                 CurrentMike = true;
             }
-            CurrentRoomUserInfos.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID).CurrentMick = CurrentMike;
+            IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
+            if (selfUserInfo != null)
+            {
+                selfUserInfo.CurrentMick = CurrentMike;
+            }
         }
 
         private void LocalSoundChanged()
@@ -406,7 +413,11 @@ namespace norlelio.ViewModel
                 ViewModelLocator.IMAudio.tRTCManger.MuteAllRemoteAudio(false);
                 CurrentSound = true;
             }
-            CurrentRoomUserInfos.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID).CurrentSound = CurrentSound;
+            IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
+            if (selfUserInfo != null)
+            {
+                selfUserInfo.CurrentSound = CurrentSound;
+            }
         }
 
         private void StartDevices()
