@@ -357,7 +357,7 @@ namespace norlelio.ViewModel
                 {
                     if (string.IsNullOrWhiteSpace(user.userId))
                     {
-                        IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID);
+                        IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
                         if (selfUserInfo != null)
                         {
                             selfUserInfo.SpeakVolume = user.volume;
@@ -539,7 +539,7 @@ namespace norlelio.ViewModel
                             }
                         }
                     };
-                    CurrentMsgAdd(new IMContent { MsgType = IMMsgType.Text, SenderContent = RoomSendMsg, SenderID = CurrentUserInfo.User_ID, SenderName = CurrentUserInfo.User_Nick, UserIcon = CurrentUserInfo.Icon });
+                    CurrentMsgAdd(new IMContent { MsgType = IMMsgType.Text, SenderContent = RoomSendMsg, SenderID = CurrentUserInfo?.User_ID, SenderName = CurrentUserInfo?.User_Nick, UserIcon = CurrentUserInfo?.Icon });
                     RoomSendMsg = string.Empty;
                     break;
                 case LocalCustomElemType.share_room:
@@ -665,10 +665,10 @@ namespace norlelio.ViewModel
             {
                 if (s.code == 0)
                 {
-                    IMContent msg = new IMContent { MsgType = IMMsgType.ShareRoom, DataContext = share_room, SenderID = ViewModelLocator.IMAudio.IMUserInfo.IM_ID, SenderName = ViewModelLocator.IMAudio.LocalUserInfo.User_Nick };
+                    IMContent msg = new IMContent { MsgType = IMMsgType.ShareRoom, DataContext = share_room, SenderID = ViewModelLocator.IMAudio.IMUserInfo.IM_ID, SenderName = ViewModelLocator.IMAudio.LocalUserInfo?.User_Nick };
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        if (shareroom == null | hallshare)
+                        if (hallshare)
                         {
                             ViewModelLocator.CurrentHall.CurrentMsgAdd(msg);
                         }

@@ -357,7 +357,7 @@ namespace norlelio.ViewModel
                                 var user_info = JsonConvert.DeserializeObject<IMLocalUserInfo>(custon_data.ElemData);
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    if (user_info.User_ID == LocalUserInfo.User_ID)
+                                    if (user_info.User_ID == LocalUserInfo?.User_ID)
                                     {
                                         if (ishall)
                                         {
@@ -491,6 +491,7 @@ namespace norlelio.ViewModel
                     else
                     {
                         LogHepler.WriteLog(String.Format("tim login error: {0} desc: {1}", result.code, result.desc), "log\\im.log", LogLevel.Error, 1024 * 1024 * 5, true, "nk", true, true);
+                        Thread.Sleep(3000);
                         InitIMInfo();
                     }
                 });
@@ -550,7 +551,10 @@ namespace norlelio.ViewModel
         /// <param name="groupJoin"></param>
         public void JoinRoom(string room_id, TIMClient.GroupJoinDelgate groupJoin)
         {
-            GroupEnterTips(room_id);
+            // The enter message carries the user's profile, so it is sent only once the profile
+            // has come in; the join goes ahead either way.
+            if (LocalUserInfo != null)
+                GroupEnterTips(room_id);
             TIMClient.IMGroupJoin(room_id, "", groupJoin);
         }
 
@@ -572,6 +576,12 @@ namespace norlelio.ViewModel
         /// <param name="groupQuti"></param>
         public void QuitRoom(string room_id, TIMClient.GroupQuitDelegate groupQuti)
         {
+            // Without the profile there is no exit message (as with the enter message), only the quit.
+            if (LocalUserInfo == null)
+            {
+                TIMClient.IMGroupQuit(room_id, groupQuti);
+                return;
+            }
             GroupExitTips(room_id, (exit) =>
             {
                 TIMClient.IMGroupQuit(room_id, groupQuti);
@@ -706,7 +716,7 @@ namespace norlelio.ViewModel
             TIMClient.IMMsgSendNewMsg(conv_id, TIMConvType.TIM_GROUP, new TIMSDK.Model.TMessage()
             {
                 kTIMMsgConvId = conv_id,
-                kTIMMsgSender = LocalUserInfo.User_ID,
+                kTIMMsgSender = LocalUserInfo?.User_ID,
                 kTIMMsgRand = Snippets.Timestamp(),
                 kTIMMsgIsRead = true,
                 kTIMMsgElemArray = new List<TIMSDK.Model.Elem>() { new TIMSDK.Model.CustomElem() {
@@ -736,7 +746,7 @@ namespace norlelio.ViewModel
 
         public LocalCustomFilter LocalMsgFilter(string msg)
         {
-            var regex = new Regex(@"[share_room]");
+            var regex = new Regex(@"\[share_room]");
             if (regex.IsMatch(msg))
             {
                 Regex reg = new Regex("(?<=ID:).*?(?=\\[share_room])", RegexOptions.IgnoreCase);
