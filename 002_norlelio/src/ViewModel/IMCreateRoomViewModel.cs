@@ -46,9 +46,9 @@ namespace norlelio.ViewModel
         /// </summary>
         private void CreateRoom()
         {
-            // The name is required in both modes, even when only a password is being set on an
-            // existing room.
-            if (string.IsNullOrWhiteSpace(IMRoomName))
+            // The name is required only to create a room; setting a password on an existing room
+            // does not send it.
+            if (RoomEnum == CreateRoomEnum.create && string.IsNullOrWhiteSpace(IMRoomName))
             {
                 ShowMessage("房间名不能为空，请填写您要创建的房间名。");
                 return;
@@ -57,7 +57,7 @@ namespace norlelio.ViewModel
             if (RoomEnum == CreateRoomEnum.create)
             {
                 IMHall hall = ViewModelLocator.CurrentHall.CurrentHallInfo;
-                NetIMRoomCreate netRoomCreate = new NetIMRoomCreate(ViewModelLocator.UserLogInfo.UserInfo.Token, hall.ID, IMRoomMembersNum, IMRoomName, IMRoomAnnouncement, IMRoomPassword);
+                NetIMRoomCreate netRoomCreate = new NetIMRoomCreate(ViewModelLocator.UserLogInfo.UserInfo.Token, hall.ID, IMRoomMembersNum, IMRoomName, IMRoomAnnouncement, IMRoomPasswordOpen ? IMRoomPassword : string.Empty);
                 netRoomCreate.Fire();
                 // Code and Message are read as soon as Fire returns.
                 if (netRoomCreate.Code.Value == EnumHttpCode.OK)
@@ -74,7 +74,7 @@ namespace norlelio.ViewModel
             {
                 // An existing room is addressed by Display_Id, which must be set before this
                 // command runs.
-                NetIMSetPass netSetPass = new NetIMSetPass(ViewModelLocator.UserLogInfo.UserInfo.Token, Display_Id, IMRoomPassword);
+                NetIMSetPass netSetPass = new NetIMSetPass(ViewModelLocator.UserLogInfo.UserInfo.Token, Display_Id, IMRoomPasswordOpen ? IMRoomPassword : string.Empty);
                 netSetPass.Fire();
                 if (netSetPass.Code.Value == EnumHttpCode.OK)
                     WindowManagementHelper.WinClose(WindowsResources.IMRoomCreateWin);
