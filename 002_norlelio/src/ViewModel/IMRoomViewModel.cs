@@ -225,7 +225,8 @@ namespace norlelio.ViewModel
         private void PressKeySpeakChecked(object e)
         {
             if(CurrentMike)
-            ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(true);
+            FreedomSpeak = false;
         }
         /// <summary>
         /// 自由说话被选中
@@ -233,7 +234,9 @@ namespace norlelio.ViewModel
         /// <param name="e"></param>
         private void FreedomSpeakChecked(object e)
         {
+            if (CurrentMike)
             ViewModelLocator.IMAudio.tRTCManger.MuteLocalAudio(false);
+            FreedomSpeak = true;
         }
 
         private void BackCurrentRoom()
@@ -354,7 +357,7 @@ namespace norlelio.ViewModel
                 {
                     if (string.IsNullOrWhiteSpace(user.userId))
                     {
-                        IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID);
+                        IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
                         if (selfUserInfo != null)
                         {
                             selfUserInfo.SpeakVolume = user.volume;
@@ -391,7 +394,11 @@ namespace norlelio.ViewModel
                 }
                 CurrentMike = true;
             }
-            CurrentRoomUserInfos.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID).CurrentMick = CurrentMike;
+            IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
+            if (selfUserInfo != null)
+            {
+                selfUserInfo.CurrentMick = CurrentMike;
+            }
         }
 
         private void LocalSoundChanged()
@@ -406,7 +413,11 @@ namespace norlelio.ViewModel
                 ViewModelLocator.IMAudio.tRTCManger.MuteAllRemoteAudio(false);
                 CurrentSound = true;
             }
-            CurrentRoomUserInfos.FirstOrDefault((x) => x.User_ID == CurrentUserInfo.User_ID).CurrentSound = CurrentSound;
+            IMLocalUserInfo selfUserInfo = CurrentRoomUserInfos?.FirstOrDefault((x) => x.User_ID == CurrentUserInfo?.User_ID);
+            if (selfUserInfo != null)
+            {
+                selfUserInfo.CurrentSound = CurrentSound;
+            }
         }
 
         private void StartDevices()
@@ -473,16 +484,17 @@ namespace norlelio.ViewModel
             CurrentIMRoom.Fav = false;
         }
 
-        public void GetRoomUsers(int page_index = 0)
+        public void GetRoomUsers(int page_index = 0, List<GroupMemberInfo> earlierUsers = null)
         {
-            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = CurrentIMRoom.IM_RoomId }, new TIMClient.GroupGetMemberInfoListResultDelegate(g =>
+            ViewModelLocator.IMAudio.GetGroupMemberInfoList(new GroupGetMemberInfoListParam() { kTIMGroupGetMemberInfoListParamGroupId = CurrentIMRoom.IM_RoomId, kTIMGroupGetMemberInfoListParamNextSeq = (ulong)page_index }, new TIMClient.GroupGetMemberInfoListResultDelegate(g =>
             {
                 if (g.code == 0)
                 {
-                    var groupUsers = g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultInfoArray;
+                    var groupUsers = (earlierUsers ?? new List<GroupMemberInfo>()).Concat(g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultInfoArray).ToList();
                     if (g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq != 0)
                     {
-                        GetRoomUsers((int)g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq);
+                        GetRoomUsers((int)g.GroupGetMemberInfoListResult.kTIMGroupGetMemberInfoListResultNexSeq, groupUsers);
+                        return;
                     }
 
                     List<string> user_id = groupUsers.Select((x) => x.kTIMGroupMemberInfoIdentifier).ToList();
@@ -527,7 +539,7 @@ namespace norlelio.ViewModel
                             }
                         }
                     };
-                    CurrentMsgAdd(new IMContent { MsgType = IMMsgType.Text, SenderContent = RoomSendMsg, SenderID = CurrentUserInfo.User_ID, SenderName = CurrentUserInfo.User_Nick, UserIcon = CurrentUserInfo.Icon });
+                    CurrentMsgAdd(new IMContent { MsgType = IMMsgType.Text, SenderContent = RoomSendMsg, SenderID = CurrentUserInfo?.User_ID, SenderName = CurrentUserInfo?.User_Nick, UserIcon = CurrentUserInfo?.Icon });
                     RoomSendMsg = string.Empty;
                     break;
                 case LocalCustomElemType.share_room:
@@ -653,10 +665,10 @@ namespace norlelio.ViewModel
             {
                 if (s.code == 0)
                 {
-                    IMContent msg = new IMContent { MsgType = IMMsgType.ShareRoom, DataContext = share_room, SenderID = ViewModelLocator.IMAudio.IMUserInfo.IM_ID, SenderName = ViewModelLocator.IMAudio.LocalUserInfo.User_Nick };
+                    IMContent msg = new IMContent { MsgType = IMMsgType.ShareRoom, DataContext = share_room, SenderID = ViewModelLocator.IMAudio.IMUserInfo.IM_ID, SenderName = ViewModelLocator.IMAudio.LocalUserInfo?.User_Nick };
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        if (shareroom == null | hallshare)
+                        if (hallshare)
                         {
                             ViewModelLocator.CurrentHall.CurrentMsgAdd(msg);
                         }
