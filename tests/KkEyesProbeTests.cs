@@ -68,14 +68,19 @@ namespace tests
     public class LineWriter : TextWriter
     {
         private readonly StringBuilder line = new StringBuilder();
-        private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        private readonly BlockingCollection<Tuple<DateTime, string>> lines = new BlockingCollection<Tuple<DateTime, string>>();
         public override Encoding Encoding => Encoding.UTF8;
+
+        /// <summary>
+        /// When the line that NextJson last gave was written.
+        /// </summary>
+        public DateTime Written { get; private set; }
 
         public override void Write(char value)
         {
             if (value == '\n')
             {
-                lines.Add(line.ToString().TrimEnd('\r'));
+                lines.Add(Tuple.Create(DateTime.UtcNow, line.ToString().TrimEnd('\r')));
                 line.Clear();
             }
             else
@@ -91,9 +96,10 @@ namespace tests
         {
             while (lines.TryTake(out var next, 30000))
             {
-                if (next.StartsWith("{"))
+                if (next.Item2.StartsWith("{"))
                 {
-                    return JObject.Parse(next);
+                    Written = next.Item1;
+                    return JObject.Parse(next.Item2);
                 }
             }
             throw new TimeoutException("no JSON line printed");
@@ -135,6 +141,33 @@ namespace tests
                     line = output.NextJson();
                     Assert.Equal(100, (int)line["loss"]);
                     Assert.Equal(-1, (int)line["avg_delay"]);
+
+                    // A second start-value message replaces the probe: after the round that may
+                    // still run, each line is of the new options alone. Its echo answers after
+                    // 150 ms, so a round lasts over 600 ms, and rounds do not overlap.
+                    using (var slow = new UdpEcho(150))
+                    {
+                        options = new KKEyesOptions
+                        {
+                            server = "127.0.0.1",
+                            server_port = slow.Port,
+                            timeout = 500,
+                            kk_count = 4,
+                            time_space = 200,
+                            defaultgateway = "127.0.0.1",
+                            game_node = "127.0.0.1"
+                        };
+                        kk_eyes.Program.PutData(options);
+                        output.NextJson();
+                        DateTime last = output.Written;
+                        for (int i = 0; i < 3; i++)
+                        {
+                            line = output.NextJson();
+                            Assert.Equal(0, (int)line["loss"]);
+                            Assert.InRange((output.Written - last).TotalMilliseconds, 550, 30000);
+                            last = output.Written;
+                        }
+                    }
                 }
                 finally
                 {

@@ -16,6 +16,11 @@ namespace kk_eyes
     internal class Program
     {
         static System.Timers.Timer pingTimer = new System.Timers.Timer(500);
+        // The one probe handler; each start-value message replaces it.
+        static ElapsedEventHandler pingHandler;
+        // 1 while a probe round runs. Setting Interval on the stopped timer arms it, so a tick can
+        // come while a round still runs; that tick is let pass.
+        static int probing;
 
         private static NamedPipeClient<object> pipclinet { get; set; }
 
@@ -124,8 +129,13 @@ namespace kk_eyes
                     Console.WriteLine("bind udp ip:" + x.localudp.Split(':')[0] + " port:" + x.localudp.Split(':')[1]);
                 }
 
-                pingTimer.Elapsed += (object o, ElapsedEventArgs s) =>
+                pingTimer.Elapsed -= pingHandler;
+                pingTimer.Elapsed += pingHandler = (object o, ElapsedEventArgs s) =>
                 {
+                    if (System.Threading.Interlocked.Exchange(ref probing, 1) == 1)
+                    {
+                        return;
+                    }
                     try
                     {
                         if (pingTimer.Interval <= 500)
@@ -210,7 +220,11 @@ namespace kk_eyes
                     {
                         LogHepler.WriteLog(string.Format("error:{0}", exs.InnerException), @"log\kk_eyes.log", LogLevel.ERROR);
                     }
-                    pingTimer.Start();
+                    finally
+                    {
+                        probing = 0;
+                        pingTimer.Start();
+                    }
                 };
                 pingTimer.Start();
             }
