@@ -97,6 +97,7 @@ namespace briredor.Model
                         {
                             bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
                         }));
+                        tempiamge.Dispose();
                     }
                     return bi;
                 }
@@ -137,6 +138,7 @@ namespace briredor.Model
                             // Synchronous UI-thread build, so bi is set before return.
                             bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
                         }));
+                        tempiamge.Dispose();
                     }
                     return bi;
                 }

@@ -282,7 +282,7 @@ namespace briredor.NetLog
         public readonly static LocalNetOperateAction InstallVirtualNetSucceed = new LocalNetOperateAction("installvirtualnet_succeed");
         public readonly static LocalNetOperateAction InstallVirtualNetFail = new LocalNetOperateAction("installvirtualnet_failed");
         public readonly static LocalNetOperateAction RemoveVirtualNetSucceed = new LocalNetOperateAction("removevirtualnet_succeed");
-        public readonly static LocalNetOperateAction RemoveVirtualNetFail = new LocalNetOperateAction("removebirtualnet_failed");
+        public readonly static LocalNetOperateAction RemoveVirtualNetFail = new LocalNetOperateAction("removevirtualnet_failed");
 
         //2.重置网络
         public readonly static LocalNetOperateAction ResetNetSucceed = new LocalNetOperateAction("resetnet_succeed");

@@ -183,8 +183,8 @@ namespace briredor.Tools
                 System.Configuration.ConfigurationManager.RefreshSection("runtime");
 
             }
-            // Handlers are added again on every construction. Dispose detaches the AppDomain and
-            // dispatcher handlers.
+            // Handlers are added again on every construction. Dispose detaches the AppDomain,
+            // unobserved-task and dispatcher handlers.
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
             // An instance created before a WPF Application exists never hooks dispatcher errors.
@@ -309,6 +309,7 @@ namespace briredor.Tools
                 if (disposing)
                 {
                     AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+                    TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
                     if (System.Windows.Application.Current != null)
                     {
                         System.Windows.Application.Current.DispatcherUnhandledException -= Current_DispatcherUnhandledException;

@@ -231,6 +231,8 @@ namespace briredor.Tools
                     // file can be closed when the using block ends.
                     byte[] imagebyte = new byte[fs.Length];
                     fs.Read(imagebyte, 0, imagebyte.Length);
+                    // The read left the stream at its end; the format check reads from the start.
+                    fs.Seek(0, SeekOrigin.Begin);
                     BitmapImage bitmapImage2 = new BitmapImage();
                     bitmapImage2.BeginInit();
                     if (w > 0)

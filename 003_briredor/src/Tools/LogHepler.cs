@@ -113,8 +113,8 @@ namespace briredor.Tools
         public static void WriteErrorLog(Exception error, LogLevel level = LogLevel.Error, long maxLength = 5242880, bool isExtension = true, string extension = "nk", string errorPath = "", bool asyn = true)
         {
             // errorPath is the target file or directory. There is no instance Path to fall back
-            // on.
-            WriteLogBasicAsyn($"msg:{error?.Message},source:{error?.Source},stack_trace:{error?.StackTrace},tartget_site:{error?.TargetSite}", errorPath, level, maxLength, isExtension, extension, asyn, true);
+            // on, so an empty errorPath writes a yyMMdd.log in the application's folder.
+            WriteLogBasicAsyn($"msg:{error?.Message},source:{error?.Source},stack_trace:{error?.StackTrace},tartget_site:{error?.TargetSite}", !string.IsNullOrWhiteSpace(errorPath) ? errorPath : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"{DateTime.Now.ToString("yyMMdd")}.log"), level, maxLength, isExtension, extension, true, asyn);
         }
         /// <summary>
         /// 日志输出
@@ -186,20 +186,21 @@ namespace briredor.Tools
                     {
                         string tempName = System.IO.Path.GetFileNameWithoutExtension(path);
                         // Parts sort by the number after the extension marker; the base file with
-                        // no number sorts as -1. Example: a, ank1, ank2 gives ank2 last, so
+                        // no number, or a name with no number there (the marker's letters inside
+                        // the base name), sorts as -1. Example: a, ank1, ank2 gives ank2 last, so
                         // writing continues in ank2.log with num "2".
                         var orderfilelist = filelist.Where(x => x.StartsWith(tempName)).OrderBy(elog =>
                         {
                             var arr = Regex.Split(elog, extension, RegexOptions.RightToLeft);
                             if (arr.Length > 1)
                             {
-                                return int.Parse(arr[1]);
+                                return int.TryParse(arr[1], out var part) ? part : -1;
                             }
                             return -1;
                         }).ToList();
                         path = System.IO.Path.GetDirectoryName(path) + @"\" + orderfilelist.Last() + System.IO.Path.GetExtension(path);
                         var res = Regex.Split(orderfilelist.Last(), extension, RegexOptions.RightToLeft);
-                        num = (res.Length > 1 && int.Parse(res[1]) > 0) ? res[1] : "";
+                        num = (res.Length > 1 && int.TryParse(res[1], out var last) && last > 0) ? res[1] : "";
 
                     }
                 }

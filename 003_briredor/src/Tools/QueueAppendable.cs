@@ -25,10 +25,11 @@ namespace briredor.Tools
                         }
                         _Queue.Take()();
                     }
-                    catch(InvalidOperationException e)
+                    catch(InvalidOperationException e) when (_Queue.IsCompleted)
                     {
                         // Take throws this once adding is completed and the queue is empty, so the
-                        // loop ends and Wait is released.
+                        // loop ends and Wait is released. The same exception from an action is
+                        // handled below.
                         ErrorHelper.ErrorPutting(e, e.TargetSite?.Name, GlobalErrorType.warning, true);
                         mre.Set();
                         break;

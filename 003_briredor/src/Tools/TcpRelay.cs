@@ -173,8 +173,8 @@ namespace briredor.Tools
         /// <returns></returns>
         public int GetMaximum()
         {
-            // Lost attempts take part here with Delay -1.
-            return (int)RelayPackages.Max(x => x.Delay);
+            // Lost attempts take part here with Delay -1; with no attempts the result is -1.
+            return (int)RelayPackages.Select(x => x.Delay).DefaultIfEmpty(-1).Max();
         }
 
         /// <summary>
@@ -183,7 +183,8 @@ namespace briredor.Tools
         /// <returns></returns>
         public int GetMinimun()
         {
-            return (int)RelayPackages.Min(x => x.Delay);
+            // Only attempts that connected count; with none the result is -1.
+            return (int)RelayPackages.Where(x => !x.IsLoss).Select(x => x.Delay).DefaultIfEmpty(-1).Min();
         }
 
         public string GetRealIP()

@@ -48,10 +48,11 @@ namespace briredor.BLL.NetService
         {
           WebClient webClient = new WebClient();
           byte[] bytes = webClient.DownloadData(uri);
-          FileStream fileStream = File.Open(LocalPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-          fileStream.Seek(0L, SeekOrigin.Begin);
-          fileStream.Write(bytes, 0, bytes.Length);
-          fileStream.Close();
+          using (FileStream fileStream = File.Open(LocalPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+          {
+            fileStream.Seek(0L, SeekOrigin.Begin);
+            fileStream.Write(bytes, 0, bytes.Length);
+          }
         }
         FileStream fileStream2 = File.Open(LocalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
         byte[] array = new byte[fileStream2.Length];
