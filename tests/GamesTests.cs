@@ -84,45 +84,55 @@ namespace tests
         [Fact]
         public void MyGamesAreAddedDeletedMovedAndReadBackFromGamesConfig()
         {
-            Container();
-            string uid = "games-test-" + Guid.NewGuid().ToString("N");
-            ViewModelLocator.UserLogInfo.UserInfo = new UserInfo { UID = uid };
-            string file = $"{ConfigHelper.GetConfigPath()}\\{uid}\\games.config";
-            using (TestServer server = new TestServer(TestServer.WithToken(r => TestServer.Answer(200, "ok", "{}"))))
+            SignedIn(file =>
             {
-                try
-                {
-                    UserGamesInfo games = new UserGamesInfo();
-                    GameInfo a = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
-                    GameInfo b = new GameInfo { ID = "2", Name = "Racer", Area = NetworkArea.Foreign };
-                    GameInfo c = new GameInfo { ID = "3", Name = "Dungeon", Area = NetworkArea.Foreign, IsConsoleGame = true };
+                UserGamesInfo games = new UserGamesInfo();
+                GameInfo a = new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland };
+                GameInfo b = new GameInfo { ID = "2", Name = "Racer", Area = NetworkArea.Foreign };
+                GameInfo c = new GameInfo { ID = "3", Name = "Dungeon", Area = NetworkArea.Foreign, IsConsoleGame = true };
 
-                    games.AddLocalGameInfo(a);
-                    games.AddLocalGameInfo(b);
-                    games.AddLocalGameInfo(c);
-                    Assert.True(a.IsExists);
-                    Assert.Equal(new[] { "3", "2", "1" }, games.LocalGames.Select(x => x.ID).ToArray());
+                games.AddLocalGameInfo(a);
+                games.AddLocalGameInfo(b);
+                games.AddLocalGameInfo(c);
+                Assert.True(a.IsExists);
+                Assert.Equal(new[] { "3", "2", "1" }, games.LocalGames.Select(x => x.ID).ToArray());
 
-                    games.DeleteLocalGameInfo(b);
-                    Assert.False(b.IsExists);
-                    games.MoveLocalGameInfo(a);
-                    Assert.Equal(new[] { "1", "3" }, games.LocalGames.Select(x => x.ID).ToArray());
+                games.DeleteLocalGameInfo(b);
+                Assert.False(b.IsExists);
+                games.MoveLocalGameInfo(a);
+                Assert.Equal(new[] { "1", "3" }, games.LocalGames.Select(x => x.ID).ToArray());
 
-                    UserGamesInfo again = new UserGamesInfo();
-                    again.LoadLocalGames();
-                    Assert.Equal(new[] { "1", "3" }, again.LocalGames.Select(x => x.ID).ToArray());
-                    Assert.Equal(new[] { NetworkArea.Inland, NetworkArea.Foreign }, again.LocalGames.Select(x => x.Area).ToArray());
-                    Assert.True(again.LocalGames[1].IsConsoleGame);
-                }
-                finally
-                {
-                    File.Delete(file);
-                }
-            }
+                UserGamesInfo again = new UserGamesInfo();
+                again.LoadLocalGames();
+                Assert.Equal(new[] { "1", "3" }, again.LocalGames.Select(x => x.ID).ToArray());
+                Assert.Equal(new[] { NetworkArea.Inland, NetworkArea.Foreign }, again.LocalGames.Select(x => x.Area).ToArray());
+                Assert.True(again.LocalGames[1].IsConsoleGame);
+            });
         }
 
         [Fact]
         public void ReloadingAnEmptySavedListEmptiesThePagesToo()
+        {
+            SignedIn(file =>
+            {
+                UserGamesInfo games = new UserGamesInfo();
+                games.AddLocalGameInfo(new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland });
+                Assert.Single(games.LocalPageSource);
+
+                // Signed in again, the saved list is empty.
+                SerializationHelper.SerializationDataToFile(new List<LocalGames>(), file);
+                games.LoadLocalGames();
+                games.SynchronizationLoadUserLocalGames();
+                Assert.Empty(games.LocalGameInfoSource);
+                Assert.Empty(games.LocalPageSource);
+            });
+        }
+
+        /// <summary>
+        /// Runs body for a new signed-in user, with the game server answering every call, and
+        /// deletes that user's games.config afterwards.
+        /// </summary>
+        private static void SignedIn(Action<string> body)
         {
             Container();
             string uid = "games-test-" + Guid.NewGuid().ToString("N");
@@ -132,16 +142,7 @@ namespace tests
             {
                 try
                 {
-                    UserGamesInfo games = new UserGamesInfo();
-                    games.AddLocalGameInfo(new GameInfo { ID = "1", Name = "Legends", Area = NetworkArea.Inland });
-                    Assert.Single(games.LocalPageSource);
-
-                    // Signed in again, the saved list is empty.
-                    SerializationHelper.SerializationDataToFile(new List<LocalGames>(), file);
-                    games.LoadLocalGames();
-                    games.SynchronizationLoadUserLocalGames();
-                    Assert.Empty(games.LocalGameInfoSource);
-                    Assert.Empty(games.LocalPageSource);
+                    body(file);
                 }
                 finally
                 {

@@ -108,6 +108,24 @@ namespace tests
 
     public class KkEyesProbeTests
     {
+        /// <summary>
+        /// Start values for a probe of the UDP echo on port, with the gateway and node on this
+        /// machine.
+        /// </summary>
+        private static KKEyesOptions Options(int port)
+        {
+            return new KKEyesOptions
+            {
+                server = "127.0.0.1",
+                server_port = port,
+                timeout = 500,
+                kk_count = 4,
+                time_space = 200,
+                defaultgateway = "127.0.0.1",
+                game_node = "127.0.0.1"
+            };
+        }
+
         [Fact]
         public void Probe_prints_the_udp_echo_results_and_counts_a_dead_port_as_lost()
         {
@@ -116,16 +134,7 @@ namespace tests
             var timer = (System.Timers.Timer)typeof(kk_eyes.Program).GetField("pingTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             using (var echo = new UdpEcho(20))
             {
-                var options = new KKEyesOptions
-                {
-                    server = "127.0.0.1",
-                    server_port = echo.Port,
-                    timeout = 500,
-                    kk_count = 4,
-                    time_space = 200,
-                    defaultgateway = "127.0.0.1",
-                    game_node = "127.0.0.1"
-                };
+                var options = Options(echo.Port);
                 Console.SetOut(output);
                 try
                 {
@@ -147,16 +156,7 @@ namespace tests
                     // 150 ms, so a round lasts over 600 ms, and rounds do not overlap.
                     using (var slow = new UdpEcho(150))
                     {
-                        options = new KKEyesOptions
-                        {
-                            server = "127.0.0.1",
-                            server_port = slow.Port,
-                            timeout = 500,
-                            kk_count = 4,
-                            time_space = 200,
-                            defaultgateway = "127.0.0.1",
-                            game_node = "127.0.0.1"
-                        };
+                        options = Options(slow.Port);
                         kk_eyes.Program.PutData(options);
                         output.NextJson();
                         DateTime last = output.Written;
