@@ -22,11 +22,11 @@ namespace kk_eyes
         // come while a round still runs; that tick is let pass.
         static int probing;
 
-        private static NamedPipeClient<object> pipclinet { get; set; }
+        private static NamedPipeClient<object> pipeClient { get; set; }
 
         private static void Main(string[] args)
         {
-            var ct = new ErrorHelper(true, true);
+            var errorHelper = new ErrorHelper(true, true);
             Parser.Default.ParseArguments<Options>(args)
                 .WithNotParsed(errorlist =>
                 {
@@ -39,38 +39,38 @@ namespace kk_eyes
                 {
                     if (!string.IsNullOrWhiteSpace(x.pipname))
                     {
-                        pipclinet = new NamedPipeClient<object>(x.pipname);
-                        pipclinet.AutoReconnect = true;
-                        pipclinet.Disconnected += Pipclinet_Disconnected;
-                        pipclinet.Error += Pipclinet_Error;
-                        pipclinet.ServerMessage += (NamedPipeWrapper.NamedPipeConnection<object, object> o, object s) =>
+                        pipeClient = new NamedPipeClient<object>(x.pipname);
+                        pipeClient.AutoReconnect = true;
+                        pipeClient.Disconnected += PipeClient_Disconnected;
+                        pipeClient.Error += PipeClient_Error;
+                        pipeClient.ServerMessage += (NamedPipeConnection<object, object> connection, object message) =>
                         {
-                            KKEyesOptions t = (KKEyesOptions)s;
-                            if (t.optionStatus == OptionStatus.StartValue)
+                            KKEyesOptions received = (KKEyesOptions)message;
+                            if (received.optionStatus == OptionStatus.StartValue)
                             {
-                                LogHepler.SetLogLevel((LogLevel)t.log_mode);
+                                LogHepler.SetLogLevel((LogLevel)received.log_mode);
                                 LogHepler.WriteLog(string.Format("get start values s: {0} p:{1} t:{2} n:{3} dg:{4} gn:{5} gp:{6}"
-                                    , t.server,
-                                    t.server_port,
-                                    t.time_space,
-                                    t.kk_count,
-                                    t.defaultgateway
-                                    , t.game_node
-                                    , t.game_detection_port
+                                    , received.server,
+                                    received.server_port,
+                                    received.time_space,
+                                    received.kk_count,
+                                    received.defaultgateway
+                                    , received.game_node
+                                    , received.game_detection_port
                                     )
                                     , @"log\kk_eyes.log");
-                                PutData(t);
+                                PutData(received);
                             }
                             else
                             {
-                                if (pingTimer.Interval != t.time_space)
+                                if (pingTimer.Interval != received.time_space)
                                 {
-                                    pingTimer.Interval = t.time_space;
-                                    LogHepler.WriteLog(string.Format("time_space changed :{0}", t.time_space), @"log\kk_eyes.log");
+                                    pingTimer.Interval = received.time_space;
+                                    LogHepler.WriteLog(string.Format("time_space changed :{0}", received.time_space), @"log\kk_eyes.log");
                                 }
                             }
                         };
-                        pipclinet.Start(new TimeSpan(0, 1, 0));
+                        pipeClient.Start(new TimeSpan(0, 1, 0));
                         LogHepler.WriteLog("kkeyes pip start name is" + x.pipname, @"log\kk_eyes.log");
                     }
                     else
@@ -97,7 +97,7 @@ namespace kk_eyes
                 });
         }
 
-        private static void Pipclinet_Error(Exception exception)
+        private static void PipeClient_Error(Exception exception)
         {
             if (LogHepler.OutLogLevel == LogLevel.ERROR)
             {
@@ -109,7 +109,7 @@ namespace kk_eyes
         /// 核心处理
         /// </summary>
         /// <param name="x"></param>
-        public static void PutData(KKEyesOptions x)
+        public static void PutData(KKEyesOptions options)
         {
             LogHepler.WriteLog("kkeyes putdata start", @"log\kk_eyes.log");
             try
@@ -123,10 +123,10 @@ namespace kk_eyes
                     testData[i] = 1;
                 }
 
-                bool localudpbind = !string.IsNullOrWhiteSpace(x.localudp);
+                bool localudpbind = !string.IsNullOrWhiteSpace(options.localudp);
                 if (localudpbind)
                 {
-                    Console.WriteLine("bind udp ip:" + x.localudp.Split(':')[0] + " port:" + x.localudp.Split(':')[1]);
+                    Console.WriteLine("bind udp ip:" + options.localudp.Split(':')[0] + " port:" + options.localudp.Split(':')[1]);
                 }
 
                 pingTimer.Elapsed -= pingHandler;
@@ -140,24 +140,24 @@ namespace kk_eyes
                     {
                         if (pingTimer.Interval <= 500)
                         {
-                            pingTimer.Interval = x.time_space;
+                            pingTimer.Interval = options.time_space;
                         }
-                        List<Task> taskimp = new List<Task>();
-                        UdpNetworkSpeed udpspeed = localudpbind ? new UdpNetworkSpeed(x.server, x.server_port, x.timeout, x.localudp.Split(':')[0], int.Parse(x.localudp.Split(':')[1])) : new UdpNetworkSpeed(x.server, x.server_port, x.timeout);
-                        taskimp.Add(Task.Factory.StartNew(() =>
+                        List<Task> tasks = new List<Task>();
+                        UdpNetworkSpeed udpspeed = localudpbind ? new UdpNetworkSpeed(options.server, options.server_port, options.timeout, options.localudp.Split(':')[0], int.Parse(options.localudp.Split(':')[1])) : new UdpNetworkSpeed(options.server, options.server_port, options.timeout);
+                        tasks.Add(Task.Factory.StartNew(() =>
                         {
-                            udpspeed.PostData(testData, x.kk_count);
+                            udpspeed.PostData(testData, options.kk_count);
                         }));
                         long d_gateway_loss = 999;
                         long d_gateway_avg_delay = 999;
 
-                        var gw = x.defaultgateway;
+                        var gw = options.defaultgateway;
                         if (string.IsNullOrWhiteSpace(gw))
                         {
                             IPAddress destination;
-                            if (!IPAddress.TryParse(x.server, out destination))
+                            if (!IPAddress.TryParse(options.server, out destination))
                             {
-                                var hostEntry = Dns.GetHostEntry(x.server);
+                                var hostEntry = Dns.GetHostEntry(options.server);
                                 if (!hostEntry.AddressList.Any())
                                 {
                                     return;
@@ -166,21 +166,21 @@ namespace kk_eyes
                             }
                             gw = Snippets.GetGatewayForDestination(destination)?.ToString();
                         }
-                        PingHelper icmp = new PingHelper(gw, 2, 4);
-                        taskimp.Add(Task.Factory.StartNew(() =>
+                        PingHelper gatewayPing = new PingHelper(gw, 2, 4);
+                        tasks.Add(Task.Factory.StartNew(() =>
                         {
-                            icmp.Fire();
-                            d_gateway_loss = icmp.GetLoss();
-                            d_gateway_avg_delay = icmp.GetAveragePing();
+                            gatewayPing.Fire();
+                            d_gateway_loss = gatewayPing.GetLoss();
+                            d_gateway_avg_delay = gatewayPing.GetAveragePing();
                             d_gateway_avg_delay = d_gateway_avg_delay == 0 ? 1 : d_gateway_avg_delay;
                         }));
-                        PingHelper in_udpspeed = new PingHelper(x.game_node, 2, 4);
-                        taskimp.Add(Task.Factory.StartNew(() =>
+                        PingHelper ingressPing = new PingHelper(options.game_node, 2, 4);
+                        tasks.Add(Task.Factory.StartNew(() =>
                         {
-                            in_udpspeed.Fire();
+                            ingressPing.Fire();
                         }));
 
-                        Task.WaitAll(taskimp.ToArray());
+                        Task.WaitAll(tasks.ToArray());
 
                         var data = new
                         {
@@ -190,15 +190,15 @@ namespace kk_eyes
                             gateway_avg_delay = d_gateway_avg_delay,
                             sendsockstatus = udpspeed.GetSendSockStatus(),
                             resockstatus = udpspeed.GetRecSockStatus(),
-                            in_loss = (int)in_udpspeed.GetLoss(),
-                            in_avg_delay = (int)in_udpspeed.GetAverageValidPing(),
+                            in_loss = (int)ingressPing.GetLoss(),
+                            in_avg_delay = (int)ingressPing.GetAverageValidPing(),
                             dns_state = udpspeed.DnsState
                         };
-                        string str = JsonConvert.SerializeObject(data);
-                        LogHepler.WriteLog(str, @"log\kk_eyes.log");
-                        if (pipclinet != null)
+                        string json = JsonConvert.SerializeObject(data);
+                        LogHepler.WriteLog(json, @"log\kk_eyes.log");
+                        if (pipeClient != null)
                         {
-                            pipclinet.PushMessage(new KKeyesData
+                            pipeClient.PushMessage(new KKeyesData
                             {
                                 loss = data.loss,
                                 avg_delay = data.avg_delay,
@@ -213,7 +213,7 @@ namespace kk_eyes
                         }
                         else
                         {
-                            Console.WriteLine(str);
+                            Console.WriteLine(json);
                         }
                     }
                     catch (Exception exs)
@@ -234,7 +234,7 @@ namespace kk_eyes
             }
         }
 
-        private static void Pipclinet_Disconnected(NamedPipeConnection<object, object> connection)
+        private static void PipeClient_Disconnected(NamedPipeConnection<object, object> connection)
         {
             Environment.Exit(0);
         }
