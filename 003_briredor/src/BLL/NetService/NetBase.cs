@@ -80,37 +80,37 @@ namespace briredor.BLL.NetService
       string ret = string.Empty;
       try
       {
-        if (!((IEnumerable<KeyValuePair<string, Dictionary<string, bool>>>)NetBase.DnsHost).Any(x => x.Key == host))
+        if (!DnsHost.Any(x => x.Key == host))
         {
           NetDns netDns = new NetDns(host);
           netDns.Fire();
-          if (netDns.Ips != null && ((IEnumerable<string>)netDns.Ips).Any())
+          if (netDns.Ips != null && netDns.Ips.Any())
           {
-            string item1 = ((IEnumerable<string>)netDns.Ips).FirstOrDefault();
-            if (httpdnsdetection(item1, host))
+            string ip = netDns.Ips.FirstOrDefault();
+            if (httpdnsdetection(ip, host))
             {
               Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
-              dictionary.Add(item1, true);
+              dictionary.Add(ip, true);
               lock (locker)
               {
-                if (!NetBase.DnsHost.ContainsKey(host))
-                  NetBase.DnsHost.Add(host, dictionary);
+                if (!DnsHost.ContainsKey(host))
+                  DnsHost.Add(host, dictionary);
               }
-              ret = item1;
+              ret = ip;
             }
             else
             {
               Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
-              dictionary.Add(item1, false);
-              NetBase.DnsHost.Add(host, dictionary);
+              dictionary.Add(ip, false);
+              DnsHost.Add(host, dictionary);
             }
           }
         }
         else
         {
-          KeyValuePair<string, Dictionary<string, bool>> keyValuePair = ((IEnumerable<KeyValuePair<string, Dictionary<string, bool>>>)NetBase.DnsHost).FirstOrDefault(x => x.Key == host);
+          KeyValuePair<string, Dictionary<string, bool>> keyValuePair = DnsHost.FirstOrDefault(x => x.Key == host);
           if (keyValuePair.Key != null)
-            ret = ((IEnumerable<KeyValuePair<string, bool>>)keyValuePair.Value).FirstOrDefault().Key;
+            ret = keyValuePair.Value.FirstOrDefault().Key;
         }
       }
       catch (Exception ex)
@@ -146,7 +146,7 @@ namespace briredor.BLL.NetService
     }
     public virtual void Fire()
     {
-      string content = (string)null;
+      string content = null;
       string path = GetFullPath();
       string method = Method;
       if (method != null)
@@ -177,7 +177,7 @@ namespace briredor.BLL.NetService
       }
       catch (JsonReaderException ex)
       {
-        ErrorHelper.ErrorPutting((Exception) ex, ex.TargetSite?.Name, GlobalErrorType.warning);
+        ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning);
       }
     }
     protected bool AdditionHeader(ref HttpWebRequest request)
@@ -186,22 +186,22 @@ namespace briredor.BLL.NetService
       {
         NetTimestamp netTimestamp = new NetTimestamp();
         netTimestamp.Fire();
-        WebExceptionStatus webstatus1 = WebExceptionStatus.Success;
+        WebExceptionStatus webstatus = WebExceptionStatus.Success;
         HttpStatusCode httpstatus = HttpStatusCode.OK;
-        this.Token = this.GetTokenInfo(ref webstatus1, ref httpstatus);
-        this.WebExceptionStatusCode = webstatus1;
+        this.Token = this.GetTokenInfo(ref webstatus, ref httpstatus);
+        this.WebExceptionStatusCode = webstatus;
         this.HttpStatusCode = httpstatus;
         if(this.Token == null)
               return false;
         string timestamp = netTimestamp.Timestamp;
-        string signature = NetBase.GenerateSignature(this.Path, this.GetParameterData(false), this.Method, timestamp, this.Token.Secret);
-        string str = new List<briredor.Extension.Tuple<string, string>>()
+        string signature = GenerateSignature(this.Path, this.GetParameterData(false), this.Method, timestamp, this.Token.Secret);
+        string authorization = new List<briredor.Extension.Tuple<string, string>>()
         {
           briredor.Extension.Tuple.Create("access_token", this.Token.Access),
           briredor.Extension.Tuple.Create("timestamp", timestamp),
           briredor.Extension.Tuple.Create("signature", signature)
         }.JointString(false, ";", "=");
-        request.Headers["X-AUTHORIZATION"] = str;
+        request.Headers["X-AUTHORIZATION"] = authorization;
       request.UserAgent = "type:" + Snippets.GetClinetType() + ";ver:" + Snippets.GetVersion();
       }
       return true;
@@ -259,7 +259,7 @@ namespace briredor.BLL.NetService
             {
               stopwatch.Stop();
               TimeSpan elapsed = stopwatch.Elapsed;
-              LogHepler.WriteLog(string.Format("acction:get path:{0} timespan: {1}", (object) this.GetFullPath(), (object) elapsed.TotalMilliseconds), "log\\httplog.log", LogLevel.Debug, 5242880L);
+              LogHepler.WriteLog(string.Format("acction:get path:{0} timespan: {1}", this.GetFullPath(), elapsed.TotalMilliseconds), "log\\httplog.log", LogLevel.Debug, 5242880L);
               this.HttpStatusCode = httpWebResponse.StatusCode;
               return streamReader.ReadToEnd();
             }
@@ -272,13 +272,13 @@ namespace briredor.BLL.NetService
         {
 
           if(this.IsPutUIMessage)
-            ErrorHelper.ErrorPutting((Exception) ex, ex.TargetSite?.Name, GlobalErrorType.warning);
+            ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning);
           else
-            ErrorHelper.ErrorPutting((Exception) ex, ex.TargetSite?.Name, GlobalErrorType.warning);
+            ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning);
         }
         else
         {
-          ErrorHelper.ErrorPutting((Exception) ex, ex.TargetSite?.Name, GlobalErrorType.warning, false);
+          ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning, false);
         }
         this.WebExceptionStatusCode = ex.Status;
       }
@@ -287,8 +287,8 @@ namespace briredor.BLL.NetService
         ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning);
       }
       JObject jobject = new JObject();
-      jobject.Add("data", (JToken) "error:request failed");
-      return ((object) jobject).ToString();
+      jobject.Add("data", "error:request failed");
+      return jobject.ToString();
     }
     private string Post(string uri)
     {
@@ -311,7 +311,7 @@ namespace briredor.BLL.NetService
             {
               stopwatch.Stop();
               TimeSpan elapsed = stopwatch.Elapsed;
-              LogHepler.WriteLog(string.Format("acction:post path:{0} timespan: {1}", (object) this.GetFullPath(), (object) elapsed.TotalMilliseconds), "log\\httplog.log", LogLevel.Debug, 5242880L);
+              LogHepler.WriteLog(string.Format("acction:post path:{0} timespan: {1}", this.GetFullPath(), elapsed.TotalMilliseconds), "log\\httplog.log", LogLevel.Debug, 5242880L);
               this.HttpStatusCode = httpWebResponse.StatusCode;
               return streamReader.ReadToEnd();
             }
@@ -324,13 +324,13 @@ namespace briredor.BLL.NetService
         {
 
           if(this.IsPutUIMessage)
-            ErrorHelper.ErrorPutting((Exception) ex, "url:" + uri, GlobalErrorType.warning);
+            ErrorHelper.ErrorPutting(ex, "url:" + uri, GlobalErrorType.warning);
           else
-            ErrorHelper.ErrorPutting((Exception) ex, "url:" + uri, GlobalErrorType.warning);
+            ErrorHelper.ErrorPutting(ex, "url:" + uri, GlobalErrorType.warning);
         }
         else
         {
-          ErrorHelper.ErrorPutting((Exception) ex, "url:" + uri, GlobalErrorType.warning, false);
+          ErrorHelper.ErrorPutting(ex, "url:" + uri, GlobalErrorType.warning, false);
         }
         this.WebExceptionStatusCode = ex.Status;
       }
@@ -339,8 +339,8 @@ namespace briredor.BLL.NetService
         ErrorHelper.ErrorPutting(ex, "url:" + uri, GlobalErrorType.warning);
       }
       JObject jobject = new JObject();
-      jobject.Add("data", (JToken) "error:request failed");
-      return ((object) jobject).ToString();
+      jobject.Add("data", "error:request failed");
+      return jobject.ToString();
     }
   }
 }

@@ -16,7 +16,7 @@ namespace briredor.BLL.NetService
     public static void SetLogOutObject(ILogOut outobject)
     {
       if (outobject != null)
-        NetCode.OutObject = outobject;
+        OutObject = outobject;
     }
     public NetCode(NetCodeValue Value, bool DefaultProcess = true, string url = "")
     {
@@ -32,12 +32,12 @@ namespace briredor.BLL.NetService
       if(this.Value == NetCodeValue.InvalidLogin)
       {
         LogHepler.WriteLog("logout api " + this.Url, "log\\httplog.log", LogLevel.Debug, 5242880L);
-        NetCode.OutObject?.LogOut(false, true);
+        OutObject?.LogOut(false, true);
       }
     }
     public static NetCodeValue ToNetCodeValue(int n)
     {
-      if(!Enum.IsDefined(typeof (NetCodeValue), (object) n))
+      if(!Enum.IsDefined(typeof (NetCodeValue), n))
               return NetCodeValue.Unknown;
       return (NetCodeValue) n;
     }

@@ -23,14 +23,14 @@ namespace briredor.BLL.NetService
       {
         if (token != null)
         {
-          JObject jobject = JObject.Parse(((object)token).ToString());
+          JObject jobject = JObject.Parse(token.ToString());
           if (jobject["ips"] != null)
           {
             this.Ips = jobject["ips"].ToObject<string[]>();
             return;
           }
           if (jobject["code"] != null)
-            ErrorHelper.ErrorPutting(new Exception("failed code :" + ((object)jobject["code"]).ToString()), "dns failed", GlobalErrorType.warning);
+            ErrorHelper.ErrorPutting(new Exception("failed code :" + jobject["code"].ToString()), "dns failed", GlobalErrorType.warning);
         }
       }
       catch (JsonReaderException ex)
@@ -44,7 +44,7 @@ namespace briredor.BLL.NetService
     }
     public override void Fire()
     {
-      string str = (string)null;
+      string str = null;
       string path = GetFullPath();
       str = Get(path);
       if (string.IsNullOrEmpty(str))
@@ -89,15 +89,15 @@ namespace briredor.BLL.NetService
         ErrorHelper.ErrorPutting(ex, ex.TargetSite?.Name, GlobalErrorType.warning);
       }
       JObject jobject = new JObject();
-      jobject.Add("data", (JToken)"error:request failed");
-      return ((object)jobject).ToString();
+      jobject.Add("data", "error:request failed");
+      return jobject.ToString();
     }
     public NetDns(string dnshost)
     {
       this.timestamp = int.Parse(Snippets.ChinaTimeToTimestamp(DateTime.Now.AddHours(12.0).ToString()));
-      Path = string.Format(DnsServerAddress + "/YOUR_ACCOUNT_ID/sign_d?host={0}&t={1}&s=", dnshost, (object)this.timestamp);
-      string str = Snippets.CreateMD5(string.Format("{0}-{1}-{2}", (object)dnshost, (object)key, (object)this.timestamp));
-      Path += str;
+      Path = string.Format(DnsServerAddress + "/YOUR_ACCOUNT_ID/sign_d?host={0}&t={1}&s=", dnshost, this.timestamp);
+      string signature = Snippets.CreateMD5(string.Format("{0}-{1}-{2}", dnshost, key, this.timestamp));
+      Path += signature;
       IsWithHeader = false;
       IsPutUIMessage = false;
     }
