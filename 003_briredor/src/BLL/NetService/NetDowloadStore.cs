@@ -31,19 +31,19 @@ namespace briredor.BLL.NetService
           {
             StoreParentDir = ".";
           }
-        string text = count > 1 ? segments[count - 1] : string.Empty;
-        if (string.IsNullOrWhiteSpace(text))
+        string fileName = count > 1 ? segments[count - 1] : string.Empty;
+        if (string.IsNullOrWhiteSpace(fileName))
         {
           Result = false;
           return;
         }
-        string text2 = ConfigHelper.CreateConfigDirectory(StoreParentDir) + "\\";
-        if(string.IsNullOrWhiteSpace(text2))
+        string directory = ConfigHelper.CreateConfigDirectory(StoreParentDir) + "\\";
+        if(string.IsNullOrWhiteSpace(directory))
         {
           Result = false;
           return;
         }
-        LocalPath = (text2 + text);
+        LocalPath = (directory + fileName);
         if(!File.Exists(LocalPath))
         {
           WebClient webClient = new WebClient();
@@ -54,12 +54,12 @@ namespace briredor.BLL.NetService
             fileStream.Write(bytes, 0, bytes.Length);
           }
         }
-        FileStream fileStream2 = File.Open(LocalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-        byte[] array = new byte[fileStream2.Length];
-        fileStream2.Read(array, 0, array.Length);
-        Stream = new MemoryStream(array);
-        fileStream2.Close();
-        if(array.Length == 0)
+        FileStream readStream = File.Open(LocalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+        byte[] content = new byte[readStream.Length];
+        readStream.Read(content, 0, content.Length);
+        Stream = new MemoryStream(content);
+        readStream.Close();
+        if(content.Length == 0)
         {
           File.Delete(LocalPath);
         }
