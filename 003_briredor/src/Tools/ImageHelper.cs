@@ -146,10 +146,10 @@ namespace briredor.Tools
                 }
                 // The output is always exactly dsw x dsh. Parts the picture does not cover keep
                 // the new bitmap's initial pixels.
-                Bitmap bmp2 = new Bitmap(dsw, dsh);
+                Bitmap fitBitmap = new Bitmap(dsw, dsh);
                 // This sets only the resolution metadata; the pixel size stays dsw x dsh.
-                bmp2.SetResolution(300f, 300f);
-                Graphics g = Graphics.FromImage(bmp2);
+                fitBitmap.SetResolution(300f, 300f);
+                Graphics g = Graphics.FromImage(fitBitmap);
                 g.SmoothingMode = SmoothingMode.HighQuality;
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 g.CompositingQuality = CompositingQuality.HighQuality;
@@ -160,7 +160,7 @@ namespace briredor.Tools
                 g.DrawImage(bmpT, newp.X, newp.Y, Convert.ToInt32(Math.Round(bmpT.Width * fitsize.Fitsize, MidpointRounding.ToEven)), Convert.ToInt32(Math.Round(bmpT.Height * fitsize.Fitsize, MidpointRounding.ToEven)));
                 g.Dispose();
                 bmpT.Dispose();
-                return bmp2;
+                return fitBitmap;
             }
             catch (Exception ex)
             {
@@ -187,20 +187,20 @@ namespace briredor.Tools
                 // for writing.
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    BitmapImage bitmapImage2 = new BitmapImage();
-                    bitmapImage2.BeginInit();
+                    BitmapImage bitmapImage = new BitmapImage();
+                    bitmapImage.BeginInit();
                     // A size of 0 or less leaves that axis alone. Setting just one of the two
                     // keeps the aspect ratio; setting both stretches the image to exactly w x h.
                     if (w > 0)
-                        bitmapImage2.DecodePixelWidth = w;
+                        bitmapImage.DecodePixelWidth = w;
                     if (h > 0)
-                        bitmapImage2.DecodePixelHeight = h;
-                    bitmapImage2.CacheOption = BitmapCacheOption.OnLoad; // 立即加载图像数据到内存
+                        bitmapImage.DecodePixelHeight = h;
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad; // 立即加载图像数据到内存
                     //[冷知识] Default模式下，图片源被锁定文件，OnLoad不会锁定文件
-                    bitmapImage2.CreateOptions = bitcreateoption;
-                    bitmapImage2.StreamSource = fs;
-                    bitmapImage2.EndInit();
-                    return bitmapImage2;
+                    bitmapImage.CreateOptions = bitcreateoption;
+                    bitmapImage.StreamSource = fs;
+                    bitmapImage.EndInit();
+                    return bitmapImage;
                 }
             }
             catch (Exception ex)
@@ -233,12 +233,12 @@ namespace briredor.Tools
                     fs.Read(imagebyte, 0, imagebyte.Length);
                     // The read left the stream at its end; the format check reads from the start.
                     fs.Seek(0, SeekOrigin.Begin);
-                    BitmapImage bitmapImage2 = new BitmapImage();
-                    bitmapImage2.BeginInit();
+                    BitmapImage bitmapImage = new BitmapImage();
+                    bitmapImage.BeginInit();
                     if (w > 0)
-                        bitmapImage2.DecodePixelWidth = w;
+                        bitmapImage.DecodePixelWidth = w;
                     if (h > 0)
-                        bitmapImage2.DecodePixelHeight = h;
+                        bitmapImage.DecodePixelHeight = h;
                     ExifReader r = null;
                     // The && stops the format check from running unless rotation was requested.
                     if (isrotation && System.Drawing.Image.FromStream(fs).RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
@@ -257,10 +257,10 @@ namespace briredor.Tools
                             switch (v?.ToString())
                             {
                                 case "6":
-                                    bitmapImage2.Rotation = Rotation.Rotate90;
+                                    bitmapImage.Rotation = Rotation.Rotate90;
                                     break;
                                 case "8":
-                                    bitmapImage2.Rotation = Rotation.Rotate270;
+                                    bitmapImage.Rotation = Rotation.Rotate270;
                                     break;
                             }
                         }
@@ -273,18 +273,18 @@ namespace briredor.Tools
                         }
 
                     }
-                    bitmapImage2.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
+                    bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
                     // OnLoad decodes everything during EndInit, so the image stays valid after the
                     // memory stream and the file are gone.
-                    bitmapImage2.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                     //[冷知识] Default模式下，图片源被锁定文件，OnLoad不会锁定文件
-                    bitmapImage2.StreamSource = new MemoryStream(imagebyte);
-                    bitmapImage2.EndInit();
+                    bitmapImage.StreamSource = new MemoryStream(imagebyte);
+                    bitmapImage.EndInit();
                     // The reader is disposed only after EndInit and before the file stream it
                     // reads from is closed.
                     if (r != null)
                         r.Dispose();
-                    return bitmapImage2;
+                    return bitmapImage;
                 }
             }
             catch (Exception ex)

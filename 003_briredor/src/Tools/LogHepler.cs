@@ -173,7 +173,7 @@ namespace briredor.Tools
             bool isExtension = isExtension_p;
             string extension = extension_p;
             bool istimestamp = istimestamp_p;
-            string num = "";
+            string partNumber = "";
             if (File.Exists(path))
             {
                 if (isExtension)
@@ -188,7 +188,7 @@ namespace briredor.Tools
                         // Parts sort by the number after the extension marker; the base file with
                         // no number, or a name with no number there (the marker's letters inside
                         // the base name), sorts as -1. Example: a, ank1, ank2 gives ank2 last, so
-                        // writing continues in ank2.log with num "2".
+                        // writing continues in ank2.log with partNumber "2".
                         var orderfilelist = filelist.Where(x => x.StartsWith(tempName)).OrderBy(elog =>
                         {
                             var arr = Regex.Split(elog, extension, RegexOptions.RightToLeft);
@@ -200,7 +200,7 @@ namespace briredor.Tools
                         }).ToList();
                         path = System.IO.Path.GetDirectoryName(path) + @"\" + orderfilelist.Last() + System.IO.Path.GetExtension(path);
                         var res = Regex.Split(orderfilelist.Last(), extension, RegexOptions.RightToLeft);
-                        num = (res.Length > 1 && int.TryParse(res[1], out var last) && last > 0) ? res[1] : "";
+                        partNumber = (res.Length > 1 && int.TryParse(res[1], out var last) && last > 0) ? res[1] : "";
 
                     }
                 }
@@ -237,7 +237,7 @@ namespace briredor.Tools
                 var result = Regex.Split(System.IO.Path.GetFileNameWithoutExtension(path), extension, RegexOptions.RightToLeft);
                 // The next part gets the number after the highest one. Example: a full ank2.log
                 // leads to ank3.log, and a full a.log with no parts leads to ank1.log.
-                fs = File.Open(System.IO.Path.GetDirectoryName(path) + @"\" + (result[0] + extension) + (string.IsNullOrWhiteSpace(num) ? "1" : (int.Parse(num) + 1).ToString()) + System.IO.Path.GetExtension(path), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                fs = File.Open(System.IO.Path.GetDirectoryName(path) + @"\" + (result[0] + extension) + (string.IsNullOrWhiteSpace(partNumber) ? "1" : (int.Parse(partNumber) + 1).ToString()) + System.IO.Path.GetExtension(path), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             }
 
             // Writing starts at the current end, so existing entries are kept.
@@ -289,11 +289,11 @@ namespace briredor.Tools
                     LogHepler.WriteLogBasic(meg_p, path_p, level_p, maxLength_p, isExtension_p, extension_p, istimestamp_p);
                     return;
                 }
-                bool flag;
+                bool createdNew;
                 // The named mutex only yields a creation flag. Creating the timer depends on
                 // logTimer being null.
-                logtimerlock = new Mutex(false, "logtimer", out flag);
-                if (flag || logTimer==null)
+                logtimerlock = new Mutex(false, "logtimer", out createdNew);
+                if (createdNew || logTimer==null)
                 {
                     if (logTimer == null)
                     {
