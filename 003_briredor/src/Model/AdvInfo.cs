@@ -36,15 +36,15 @@ namespace briredor.Model
                 {
                     var strsub = System.IO.Path.Combine("advimage");
                     // Unlike most image getters here, no fallback resource path is given.
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, Dispaly_Image, "");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, Dispaly_Image, "");
+                    if (imageStream != null)
                     {
                         // Synchronous dispatcher call, so bi is assigned before it is returned.
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
                     }
                     return bi;

@@ -68,19 +68,19 @@ namespace briredor.Model
                         hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "icon", "");
                     }
 
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_icon.png");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_icon.png");
+                    if (imageStream != null)
                     {
                         // Invoke blocks until the image is built on the UI thread.
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
                         // Disposal comes after Invoke has returned, so the stream stays open while
                         // GetImageFromStream reads it.
-                        tempiamge.Dispose();
+                        imageStream.Dispose();
                     }
                     return bi;
                 }
@@ -112,16 +112,16 @@ namespace briredor.Model
                         hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "background", "");
                     }
 
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_list.png");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_list.png");
+                    if (imageStream != null)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
-                        tempiamge.Dispose();
+                        imageStream.Dispose();
                     }
                     return bi;
                 }
@@ -153,16 +153,16 @@ namespace briredor.Model
                         hallcard = Extension.ExtensionFunction.GetJSONValue<string>(Newtonsoft.Json.Linq.JToken.Parse(Icon), "card", "");
                     }
 
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_card.png");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, hallcard, @"pack://application:,,,/norlelio;component/Resources/default_hall_card.png");
+                    if (imageStream != null)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
-                        tempiamge.Dispose();
+                        imageStream.Dispose();
                     }
                     return bi;
                 }

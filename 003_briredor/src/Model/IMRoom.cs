@@ -88,16 +88,16 @@ namespace briredor.Model
                 {
                     var strsub = System.IO.Path.Combine("images");
                     // Icon is used whole as the image key here, whereas CardSource splits it.
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, Icon, @"pack://application:,,,/norlelio;component/Resources/roomdefault.svg");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, Icon, @"pack://application:,,,/norlelio;component/Resources/roomdefault.svg");
+                    if (imageStream != null)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
-                        tempiamge.Dispose();
+                        imageStream.Dispose();
                     }
                     return bi;
                 }
@@ -128,17 +128,17 @@ namespace briredor.Model
                         cardname = icons.Length==3? icons[2]:"";
                     }
 
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, cardname, @"pack://application:,,,/norlelio;component/Resources/default_hall_card.png");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, cardname, @"pack://application:,,,/norlelio;component/Resources/default_hall_card.png");
+                    if (imageStream != null)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(
                         delegate
                         {
                             // Synchronous UI-thread build, so bi is set before return.
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
-                        tempiamge.Dispose();
+                        imageStream.Dispose();
                     }
                     return bi;
                 }

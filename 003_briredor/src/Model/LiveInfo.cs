@@ -39,8 +39,8 @@ namespace briredor.Model
                     // Covers go in the "live" subfolder.
                     var strsub = System.IO.Path.Combine("live");
                     // No fallback resource path is given.
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, Cover_Img, "");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, Cover_Img, "");
+                    if (imageStream != null)
                     {
                         // Invoke blocks until the image is built on the UI thread, so bi is set
                         // before return.
@@ -48,7 +48,7 @@ namespace briredor.Model
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
                     }
                     return bi;

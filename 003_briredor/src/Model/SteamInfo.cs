@@ -57,8 +57,8 @@ namespace briredor.Model
                     var url = "https://steamcdn-a.akamaihd.net/steamcommunity/public/images/avatars/ce/" + Avatar + ".jpg";
 
                     // Falls back to the bundled steam_default.jpg.
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, url, @"pack://application:,,,/norlelio;component/Resources/steam_default.jpg");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, url, @"pack://application:,,,/norlelio;component/Resources/steam_default.jpg");
+                    if (imageStream != null)
                     {
                         // Invoke blocks until the image is built on the UI thread, so bi is set
                         // before return.
@@ -66,7 +66,7 @@ namespace briredor.Model
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
                     }
                     return bi;

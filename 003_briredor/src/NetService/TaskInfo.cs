@@ -48,8 +48,8 @@ namespace briredor.NetService
                     // Path.Combine with one argument returns it unchanged, so this is just the
                     // subfolder name "taskimage".
                     var strsub = System.IO.Path.Combine("taskimage");
-                    var tempiamge = briredor.Tools.Snippets.GetImageStream(strsub, Icon, @"pack://application:,,,/norlelio;component/Resources/steam.svg");
-                    if (tempiamge != null)
+                    var imageStream = briredor.Tools.Snippets.GetImageStream(strsub, Icon, @"pack://application:,,,/norlelio;component/Resources/steam.svg");
+                    if (imageStream != null)
                     {
                         // The BitmapImage is built on the UI thread through the dispatcher. Invoke
                         // blocks until the delegate has run, so bi is set before the return below.
@@ -57,7 +57,7 @@ namespace briredor.NetService
                         new Action(
                         delegate
                         {
-                            bi = briredor.Tools.Snippets.GetImageFromStream(tempiamge);
+                            bi = briredor.Tools.Snippets.GetImageFromStream(imageStream);
                         }));
                     }
                     return bi;
