@@ -24,8 +24,8 @@ namespace briredor.Log
         /// No UID and no nested Info. Action becomes "FeedBack" plus the value, for example
         /// "FeedBackuninstall".
         /// </summary>
-        public FeedBack(string msg, FeedBackAction aciton)
-            : base(null, aciton.Value, false)
+        public FeedBack(string msg, FeedBackAction action)
+            : base(null, action.Value, false)
         {
             this.FeedBackMessage = msg;
         }

@@ -37,7 +37,7 @@ namespace briredor.NetService
         /// The game id goes into the query string unencoded; the timeout is 10000, presumably
         /// milliseconds.
         /// </summary>
-        public NetGameAggregate(TokenInfo token,string gamae_id)
+        public NetGameAggregate(TokenInfo token,string game_id)
             : base()
         {
             //返回游戏聚合数据列表
@@ -45,7 +45,7 @@ namespace briredor.NetService
             Path = "/jsAPI/games/aggregate";
             List<Tuple<string, string>> joint = new List<Tuple<string, string>>();
             RequestTimeOut = 10000;
-            joint.Add(Tuple.Create("game_id", gamae_id));
+            joint.Add(Tuple.Create("game_id", game_id));
             string param = joint.JointString(true, "&", "=");
             if (!string.IsNullOrEmpty(param))
                 Path += "?" + param;
