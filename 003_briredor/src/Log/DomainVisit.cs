@@ -1,4 +1,3 @@
-using briredor.NetLog;
 using briredor.Tools;
 using briredor.Log;
 

@@ -1,5 +1,3 @@
-using briredor.Log;
-
 namespace briredor.Log
 {
     public sealed class FeedBackAction

@@ -1,5 +1,4 @@
 using System;
-using briredor.NetLog;
 using briredor.Log;
 namespace briredor.Log
 {

@@ -1,13 +1,10 @@
 using briredor.BLL.Model;
 using briredor.BLL.Mode;
-using briredor.BLL.NetService;
 using briredor.Extension;
-using briredor.Log;
 using briredor.Model;
 using briredor.Tools;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace briredor.NetLog
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Management;
 
 namespace briredor.NetLog
 {

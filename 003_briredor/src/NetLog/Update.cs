@@ -1,6 +1,5 @@
 using briredor.Tools;
 using Newtonsoft.Json;
-using System;
 
 namespace briredor.NetLog
 {

@@ -1,10 +1,8 @@
 using briredor.BLL.NetService;
 using briredor.Tools;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Web;
 
 namespace briredor.NetService
 {

@@ -1,5 +1,4 @@
 using briredor.BLL.NetService;
-using System;
 using System.Collections.Generic;
 using System.Web;
 

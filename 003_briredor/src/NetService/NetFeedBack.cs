@@ -1,9 +1,7 @@
 using briredor.BLL.NetService;
-using briredor.Tools;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Web;
 
 namespace briredor.NetService
 {

@@ -3,7 +3,6 @@ using briredor.Extension;
 using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
-using System.IO;
 
 namespace briredor.NetService
 {

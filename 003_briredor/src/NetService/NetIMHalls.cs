@@ -1,4 +1,3 @@
-using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.Tools;

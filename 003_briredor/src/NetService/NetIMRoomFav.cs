@@ -2,7 +2,6 @@ using System;
 
 namespace briredor.NetService {
     using System.Collections.Generic;
-    using Newtonsoft.Json.Linq;
     using global::briredor.BLL.NetService;
     using global::briredor.Extension;
 /// <summary>

@@ -2,7 +2,6 @@ using briredor.BLL.NetService;
 using briredor.Extension;
 using briredor.Model;
 using briredor.Tools;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;

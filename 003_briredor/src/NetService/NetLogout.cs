@@ -1,7 +1,6 @@
 using briredor.BLL.NetService;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
-using System;
 
 namespace briredor.NetService
 {

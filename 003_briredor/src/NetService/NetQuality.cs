@@ -1,10 +1,8 @@
 using briredor.BLL.NetService;
 using briredor.Extension;
-using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using System.IO;
 
 namespace briredor.NetService
 {

@@ -4,7 +4,6 @@ using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using System.IO;
 using System.Web;
 
 namespace briredor.NetService

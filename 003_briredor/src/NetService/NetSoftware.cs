@@ -1,9 +1,7 @@
 using briredor.BLL.NetService;
-using briredor.Extension;
 using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
-using System.IO;
 
 namespace briredor.NetService
 {

@@ -2,9 +2,7 @@ using briredor.BLL.NetService;
 using briredor.Extension;
 using briredor.Model;
 using briredor.Tools;
-using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using System.IO;
 using System.Web;
 
 namespace briredor.NetService

@@ -1,5 +1,4 @@
 using briredor.BLL.NetService;
-using briredor.Tools;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using briredor.BLL.NetService;
-using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
-using System.IO;
 
 namespace briredor.NetService
 {

@@ -3,9 +3,7 @@ using briredor.Extension;
 using briredor.Model;
 using briredor.Tools;
 using Newtonsoft.Json.Linq;
-using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace briredor.NetService
 {

@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;

@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Reflection;
 using System.Windows.Media.Imaging;
 using System.Windows;
-using System.Management;
 using System.Windows.Media;
 
 namespace briredor.Tools

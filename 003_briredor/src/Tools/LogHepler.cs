@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Text.RegularExpressions;
-using System.Windows;
 using Timer = System.Timers.Timer;
 namespace briredor.Tools
 {

@@ -1,6 +1,4 @@
-using briredor.Extension;
 using System;
-using System.Collections.Concurrent;
 using System.ComponentModel;
 
 namespace briredor.Tools

@@ -1,4 +1,3 @@
-using briredor.Model;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -7,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using briredor;
 
 namespace briredor.Tools
 {

@@ -4,7 +4,6 @@ namespace briredor.BLL.NetService
   using System.Collections.Generic;
   using System.IO;
   using System.Linq;
-  using System.Linq.Expressions;
   using System.Net;
   using System.Reflection;
   using System.Text;

@@ -3,7 +3,6 @@ namespace briredor.BLL.NetService
   using Extension;
   using System;
   using System.Collections.Generic;
-  using Tools;
   public class NetCoinTransfer : NetBase
   {
     public string OtherAccount { get; set; }

@@ -4,7 +4,6 @@ namespace briredor.BLL.NetService
   using System;
   using System.IO;
   using System.Net;
-  using System.Net.Security;
   using briredor.Extension;
 
   public class NetDowload

@@ -5,7 +5,6 @@ namespace briredor.BLL.NetService
   using System.IO;
   using System.Linq;
   using System.Net;
-  using System.Net.Security;
   public class NetDowloadStore : NetDowload
   {
     public string StoreParentDir { get; protected set; }

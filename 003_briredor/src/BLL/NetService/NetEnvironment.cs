@@ -1,4 +1,3 @@
-using briredor.Extension;
 using briredor.Tools;
 
 

@@ -2,7 +2,6 @@ using briredor.Tools;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Web;
 
 namespace briredor.BLL.NetService
 {

@@ -1,9 +1,7 @@
 using briredor.Tools;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 namespace briredor.BLL.NetService

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using briredor.BLL.Model;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using briredor.Extension;
 
 namespace briredor.BLL.NetService

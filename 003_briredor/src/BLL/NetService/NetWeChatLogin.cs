@@ -1,8 +1,6 @@
-using briredor.Tools;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web;
 
 namespace briredor.BLL.NetService

@@ -1,7 +1,5 @@
-using briredor.Extension;
 using briredor.Tools;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Net;
 
 namespace briredor.BLL.NetService
