@@ -96,12 +96,12 @@ namespace briredor.Tools
 
             //hostEntry.AddressList 远程主机地址列表
 
-            String[] tempReult = new String[hostEntry.AddressList.Length];
+            String[] addresses = new String[hostEntry.AddressList.Length];
 
             for (int i = 0; i < hostEntry.AddressList.Length; ++i)
-                tempReult[i] = hostEntry.AddressList[i].ToString();
+                addresses[i] = hostEntry.AddressList[i].ToString();
 
-            return tempReult;//取得IP 
+            return addresses;//取得IP 
         }
 
         /// <summary>

@@ -145,14 +145,14 @@ namespace briredor.Tools
         /// <returns></returns>
         public int GetLoss()
         {
-            int p = 0;
+            int received = 0;
             if (RelayPackages.Count > 0)
             {
                 foreach (var package in RelayPackages)
                 {
                     if (!package.IsLoss)
                     {
-                        p++;
+                        received++;
                     }
                 }
             }
@@ -162,7 +162,7 @@ namespace briredor.Tools
                 return 100;
             }
             // Truncates: 1 lost of 3 gives 33.3, returned as 33.
-            return (int)((float)(RelayPackages.Count - p) / (float)RelayPackages.Count * 100);
+            return (int)((float)(RelayPackages.Count - received) / (float)RelayPackages.Count * 100);
         }
 
         /// <summary>

@@ -17,12 +17,12 @@ namespace briredor.BLL.NetService
         private static ThreadLocal<Stopwatch> stopWatch = new ThreadLocal<Stopwatch>(() => { return new Stopwatch(); });
 
         private static ThreadLocal<long> lastTimestamp = new ThreadLocal<long>(() => { return 0; });
-        private static long difftimeTimeSpan = 0;
+        private static long offsetSeconds = 0;
         /// <summary>
         /// Shared across threads: once any thread gets a server time, later resets stop calling the
         /// server and use the stored offset.
         /// </summary>
-        private static bool NetTime = false;
+        private static bool hasServerTime = false;
 
         public string Timestamp { get; protected set; }
         protected override void ProcessData(JToken token)
@@ -48,23 +48,23 @@ namespace briredor.BLL.NetService
         {
             Timestamp = null;
 
-            if (!NetTime)
+            if (!hasServerTime)
             {
                 base.Fire();
             }
 
             if (string.IsNullOrEmpty(Timestamp))
             {
-                lastTimestamp.Value = (long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + difftimeTimeSpan;
+                lastTimestamp.Value = (long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + offsetSeconds;
                 Timestamp = lastTimestamp.Value.ToString();
             }
             else
             {
-                NetTime = true;
+                hasServerTime = true;
                 lastTimestamp.Value = Convert.ToInt64(Timestamp);
                 // Offset of server clock from local clock, in whole seconds, kept for local
                 // fallbacks.
-                difftimeTimeSpan = lastTimestamp.Value - (long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+                offsetSeconds = lastTimestamp.Value - (long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
                 Timestamp = lastTimestamp.Value.ToString();
             }
 
