@@ -193,7 +193,7 @@ namespace briredor.Tools
             }
 
         }
-        public static string GetgEtMethod()
+        public static string GetMethodName()
         {
             StackTrace st = new StackTrace();
             // Frame 1 is the caller of this method. JIT inlining can change which method that

@@ -26,7 +26,7 @@ namespace briredor.Tools
         /// </summary>
         public string ReplyIP { get; set; }
 
-        public List<PingReply> Replay { get; set; }
+        public List<PingReply> Replies { get; set; }
 
         public PingHelper(string ip, int timeout = 2, int count = 4)
         {
@@ -40,7 +40,7 @@ namespace briredor.Tools
         /// </summary>
         public void Fire()
         {
-            Replay = Snippets.GetPing(IP, Timeout, Count);
+            Replies = Snippets.GetPing(IP, Timeout, Count);
         }
 
         /// <summary>
@@ -49,10 +49,10 @@ namespace briredor.Tools
         public long GetAveragePing(int max = 50, bool random = false, int randomin = 0)
         {
             // -1 means Fire has not run yet.
-            if (Replay == null)
+            if (Replies == null)
                 return -1;
 
-            var ave = Snippets.GetAveragePing(Replay, IP, Timeout, Count, 0L);
+            var ave = Snippets.GetAveragePing(Replies, IP, Timeout, Count, 0L);
 
             // Above max the result is capped to max, or drawn from randomin up to max - 1; a
             // randomin above max makes Random.Next throw.
@@ -78,8 +78,8 @@ namespace briredor.Tools
         {
             int valid = 0;
             long time = 0;
-            if (Replay != null)
-                foreach(var ping in Replay)
+            if (Replies != null)
+                foreach(var ping in Replies)
                     if(ping.Status == IPStatus.Success)
                     {
                         valid++;
@@ -100,8 +100,8 @@ namespace briredor.Tools
         public long GetLoss()
         {
             int valid = 0;
-            if (Replay != null)
-                foreach (var ping in Replay)
+            if (Replies != null)
+                foreach (var ping in Replies)
                     if (ping.Status == IPStatus.Success)
                         valid++;
 
@@ -117,8 +117,8 @@ namespace briredor.Tools
         {
             // Returns the first successful reply's address, or the configured host when none
             // succeeded.
-            if(Replay != null)
-                foreach (var ping in Replay)
+            if(Replies != null)
+                foreach (var ping in Replies)
                     if (ping.Status == IPStatus.Success)
                         return ping.Address.ToString();
 
