@@ -2,8 +2,8 @@ using System;
 
 namespace briredor.NetService {
     using System.Collections.Generic;
-    using global::briredor.BLL.NetService;
-    using global::briredor.Extension;
+    using briredor.BLL.NetService;
+    using briredor.Extension;
 /// <summary>
 /// Marks one room as a favourite; the room is named by its display_id and sent in the POST body.
 /// </summary>

@@ -1,10 +1,10 @@
 namespace briredor.NetService {
     using System.Collections.Generic;
     using Newtonsoft.Json.Linq;
-    using global::briredor.BLL.NetService;
-    using global::briredor.Extension;
-    using global::briredor.Model;
-    using global::briredor.Tools;
+    using briredor.BLL.NetService;
+    using briredor.Extension;
+    using briredor.Model;
+    using briredor.Tools;
 /// <summary>
 /// Lists the caller's favourite rooms; no parameters are sent.
 /// </summary>

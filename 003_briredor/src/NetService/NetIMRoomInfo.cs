@@ -4,10 +4,10 @@ namespace briredor.NetService {
     using System.Web;
     using System.Collections.Generic;
     using Newtonsoft.Json.Linq;
-    using global::briredor.BLL.NetService;
-    using global::briredor.Extension;
-    using global::briredor.Model;
-    using global::briredor.Tools;
+    using briredor.BLL.NetService;
+    using briredor.Extension;
+    using briredor.Model;
+    using briredor.Tools;
 /// <summary>
 /// Fetches one room's details, passing display_id in the query string.
 /// </summary>

@@ -2,8 +2,8 @@ using System;
 
 namespace briredor.NetService {
     using System.Collections.Generic;
-    using global::briredor.BLL.NetService;
-    using global::briredor.Extension;
+    using briredor.BLL.NetService;
+    using briredor.Extension;
 /// <summary>
 /// Removes a room from favourites; this mirrors NetIMRoomFav and differs only in the path.
 /// </summary>

@@ -1,8 +1,8 @@
 namespace briredor.NetService {
     using System.Collections.Generic;
     using Newtonsoft.Json.Linq;
-    using global::briredor.BLL.NetService;
-    using global::briredor.Extension;
+    using briredor.BLL.NetService;
+    using briredor.Extension;
 /// <summary>
 /// Sets a room's password. The room id and the new password are sent as display_id and pass in the
 /// POST body.
