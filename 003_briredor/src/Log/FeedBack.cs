@@ -1,5 +1,3 @@
-using briredor.Log;
-
 namespace briredor.Log
 {
     public sealed class FeedBackAction
@@ -24,8 +22,8 @@ namespace briredor.Log
         /// No UID and no nested Info. Action becomes "FeedBack" plus the value, for example
         /// "FeedBackuninstall".
         /// </summary>
-        public FeedBack(string msg, FeedBackAction aciton)
-            : base(null, aciton.Value, false)
+        public FeedBack(string msg, FeedBackAction action)
+            : base(null, action.Value, false)
         {
             this.FeedBackMessage = msg;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -194,7 +193,7 @@ namespace briredor.Tools
             }
 
         }
-        public static string GetgEtMethod()
+        public static string GetMethodName()
         {
             StackTrace st = new StackTrace();
             // Frame 1 is the caller of this method. JIT inlining can change which method that

@@ -1,4 +1,3 @@
-using briredor.Model;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -7,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using briredor;
 
 namespace briredor.Tools
 {
@@ -147,14 +145,14 @@ namespace briredor.Tools
         /// <returns></returns>
         public int GetLoss()
         {
-            int p = 0;
+            int received = 0;
             if (RelayPackages.Count > 0)
             {
                 foreach (var package in RelayPackages)
                 {
                     if (!package.IsLoss)
                     {
-                        p++;
+                        received++;
                     }
                 }
             }
@@ -164,7 +162,7 @@ namespace briredor.Tools
                 return 100;
             }
             // Truncates: 1 lost of 3 gives 33.3, returned as 33.
-            return (int)((float)(RelayPackages.Count - p) / (float)RelayPackages.Count * 100);
+            return (int)((float)(RelayPackages.Count - received) / (float)RelayPackages.Count * 100);
         }
 
         /// <summary>
