@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight;
-using System.Windows;
 using norlelio.UI.Windows;
 using briredor.Tools;
 using System.Windows.Controls;
-using norlelio.WinPage;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
@@ -125,7 +123,7 @@ namespace norlelio.ViewModel
             {
                 // Ignored until the game source has loaded; the "usergamesupdate" handler builds
                 // the list once it has.
-                if (norlelio.ViewModel.ViewModelLocator.GameListInfo.GameSourceState == GameSourceLoadStatus.Loaded)
+                if (ViewModelLocator.GameListInfo.GameSourceState == GameSourceLoadStatus.Loaded)
                 {
                     InitUserGameList();
                 }
@@ -136,18 +134,18 @@ namespace norlelio.ViewModel
                 // The current page gets the failure model only when it is the GameLoading page
                 // (AddGame, shown when not logged in, keeps its own). Then both assignments below
                 // replace the DataContext of the same Page instance.
-                if (norlelio.ViewModel.ViewModelLocator.GameListInfo.GameSourceState == GameSourceLoadStatus.Failed)
+                if (ViewModelLocator.GameListInfo.GameSourceState == GameSourceLoadStatus.Failed)
                 {
                     //如果加载失败就显示失败消息
                     if (this.AccelerCurrentPage is norlelio.WinPage.GameLoadPage)
-                        this.AccelerCurrentPage.DataContext = new norlelio.ViewModel.LoadGamePageViewModel
+                        this.AccelerCurrentPage.DataContext = new LoadGamePageViewModel
                         {
                             IsLoading = false,
                             IsRefresh = true,
                             LoadMessage = "加载失败请重新刷新"
                         };
 
-                    this.AllGamePage.DataContext = new norlelio.ViewModel.LoadGamePageViewModel
+                    this.AllGamePage.DataContext = new LoadGamePageViewModel
                     {
                         IsLoading = false,
                         IsRefresh = true,
@@ -159,7 +157,7 @@ namespace norlelio.ViewModel
                     //否则 初始化用户游戏列表
                     this.AllGamePage = new norlelio.WinPage.GameListPage();
                     // When not logged in, the current page is left as it is.
-                    if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login)
+                    if (ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login)
                     {
                         InitUserGameList();
                     }
@@ -174,9 +172,9 @@ namespace norlelio.ViewModel
         {
             // Needs Init to have added "UserGameList" and "AddGame" to AccelerPages; before that,
             // the indexer throws KeyNotFoundException. An empty local list falls back to AddGame.
-            if (norlelio.ViewModel.ViewModelLocator.UserGamesInfo.ConfigExists() && norlelio.ViewModel.ViewModelLocator.UserGamesInfo.LocalGames.Count > 0)
+            if (ViewModelLocator.UserGamesInfo.ConfigExists() && ViewModelLocator.UserGamesInfo.LocalGames.Count > 0)
             {
-                norlelio.ViewModel.ViewModelLocator.UserGamesInfo.SynchronizationLoadUserLocalGames();
+                ViewModelLocator.UserGamesInfo.SynchronizationLoadUserLocalGames();
 
                 // Runs at once on the UI thread, otherwise it is queued, so TabIndex may change
                 // before the page does.
@@ -202,7 +200,7 @@ namespace norlelio.ViewModel
             // Any exception is passed to ErrorHelper and skips the remaining steps.
             try
             {
-                if (norlelio.ViewModel.ViewModelLocator.SettingConfig.SystemConfig.AutoLogin)
+                if (ViewModelLocator.SettingConfig.SystemConfig.AutoLogin)
                 {
                     WindowManagementHelper.WinShow<Login>(WindowsResources.LoginWin, WindowsResources.AccelerMain, true, null);
                 }
@@ -221,7 +219,7 @@ namespace norlelio.ViewModel
                 {
                     AccelerPages.Add("GameLoading", new WinPage.GameLoadPage()
                     {
-                        DataContext = new norlelio.ViewModel.LoadGamePageViewModel
+                        DataContext = new LoadGamePageViewModel
                         {
                             IsLoading = true
                         }
@@ -230,9 +228,9 @@ namespace norlelio.ViewModel
 
                 // The loading page is shown only for a logged-in user with a non-empty local game
                 // list.
-                if (norlelio.ViewModel.ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login 
-                    && norlelio.ViewModel.ViewModelLocator.UserGamesInfo.ConfigExists() 
-                    && norlelio.ViewModel.ViewModelLocator.UserGamesInfo.LocalGames.Count > 0)
+                if (ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login 
+                    && ViewModelLocator.UserGamesInfo.ConfigExists() 
+                    && ViewModelLocator.UserGamesInfo.LocalGames.Count > 0)
                 {
                     this.AccelerCurrentPage = AccelerPages["GameLoading"];
                 }
@@ -247,12 +245,12 @@ namespace norlelio.ViewModel
                 // a failure model.
                 this.AllGamePage = AccelerPages["GameLoading"];
                 // The voice tab (and with it the IM session) only where the IM switch allows it.
-                if (norlelio.ViewModel.ViewModelLocator.WinView.KKVoiceEnble && this.VoicePage == null)
+                if (ViewModelLocator.WinView.KKVoiceEnble && this.VoicePage == null)
                 {
                     this.VoicePage = new WinPage.KKVoicePage();
                 }
                 //加载游戏列表
-                norlelio.ViewModel.ViewModelLocator.GameListInfo.UpdateGameList();
+                ViewModelLocator.GameListInfo.UpdateGameList();
             }
             catch (Exception ex)
             {
