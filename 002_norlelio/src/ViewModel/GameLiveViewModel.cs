@@ -1,9 +1,9 @@
 using GalaSoft.MvvmLight.Threading;
 using briredor.BLL.Mode;
+using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -150,7 +150,7 @@ namespace norlelio.ViewModel
             var net = new NetLives(ViewModelLocator.UserLogInfo.UserInfo.Token, ids);
             net.Fire();
 
-            if ((int)net.Code.Value == 200)
+            if (net.Code.Value == NetCodeValue.Ok)
                 return net.Lives;
             else
                 return new Dictionary<string, List<LiveInfo>>();

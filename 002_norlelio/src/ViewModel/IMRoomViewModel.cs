@@ -304,7 +304,7 @@ namespace norlelio.ViewModel
                 RoomSendMsg = string.Empty;
                 NetIMRoomInfo roominfo = new NetIMRoomInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, room.Display_Id);
                 roominfo.Fire();
-                if ((int)roominfo.Code.Value == 200)
+                if (roominfo.Code.Value == NetCodeValue.Ok)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {

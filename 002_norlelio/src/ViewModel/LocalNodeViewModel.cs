@@ -370,7 +370,7 @@ namespace norlelio.ViewModel
                 game_agg.Fire();
                 // The aggregate list is used only when the call returns code 200 with at least one
                 // entry. Otherwise only the owner game is shown.
-                if ((int)game_agg.Code.Value == 200 && game_agg.Game_Aggregates.Any())
+                if (game_agg.Code.Value == NetCodeValue.Ok && game_agg.Game_Aggregates.Any())
                 {
                     try
                     {
