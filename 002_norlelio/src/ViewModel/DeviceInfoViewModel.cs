@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Command;
 using norlelio.LocalModel;
 using System.Collections.ObjectModel;
 using System.Linq;
-using static norlelio.IM.TRTCManger;
 
 namespace norlelio.ViewModel
 {

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using briredor.BLL.NetService;
 using norlelio.Windows;
-using norlelio.ViewModel;
 using briredor.Tools;
 using GalaSoft.MvvmLight.Threading;
 

@@ -9,10 +9,8 @@ using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
 using GalaSoft.MvvmLight.Messaging;
 using System.Threading;
-using norlelio.Config;
 using System.Windows;
 using norlelio.Comparer;
-using System.Collections.Concurrent;
 
 namespace norlelio.ViewModel
 {

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
