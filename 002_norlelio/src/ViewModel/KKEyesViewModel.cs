@@ -147,15 +147,15 @@ namespace norlelio.ViewModel
 
                     // The entry segment is the entry reading minus the raw gateway reading,
                     // floored at 0. For example, 40 and 15 give 25.
-                    var temp = e.Data.ingress_delay - e.Data.gateway_avg_delay;
-                    CurrentIngroussDelay = temp < 0 ? 0 : temp;
-                    var temploss = e.Data.ingress_loss - e.Data.gateway_loss;
-                    CurrentIngroussLossPacket = temploss < 0 ? 0 : temploss;
+                    var ingressDelay = e.Data.ingress_delay - e.Data.gateway_avg_delay;
+                    CurrentIngroussDelay = ingressDelay < 0 ? 0 : ingressDelay;
+                    var ingressLoss = e.Data.ingress_loss - e.Data.gateway_loss;
+                    CurrentIngroussLossPacket = ingressLoss < 0 ? 0 : ingressLoss;
                     // The server segment uses the adjusted total. For example, an average of 200
                     // shows as 170, and with an entry reading of 40 that leaves 130. A negative
                     // average leaves 999 − 40 = 959.
-                    var total = CurrentFullDalay - e.Data.ingress_delay;
-                    CurrentServerDelay = total < 0 ? 0 : total;
+                    var serverDelay = CurrentFullDalay - e.Data.ingress_delay;
+                    CurrentServerDelay = serverDelay < 0 ? 0 : serverDelay;
                     var serverloss = e.Data.loss - e.Data.ingress_loss;
                     CurrentServerLossPacket = serverloss < 0 ? 0 : serverloss;
                     // The 999 placeholder is plotted as well.
