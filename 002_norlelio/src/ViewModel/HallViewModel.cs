@@ -301,17 +301,17 @@ namespace norlelio.ViewModel
         {
             GetHallUsers(hall);
 
-            bool t = true;
+            bool hasNext = true;
             int index = 0;
             List<IMRoom> list = new List<IMRoom>();
-            while (t)
+            while (hasNext)
             {
                 var roomresult = new NetIMRooms(ViewModelLocator.UserLogInfo.UserInfo.Token, hall.ID, index, 1500);
                 roomresult.Fire();
                 // Has_Next is read before the result code is checked, and the page index only
                 // advances on success. A failed page that reports Has_Next is requested again with
                 // the same index.
-                t = roomresult.Has_Next;
+                hasNext = roomresult.Has_Next;
                 if (roomresult.Code.Value == ApiCode.成功)
                 {
                     index++;
@@ -355,8 +355,8 @@ namespace norlelio.ViewModel
                 {
                     // The group is joined only if it is not already in the joined list. Either way
                     // the hall's rooms are loaded and the history request below runs.
-                    bool t = vl.GroupBaseInfoResult.Any(x => x.kTIMGroupBaseInfoGroupId == hall.Im_Roomid);
-                    if (t)
+                    bool joined = vl.GroupBaseInfoResult.Any(x => x.kTIMGroupBaseInfoGroupId == hall.Im_Roomid);
+                    if (joined)
                     {
                         GetHallInfo(hall);
                     }
@@ -413,7 +413,7 @@ namespace norlelio.ViewModel
                                 // TimeSpan.Days truncates, so a message 1 day 23 hours old still
                                 // counts as "<= 1" and is kept. Older messages are skipped but do
                                 // not end the loop.
-                                if (DateTime.Now.Subtract(briredor.Tools.Snippets.ConvertLongToDateTime((long)item.kTIMMsgServerTime)).Days <= 1)
+                                if (DateTime.Now.Subtract(Snippets.ConvertLongToDateTime((long)item.kTIMMsgServerTime)).Days <= 1)
                                 {
                                     elems = item.kTIMMsgElemArray.FindAll(x => x.kTIMElemType == TIMElemType.kTIMElem_Text);
                                     if (elems != null && elems.Count > 0)
@@ -535,7 +535,7 @@ namespace norlelio.ViewModel
                         {
                             new TextElem()
                             {
-                                kTIMElemType = TIMSDK.Enum.TIMElemType.kTIMElem_Text,
+                                kTIMElemType = TIMElemType.kTIMElem_Text,
                                 kTIMTextElemContent = HallSendMsg
                             }
                         }
@@ -583,10 +583,10 @@ namespace norlelio.ViewModel
                     // first. For example, if the last entry was at 10:00 and a message arrives at
                     // 10:06, a "10:06:xx" row goes in before it. The previous entry can itself be
                     // a time row.
-                    var t = dtime.Subtract(CurrentMessages.Last().MsgTimeStamp).TotalMinutes;
-                    if (t > 5)
+                    var minutes = dtime.Subtract(CurrentMessages.Last().MsgTimeStamp).TotalMinutes;
+                    if (minutes > 5)
                     {
-                        CurrentMessages.Add(new IMContent() { MsgType = IMMsgType.GroupSystem, SenderContent = (dtime.ToString("HH:mm:ss") ?? "") });
+                        CurrentMessages.Add(new IMContent() { MsgType = IMMsgType.GroupSystem, SenderContent = dtime.ToString("HH:mm:ss") });
                     }
                 }
                 CurrentMessages.Add(mContent);
@@ -598,9 +598,9 @@ namespace norlelio.ViewModel
         /// <summary>
         /// 用来获取IM用户信息.
         /// </summary>
-        public void GetHallUserInfo(List<GroupMemberInfo> user_id)
+        public void GetHallUserInfo(List<GroupMemberInfo> members)
         {
-            ViewModelLocator.IMAudio.ProfileGetUserProfileList(user_id?.Select(x => x.kTIMGroupMemberInfoIdentifier).ToList(), (u) =>
+            ViewModelLocator.IMAudio.ProfileGetUserProfileList(members?.Select(x => x.kTIMGroupMemberInfoIdentifier).ToList(), (u) =>
             {
                 if (u.code == 0)
                 {
@@ -610,7 +610,7 @@ namespace norlelio.ViewModel
                         User_ID = user.kTIMUserProfileIdentifier,
                         User_Nick = user.kTIMUserProfileNickName,
                         IM_Data = user,
-                        IM_GroupInfo = user_id.Find(gu => gu.kTIMGroupMemberInfoIdentifier == user.kTIMUserProfileIdentifier)
+                        IM_GroupInfo = members.Find(gu => gu.kTIMGroupMemberInfoIdentifier == user.kTIMUserProfileIdentifier)
                     });
                     // Members are ordered by group role, highest value first. This depends on Find
                     // having matched each profile to a member entry.
@@ -640,15 +640,15 @@ namespace norlelio.ViewModel
         {
             List<object> newlist = new List<object>();
             //查询收藏.
-            ObservableCollection<object> list = new ObservableCollection<object>(FavoritesRooms?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
+            ObservableCollection<object> favorites = new ObservableCollection<object>(FavoritesRooms?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
             //查询历史.
-            ObservableCollection<object> userhistory = new ObservableCollection<object>(HistoryRooms?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
+            ObservableCollection<object> history = new ObservableCollection<object>(HistoryRooms?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
             //查询用户列表.
-            ObservableCollection<object> halllist = new ObservableCollection<object>(HallsSource?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
+            ObservableCollection<object> halls = new ObservableCollection<object>(HallsSource?.ToList().FindAll(x => x.Title.ContainsEx(key, StringComparison.OrdinalIgnoreCase)));
 
-            newlist.AddRange(halllist);
-            newlist.AddRange(list);
-            newlist.AddRange(userhistory);
+            newlist.AddRange(halls);
+            newlist.AddRange(favorites);
+            newlist.AddRange(history);
 
             // The result holds halls first, then favourites, then history. Distinct uses each
             // item's default equality, so a room in both favourites and history may still appear
