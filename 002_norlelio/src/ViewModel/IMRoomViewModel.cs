@@ -324,7 +324,7 @@ namespace norlelio.ViewModel
                                 ViewModelLocator.IMAudio.MainPageChange(IMPageElem.Room);
                                 CurrentIMRoom = roominfo.IMRommInfo;
                                 CurrentUserInfo = ViewModelLocator.IMAudio.LocalUserInfo;
-                                ViewModelLocator.IMAudio.tRTCManger.OnUserVoiceVolume += TRTCManger_OnUserVoiceVolume; ;
+                                ViewModelLocator.IMAudio.tRTCManger.OnUserVoiceVolume += TRTCManger_OnUserVoiceVolume;
                                 StartDevices();
                                 DevEnd = false;
                                 GetRoomUsers();
@@ -444,11 +444,11 @@ namespace norlelio.ViewModel
 
         private void SettingIMRoom()
         {
-            int.TryParse(CurrentIMRoom.User_Limit, out int num);
+            int.TryParse(CurrentIMRoom.User_Limit, out int userLimit);
             WindowManagementHelper.WinShow<IMRoomCreateWin>(WindowsResources.IMRoomCreateWin, WindowsResources.AccelerMain, true, new IMCreateRoomViewModel()
             {
                 IMRoomAnnouncement = CurrentIMRoom.Announcement,
-                IMRoomMembersNum = num,
+                IMRoomMembersNum = userLimit,
                 IMRoomName = CurrentIMRoom.Title,
                 IMRoomPassword = CurrentIMRoom.Join_Pass,
                 IMRoomPasswordOpen = !string.IsNullOrEmpty(CurrentIMRoom.Join_Pass),
@@ -465,8 +465,8 @@ namespace norlelio.ViewModel
             }
             Task.Factory.StartNew(() =>
             {
-                NetIMRoomFav im = new NetIMRoomFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
-                im.Fire();
+                NetIMRoomFav netRoomFav = new NetIMRoomFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
+                netRoomFav.Fire();
             });
             CurrentIMRoom.Fav = true;
         }
@@ -475,8 +475,8 @@ namespace norlelio.ViewModel
         {
             Task.Factory.StartNew(() =>
             {
-                NetIMRoomUnFav unfimroom = new NetIMRoomUnFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
-                unfimroom.Fire();
+                NetIMRoomUnFav netRoomUnFav = new NetIMRoomUnFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
+                netRoomUnFav.Fire();
             });
             CurrentIMRoom.Fav = false;
         }
@@ -547,7 +547,7 @@ namespace norlelio.ViewModel
 
             ViewModelLocator.IMAudio.SendIMMsg(CurrentIMRoom.IM_RoomId, TIMConvType.TIM_GROUP, tmessage, (m) =>
             {
-                if (m.code != 0 && m.code != 0)
+                if (m.code != 0)
                 {
                     CurrentMsgAdd(new IMContent { MsgType = IMMsgType.GroupSystem, SenderContent = "消息发送超时。" });
                 }
