@@ -304,8 +304,8 @@ namespace norlelio.ViewModel
             if (SelectSiteType == null) return;
             // The game being accelerated is read from the shared ViewModelLocator.LocalNode
             // instance. If nothing is being accelerated, switching sites does nothing.
-            var cGame = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource;
-            if (cGame?.GameInfo == null) return;
+            var accelerNode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource;
+            if (accelerNode?.GameInfo == null) return;
             // The action follows AccSelectSiteType. Closed stops acceleration entirely for
             // node-usage games and only closes the proxy for the rest. The early return skips the
             // port change below.
@@ -322,30 +322,30 @@ namespace norlelio.ViewModel
             // Default takes the TCP port of the first configured site node, parsed from text, so a
             // non-numeric Tcp_Port throws here. Other site types use their own Port, which
             // SiteEnumToList sets to the enum's numeric value.
-            var tport = AccSelectSiteType.SiteType == SiteType.Default ? int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) : AccSelectSiteType.Port;
-            SiteEntity mode;
+            var port = AccSelectSiteType.SiteType == SiteType.Default ? int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) : AccSelectSiteType.Port;
+            SiteEntity site;
             // When no listed site has that port, a Default entry is built from the first config
             // node with "国际" removed from its name, e.g. "香港国际" becomes "香港".
-            if (!LocalSiteModelSource.Any(x => x.Port == tport))
+            if (!LocalSiteModelSource.Any(x => x.Port == port))
             {
-                mode = new SiteEntity { SiteType = SiteType.Default, Name = AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Name.Replace("国际", ""), Port = int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) };
+                site = new SiteEntity { SiteType = SiteType.Default, Name = AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Name.Replace("国际", ""), Port = int.Parse(AccelerateHeleper.Instance.SitConfig.SiteNodes[0].Tcp_Port) };
             }
-            else mode = LocalSiteModelSource.First(x => x.Port == tport);
-            var sg = cGame.GameInfo;
+            else site = LocalSiteModelSource.First(x => x.Port == port);
+            var game = accelerNode.GameInfo;
 
             // Only node-usage games and non-console Common_Pc games get their NodeName rewritten.
             // The others keep theirs. The "国际" suffix removed above is appended again here, and a
             // null SSname is treated as empty.
-            if (sg.GetUsage_Type() == Usage_Type.By_Node
+            if (game.GetUsage_Type() == Usage_Type.By_Node
                  ||
-                 (sg.GetUsage_Type() == Usage_Type.Common_Pc && !sg.IsConsoleGame))
+                 (game.GetUsage_Type() == Usage_Type.Common_Pc && !game.IsConsoleGame))
             {
 
                 /// 2.2.6.55 + 修复未加速界面切换节点容易导致服务器繁忙的问题,节点占用,回国加速节点不修改
-                cGame.NodeName = (ShadowsockServiceHelper.SSname ?? "").GetSitName(mode.Name + "国际");
+                accelerNode.NodeName = (ShadowsockServiceHelper.SSname ?? "").GetSitName(site.Name + "国际");
             }
             // The port changes in every non-Closed case, after the node name is updated.
-            ShadowsockServiceHelper.ChangePort(tport);
+            ShadowsockServiceHelper.ChangePort(port);
         }
 
         /// <summary>
@@ -382,8 +382,8 @@ namespace norlelio.ViewModel
                         // This drops games whose Show_Nodes is false. Entries with no matching
                         // GameInfo are kept, because a null GameInfo never compares equal to
                         // false.
-                        var n_list = localaggregate?.FindAll(x => x.GameInfo?.Show_Nodes == false);
-                        n_list?.ForEach(g => localaggregate.Remove(g));
+                        var hiddenGames = localaggregate?.FindAll(x => x.GameInfo?.Show_Nodes == false);
+                        hiddenGames?.ForEach(g => localaggregate.Remove(g));
                         local_list.AddRange(localaggregate);
                         // 2.2.3 全平台专用加速器，对应的游戏如果没有线路信息，将显示第一组游戏的信息
                         // 2.4.13.7 增加游戏专线为空时，存在ID不一致的问题 
@@ -423,17 +423,17 @@ namespace norlelio.ViewModel
                 {
                     // IsGoBack is set on the Clone result, not on owner_gameinfo, so the "国服加速"
                     // entry below keeps the unflagged instance.
-                    var igameinfo = (GameInfo)owner_gameinfo.Clone();
-                    igameinfo.IsGoBack = true;
-                    var lagg = new LocalAggregateGameInfo
+                    var goBackGame = (GameInfo)owner_gameinfo.Clone();
+                    goBackGame.IsGoBack = true;
+                    var goBackEntry = new LocalAggregateGameInfo
                     {
                         ID = game_id,
                         Name = owner_gameinfo.Name,
                         Server = "海外回国加速",
-                        GameInfo = igameinfo,
+                        GameInfo = goBackGame,
                         Tag = true
                     };
-                    local_list.Add(lagg);
+                    local_list.Add(goBackEntry);
                     // The detail is queried for the currently selected node's game in Auto mode.
                     // The second entry is added only when that game is not node-usage.
                     var info = new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, "0", "0", NetModeType.Auto);
@@ -491,23 +491,23 @@ namespace norlelio.ViewModel
             // Builds one entry per SiteType member, in the order Enum.GetValues returns them,
             // which is by numeric value. Name comes from the Description attribute and stays null
             // without one. Port is the member's numeric value.
-            List<SiteEntity> lem = new List<SiteEntity>();
+            List<SiteEntity> sites = new List<SiteEntity>();
 
             foreach (var siteField in Enum.GetValues(typeof(SiteType)))
             {
-                SiteEntity nData = new SiteEntity();
+                SiteEntity site = new SiteEntity();
 
                 object[] objAttrs = siteField.GetType().GetField(siteField.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), true);
                 if (objAttrs != null && objAttrs.Length > 0)
                 {
                     DescriptionAttribute objAttr = objAttrs[0] as DescriptionAttribute;
-                    nData.Name = objAttr.Description;
+                    site.Name = objAttr.Description;
                 }
-                nData.Port = Convert.ToInt32(siteField);
-                nData.SiteType = (SiteType)siteField;
-                lem.Add(nData);
+                site.Port = Convert.ToInt32(siteField);
+                site.SiteType = (SiteType)siteField;
+                sites.Add(site);
             }
-            return lem;
+            return sites;
         }
 
         /// <summary>
@@ -547,18 +547,18 @@ namespace norlelio.ViewModel
             // A new object is assigned instead of mutating the old one, so bindings see the
             // change. Only GameInfo and SelectGameAreaInfo carry over, and all measurement fields
             // start empty. SelectGamenNodeSource must not be null.
-            var selectModeTemp = SelectGamenNodeSource;
+            var previous = SelectGamenNodeSource;
             SelectGamenNodeSource = new LocalGameNode
             {
                 Delay = "",
-                GameInfo = selectModeTemp.GameInfo,
+                GameInfo = previous.GameInfo,
                 IP = "",
                 LossRate = "",
                 Mode = mode,
                 Domain = "",
                 NodeName = "",
                 User_Connected = 0,
-                SelectGameAreaInfo = selectModeTemp.SelectGameAreaInfo,
+                SelectGameAreaInfo = previous.SelectGameAreaInfo,
                 Port = "",
             };
         }
