@@ -93,14 +93,14 @@ namespace norlelio.ViewModel
             var listtemp = new List<GameInfo>();
             // Any area other than Foreign reads the domestic list, and isconsole is then ignored.
             // A list that was never loaded yields an empty result.
-            var keys = type == NetworkArea.Foreign ? isconsole ? ConsoleGameList?.Dic : ForeignGameList?.Dic : InlandGameList?.Dic;
+            var catalogue = type == NetworkArea.Foreign ? isconsole ? ConsoleGameList?.Dic : ForeignGameList?.Dic : InlandGameList?.Dic;
 
-            if (keys == null)
+            if (catalogue == null)
                 return listtemp;
 
             if (key == null) //no key
             {
-                foreach (var list in keys.Select(val => val.Value).ToList())
+                foreach (var list in catalogue.Select(val => val.Value).ToList())
                 {
                     // GameInfComparer removes repeats, so a game filed under two categories
                     // appears once, at its first position.
@@ -109,18 +109,18 @@ namespace norlelio.ViewModel
             }
             else //has key
             {
-                if (keys == null || !keys.Any(x => key.ToList().Exists(k => k == x.Key)))
+                if (catalogue == null || !catalogue.Any(x => key.ToList().Exists(k => k == x.Key)))
                     return new List<GameInfo>();
-                var tempKeys = new Dictionary<string, List<GameInfo>>();
+                var selected = new Dictionary<string, List<GameInfo>>();
                 // Repeated entries in key collapse into one dictionary slot.
                 key.ToList().ForEach(k =>
                 {
-                    var t = keys.FirstOrDefault(x => x.Key == k);
-                    if (t.Key != null)
-                        tempKeys[t.Key] = t.Value;
+                    var entry = catalogue.FirstOrDefault(x => x.Key == k);
+                    if (entry.Key != null)
+                        selected[entry.Key] = entry.Value;
                 });
 
-                tempKeys?.Where(x => key.ToList().Exists(k => k == x.Key))
+                selected?.Where(x => key.ToList().Exists(k => k == x.Key))
                    ?.ToList()
                    .ForEach(d =>
                    {
