@@ -73,16 +73,16 @@ namespace norlelio.ViewModel
             {
                 try
                 {
-                    List<string> select_id = new List<string>();
+                    List<string> uncachedIds = new List<string>();
                     ids.ForEach(x =>
                     {
                         List<LiveInfo> li;
                         Lives.TryGetValue(x, out li);
                         // An ID cached with a null list counts as not cached.
                         if (li == null)
-                            select_id.Add(x);
+                            uncachedIds.Add(x);
                     });
-                    return select_id.Count > 0 ? GetGameLive(ids) : new Dictionary<string, List<LiveInfo>>();
+                    return uncachedIds.Count > 0 ? GetGameLive(ids) : new Dictionary<string, List<LiveInfo>>();
                 }
                 catch (Exception ex)
                 {
@@ -162,7 +162,7 @@ namespace norlelio.ViewModel
         /// </summary>
         public LiveInfo GetGameLiveInfo(string gameid, bool chace = true)
         {
-            List<LiveInfo> li = new List<LiveInfo>(); ;
+            List<LiveInfo> li = new List<LiveInfo>();
             if (!chace)
             {
                 var res = GetGameLive(new List<string>() { gameid });
