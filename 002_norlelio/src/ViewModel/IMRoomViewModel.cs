@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using norlelio.IM;
 using norlelio.LocalModel;
 using norlelio.Windows;
 using briredor.BLL.NetService;
@@ -15,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -304,7 +301,7 @@ namespace norlelio.ViewModel
                 RoomSendMsg = string.Empty;
                 NetIMRoomInfo roominfo = new NetIMRoomInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, room.Display_Id);
                 roominfo.Fire();
-                if ((int)roominfo.Code.Value == 200)
+                if (roominfo.Code.Value == NetCodeValue.Ok)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -327,7 +324,7 @@ namespace norlelio.ViewModel
                                 ViewModelLocator.IMAudio.MainPageChange(IMPageElem.Room);
                                 CurrentIMRoom = roominfo.IMRommInfo;
                                 CurrentUserInfo = ViewModelLocator.IMAudio.LocalUserInfo;
-                                ViewModelLocator.IMAudio.tRTCManger.OnUserVoiceVolume += TRTCManger_OnUserVoiceVolume; ;
+                                ViewModelLocator.IMAudio.tRTCManger.OnUserVoiceVolume += TRTCManger_OnUserVoiceVolume;
                                 StartDevices();
                                 DevEnd = false;
                                 GetRoomUsers();
@@ -447,11 +444,11 @@ namespace norlelio.ViewModel
 
         private void SettingIMRoom()
         {
-            int.TryParse(CurrentIMRoom.User_Limit, out int num);
+            int.TryParse(CurrentIMRoom.User_Limit, out int userLimit);
             WindowManagementHelper.WinShow<IMRoomCreateWin>(WindowsResources.IMRoomCreateWin, WindowsResources.AccelerMain, true, new IMCreateRoomViewModel()
             {
                 IMRoomAnnouncement = CurrentIMRoom.Announcement,
-                IMRoomMembersNum = num,
+                IMRoomMembersNum = userLimit,
                 IMRoomName = CurrentIMRoom.Title,
                 IMRoomPassword = CurrentIMRoom.Join_Pass,
                 IMRoomPasswordOpen = !string.IsNullOrEmpty(CurrentIMRoom.Join_Pass),
@@ -468,8 +465,8 @@ namespace norlelio.ViewModel
             }
             Task.Factory.StartNew(() =>
             {
-                NetIMRoomFav im = new NetIMRoomFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
-                im.Fire();
+                NetIMRoomFav netRoomFav = new NetIMRoomFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
+                netRoomFav.Fire();
             });
             CurrentIMRoom.Fav = true;
         }
@@ -478,8 +475,8 @@ namespace norlelio.ViewModel
         {
             Task.Factory.StartNew(() =>
             {
-                NetIMRoomUnFav unfimroom = new NetIMRoomUnFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
-                unfimroom.Fire();
+                NetIMRoomUnFav netRoomUnFav = new NetIMRoomUnFav(ViewModelLocator.UserLogInfo.UserInfo.Token, CurrentIMRoom.Display_Id);
+                netRoomUnFav.Fire();
             });
             CurrentIMRoom.Fav = false;
         }
@@ -550,7 +547,7 @@ namespace norlelio.ViewModel
 
             ViewModelLocator.IMAudio.SendIMMsg(CurrentIMRoom.IM_RoomId, TIMConvType.TIM_GROUP, tmessage, (m) =>
             {
-                if (m.code != 0 && m.code != 0)
+                if (m.code != 0)
                 {
                     CurrentMsgAdd(new IMContent { MsgType = IMMsgType.GroupSystem, SenderContent = "消息发送超时。" });
                 }
