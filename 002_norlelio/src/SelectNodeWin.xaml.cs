@@ -229,7 +229,7 @@ namespace norlelio
                     // Nodes are built only on a 200 code with a non-empty list. Any other reply,
                     // or any exception thrown here, gives an empty list, so the UI step never sees
                     // a faulted task.
-                    if ((int)net_servicedetail.Code.Value == 200 && net_servicedetail.GameNodeList.List.Count() > 0)
+                    if (net_servicedetail.Code.Value == NetCodeValue.Ok && net_servicedetail.GameNodeList.List.Count() > 0)
                     {
                         // A fetch that a newer one has replaced leaves Detail to it.
                         if (fetch == nodesFetch)
@@ -250,19 +250,16 @@ namespace norlelio
 
                         for (int i = 0; i < localnodes.Count(); i++)
                         {
-                            int count = i;
+                            if (!String.IsNullOrEmpty(localnodes[i].Item1.IP))
                             {
-                                if (!String.IsNullOrEmpty(localnodes[count].Item1.IP))
+                                PingHelper pingHelper = new PingHelper(localnodes[i].Item1.IP);
+                                pingHelper.Fire();
+                                localnodes[i].Item2 = pingHelper.GetAveragePing(50);
+                                // A negative average means the ping timed out. Such nodes are
+                                // logged here and dropped below.
+                                if (localnodes[i].Item2 < 0)
                                 {
-                                    PingHelper pingHelper = new PingHelper(localnodes[count].Item1.IP);
-                                    pingHelper.Fire();
-                                    localnodes[count].Item2 = pingHelper.GetAveragePing(50);
-                                    // A negative average means the ping timed out. Such nodes are
-                                    // logged here and dropped below.
-                                    if (localnodes[count].Item2 < 0)
-                                    {
-                                        LogHepler.WriteLog($"ip:{localnodes[count].Item1.IP} name:{localnodes[count].Item1.Name} node timeout", "log\\linelog.log", LogLevel.DEBUG,   5242880);
-                                    }
+                                    LogHepler.WriteLog($"ip:{localnodes[i].Item1.IP} name:{localnodes[i].Item1.Name} node timeout", "log\\linelog.log", LogLevel.DEBUG,   5242880);
                                 }
                             }
                         }
@@ -278,11 +275,11 @@ namespace norlelio
                         // 30 ms gives its non-real twin 31, and an unpinged one (Int64.MaxValue)
                         // gives it Int64.MaxValue. A non-real node whose real node timed out and
                         // was removed is dropped with it.
-                        var git_nodes = net_servicedetail.GameNodeList.List.Where(x => !x.Is_Real.Equals("real") && localnodes.Any(rn => rn.Item1.IP == x.IP)).Select(n => new Tuple<GameNodeInfo, long>(n, Math.Min(localnodes.First(rn => rn.Item1.IP == n.IP).Item2, Int64.MaxValue - 1) + 1)).ToList();
+                        var remoteNodes = net_servicedetail.GameNodeList.List.Where(x => !x.Is_Real.Equals("real") && localnodes.Any(rn => rn.Item1.IP == x.IP)).Select(n => new Tuple<GameNodeInfo, long>(n, Math.Min(localnodes.First(rn => rn.Item1.IP == n.IP).Item2, Int64.MaxValue - 1) + 1)).ToList();
 
-                        foreach (var stree in Snippets.SelectNodeGetWeightedIP(localnodes.Union(git_nodes).ToArray(), EntryPoint.IsSuperMode))
+                        foreach (var item in Snippets.SelectNodeGetWeightedIP(localnodes.Union(remoteNodes).ToArray(), EntryPoint.IsSuperMode))
                         {
-                            localGameNode.Add(new LocalGameNode() { NodeName = stree.Item1.Item1.Name, Mode = type.GetDescription(), IP = stree.Item1.Item1.IP, Delay = (stree.Item1.Item2 == Int64.MaxValue) ? "..." : stree.Item1.Item2.ToString(), LossRate = (stree.Item2 == Int64.MaxValue) ? "100%" : "0%", User_Connected = stree.Item1.Item1.User_Connected, Score = stree.Item2, Is_Last_Conn = stree.Item1.Item1.Is_Last_Conn, Port = stree.Item1.Item1.Udp_Port });
+                            localGameNode.Add(new LocalGameNode() { NodeName = item.Item1.Item1.Name, Mode = type.GetDescription(), IP = item.Item1.Item1.IP, Delay = (item.Item1.Item2 == Int64.MaxValue) ? "..." : item.Item1.Item2.ToString(), LossRate = (item.Item2 == Int64.MaxValue) ? "100%" : "0%", User_Connected = item.Item1.Item1.User_Connected, Score = item.Item2, Is_Last_Conn = item.Item1.Item1.Is_Last_Conn, Port = item.Item1.Item1.Udp_Port });
                         }
 
                         // OrderBy is stable, so nodes with equal User_Connected keep their ranked

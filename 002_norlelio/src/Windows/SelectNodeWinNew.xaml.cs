@@ -251,7 +251,7 @@ namespace norlelio.Windows
                     new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, serverid, "0", netModeType);
                     detail.Fire();
                     List<LocalGameNode> nodes = new List<LocalGameNode>();
-                    if ((int)detail.Code.Value == 200 && detail.GameNodeList.List.Count() > 0)
+                    if (detail.Code.Value == NetCodeValue.Ok && detail.GameNodeList.List.Count() > 0)
                     {
                         // When ICMP is unavailable, the stored setting switches to TCP probing for
                         // this and later fetches.
@@ -378,7 +378,7 @@ namespace norlelio.Windows
                     {
                         // -2000 carries a message from the service, shown in the message window on
                         // the UI thread.
-                        if ((int)detail.Code.Value == -2000)
+                        if (detail.Code.Value == NetCodeValue.InvalidRequest)
                         {
                             ViewModelLocator.MessageWin.Message = detail.Message ?? "";
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.AccelerMain, true, ViewModelLocator.MessageWin); });
