@@ -35,36 +35,36 @@ namespace norlelio
 
             // Discrete key frames make the window jump rather than slide. At 0 s it sits at the
             // work-area bottom, collapsed; at 1 s it moves to top and becomes visible.
-            var storyboard_top = new DoubleAnimationUsingKeyFrames();
-            storyboard_top.KeyFrames.Add(new DiscreteDoubleKeyFrame(bottom, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
-            storyboard_top.KeyFrames.Add(new DiscreteDoubleKeyFrame(top, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(1))));
+            var topAnimation = new DoubleAnimationUsingKeyFrames();
+            topAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(bottom, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
+            topAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(top, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(1))));
 
-            var storyboard_left = new DoubleAnimationUsingKeyFrames();
-            storyboard_left.KeyFrames.Add(new DiscreteDoubleKeyFrame(left, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
+            var leftAnimation = new DoubleAnimationUsingKeyFrames();
+            leftAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(left, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
 
-            var storyboard_visible = new ObjectAnimationUsingKeyFrames();
-            storyboard_visible.KeyFrames.Add(new DiscreteObjectKeyFrame(Visibility.Collapsed, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
-            storyboard_visible.KeyFrames.Add(new DiscreteObjectKeyFrame(Visibility.Visible, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(1))));
+            var visibilityAnimation = new ObjectAnimationUsingKeyFrames();
+            visibilityAnimation.KeyFrames.Add(new DiscreteObjectKeyFrame(Visibility.Collapsed, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
+            visibilityAnimation.KeyFrames.Add(new DiscreteObjectKeyFrame(Visibility.Visible, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(1))));
 
             var storyboard = new Storyboard();
-            storyboard.Completed += Storyboardstoryboard_Completed;
+            storyboard.Completed += Storyboard_Completed;
 
-            Storyboard.SetTarget(storyboard_top, win);
-            Storyboard.SetTarget(storyboard_left, win);
-            Storyboard.SetTarget(storyboard_visible, win);
+            Storyboard.SetTarget(topAnimation, win);
+            Storyboard.SetTarget(leftAnimation, win);
+            Storyboard.SetTarget(visibilityAnimation, win);
 
-            Storyboard.SetTargetProperty(storyboard_top, new PropertyPath(TopProperty.Name));
-            Storyboard.SetTargetProperty(storyboard_left, new PropertyPath(LeftProperty.Name));
-            Storyboard.SetTargetProperty(storyboard_visible, new PropertyPath(VisibilityProperty.Name));
+            Storyboard.SetTargetProperty(topAnimation, new PropertyPath(TopProperty.Name));
+            Storyboard.SetTargetProperty(leftAnimation, new PropertyPath(LeftProperty.Name));
+            Storyboard.SetTargetProperty(visibilityAnimation, new PropertyPath(VisibilityProperty.Name));
 
-            storyboard.Children.Add(storyboard_top);
-            storyboard.Children.Add(storyboard_left);
-            storyboard.Children.Add(storyboard_visible);
+            storyboard.Children.Add(topAnimation);
+            storyboard.Children.Add(leftAnimation);
+            storyboard.Children.Add(visibilityAnimation);
 
             storyboard.Begin();
         }
 
-        private void Storyboardstoryboard_Completed(object sender, EventArgs e)
+        private void Storyboard_Completed(object sender, EventArgs e)
         {
             // System.Timers.Timer fires on a thread-pool thread, so Close is marshalled to the
             // dispatcher. Disposing after the first tick stops AutoReset from firing again, so the

@@ -63,7 +63,7 @@ namespace norlelio.Windows
         /// </summary>
         public void PushMessageBegin(string message)
         {
-            DispatcherHelper.CheckBeginInvokeOnUI((Action)(() =>
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 if (string.IsNullOrEmpty(message))
                 {
@@ -73,19 +73,19 @@ namespace norlelio.Windows
 
                 // Top margin keyframes: 30 to 0 within 0.1 s, held at 0 until 4 s, then back to 30
                 // by 5 s. The box slides in, stays about 3.9 s, and slides out over 1 s.
-                ThicknessAnimationUsingKeyFrames Opacity = new ThicknessAnimationUsingKeyFrames();
-                Opacity.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 30, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
-                Opacity.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.1))));
-                Opacity.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(4))));
-                Opacity.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 30, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(5))));
+                ThicknessAnimationUsingKeyFrames marginAnimation = new ThicknessAnimationUsingKeyFrames();
+                marginAnimation.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 30, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0))));
+                marginAnimation.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.1))));
+                marginAnimation.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 0, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(4))));
+                marginAnimation.KeyFrames.Add(new SplineThicknessKeyFrame(new Thickness(0, 30, 0, 0), KeyTime.FromTimeSpan(TimeSpan.FromSeconds(5))));
 
                 Storyboard storyboard = new Storyboard();
-                Storyboard.SetTarget(Opacity, pushmessagebox);
-                Storyboard.SetTargetProperty(Opacity, new PropertyPath("(FrameworkElement.Margin)"));
-                storyboard.Children.Add(Opacity);
+                Storyboard.SetTarget(marginAnimation, pushmessagebox);
+                Storyboard.SetTargetProperty(marginAnimation, new PropertyPath("(FrameworkElement.Margin)"));
+                storyboard.Children.Add(marginAnimation);
 
                 storyboard.Begin();
-            }));
+            });
         }
 
 
