@@ -50,14 +50,14 @@ namespace norlelio
         {
             try
             {
-                // If the sender has no ImageTabItem ancestor, message is null and the exception is
+                // If the sender has no ImageTabItem ancestor, tabItem is null and the exception is
                 // logged below. Every TabItem inside that item's Grid is then checked for a
                 // selected message.
-                var message =  ElementInquiry.GetParentObject<ImageTabItem>(sender as Grid);
+                var tabItem =  ElementInquiry.GetParentObject<ImageTabItem>(sender as Grid);
                 
                 var inquiry = new ElementInquiry();
 
-                foreach (var item in inquiry.GetChildObjects<System.Windows.Controls.TabItem>(message.Content as Grid))
+                foreach (var item in inquiry.GetChildObjects<System.Windows.Controls.TabItem>(tabItem.Content as Grid))
                 {
                     if ((item.Content as ListBox)?.SelectedItem != null)
 
@@ -97,26 +97,24 @@ namespace norlelio
         {
             try
             {
-                var message = ElementInquiry.GetParentObject<System.Windows.Controls.TabItem>(sender as Border);
+                var tabItem = ElementInquiry.GetParentObject<System.Windows.Controls.TabItem>(sender as Border);
 
-                var inquiry = new ElementInquiry();
-
-                if ((message.Content as ListBox)?.SelectedItem == null)
+                if ((tabItem.Content as ListBox)?.SelectedItem == null)
                     return;
 
                 // Only an unread message (Status "0") is switched to "1". A read one just has its
                 // selection cleared.
-                if (((message.Content as ListBox)?.SelectedItem as briredor.BLL.Model.MessageContent).Status == "0")
+                if (((tabItem.Content as ListBox)?.SelectedItem as briredor.BLL.Model.MessageContent).Status == "0")
                 {
                     var markid =
-                        ((message.Content as ListBox).SelectedItem as briredor.BLL.Model.MessageContent).ID;
+                        ((tabItem.Content as ListBox).SelectedItem as briredor.BLL.Model.MessageContent).ID;
                     ViewModelLocator.UserMessager.MessageDataConent.First(x => x.ID == markid).Status = "1";
                     ViewModelLocator.UserMessager.MessageDataConent =
                         new System.Collections.ObjectModel.ObservableCollection
                             <briredor.BLL.Model.MessageContent>(
                                 ViewModelLocator.UserMessager.MessageDataConent.Select(x => x));
                 }
-                (message.Content as ListBox).SelectedIndex = -1;
+                (tabItem.Content as ListBox).SelectedIndex = -1;
             }
             catch (Exception exs)
             {
