@@ -52,12 +52,12 @@ namespace norlelio.WinPage
         {
             if (item != null)
             {
-                var lgnode = item as LocalGameNode;
-                var lgnode2 = ViewModelLocator.LocalNode.SelectGamenNodeSource;
+                var clicked = item as LocalGameNode;
+                var current = ViewModelLocator.LocalNode.SelectGamenNodeSource;
                 // Network fields come from the clicked item, but GameInfo and SelectGameAreaInfo
                 // stay from the current selection, so picking a node keeps the chosen game and
                 // region. The item must be a LocalGameNode.
-                ViewModelLocator.LocalNode.SelectGamenNodeSource = new LocalGameNode { Delay = lgnode.Delay, GameInfo = lgnode2.GameInfo, IP = lgnode.IP, LossRate = lgnode.LossRate, Mode = lgnode.Mode, Domain = lgnode.Domain, NodeName = lgnode.NodeName, User_Connected = lgnode.User_Connected, SelectGameAreaInfo = lgnode2.SelectGameAreaInfo, Port = lgnode.Port };
+                ViewModelLocator.LocalNode.SelectGamenNodeSource = new LocalGameNode { Delay = clicked.Delay, GameInfo = current.GameInfo, IP = clicked.IP, LossRate = clicked.LossRate, Mode = clicked.Mode, Domain = clicked.Domain, NodeName = clicked.NodeName, User_Connected = clicked.User_Connected, SelectGameAreaInfo = current.SelectGameAreaInfo, Port = clicked.Port };
             }
         }
     }

@@ -134,10 +134,10 @@ namespace norlelio.WinPage
 			Day = purchaseInfo.vipInfo.Days;
 			// Shown with two decimals, e.g. "30" becomes "30.00".
 			Price = Convert.ToDouble(purchaseInfo.vipInfo.Price).ToString("0.00");
-			double num = Convert.ToDouble(purchaseInfo.vipInfo.Price) / Convert.ToDouble(Day);
+			double pricePerDay = Convert.ToDouble(purchaseInfo.vipInfo.Price) / Convert.ToDouble(Day);
 			// Price per day times ten, rounded to a whole number with ties going to even. Example:
 			// 180 over 365 days gives 0.493, shown as "5".
-			AveragePrice = Math.Round(num * 10.0).ToString();
+			AveragePrice = Math.Round(pricePerDay * 10.0).ToString();
 			weixintype.IsChecked = true;
 			zhifubaotype.IsChecked = false;
 		}

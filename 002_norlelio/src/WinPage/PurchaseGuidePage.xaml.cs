@@ -54,41 +54,41 @@ namespace norlelio.WinPage
 					// A tier missing from the list leaves its card unchanged.
 					if (VIPPriceList.List.ContainsKey("12"))
 					{
-						VIPPriceInfo vIPPriceInfo = VIPPriceList.List["12"];
-						year.Day = vIPPriceInfo.Days;
-						year.Note = vIPPriceInfo.Note;
+						VIPPriceInfo priceInfo = VIPPriceList.List["12"];
+						year.Day = priceInfo.Days;
+						year.Note = priceInfo.Note;
 						// Splits the price into whole and fraction parts: "199.5" gives "199" and
 						// ".5"; "30" gives "30" and ".00".
-						string[] array = vIPPriceInfo.Price.Split('.');
-						year.Price = array[0];
-						year.Mantissa = ((array.Count() > 1) ? ("." + array[1]) : ".00");
+						string[] priceParts = priceInfo.Price.Split('.');
+						year.Price = priceParts[0];
+						year.Mantissa = ((priceParts.Count() > 1) ? ("." + priceParts[1]) : ".00");
 					}
 					if (VIPPriceList.List.ContainsKey("3"))
 					{
-						VIPPriceInfo vIPPriceInfo2 = VIPPriceList.List["3"];
-						season.Day = vIPPriceInfo2.Days;
-						season.Note = vIPPriceInfo2.Note;
-						string[] array2 = vIPPriceInfo2.Price.Split('.');
-						season.Price = array2[0];
-						season.Mantissa = ((array2.Count() > 1) ? ("." + array2[1]) : ".00");
+						VIPPriceInfo priceInfo = VIPPriceList.List["3"];
+						season.Day = priceInfo.Days;
+						season.Note = priceInfo.Note;
+						string[] priceParts = priceInfo.Price.Split('.');
+						season.Price = priceParts[0];
+						season.Mantissa = ((priceParts.Count() > 1) ? ("." + priceParts[1]) : ".00");
 					}
 					if (VIPPriceList.List.ContainsKey("6"))
 					{
-						VIPPriceInfo vIPPriceInfo3 = VIPPriceList.List["6"];
-						halfyear.Note = vIPPriceInfo3.Note;
-						halfyear.Day = vIPPriceInfo3.Days;
-						string[] array3 = vIPPriceInfo3.Price.Split('.');
-						halfyear.Price = array3[0];
-						halfyear.Mantissa = ((array3.Count() > 1) ? ("." + array3[1]) : ".00");
+						VIPPriceInfo priceInfo = VIPPriceList.List["6"];
+						halfyear.Note = priceInfo.Note;
+						halfyear.Day = priceInfo.Days;
+						string[] priceParts = priceInfo.Price.Split('.');
+						halfyear.Price = priceParts[0];
+						halfyear.Mantissa = ((priceParts.Count() > 1) ? ("." + priceParts[1]) : ".00");
 					}
 					if (VIPPriceList.List.ContainsKey("1"))
 					{
-						VIPPriceInfo vIPPriceInfo4 = VIPPriceList.List["1"];
-						month.Note = vIPPriceInfo4.Note;
-						month.Day = vIPPriceInfo4.Days;
-						string[] array4 = vIPPriceInfo4.Price.Split('.');
-						month.Price = array4[0];
-						month.Mantissa = ((array4.Count() > 1) ? ("." + array4[1]) : ".00");
+						VIPPriceInfo priceInfo = VIPPriceList.List["1"];
+						month.Note = priceInfo.Note;
+						month.Day = priceInfo.Days;
+						string[] priceParts = priceInfo.Price.Split('.');
+						month.Price = priceParts[0];
+						month.Mantissa = ((priceParts.Count() > 1) ? ("." + priceParts[1]) : ".00");
 					}
 				}
 				else

@@ -58,10 +58,10 @@ namespace norlelio.WinPage
 
         private void Selected(object sender)
         {
-            var obj = sender as TabControl;
+            var tabControl = sender as TabControl;
             // SelectedIndex is -1 when nothing is selected, so it is forced to the first tab.
-            if (obj.SelectedIndex <= 0)
-                obj.SelectedIndex = 0;
+            if (tabControl.SelectedIndex <= 0)
+                tabControl.SelectedIndex = 0;
         }
 
         private void UserGameList_Loaded(object sender, RoutedEventArgs e)
