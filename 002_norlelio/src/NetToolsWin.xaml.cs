@@ -132,16 +132,16 @@ namespace norlelio
         {
             // CodeBase is a URI; LocalPath turns it into a file path so the folder beside the
             // assembly can be found.
-            string ptah = Assembly.GetExecutingAssembly().CodeBase;
-            ptah = new Uri(ptah).LocalPath;
-            ptah = System.IO.Path.GetDirectoryName(ptah);
-            ptah = System.IO.Path.Combine(ptah, "Driver");
+            string path = Assembly.GetExecutingAssembly().CodeBase;
+            path = new Uri(path).LocalPath;
+            path = System.IO.Path.GetDirectoryName(path);
+            path = System.IO.Path.Combine(path, "Driver");
             // Picks the devcon folder by OS bitness and major version. For example, a 64-bit OS
             // with osver 10 uses Driver\x64_ver, and with osver 6 it uses Driver\x64.
-            ptah = System.IO.Path.Combine(ptah, briredor.Tools.Snippets.Is64BitOS() ? osver < 10 ? "x64" : "x64_ver" : osver < 10 ? "x86" : "x86_ver");
-            ptah = System.IO.Path.Combine(ptah, "devcon.exe");
+            path = System.IO.Path.Combine(path, briredor.Tools.Snippets.Is64BitOS() ? osver < 10 ? "x64" : "x64_ver" : osver < 10 ? "x86" : "x86_ver");
+            path = System.IO.Path.Combine(path, "devcon.exe");
             // Stays -1, meaning failure, unless a step sets it to 0 or to the install exit code.
-            int lusun = -1;
+            int result = -1;
 
             try
             {
@@ -150,7 +150,7 @@ namespace norlelio
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.RedirectStandardOutput = true;//输出参数设定  
                 p.StartInfo.CreateNoWindow = true;
-                p.StartInfo.FileName = ptah;
+                p.StartInfo.FileName = path;
                 p.StartInfo.Arguments = "status tap0901";
                 p.Start();
                 p.WaitForExit(10000);
@@ -163,7 +163,7 @@ namespace norlelio
                 // "running".
                 if (res.ContainsEx("running", StringComparison.OrdinalIgnoreCase))
                 {
-                    lusun = 0;
+                    result = 0;
                     // The finally block still runs after this return, so an already running
                     // adapter is reported as a successful install.
                     return;
@@ -175,13 +175,13 @@ namespace norlelio
                         StartInfo =
                         {
                             UseShellExecute=false,CreateNoWindow=true,
-                            FileName=ptah,
+                            FileName=path,
                             Arguments= "enable tap0901"
                         }
                     }; p1.Start();
                     p1.WaitForExit(10000);
                     // The exit code of enable is not read; reaching this line counts as success.
-                    lusun = 0;
+                    result = 0;
                     return;
                 }
 
@@ -192,7 +192,7 @@ namespace norlelio
                     StartInfo =
                         {
                             UseShellExecute=false,CreateNoWindow=true,
-                            FileName=ptah,
+                            FileName=path,
                             Arguments= "remove tap0901"
                         }
                 };
@@ -207,9 +207,9 @@ namespace norlelio
                 {
                     StartInfo =
                     {
-                        FileName=ptah,
+                        FileName=path,
                         Arguments= "install OemVista.inf tap0901",
-                        WorkingDirectory=System.IO.Path.GetDirectoryName(ptah),
+                        WorkingDirectory=System.IO.Path.GetDirectoryName(path),
                         Verb="runas",
                         WindowStyle= ProcessWindowStyle.Hidden,
                     }
@@ -217,9 +217,9 @@ namespace norlelio
                 p3.Start();
                 p3.WaitForExit(10000);
                 // Only this exit code decides success on the reinstall path. If the process has
-                // not exited after 10 s, reading ExitCode throws, lusun stays -1, and failure is
+                // not exited after 10 s, reading ExitCode throws, result stays -1, and failure is
                 // reported.
-                lusun = p3.ExitCode;
+                result = p3.ExitCode;
             }
             catch (Exception ex)
             {
@@ -228,7 +228,7 @@ namespace norlelio
             finally
             {
                 string message;
-                if (lusun == 0)
+                if (result == 0)
                 {
                     message = "安装成功";
                     KKLogServer.Instance.LogPost(new KKLocalNetOperateAction() { NetOperateStatus = LocalNetOperater.InstallSuccess }, ViewModelLocator.UserLogInfo?.UserInfo?.UID);
@@ -246,14 +246,14 @@ namespace norlelio
 
         private void UninstallNetwordCard()
         {
-            string ptah = Assembly.GetExecutingAssembly().CodeBase;
-            ptah = new Uri(ptah).LocalPath;
-            ptah = System.IO.Path.GetDirectoryName(ptah);
-            ptah = System.IO.Path.Combine(ptah, "Driver");
-            ptah = System.IO.Path.Combine(ptah, briredor.Tools.Snippets.Is64BitOS() ? osver < 10 ? "x64" : "x64_ver" : osver < 10 ? "x86" : "x86_ver");
-            ptah = System.IO.Path.Combine(ptah, "devcon.exe");
+            string path = Assembly.GetExecutingAssembly().CodeBase;
+            path = new Uri(path).LocalPath;
+            path = System.IO.Path.GetDirectoryName(path);
+            path = System.IO.Path.Combine(path, "Driver");
+            path = System.IO.Path.Combine(path, briredor.Tools.Snippets.Is64BitOS() ? osver < 10 ? "x64" : "x64_ver" : osver < 10 ? "x86" : "x86_ver");
+            path = System.IO.Path.Combine(path, "devcon.exe");
             // Stays -1, meaning failure, unless devcon exits with 0.
-            int lusun = -1;
+            int result = -1;
             try
             {
                 Process p = new Process()
@@ -261,7 +261,7 @@ namespace norlelio
                     StartInfo =
                     {
                         UseShellExecute=false,CreateNoWindow=true,
-                        FileName=ptah,
+                        FileName=path,
                         Arguments= "remove tap0901"
                     }
                 };
@@ -269,7 +269,7 @@ namespace norlelio
                 p.WaitForExit(10000);
                 // If devcon has not exited after 10 s, reading ExitCode throws and failure is
                 // reported.
-                lusun = p.ExitCode;
+                result = p.ExitCode;
             }
             catch (Exception ex)
             {
@@ -282,8 +282,8 @@ namespace norlelio
                 // are swallowed so they do not leave the command.
                 try
                 {
-                    string message = lusun == 0 ? "移除成功" : "移除失败";
-                    if (lusun == 0)
+                    string message = result == 0 ? "移除成功" : "移除失败";
+                    if (result == 0)
                         KKLogServer.Instance.LogPost(new KKLocalNetOperateAction() { NetOperateStatus = LocalNetOperater.UninstallSuccess }, ViewModelLocator.UserLogInfo?.UserInfo?.UID);
                     ViewModelLocator.MessageWin.Message = message;
                     WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.NetToolsWin, true, ViewModelLocator.MessageWin);
