@@ -290,8 +290,7 @@ namespace norlelio
 		/// </summary>
 		private void ComponentDispatcherThreadPreprocessMessageMethod(ref MSG msg, ref bool handled)
 		{
-			int iMsg = msg.message;
-			if (iMsg == KK_Show)
+			if (msg.message == KK_Show)
 			{
 				WinShow();
 			}

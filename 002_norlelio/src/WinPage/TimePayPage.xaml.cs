@@ -38,7 +38,7 @@ namespace norlelio.WinPage
             }
             set
             {
-                SetValue(PayStateProperty, (object)value);
+                SetValue(PayStateProperty, value);
             }
         }
 

@@ -34,7 +34,7 @@ namespace norlelio.WinPage
             }
             set
             {
-                SetValue(PayStateProperty, (object)value);
+                SetValue(PayStateProperty, value);
             }
         }
         public WB_PayPage()

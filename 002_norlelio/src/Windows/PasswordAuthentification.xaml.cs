@@ -21,12 +21,12 @@ namespace norlelio.Windows
             // Captured when the popup opens, so the reset reaches this instance even if
             // DataContext changes.
             var viewModel = this.DataContext as PasswordAuthentificationViewModel;
-            // Period -1 fires this once, 1500 ms after opening, on a thread-pool thread rather
+            // No period: this fires once, 1500 ms after opening, on a thread-pool thread rather
             // than the UI thread.
             new Timer(a =>
             {
                 viewModel.ToolTips = false;
-            }, null, 1500, -1);
+            }, null, 1500, Timeout.Infinite);
         }
     }
 }

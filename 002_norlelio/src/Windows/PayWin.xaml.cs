@@ -62,10 +62,10 @@ namespace norlelio.Windows
             (TimePayModelDataContext as TimePayViewModel)?.Cleanup();
             (SvipPayModelDataContext as SvipPayViewModel)?.Cleanup();
             ViewModelLocator.UserLogInfo.StopSaleCountDown();
-            System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ViewModelLocator.UserLogInfo.UpdateUserInfo(); ;
-            }));
+                ViewModelLocator.UserLogInfo.UpdateUserInfo();
+            });
         }
     }
 }

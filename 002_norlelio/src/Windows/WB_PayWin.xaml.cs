@@ -42,10 +42,10 @@ namespace norlelio.Windows
         {
             (PayModelDataContext as PayViewModel)?.Cleanup();
             ViewModelLocator.UserLogInfo.StopSaleCountDown();
-            System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ViewModelLocator.UserLogInfo.UpdateUserInfo(); ;
-            }));
+                ViewModelLocator.UserLogInfo.UpdateUserInfo();
+            });
         }
     }
 }
