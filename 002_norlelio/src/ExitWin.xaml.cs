@@ -1,6 +1,4 @@
-using GalaSoft.MvvmLight.Threading;
 using norlelio.UI.Windows;
-using System.Windows.Media.Animation;
 
 
 namespace norlelio

@@ -1,11 +1,3 @@
-using System.Management;
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-using System.Windows;
-using System.Windows.Controls;
-using System.Timers;
-using norlelio.ViewModel;
-
 namespace norlelio
 {
     /// <summary>

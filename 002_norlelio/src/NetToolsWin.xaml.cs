@@ -5,14 +5,10 @@ using norlelio.ViewModel;
 using norlelio.Windows;
 using briredor.Tools;
 using System;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using briredor.KKLog;
 using briredor.Extension;
-using System.IO;
 using System.Diagnostics;
-using briredor.BLL.Model;
 using System.Reflection;
 using norlelio.BLL.AcceleService;
 

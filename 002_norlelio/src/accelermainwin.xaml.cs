@@ -13,13 +13,11 @@ using briredor.BLL.Mode;
 using briredor.Tools;
 using System;
 using System.ComponentModel;
-using System.Management;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using Birdlog = briredor.KKLog.KKLogServer;
 using MessageBoxResult = norlelio.ViewModel.MessageBoxResult;
 
 namespace norlelio

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using briredor.Tools;
 
 namespace norlelio.WinPage
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using norlelio.ViewModel;
-using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Command;
 using System.Collections.ObjectModel;
 using norlelio.Windows;

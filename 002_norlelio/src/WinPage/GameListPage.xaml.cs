@@ -2,18 +2,9 @@ namespace norlelio.WinPage
 {
     using System.Windows.Controls;
     using System.Windows;
-    using briredor.BLL;
-    using briredor.BLL.Mode;
     using System.Collections.Generic;
     using norlelio.ViewModel;
-    using briredor.Tools;
-    using norlelio.WinPage;
-    using GalaSoft.MvvmLight.Command;
-    using GalaSoft.MvvmLight.Messaging;
-    using norlelio.UI.Command;
-    using GalaSoft.MvvmLight.Threading;
     using System.Windows.Input;
-    using norlelio.Windows;
 
     /// <summary>
     /// GameListPage.xaml 的交互逻辑

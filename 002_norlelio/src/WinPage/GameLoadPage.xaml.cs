@@ -1,7 +1,6 @@
 namespace norlelio.WinPage
 {
     using System.Windows.Controls;
-    using System.Windows;
     /// <summary>
     /// GameLoadPage.xaml 的交互逻辑
     /// </summary>

@@ -1,7 +1,4 @@
-using norlelio.ViewModel;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 
 namespace norlelio.WinPage
 {

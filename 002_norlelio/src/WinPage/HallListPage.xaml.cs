@@ -3,7 +3,6 @@ using norlelio.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 
 namespace norlelio.WinPage
 {

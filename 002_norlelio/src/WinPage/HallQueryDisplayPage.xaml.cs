@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using norlelio.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 
 namespace norlelio.WinPage
 {

@@ -2,7 +2,6 @@ using norlelio.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 using GalaSoft.MvvmLight.Command;
 
 namespace norlelio.WinPage

@@ -1,10 +1,7 @@
-using GalaSoft.MvvmLight.Threading;
 using norlelio.ViewModel;
 using System;
 using System.Threading;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace norlelio.WinPage
 {

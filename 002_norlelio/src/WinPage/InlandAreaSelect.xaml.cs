@@ -3,18 +3,10 @@ namespace norlelio.WinPage
     using System.Windows.Controls;
     using System.Windows;
     using GalaSoft.MvvmLight.Command;
-    using GalaSoft.MvvmLight.Messaging;
     using System.Windows.Input;
 
     using norlelio.ViewModel;
-
-    using briredor.BLL;
-    using briredor.BLL.Mode;
     using norlelio.UI.Command;
-    using briredor.BLL.Model;
-    using System.Linq.Expressions;
-    using Newtonsoft.Json.Linq;
-    using GalaSoft.MvvmLight.Ioc;
 
     /// <summary>
     /// InlandAreaSelect.xaml 的交互逻辑

@@ -3,17 +3,11 @@ namespace norlelio.WinPage
     using System.Windows.Controls;
     using System.Windows;
     using GalaSoft.MvvmLight.Command;
-    using GalaSoft.MvvmLight.Messaging;
     using System.Windows.Input;
 
     using norlelio.ViewModel;
-
-    using briredor.BLL;
     using briredor.BLL.Mode;
     using briredor.Tools;
-    using Newtonsoft.Json.Linq;
-    using briredor.BLL.Model;
-    using norlelio.Windows;
 
     /// <summary>
     /// InlandGameList.xaml 的交互逻辑

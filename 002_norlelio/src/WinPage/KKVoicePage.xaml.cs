@@ -1,11 +1,7 @@
 using GalaSoft.MvvmLight.Threading;
-using norlelio.UI.ListBox;
-using norlelio.UI.Windows;
 using norlelio.ViewModel;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 
 namespace norlelio.WinPage
 {

@@ -6,16 +6,10 @@ namespace norlelio.WinPage
 
     using norlelio.Windows;
     using norlelio.ViewModel;
-    using norlelio.UI.Command;
 
     using briredor.Tools;
-    using briredor.BLL;
-    using briredor.BLL.Mode;
 
     using GalaSoft.MvvmLight.Command;
-
-    using System.Windows.Forms;
-    using System.Threading.Tasks;
     /// <summary>
     /// New_UserInfoPage.xaml 的交互逻辑
     /// </summary>

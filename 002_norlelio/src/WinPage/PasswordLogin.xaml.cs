@@ -1,9 +1,6 @@
 namespace norlelio.WinPage
 {
-    using System.Windows;
     using System.Windows.Controls;
-    
-    using GalaSoft.MvvmLight.Messaging;
 
 
     /// <summary>

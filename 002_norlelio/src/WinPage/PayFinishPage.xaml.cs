@@ -1,6 +1,4 @@
-using System.Windows;
 using System.Windows.Controls;
-using norlelio.ViewModel;
 namespace norlelio.WinPage
 {
 	/// <summary>

@@ -1,6 +1,5 @@
 using norlelio.LocalModel;
 using norlelio.Windows;
-using briredor.BLL.NetService;
 using briredor.Tools;
 using System;
 using System.Threading.Tasks;

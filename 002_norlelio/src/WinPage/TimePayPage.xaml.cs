@@ -1,17 +1,12 @@
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using norlelio.BLL;
 using norlelio.LocalModel;
 using norlelio.ViewModel;
 using briredor.Tools;
 using norlelio.Windows;
-using briredor.KKLog;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
 using System.Threading.Tasks;
-using briredor.BLL.NetService;
 
 namespace norlelio.WinPage
 {

@@ -1,17 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using norlelio.BLL.AcceleService;
-using norlelio.BLL.Model;
 using norlelio.ViewModel;
-using briredor.KKLog;
-using briredor.Tools;
-using briredor.BLL.NetService;
-using GalaSoft.MvvmLight.Command;
-using norlelio.Windows;
-using GalaSoft.MvvmLight.Threading;
-using norlelio.LocalModel;
-using norlelio.UI.Windows;
 
 namespace norlelio.WinPage
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using norlelio.Windows;
 using norlelio.BLL.Model;
 using norlelio.ViewModel;
 using briredor.Tools;

@@ -4,10 +4,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using norlelio.ViewModel;
 using norlelio.Windows;
-using briredor.KKLog;
 using briredor.Tools;
-using norlelio.BLL.AcceleService;
-using norlelio.BLL.Model;
 
 namespace norlelio.WinPage
 {

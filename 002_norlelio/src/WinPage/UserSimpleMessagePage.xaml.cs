@@ -1,13 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using norlelio.ViewModel;
-using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Threading;
-using norlelio.LocalModel;
-using briredor.KKLog;
-using briredor.Tools;
-using norlelio.BLL.Model;
-using briredor.BLL.Model;
 namespace norlelio.WinPage
 {
     /// <summary>

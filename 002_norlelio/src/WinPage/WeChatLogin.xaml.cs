@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using GalaSoft.MvvmLight.Threading;
-using norlelio.LocalModel;
 using norlelio.ViewModel;
 
 namespace norlelio.WinPage

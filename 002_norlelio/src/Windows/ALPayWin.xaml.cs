@@ -1,20 +1,13 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using GalaSoft.MvvmLight.Command;
-using norlelio.BLL;
-using norlelio.BLL.Model;
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using briredor.BLL.NetService;
 using briredor.BLL.Model;
 using briredor.KKLog;
-using briredor.Tools;
 using System.Diagnostics;
 using norlelio.LocalModel;
-using GalaSoft.MvvmLight.Threading;
 using System.Windows.Threading;
-using norlelio.BLL.AcceleService;
 
 namespace norlelio.Windows
 {

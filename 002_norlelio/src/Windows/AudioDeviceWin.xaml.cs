@@ -1,9 +1,5 @@
-using GalaSoft.MvvmLight.Command;
 using norlelio.ViewModel;
-using Microsoft.Win32;
 using System;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace norlelio.Windows
 {

@@ -1,6 +1,3 @@
-using System.Windows.Controls;
-using System.Windows;
-
 namespace norlelio.Windows {
     /// <summary>
     /// Interaction logic for ConsoleSetWin.xaml

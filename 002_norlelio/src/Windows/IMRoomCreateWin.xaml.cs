@@ -1,7 +1,6 @@
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace norlelio.Windows
 {

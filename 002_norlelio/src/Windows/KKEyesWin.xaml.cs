@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using norlelio.BLL.AcceleService;
 using norlelio.UI.Windows;
 using norlelio.ViewModel;

@@ -1,8 +1,6 @@
 using norlelio.ViewModel;
 using System;
 using System.Threading;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace norlelio.Windows
 {

@@ -1,7 +1,6 @@
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using norlelio.WinPage;
-using System;
 using System.Windows;
 
 namespace norlelio.Windows

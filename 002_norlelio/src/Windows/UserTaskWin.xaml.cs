@@ -2,7 +2,6 @@ using norlelio.UI.Windows;
 using briredor.Tools;
 using norlelio.ViewModel;
 using System.Diagnostics;
-using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace norlelio.Windows

@@ -5,7 +5,6 @@ using norlelio.ViewModel;
 using QRCoder;
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 
