@@ -307,8 +307,8 @@ namespace norlelio
             p1.StartInfo.UseShellExecute = false;
             p1.StartInfo.CreateNoWindow = true;
             // Both stay -1 until the matching exit code is read; success needs both to be 0.
-            int s1 = -1;
-            int s2 = -1;
+            int winsockExit = -1;
+            int flushExit = -1;
 
             try
             {
@@ -317,12 +317,12 @@ namespace norlelio
                 // No timeout here, so the command blocks until netsh exits. ipconfig runs only
                 // after that.
                 p.WaitForExit();
-                s1 = p.ExitCode;
+                winsockExit = p.ExitCode;
 
                 p1.Start();
 
                 p1.WaitForExit(10000);
-                s2 = p1.ExitCode;
+                flushExit = p1.ExitCode;
                 // Runs only when both processes started and both exit codes were read without an
                 // exception.
                 ShadowsockServiceHelper.ClosedProxy();
@@ -335,7 +335,7 @@ namespace norlelio
             finally
             {
                 string message;
-                if (s1 == 0 && s2 == 0)
+                if (winsockExit == 0 && flushExit == 0)
                 {
                     message = "重置成功,请重新启动电脑。";
                     KKLogServer.Instance.LogPost(new KKLocalNetOperateAction() { NetOperateStatus = LocalNetOperater.NetRest }, ViewModelLocator.UserLogInfo?.UserInfo?.UID);

@@ -53,7 +53,7 @@ namespace norlelio.WinPage
 						{
 							if (p.Result.IsInit)
 							{
-								base.DataContext = p.Result;
+								DataContext = p.Result;
 								PayState = PayPageStatus.Successful;
 							}
 							else

@@ -19,7 +19,7 @@ namespace norlelio.WinPage
 		/// </summary>
 		private void Register_Loaded(object sender, RoutedEventArgs e)
 		{
-			base.DataContext = new RegisterViewModel();
+			DataContext = new RegisterViewModel();
 		}
 	}
 }
