@@ -285,27 +285,27 @@ namespace norlelio
                         localGameNode = localGameNode.OrderBy(x => x.User_Connected).ToList();
                         localGameNode.FirstOrDefault().Recommend = true;
 
-                        int last_index = localGameNode.FindIndex(x => x.Is_Last_Conn);
+                        int lastUsedIndex = localGameNode.FindIndex(x => x.Is_Last_Conn);
 
-                        int _last_index = 0;
+                        int keptIndex = 0;
 
                         // The last-used node moves to index 1, right after the recommended node.
                         // At index 0 it is already the recommended node and stays put; -1 means
                         // there is none.
-                        if (last_index > 0)
+                        if (lastUsedIndex > 0)
                         {
-                            var last = localGameNode[last_index];
-                            localGameNode.RemoveAt(last_index);
+                            var last = localGameNode[lastUsedIndex];
+                            localGameNode.RemoveAt(lastUsedIndex);
                             localGameNode.Insert(1, last);
                         }
 
                         // Only the first node still flagged keeps Is_Last_Conn. For example, if
                         // nodes 0 and 5 are flagged, nothing moves and node 5 is cleared.
-                        _last_index = localGameNode.FindIndex(x => x.Is_Last_Conn);
+                        keptIndex = localGameNode.FindIndex(x => x.Is_Last_Conn);
 
                         for (int i = 0; i < localGameNode.Count; i++)
                         {
-                            if (i != _last_index)
+                            if (i != keptIndex)
                             {
                                 localGameNode[i].Is_Last_Conn = false;
                             }

@@ -353,20 +353,20 @@ namespace norlelio.Windows
                         nodes.FirstOrDefault().Recommend = true;
                         // The last-used node moves to index 1, just under the recommendation. It
                         // stays put if it is already first (index 0) or absent (-1).
-                        int firstindex = nodes.FindIndex(x => x.Is_Last_Conn);
-                        int lastIndex = 0;
-                        if (firstindex > 0)
+                        int lastUsedIndex = nodes.FindIndex(x => x.Is_Last_Conn);
+                        int keptIndex = 0;
+                        if (lastUsedIndex > 0)
                         {
-                            LocalGameNode g = nodes[firstindex];
-                            nodes.RemoveAt(firstindex);
-                            nodes.Insert(1, g);
+                            LocalGameNode last = nodes[lastUsedIndex];
+                            nodes.RemoveAt(lastUsedIndex);
+                            nodes.Insert(1, last);
                         }
                         // Only the first node flagged as last used keeps the flag. With none
-                        // found, lastIndex is -1 and every flag is cleared.
-                        lastIndex = nodes.FindIndex(x => x.Is_Last_Conn);
+                        // found, keptIndex is -1 and every flag is cleared.
+                        keptIndex = nodes.FindIndex(x => x.Is_Last_Conn);
                         for (int i = 0; i < nodes.Count; i++)
                         {
-                            if (i != lastIndex)
+                            if (i != keptIndex)
                             {
                                 nodes[i].Is_Last_Conn = false;
                             }
