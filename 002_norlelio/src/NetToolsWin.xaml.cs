@@ -150,21 +150,21 @@ namespace norlelio
                 p.StartInfo.Arguments = "status tap0901";
                 p.Start();
                 p.WaitForExit(10000);
-                string res = string.Empty;
+                string output = string.Empty;
                 while (!p.StandardOutput.EndOfStream)
                 {
-                    res += p.StandardOutput.ReadLine();
+                    output += p.StandardOutput.ReadLine();
                 }
                 // Output lines are joined without separators before the case-insensitive match on
                 // "running".
-                if (res.ContainsEx("running", StringComparison.OrdinalIgnoreCase))
+                if (output.ContainsEx("running", StringComparison.OrdinalIgnoreCase))
                 {
                     result = 0;
                     // The finally block still runs after this return, so an already running
                     // adapter is reported as a successful install.
                     return;
                 }
-                if (res.ContainsEx("disabled", StringComparison.OrdinalIgnoreCase))
+                if (output.ContainsEx("disabled", StringComparison.OrdinalIgnoreCase))
                 {
                     Process p1 = new Process()
                     {

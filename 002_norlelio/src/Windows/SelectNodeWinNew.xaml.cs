@@ -320,12 +320,12 @@ namespace norlelio.Windows
                         // blocked-protocol hint shown on the UI thread.
                         if (localnodes.Any(x => x.Item2 < 0))
                         {
-                            int res = localnodes.RemoveAll(x => x.Item2 < 0);
+                            int removed = localnodes.RemoveAll(x => x.Item2 < 0);
                             if (localnodes.Count <= 0)
                             {
                                 NodeTimeOut = true;
                             }
-                            LogHepler.WriteLog($" remove :{res} timeout nodes", "log\\linelog.log", LogLevel.Error, 5 * 1024 * 1024, true, "nk");
+                            LogHepler.WriteLog($" remove :{removed} timeout nodes", "log\\linelog.log", LogLevel.Error, 5 * 1024 * 1024, true, "nk");
                         }
                         // Each non-real node takes the delay of the real node with the same IP
                         // plus one, e.g. a real node at 30 ms gives 31. A non-real node whose real
