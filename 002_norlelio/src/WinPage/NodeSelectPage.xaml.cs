@@ -1,20 +1,11 @@
 namespace norlelio.WinPage
 {
     using System.Windows.Controls;
-    using System.Windows;
     using GalaSoft.MvvmLight.Command;
-    using GalaSoft.MvvmLight.Messaging;
     using System.Windows.Input;
 
     using norlelio.ViewModel;
-
-    using briredor.BLL;
-    using briredor.BLL.Mode;
     using norlelio.UI.Command;
-    using briredor.BLL.Model;
-    using System.Linq.Expressions;
-    using Newtonsoft.Json.Linq;
-    using GalaSoft.MvvmLight.Ioc;
 
     /// <summary>
     /// NodeSelectPage.xaml 的交互逻辑
@@ -52,12 +43,12 @@ namespace norlelio.WinPage
         {
             if (item != null)
             {
-                var lgnode = item as LocalGameNode;
-                var lgnode2 = ViewModelLocator.LocalNode.SelectGamenNodeSource;
+                var clicked = item as LocalGameNode;
+                var current = ViewModelLocator.LocalNode.SelectGamenNodeSource;
                 // Network fields come from the clicked item, but GameInfo and SelectGameAreaInfo
                 // stay from the current selection, so picking a node keeps the chosen game and
                 // region. The item must be a LocalGameNode.
-                ViewModelLocator.LocalNode.SelectGamenNodeSource = new LocalGameNode { Delay = lgnode.Delay, GameInfo = lgnode2.GameInfo, IP = lgnode.IP, LossRate = lgnode.LossRate, Mode = lgnode.Mode, Domain = lgnode.Domain, NodeName = lgnode.NodeName, User_Connected = lgnode.User_Connected, SelectGameAreaInfo = lgnode2.SelectGameAreaInfo, Port = lgnode.Port };
+                ViewModelLocator.LocalNode.SelectGamenNodeSource = new LocalGameNode { Delay = clicked.Delay, GameInfo = current.GameInfo, IP = clicked.IP, LossRate = clicked.LossRate, Mode = clicked.Mode, Domain = clicked.Domain, NodeName = clicked.NodeName, User_Connected = clicked.User_Connected, SelectGameAreaInfo = current.SelectGameAreaInfo, Port = clicked.Port };
             }
         }
     }

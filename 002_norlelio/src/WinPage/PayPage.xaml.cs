@@ -1,6 +1,5 @@
 using norlelio.LocalModel;
 using norlelio.Windows;
-using briredor.BLL.NetService;
 using briredor.Tools;
 using System;
 using System.Threading.Tasks;
@@ -54,7 +53,7 @@ namespace norlelio.WinPage
 						{
 							if (p.Result.IsInit)
 							{
-								base.DataContext = p.Result;
+								DataContext = p.Result;
 								PayState = PayPageStatus.Successful;
 							}
 							else

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using norlelio.Windows;
 using norlelio.BLL.Model;
 using norlelio.ViewModel;
 using briredor.Tools;
@@ -58,10 +57,10 @@ namespace norlelio.WinPage
 
         private void Selected(object sender)
         {
-            var obj = sender as TabControl;
+            var tabControl = sender as TabControl;
             // SelectedIndex is -1 when nothing is selected, so it is forced to the first tab.
-            if (obj.SelectedIndex <= 0)
-                obj.SelectedIndex = 0;
+            if (tabControl.SelectedIndex <= 0)
+                tabControl.SelectedIndex = 0;
         }
 
         private void UserGameList_Loaded(object sender, RoutedEventArgs e)

@@ -1,7 +1,6 @@
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using norlelio.WinPage;
-using System;
 using System.Windows;
 
 namespace norlelio.Windows
@@ -62,10 +61,10 @@ namespace norlelio.Windows
             (TimePayModelDataContext as TimePayViewModel)?.Cleanup();
             (SvipPayModelDataContext as SvipPayViewModel)?.Cleanup();
             ViewModelLocator.UserLogInfo.StopSaleCountDown();
-            System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ViewModelLocator.UserLogInfo.UpdateUserInfo(); ;
-            }));
+                ViewModelLocator.UserLogInfo.UpdateUserInfo();
+            });
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Collections;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
@@ -12,7 +11,6 @@ using norlelio.ViewModel;
 using norlelio.WinPage;
 using briredor.BLL.Mode;
 using briredor.Tools;
-using briredor.Extension;
 using briredor.BLL.Model;
 using norlelio.LocalModel;
 using briredor.BLL.NetService;
@@ -251,7 +249,7 @@ namespace norlelio.Windows
                     new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, serverid, "0", netModeType);
                     detail.Fire();
                     List<LocalGameNode> nodes = new List<LocalGameNode>();
-                    if ((int)detail.Code.Value == 200 && detail.GameNodeList.List.Count() > 0)
+                    if (detail.Code.Value == NetCodeValue.Ok && detail.GameNodeList.List.Count() > 0)
                     {
                         // When ICMP is unavailable, the stored setting switches to TCP probing for
                         // this and later fetches.
@@ -322,12 +320,12 @@ namespace norlelio.Windows
                         // blocked-protocol hint shown on the UI thread.
                         if (localnodes.Any(x => x.Item2 < 0))
                         {
-                            int res = localnodes.RemoveAll(x => x.Item2 < 0);
+                            int removed = localnodes.RemoveAll(x => x.Item2 < 0);
                             if (localnodes.Count <= 0)
                             {
                                 NodeTimeOut = true;
                             }
-                            LogHepler.WriteLog($" remove :{res} timeout nodes", "log\\linelog.log", LogLevel.Error, 5 * 1024 * 1024, true, "nk");
+                            LogHepler.WriteLog($" remove :{removed} timeout nodes", "log\\linelog.log", LogLevel.Error, 5 * 1024 * 1024, true, "nk");
                         }
                         // Each non-real node takes the delay of the real node with the same IP
                         // plus one, e.g. a real node at 30 ms gives 31. A non-real node whose real
@@ -355,20 +353,20 @@ namespace norlelio.Windows
                         nodes.FirstOrDefault().Recommend = true;
                         // The last-used node moves to index 1, just under the recommendation. It
                         // stays put if it is already first (index 0) or absent (-1).
-                        int firstindex = nodes.FindIndex(x => x.Is_Last_Conn);
-                        int lastIndex = 0;
-                        if (firstindex > 0)
+                        int lastUsedIndex = nodes.FindIndex(x => x.Is_Last_Conn);
+                        int keptIndex = 0;
+                        if (lastUsedIndex > 0)
                         {
-                            LocalGameNode g = nodes[firstindex];
-                            nodes.RemoveAt(firstindex);
-                            nodes.Insert(1, g);
+                            LocalGameNode last = nodes[lastUsedIndex];
+                            nodes.RemoveAt(lastUsedIndex);
+                            nodes.Insert(1, last);
                         }
                         // Only the first node flagged as last used keeps the flag. With none
-                        // found, lastIndex is -1 and every flag is cleared.
-                        lastIndex = nodes.FindIndex(x => x.Is_Last_Conn);
+                        // found, keptIndex is -1 and every flag is cleared.
+                        keptIndex = nodes.FindIndex(x => x.Is_Last_Conn);
                         for (int i = 0; i < nodes.Count; i++)
                         {
-                            if (i != lastIndex)
+                            if (i != keptIndex)
                             {
                                 nodes[i].Is_Last_Conn = false;
                             }
@@ -378,7 +376,7 @@ namespace norlelio.Windows
                     {
                         // -2000 carries a message from the service, shown in the message window on
                         // the UI thread.
-                        if ((int)detail.Code.Value == -2000)
+                        if (detail.Code.Value == NetCodeValue.InvalidRequest)
                         {
                             ViewModelLocator.MessageWin.Message = detail.Message ?? "";
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { WindowManagementHelper.WinShow<MessageWin>(WindowsResources.MessageWin, WindowsResources.AccelerMain, true, ViewModelLocator.MessageWin); });

@@ -1,7 +1,6 @@
 using norlelio.UI.Windows;
 using norlelio.ViewModel;
 using norlelio.WinPage;
-using System;
 using System.Windows;
 
 namespace norlelio.Windows
@@ -42,10 +41,10 @@ namespace norlelio.Windows
         {
             (PayModelDataContext as PayViewModel)?.Cleanup();
             ViewModelLocator.UserLogInfo.StopSaleCountDown();
-            System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ViewModelLocator.UserLogInfo.UpdateUserInfo(); ;
-            }));
+                ViewModelLocator.UserLogInfo.UpdateUserInfo();
+            });
         }
     }
 }
