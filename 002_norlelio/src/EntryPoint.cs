@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
-using Birdlog = briredor.KKLog.KKLogServer;
 using norlelio.BLL.NetService;
-using norlelio.UI.Windows;
 using norlelio.Windows.WinControl;
 using norlelio.ViewModel;
 using briredor.NetService;
 using briredor.Tools;
-using Newtonsoft.Json;
 using System.Diagnostics;
 using briredor.KKLog;
-using static briredor.Tools.ErrorHelper;
 
 namespace norlelio
 {
