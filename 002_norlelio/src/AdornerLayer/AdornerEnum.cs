@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using briredor.Tools;
 
 namespace norlelio.AdornerLayer
 {

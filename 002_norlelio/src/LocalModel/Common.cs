@@ -1,28 +1,21 @@
 using System;
 using System.Collections.Generic;
-using LiveCharts;
 using LiveCharts.Wpf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.IO;
 using GalaSoft.MvvmLight;
-using Hardcodet.Wpf.TaskbarNotification;
 using System.Windows.Shapes;
 using briredor.Tools;
 using briredor.BLL.Model;
 using briredor.NetService;
 using briredor.BLL.Mode;
-using briredor.BLL;
 using System.Collections.ObjectModel;
-using ManageLiteAV;
 using briredor.Log;
 using briredor.Model;
-using System.Runtime.Remoting.Contexts;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using briredor;
 
 namespace norlelio.LocalModel
 {

@@ -1,6 +1,4 @@
-using briredor.BLL.Model;
 using System;
-using briredor;
 
 namespace norlelio.LocalModel
 {

@@ -1,4 +1,3 @@
-using briredor;
 using briredor.Tools;
 
 namespace norlelio.BLL.AcceleService

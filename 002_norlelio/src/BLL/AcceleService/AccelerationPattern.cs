@@ -1,8 +1,6 @@
 using System;
-using briredor;
 using briredor.BLL;
 using briredor.BLL.Model;
-using NamedPipeWrapper;
 
 namespace norlelio.BLL.AcceleService
 {

@@ -1,5 +1,4 @@
 using System;
-using System.IO.Pipes;
 using NamedPipeWrapper;
 using norlelio.Config;
 using System.Net.Sockets;

@@ -1,9 +1,7 @@
 using System;
 using System.IO.Pipes;
-using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using NamedPipeWrapper;
 using briredor.Tools;
 
 namespace norlelio.BLL.AcceleService

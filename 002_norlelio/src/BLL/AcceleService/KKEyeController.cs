@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using briredor.KKLog;
-using briredor.BLL.Model;
 using briredor.Model;
 
 namespace norlelio.BLL.AcceleService

@@ -1,7 +1,5 @@
 using norlelio.LocalModel;
-using briredor.BLL.Model;
 using briredor.Tools;
-using Microsoft.Win32.SafeHandles;
 using NamedPipeWrapper;
 using Newtonsoft.Json;
 using System;
@@ -11,10 +9,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.ServiceProcess;
 using System.Text;
 using System.Threading;
-using System.Windows;
 
 namespace norlelio.BLL.AcceleService
 {

@@ -1,4 +1,3 @@
-using NamedPipeWrapper;
 using System;
 using System.Diagnostics;
 using System.IO;

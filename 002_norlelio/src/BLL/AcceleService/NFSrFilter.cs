@@ -1,4 +1,3 @@
-using briredor.BLL.Model;
 using briredor.Tools;
 using System;
 using System.Diagnostics;

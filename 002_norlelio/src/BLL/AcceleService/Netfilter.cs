@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using briredor.BLL.Model;
 using briredor.Tools;
 
 namespace norlelio.BLL.AcceleService

@@ -3,10 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using norlelio.BLL.AcceleService;
 using briredor.BLL.Model;
 using briredor.Tools;
-using Microsoft.Win32;
 
 namespace norlelio.BLL.AcceleService
 {

@@ -1,4 +1,3 @@
-using GalaSoft.MvvmLight.Messaging;
 using norlelio.Properties;
 using briredor;
 using briredor.BLL.NetService;
@@ -10,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows.Automation.Peers;
 
 namespace norlelio.BLL.AcceleService
 {

@@ -1,6 +1,5 @@
 using norlelio.ViewModel;
 using briredor.Model;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace norlelio.UI.CustomControl

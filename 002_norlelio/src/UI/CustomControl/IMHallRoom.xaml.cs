@@ -2,7 +2,6 @@ using briredor.Model;
 using System.Windows;
 using System.Windows.Controls;
 using norlelio.ViewModel;
-using System.Windows.Threading;
 using Microsoft.Win32;
 using briredor.Tools;
 

@@ -1,7 +1,5 @@
-using norlelio.LocalModel;
 using norlelio.ViewModel;
 using briredor.Model;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace norlelio.UI.CustomControl

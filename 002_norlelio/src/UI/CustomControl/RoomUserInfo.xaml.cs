@@ -3,9 +3,7 @@ using norlelio.ViewModel;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using TIMSDK.Core.Client;
 
 namespace norlelio.UI.CustomControl
 {

@@ -1,4 +1,3 @@
-using norlelio.LocalModel;
 using norlelio.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

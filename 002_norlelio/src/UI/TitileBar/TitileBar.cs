@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using norlelio;
 using norlelio.BLL.Remote;
 using norlelio.UI.Button;
 using norlelio.UI.Command;

@@ -1,12 +1,9 @@
 using GalaSoft.MvvmLight.Threading;
 using briredor.Tools;
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Threading;
 using System.Windows;
-using System.Windows.Documents;
 
 namespace norlelio.AdornerLayer.norlelio.Adorner
 {
