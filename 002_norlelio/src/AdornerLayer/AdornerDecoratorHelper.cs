@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Windows;
 
-namespace norlelio.AdornerLayer.norlelio.Adorner
+namespace norlelio.AdornerLayer
 {
     /// <summary>
     /// Attached properties that place one adorner of a chosen type on a control and show or hide
