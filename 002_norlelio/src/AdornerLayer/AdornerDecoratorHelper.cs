@@ -64,7 +64,7 @@ namespace norlelio.AdornerLayer
             // removal in AdornerCreat keeps it to one.
             control.Loaded += new RoutedEventHandler((a, b) =>
             {
-                AdornerCreat(control, AdornerDecoratorHelper.GetAdornerType(o));
+                AdornerCreat(control, GetAdornerType(o));
             });
         }
 
@@ -116,14 +116,14 @@ namespace norlelio.AdornerLayer
                         }
                     }
                     //1整合主类型和与之匹配的子类型,2 根据子类型判断具体实现
-                    var typeEnum = BuildType(Assembly.GetExecutingAssembly().GetName().Name + "." + type.GetDescription());//主类型与之相匹配
+                    var adornerType = BuildType(Assembly.GetExecutingAssembly().GetName().Name + "." + type.GetDescription());//主类型与之相匹配
                     // Creates the class of that name in this assembly, ignoring case, with the
                     // control as the constructor argument; a missing name gives null.
-                    var obj = Assembly.GetExecutingAssembly().CreateInstance(typeEnum.FullName, true, BindingFlags.Default, null, new object[] { control }, null, null);//适配
-                    if (obj == null) return;//没有获取到不显示
-                    layer.Add(obj as System.Windows.Documents.Adorner);
+                    var adorner = Assembly.GetExecutingAssembly().CreateInstance(adornerType.FullName, true, BindingFlags.Default, null, new object[] { control }, null, null);//适配
+                    if (adorner == null) return;//没有获取到不显示
+                    layer.Add(adorner as System.Windows.Documents.Adorner);
                     // Applies an IsAdorner of false that was set before the adorner existed.
-                    if (!AdornerDecoratorHelper.GetIsAdorner(control))//初始化控制显示与关闭，不管当前是否失效
+                    if (!GetIsAdorner(control))//初始化控制显示与关闭，不管当前是否失效
                     {
                         AdornerExplicitOrImplicit(control, false);
                     }
@@ -141,7 +141,7 @@ namespace norlelio.AdornerLayer
         /// Sets every adorner of the control to Visible or Collapsed; collapsed adorners stay in
         /// the layer.
         /// </summary>
-        private static void AdornerExplicitOrImplicit(object o, bool b)
+        private static void AdornerExplicitOrImplicit(object o, bool visible)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace norlelio.AdornerLayer
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
-                            ads[i].Visibility = b ? Visibility.Visible : Visibility.Collapsed;
+                            ads[i].Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
                         });
                     }
                 });
