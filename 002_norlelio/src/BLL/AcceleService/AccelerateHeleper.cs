@@ -40,7 +40,7 @@ namespace norlelio.BLL.AcceleService
         /// The server is created on first access; Lazy's default mode runs the factory once even if
         /// several threads ask at the same time.
         /// </summary>
-        public static AccelerateServer Instance => AccelerateHeleper.lazy.Value;
+        public static AccelerateServer Instance => lazy.Value;
         public static List<Task> StopTasks => _StopTasks;
         #endregion
         /// <summary>
@@ -162,7 +162,7 @@ namespace norlelio.BLL.AcceleService
                         {
                             // An unreadable saved mode is replaced with the first mode's
                             // description, so later lookups by description can find it.
-                            ViewModelLocator.LocalNode.SelectGamenNodeSource.Mode = ((NetModeType)fireModes[0]).GetDescription();
+                            ViewModelLocator.LocalNode.SelectGamenNodeSource.Mode = fireModes[0].GetDescription();
                         }
                         modes = fireModes.ToList();
                     }
@@ -185,7 +185,7 @@ namespace norlelio.BLL.AcceleService
                             ViewModelLocator.LocalNode.Detail = ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.Area == NetworkArea.Foreign ?
                                 new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, x, (int)OperatorType) : new NetGameDetail(ViewModelLocator.UserLogInfo.UserInfo.Token, ViewModelLocator.LocalNode.SelectGamenNodeSource.GameInfo.ID, ViewModelLocator.LocalNode.SelectGamenNodeSource.SelectGameAreaInfo?.ServerID, ViewModelLocator.LocalNode.SelectGamenNodeSource.SelectGameAreaInfo?.SrcID, x);
                             //获取游戏详细的资料
-                            ((NetBase)ViewModelLocator.LocalNode.Detail).Fire();
+                            ViewModelLocator.LocalNode.Detail.Fire();
                             //得到节点资料就停止获取
                             if (ViewModelLocator.LocalNode.Detail.GameNodeList?.List?.Count > 0)
                             {
@@ -290,8 +290,8 @@ namespace norlelio.BLL.AcceleService
             {
                 // Background stops are kept in StopTasks so other code can wait for them to
                 // finish.
-                var _StopTask = Task.Factory.StartNew(() => { Instance?.Stop(); });
-                _StopTasks?.Add(_StopTask);
+                var stopTask = Task.Factory.StartNew(() => { Instance?.Stop(); });
+                _StopTasks?.Add(stopTask);
             }
             else
             {

@@ -67,13 +67,13 @@ namespace norlelio.BLL.AcceleService
             int proxyport = Snippets.GetPort(int.Parse("19728"));
             // This line and the failure messages below log to the absolute path under
             // BaseDirectory.
-            LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+            LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
 
             //启动sscontroller
             bool ss = this.pSSController.Start(ssconfig, isTcpNodelay, true, proxyport);
             if (ss == false)
             {
-                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
                 // Nothing else has been started yet, so there is nothing to stop.
                 return false;
             }
@@ -82,7 +82,7 @@ namespace norlelio.BLL.AcceleService
             bool ret = this.pNFController.PipStart(processes, "127.0.0.1", proxyport.ToString(), limit_processes, limit_speed, bypassdns, false, dnsserver, ingress_address: ingress_address);
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
                 // Stop shuts down both controllers, so the proxy started above is closed as well.
                 this.Stop();
             }
@@ -105,7 +105,7 @@ namespace norlelio.BLL.AcceleService
             // and port, and ICMP is always passed as off.
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
                 this.Stop();
             }
 
@@ -123,14 +123,14 @@ namespace norlelio.BLL.AcceleService
         {
             //获取可用端口
             int proxyport = Snippets.GetPort(int.Parse("19728"));
-            LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+            LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
 
             //启动sscontroller
             bool ss = this.pSSController.Start(ssconfig, isTcpNodelay, true, proxyport);
             // Same order as the first overload: proxy first, then the redirector pointed at it.
             if (ss == false)
             {
-                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start sscontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
                 return false;
             }
 
@@ -140,7 +140,7 @@ namespace norlelio.BLL.AcceleService
             // address.
             if (ret == false)
             {
-                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + Netfilter.netfilterlog, LogLevel.INFO);
+                LogHepler.WriteLog("start pnfcontroller failed", AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
                 this.Stop();
             }
 

@@ -80,7 +80,7 @@ namespace norlelio.BLL.AcceleService
                 Instance.ErrorDataReceived += OnOutputDataReceived;
                 Instance.StartInfo.Verb = "runas";
                 // State must be Starting before launch, or the handler ignores the first lines.
-                State = norlelio.BLL.AcceleService.State.Starting;
+                State = State.Starting;
                 Instance.Start();
                 Instance.BeginOutputReadLine();
                 Instance.BeginErrorReadLine();
@@ -90,9 +90,9 @@ namespace norlelio.BLL.AcceleService
                 for (int i = 0; i < 1000; i++)
                 {
                     Thread.Sleep(10);
-                    if (State == norlelio.BLL.AcceleService.State.Started)
+                    if (State == State.Started)
                         return true;
-                    else if (State == norlelio.BLL.AcceleService.State.Stopped)
+                    else if (State == State.Stopped)
                     {
                         LogHepler.WriteLog($"SS 进程启动失败", System.AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog);
                         Stop();
@@ -135,27 +135,27 @@ namespace norlelio.BLL.AcceleService
                 }
                 // Only lines seen during Starting change State; later output is only logged, and
                 // only in super mode.
-                if (State == norlelio.BLL.AcceleService.State.Starting)
+                if (State == State.Starting)
                 {
                     // A process that has exited during startup counts as stopped, whatever the
                     // line says.
                     if (Instance.HasExited)
                     {
-                        State = norlelio.BLL.AcceleService.State.Stopped;
+                        State = State.Stopped;
                         return;
                     }
                     // "listening at" means ready; stdout reading stops after this, while stderr
                     // keeps reaching the handler.
                     if (e.Data.Contains("listening at"))
                     {
-                        State = norlelio.BLL.AcceleService.State.Started;
+                        State = State.Started;
                         Instance.OutputDataReceived -= OnOutputDataReceived;
                         Instance.CancelOutputRead();
                     }
                     else if (e.Data.Contains("Invalid config path") || e.Data.Contains("usage"))
                     {
                         // Config or usage text means kkproxy rejected its arguments.
-                        State = norlelio.BLL.AcceleService.State.Stopped;
+                        State = State.Stopped;
                     }
                 }
             }
