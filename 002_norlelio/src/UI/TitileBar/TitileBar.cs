@@ -343,8 +343,8 @@ namespace norlelio.UI.TitileBar
         {
 
             // The target is the UserPanel whose context menu is closed when the pointer leaves it.
-            var t = target as UserPanel;
-            t.ContextMenu.IsOpen = false;
+            var panel = target as UserPanel;
+            panel.ContextMenu.IsOpen = false;
         }
         /// <summary>
         /// Dispatches on the menu item's header text. Headers must match these strings exactly, so
@@ -354,11 +354,11 @@ namespace norlelio.UI.TitileBar
         {
             if (target != null)
             {
-                var obj = (target as MenuItem).Header;
-                if (obj != null)
+                var header = (target as MenuItem).Header;
+                if (header != null)
                 {
                     // A header that is not a string becomes null here and matches no case.
-                    switch (obj as string)
+                    switch (header as string)
                     {
                         case "系统设置":
                             {
@@ -419,7 +419,7 @@ namespace norlelio.UI.TitileBar
         private void MenuClick(object target, ExecutedRoutedEventArgs e)
         {
 
-            var param = e.Parameter as ImageButton;
+            var button = e.Parameter as ImageButton;
             if (!CommandBindings.Contains(MenuIemCommand))
             {
                 // The menu item command is created lazily, during the first menu click, and is
@@ -432,19 +432,19 @@ namespace norlelio.UI.TitileBar
             // the button pressed.
             if (ViewModelLocator.UserLogInfo.LoginState == LocalModel.LoginStatus.Login)
             {
-                param.ContextMenu = (ContextMenu)Application.Current.Resources["LoginMenu"];
-                param.ContextMenu.PlacementTarget = param;
-                param.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                button.ContextMenu = (ContextMenu)Application.Current.Resources["LoginMenu"];
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             }
             else
             {
-                param.ContextMenu = (ContextMenu)Application.Current.Resources["NoLoginMenu"];
-                param.ContextMenu.PlacementTarget = param;
-                param.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                button.ContextMenu = (ContextMenu)Application.Current.Resources["NoLoginMenu"];
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             }
             // Opened only after the menu and its placement are set, so it appears beneath the
             // button.
-            param.ContextMenu.IsOpen = true;
+            button.ContextMenu.IsOpen = true;
         }
 
         #endregion
