@@ -60,13 +60,13 @@ namespace norlelio.BLL.AcceleService
                 {
                     try
                     {
-                        foreach (Process kill in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(dirverSetup)))
+                        foreach (Process process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(dirverSetup)))
                         {
                             for (int i = 0; i < 10; i++)
                             {
                                 try
                                 {
-                                    kill.Kill();
+                                    process.Kill();
                                 }
                                 catch
                                 {
@@ -131,10 +131,10 @@ namespace norlelio.BLL.AcceleService
             return RunDirverSetup($"-u {NF_DirverName}");
         }
 
-        static bool isValidFileContent(string filePath1, string filePath2)
+        static bool isValidFileContent(string localFile, string clientFile)
         {
-            string md5local = HashHelper.MD5File(filePath1);
-            string md5client = HashHelper.MD5File(filePath2);
+            string md5local = HashHelper.MD5File(localFile);
+            string md5client = HashHelper.MD5File(clientFile);
             LogHepler.WriteLog($"driver md5 local {md5local}", netsrfilterinitlog, LogLevel.Warning);
             LogHepler.WriteLog($"driver md5 client {md5client}", netsrfilterinitlog, LogLevel.Warning);
             return md5local.Equals(md5client);
@@ -150,11 +150,11 @@ namespace norlelio.BLL.AcceleService
             }
             catch { }
             var folder = Snippets.Is64BitOS() ? "x64" : "x86";
-            string dllFile = System.IO.Directory.GetCurrentDirectory() + "\\" + dirverDir + @"\" + folder + "\\gwfilter.sys";
+            string driverFile = System.IO.Directory.GetCurrentDirectory() + "\\" + dirverDir + @"\" + folder + "\\gwfilter.sys";
             // Sysnative exists only for a 32-bit process on a 64-bit OS; otherwise System32 is the
             // real folder.
-            string dstdllFile = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + (Snippets.Is64BitOS() && !Environment.Is64BitProcess ? @"\Sysnative" : @"\System32") + @"\drivers\" + NF_DirverName + ".sys";
-            if (isValidFileContent(dstdllFile, dllFile))
+            string dstDriverFile = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + (Snippets.Is64BitOS() && !Environment.Is64BitProcess ? @"\Sysnative" : @"\System32") + @"\drivers\" + NF_DirverName + ".sys";
+            if (isValidFileContent(dstDriverFile, driverFile))
             {
                 LogHepler.WriteLog($"driver is latest version", netsrfilterinitlog, LogLevel.Info);
                 if (CheackServiceRun())
@@ -167,7 +167,7 @@ namespace norlelio.BLL.AcceleService
                 StopService();
                 UnInstallDirver();
             }
-            File.Copy(dllFile, dstdllFile, true);
+            File.Copy(driverFile, dstDriverFile, true);
 
             LogHepler.WriteLog($"sys copy succeed", netsrfilterinitlog, LogLevel.Info);
 
@@ -175,9 +175,8 @@ namespace norlelio.BLL.AcceleService
         }
         public bool Start(out string filteraddress, string gateway, string remote_ip, string remote_port, int limit = 0)
         {
-            string gatewaystr = gateway;
             filteraddress = "";
-            if (gatewaystr == null)
+            if (gateway == null)
             {
                 LogHepler.WriteLog($"get defauletgateway failed", netsrfilterinitlog, LogLevel.Error);
                 return false;
@@ -209,7 +208,7 @@ namespace norlelio.BLL.AcceleService
                 ErrorHelper.ErrorPutting(e, "check last console info");
             }
             if (string.IsNullOrEmpty(filteraddress))
-                filteraddress = GetavailableIP(gatewaystr.ToString(), remote_ip, int.Parse(remote_port));
+                filteraddress = GetavailableIP(gateway, remote_ip, int.Parse(remote_port));
             return nFSController.PipStart(remote_ip, remote_port, filteraddress, limit);
         }
         public bool Start(out string filteraddress, string gateway, bool isTcpNoDelay, SSconfig ss_config, int limit = 0, string acl = "wd.db")
