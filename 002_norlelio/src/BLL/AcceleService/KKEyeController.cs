@@ -52,8 +52,8 @@ namespace norlelio.BLL.AcceleService
             kk_count = count;
             // max_delaycount is the interval in whole seconds, never below 1. For example, 60000
             // gives 60 and 500 gives 1.
-            int temp = kk_time / 1000;
-            max_delaycount = temp < 1 ? 1 : temp;
+            int seconds = kk_time / 1000;
+            max_delaycount = seconds < 1 ? 1 : seconds;
             delays.Clear();
             if (Directory.Exists("log"))
             {
@@ -204,24 +204,24 @@ namespace norlelio.BLL.AcceleService
             {
                 // A message that is not KKeyesData throws here and is caught below, so nothing is
                 // raised or posted for it.
-                var kPingTest = (KKeyesData)message;
+                var reading = (KKeyesData)message;
                 KKEyesDataChanged?.Invoke(connection, new KKEventArs
                 {
-                    Data = kPingTest
+                    Data = reading
                 });
                 // While the interval differs from the starting one, results are collected and only
                 // the worst (highest avg_delay) of each max_delaycount results is posted. With
                 // kk_time 60000 that is one post per 60 results. Otherwise every result is posted.
                 if (current_time_space != kk_time)
                 {
-                    delays.Add(((KKeyesData)message));
+                    delays.Add(reading);
                     if (delays.Count < max_delaycount)
                     {
                         return;
                     }
                     else
                     {
-                        kPingTest = delays.OrderByDescending(x => x.avg_delay).FirstOrDefault();
+                        reading = delays.OrderByDescending(x => x.avg_delay).FirstOrDefault();
                         delays.Clear();
                     }
                 }
@@ -230,8 +230,8 @@ namespace norlelio.BLL.AcceleService
                 {
                     GameID = game_info.ID,
                     NodeIP = game_node,
-                    Delay = kPingTest.avg_delay.ToString(),
-                    Loss = kPingTest.loss.ToString(),
+                    Delay = reading.avg_delay.ToString(),
+                    Loss = reading.loss.ToString(),
                     Mode = ViewModelLocator.LocalNode.CurrentAccelerGamenNodeSource.Mode
                 }, uid: ViewModelLocator.UserLogInfo?.UserInfo?.UID);
             }
