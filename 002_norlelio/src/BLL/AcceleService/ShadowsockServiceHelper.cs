@@ -70,17 +70,17 @@ namespace norlelio.BLL.AcceleService
                     ss_index = siteConfig.SiteNodes.FindIndex(x => x.IP == ip);
                 // PacFile is a JSON array of rule strings, for example
                 // ["@@@a.com","@@b.com","c.com"].
-                List<string> rulers = JsonConvert.DeserializeObject<string[]>(siteConfig.PacFile).ToList();
+                List<string> rules = JsonConvert.DeserializeObject<string[]>(siteConfig.PacFile).ToList();
                 // Rules starting with "@@@" name domains to send through the proxy: "@@@a.com"
                 // yields "a.com".
-                var ProxyDomains = rulers?.ToList().FindAll(x => x.StartsWith("@@@"))?.ToList().Select(x => x.Replace("@@@", "")).ToList();
+                var proxyDomains = rules?.ToList().FindAll(x => x.StartsWith("@@@"))?.ToList().Select(x => x.Replace("@@@", "")).ToList();
                 // Each rule that ContainsEx matches against such a domain, ignoring case, is
                 // removed, so for "a.com" both "@@a.com" and "||a.com" go.
-                if (ProxyDomains != null)
-                    ProxyDomains.ForEach(item => rulers.RemoveAll(x => x.ContainsEx(item, StringComparison.OrdinalIgnoreCase)));
-                // The remaining "@@" rules form the whitelist; they also stay in rulers, which is
+                if (proxyDomains != null)
+                    proxyDomains.ForEach(item => rules.RemoveAll(x => x.ContainsEx(item, StringComparison.OrdinalIgnoreCase)));
+                // The remaining "@@" rules form the whitelist; they also stay in rules, which is
                 // passed whole as the second list.
-                var white_site_rulers= rulers?.FindAll(x => x.StartsWith("@@"));
+                var white_site_rules= rules?.FindAll(x => x.StartsWith("@@"));
                 
                 shadowsocksController = new SocksRuntimeDeploy();
                 SSserver = siteConfig.SiteNodes[ss_index].Domain;
@@ -90,10 +90,10 @@ namespace norlelio.BLL.AcceleService
                 Port = string.IsNullOrWhiteSpace(port)?siteConfig.SiteNodes[ss_index].Tcp_Port:port;
                 // Connects by IP when the node has one, otherwise by domain; SSserver still
                 // records the domain for logging.
-                var _server = string.IsNullOrWhiteSpace(siteConfig.SiteNodes[ss_index].IP) ? siteConfig.SiteNodes[ss_index].Domain : siteConfig.SiteNodes[ss_index].IP;
+                var address = string.IsNullOrWhiteSpace(siteConfig.SiteNodes[ss_index].IP) ? siteConfig.SiteNodes[ss_index].Domain : siteConfig.SiteNodes[ss_index].IP;
                 CurrentServerConfig = new briredor.Tools.Server
                 {
-                    server = _server,
+                    server = address,
                     method = siteConfig.Method,
                     password = siteConfig.Password,
                     server_port = int.Parse(Port)
@@ -112,7 +112,7 @@ namespace norlelio.BLL.AcceleService
                         index = 0,
                         localPort = briredor.Tools.Snippets.GetPort(29727)
                     },
-                    pacbuilder=new Pacbuilder(white_site_rulers.ToArray(),rulers.ToArray(),false,false),
+                    pacbuilder=new Pacbuilder(white_site_rules.ToArray(),rules.ToArray(),false,false),
                     islog = EntryPoint.IsDebug,
                     isgoback=goback
                 };
@@ -218,8 +218,8 @@ namespace norlelio.BLL.AcceleService
                 registry.SetValue("AutoConfigURL", "");
                 // Running programs do not notice registry edits on their own; SETTINGS_CHANGED
                 // followed by REFRESH makes wininet reload them.
-                _settingsReturn = InternetSetOption(new IntPtr(0), INTERNET_OPTION_SETTINGS_CHANGED, new IntPtr(0), 0);
-                _refreshReturn = InternetSetOption(new IntPtr(0), INTERNET_OPTION_REFRESH, new IntPtr(0), 0);
+                _settingsReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
+                _refreshReturn = InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
             }
             catch (Exception ex)
             {
