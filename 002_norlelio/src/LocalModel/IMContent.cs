@@ -53,8 +53,8 @@ namespace norlelio.LocalModel
                 try
                 {
                     // Combine with a single part returns that part unchanged.
-                    string fliepath = System.IO.Path.Combine(new string[] { "userimage" });
-                    var tempiamge = Snippets.GetImageStream(fliepath, UserIcon, $"pack://application:,,,/norlelio;component/Resources/man.svg");
+                    string folder = System.IO.Path.Combine("userimage");
+                    var tempiamge = Snippets.GetImageStream(folder, UserIcon, $"pack://application:,,,/norlelio;component/Resources/man.svg");
                     if (tempiamge != null)
                     {
                         // A synchronous Invoke builds the bitmap on the UI thread, so bi is set
