@@ -12,7 +12,7 @@ namespace norlelio.LocalModel
         /// The default result is PageDefault with both check states Default, no user data, an empty
         /// message and no page DataContext.
         /// </summary>
-        public LoginPageResult() : this(PageStatues.PageDefault, (LocalCheckStatues.Default), (LoginStatues.Default),null, "")
+        public LoginPageResult() : this(PageStatues.PageDefault, LocalCheckStatues.Default, LoginStatues.Default,null, "")
         {
 
         }
