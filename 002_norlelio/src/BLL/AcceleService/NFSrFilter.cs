@@ -213,7 +213,7 @@ namespace norlelio.BLL.AcceleService
         }
         public bool Start(out string filteraddress, string gateway, bool isTcpNoDelay, SSconfig ss_config, int limit = 0, string acl = "wd.db")
         {
-            int redsocks_port = Snippets.GetPort(int.Parse("19728"));
+            int redsocks_port = Snippets.GetPort(19728);
             filteraddress = string.Empty;
             LogHepler.WriteLog($"red set port is {redsocks_port}", AppDomain.CurrentDomain.BaseDirectory + "\\" + netsrfilterinitlog, LogLevel.Warning);
             CheckConsoleAclFile(acl);

@@ -64,7 +64,7 @@ namespace norlelio.BLL.AcceleService
         public bool Start(List<string> processes, SSconfig ssconfig, bool isTcpNodelay, List<string> limit_processes = null, int limit_speed = 0, bool bypassdns = false, string dnsserver = "", string ingress_address = "")
         {
             //获取可用端口
-            int proxyport = Snippets.GetPort(int.Parse("19728"));
+            int proxyport = Snippets.GetPort(19728);
             // This line and the failure messages below log to the absolute path under
             // BaseDirectory.
             LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
@@ -122,7 +122,7 @@ namespace norlelio.BLL.AcceleService
         public bool Start(SSconfig ssconfig, LocalModel.AccStrategy strategy, bool isTcpNodelay, string ingress_address = "")
         {
             //获取可用端口
-            int proxyport = Snippets.GetPort(int.Parse("19728"));
+            int proxyport = Snippets.GetPort(19728);
             LogHepler.WriteLog(string.Format("red set port is {0}", proxyport), AppDomain.CurrentDomain.BaseDirectory + "\\" + netfilterlog, LogLevel.INFO);
 
             //启动sscontroller
