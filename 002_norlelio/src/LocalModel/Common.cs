@@ -185,14 +185,14 @@ namespace norlelio.LocalModel
                     // Path.Combine with one argument returns it unchanged, so this is the relative
                     // folder "advimage".
                     string bgFilePath = System.IO.Path.Combine("advimage");
-                    var tempiamge = Snippets.GetImageStream(bgFilePath, Icon, "");
+                    var imageStream = Snippets.GetImageStream(bgFilePath, Icon, "");
                     // Decoding runs through the synchronous Invoke on the application dispatcher,
                     // so the image is created on the UI thread and bi is set before the return
                     // below.
-                    if (tempiamge != null)
+                    if (imageStream != null)
                         App.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                            bi = Snippets.GetImageFromStream(tempiamge);
+                            bi = Snippets.GetImageFromStream(imageStream);
                         }));
                     return bi;
 

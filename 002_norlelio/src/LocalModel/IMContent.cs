@@ -54,15 +54,15 @@ namespace norlelio.LocalModel
                 {
                     // Combine with a single part returns that part unchanged.
                     string folder = System.IO.Path.Combine("userimage");
-                    var tempiamge = Snippets.GetImageStream(folder, UserIcon, $"pack://application:,,,/norlelio;component/Resources/man.svg");
-                    if (tempiamge != null)
+                    var imageStream = Snippets.GetImageStream(folder, UserIcon, $"pack://application:,,,/norlelio;component/Resources/man.svg");
+                    if (imageStream != null)
                     {
                         // A synchronous Invoke builds the bitmap on the UI thread, so bi is set
                         // before the getter returns.
                         Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
                           delegate
                           {
-                              bi = Snippets.GetImageFromStream(tempiamge);
+                              bi = Snippets.GetImageFromStream(imageStream);
                               return;
                           }
                       ));

@@ -279,7 +279,7 @@ namespace norlelio.UI.Windows
                 animation.KeyFrames.Add(new System.Windows.Media.Animation.SplineThicknessKeyFrame(new Thickness(0d), TimeSpan.FromSeconds(4)));
                 animation.KeyFrames.Add(new System.Windows.Media.Animation.SplineThicknessKeyFrame(new Thickness(0, 30, 0, 0), TimeSpan.FromSeconds(5)));
                 var storyboard = new System.Windows.Media.Animation.Storyboard();
-                storyboard.Completed += Storyboardstoryboard_Completed;
+                storyboard.Completed += Storyboard_Completed;
                 System.Windows.Media.Animation.Storyboard.SetTarget(animation, pushmessagebox);
                 System.Windows.Media.Animation.Storyboard.SetTargetProperty(animation, new PropertyPath("(FrameworkElement.Margin)"));
                 storyboard.Children.Add(animation);
@@ -288,7 +288,7 @@ namespace norlelio.UI.Windows
             
         }
 
-        private void Storyboardstoryboard_Completed(object sender, EventArgs e)
+        private void Storyboard_Completed(object sender, EventArgs e)
         {
             MutexHelper.UnloadSingletonPattern("pushmessage");
         }
