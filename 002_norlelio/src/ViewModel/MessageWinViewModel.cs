@@ -1,10 +1,8 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Messaging;
 using norlelio.LocalModel;
 using norlelio.Windows;
 using System;
-using System.Windows;
 
 namespace norlelio.ViewModel
 {

@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Timers;
-using System.Windows;
 using System.Windows.Media;
 using AppHelper = briredor.Tools.AppHelper;
 using NetService = briredor.BLL.NetService;

@@ -11,7 +11,6 @@ namespace norlelio.ViewModel
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
     using GalaSoft.MvvmLight.Threading;
-    using briredor.BLL.Model;
     using briredor.BLL.NetService;
     using briredor.Extension;
     using briredor.KKLog;

@@ -1,25 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.TextFormatting;
 using MiniBlinkPinvoke;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
-using norlelio.WinPage;
 using briredor;
 using briredor.BLL;
 using briredor.BLL.Model;
@@ -32,8 +26,6 @@ using Timer = System.Timers.Timer;
 
 namespace norlelio.ViewModel
 {
-    using MiniBlinkPinvoke;
-    using briredor.BLL.Model;
     /// <summary>
     /// Drives the purchase window. It loads the monthly plans, creates orders for the selected
     /// plan, polls them every 5 s until one is paid, then switches MainPage to the completion page.

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using briredor.BLL;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;

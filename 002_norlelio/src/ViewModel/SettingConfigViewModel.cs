@@ -1,17 +1,12 @@
 namespace norlelio.ViewModel
 {
     using System.Reflection;
-    using System.Windows;
     using GalaSoft.MvvmLight;
-    using norlelio.LocalModel;
     using norlelio.Config;
     using norlelio.BLL.AcceleService;
     using briredor.BLL.Model.NetworkOperators;
-    using briredor.KKLog;
     using briredor.Model;
     using briredor.Tools;
-    using norlelio.Windows;
-    using WindowsResources = norlelio.Windows.WindowsResources;
 
     public class SettingConfigViewModel : ViewModelBase
     {

@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using norlelio.LocalModel;
 using norlelio.WinPage;
-using norlelio.Windows;
 using briredor;
 using briredor.BLL;
 using briredor.BLL.Model;
@@ -10,7 +8,6 @@ using briredor.BLL.NetService;
 using briredor.KKLog;
 using briredor.Tools;
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace norlelio.ViewModel

@@ -4,13 +4,10 @@ using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using norlelio.LocalModel;
 using briredor.BLL.NetService;
-using briredor.NetLog;
 using briredor.NetService;
 using briredor.Tools;
-using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Input;
 
 namespace norlelio.ViewModel

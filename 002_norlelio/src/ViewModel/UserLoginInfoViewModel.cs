@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight;
-using norlelio.UI.Windows;
 using System;
 using briredor.BLL.Model;
 using System.Diagnostics;
@@ -14,10 +13,8 @@ using norlelio.BLL.Model;
 using norlelio.UI.Command;
 using System.Numerics;
 using System.IO;
-using System.Windows;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Views;
 using GalaSoft.MvvmLight.Threading;
 using briredor.Tools;
 

@@ -1,14 +1,11 @@
 using GalaSoft.MvvmLight.Threading;
 using briredor.KKLog;
 using briredor.Tools;
-using norlelio.UI.Command;
 using norlelio.Windows;
 using norlelio.WinPage;
-using System.Windows;
 using briredor.NetService;
 using briredor.BLL.NetService;
 using briredor.NetLog;
-using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 

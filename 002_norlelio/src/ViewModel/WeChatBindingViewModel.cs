@@ -8,7 +8,6 @@ using briredor.KKLog;
 using norlelio.LocalModel;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using System.Windows;
 using System.Windows.Input;
 using norlelio.Windows;
 using briredor.Tools;

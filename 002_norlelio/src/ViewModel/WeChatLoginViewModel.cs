@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Timers;
 using System.Windows.Media.Imaging;
 using System.Windows.Forms;
@@ -13,10 +12,8 @@ using System.Net;
 using briredor.Tools;
 using norlelio.LocalModel;
 using briredor.NetLog;
-using GalaSoft.MvvmLight.Command;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
-using norlelio.BLL.AcceleService;
 
 namespace norlelio.ViewModel
 {
