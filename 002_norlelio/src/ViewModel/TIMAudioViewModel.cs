@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Threading;
+using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
@@ -513,7 +514,7 @@ namespace norlelio.ViewModel
                 var net_halls = new NetIMHalls(ViewModelLocator.UserLogInfo.UserInfo.Token, "", offset, 1500);
                 net_halls.Fire();
                 has_next = net_halls.Has_Next;
-                if ((int)net_halls.Code.Value == 200)
+                if (net_halls.Code.Value == NetCodeValue.Ok)
                 {
                     if (net_halls.Halls != null)
                     {
@@ -728,7 +729,7 @@ namespace norlelio.ViewModel
             var netimuser_info = new NetIMUserInfo(ViewModelLocator.UserLogInfo.UserInfo.Token);
             netimuser_info.Fire();
 
-            if ((int)netimuser_info.Code.Value == 200)
+            if (netimuser_info.Code.Value == NetCodeValue.Ok)
             {
                 IMUserInfo = netimuser_info.MUserInfo;
             }
@@ -751,7 +752,7 @@ namespace norlelio.ViewModel
                     var id = match.Value;
                     var netimroom = new NetIMRoomInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, id);
                     netimroom.Fire();
-                    if ((int)netimroom.Code.Value == 200)
+                    if (netimroom.Code.Value == NetCodeValue.Ok)
                     {
                         return new LocalCustomFilter() { MsgType = LocalCustomElemType.share_room, FilterData = netimroom.IMRommInfo };
                     }

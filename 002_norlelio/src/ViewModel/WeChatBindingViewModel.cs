@@ -94,7 +94,7 @@ namespace norlelio.ViewModel
 
                 // The attempt has already been logged whatever the result; only code 200 counts as
                 // success.
-                if ((int)restbind.Result.Code.Value == 200)
+                if (restbind.Result.Code.Value == NetCodeValue.Ok)
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -105,7 +105,7 @@ namespace norlelio.ViewModel
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code.Value == 200)
+                        if (userinforest.Result.Code.Value == NetCodeValue.Ok)
                         {
                             Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                                 LocalModel.PageStatues.PageLoaded,
@@ -174,7 +174,7 @@ namespace norlelio.ViewModel
                 //写入用户日志
                 briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo.UserInfo.UID);
 
-                if ((int)restbind.Result.Code.Value == 200)
+                if (restbind.Result.Code.Value == NetCodeValue.Ok)
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -184,7 +184,7 @@ namespace norlelio.ViewModel
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code.Value == 200)
+                        if (userinforest.Result.Code.Value == NetCodeValue.Ok)
                         {
                             //全局消息
                             ViewModelLocator.MessageWin.Message = "手机号与微信绑定成功。";
@@ -306,7 +306,7 @@ namespace norlelio.ViewModel
             {
                 // On failure the button is re-enabled, but the timer keeps running and updating
                 // CodeMsg until it reaches zero.
-                if ((int)rest.Result.Code.Value != 200)
+                if (rest.Result.Code.Value != NetCodeValue.Ok)
                 {
                     Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                         LocalModel.PageStatues.PageLoaded,
