@@ -113,10 +113,10 @@ namespace norlelio.ViewModel
                 var moduleName = Process.GetCurrentProcess().MainModule.FileName;
                 var mainDirectory = Path.GetDirectoryName(moduleName);
                 // The folder follows OS bitness, not process bitness. On 64-bit Windows this gives
-                // <exe dir>\wfp\runtime\x64\kkproxy.exe. modelPath (kkproxy) feeds the "kklocal"
-                // rules, and localPath (kkredirector) feeds the "kkredirector" rules.
-                var modelPath = mainDirectory + @"\wfp\runtime\" + (Snippets.Is64BitOS() ? "x64" : "x86") + @"\kkproxy.exe";
-                var localPath = mainDirectory + @"\wfp\runtime\" + (Snippets.Is64BitOS() ? "x64" : "x86") + @"\kkredirector.exe";
+                // <exe dir>\wfp\runtime\x64\kkproxy.exe. proxyPath (kkproxy) feeds the "kklocal"
+                // rules, and redirectorPath (kkredirector) feeds the "kkredirector" rules.
+                var proxyPath = mainDirectory + @"\wfp\runtime\" + (Snippets.Is64BitOS() ? "x64" : "x86") + @"\kkproxy.exe";
+                var redirectorPath = mainDirectory + @"\wfp\runtime\" + (Snippets.Is64BitOS() ? "x64" : "x86") + @"\kkredirector.exe";
                 var hostPath = mainDirectory + @"\gwhost.exe";
                 // ICMP rules are matched by name and direction only. An existing one is left
                 // exactly as it is.
@@ -184,61 +184,61 @@ namespace norlelio.ViewModel
                 var allowRule = FirewallManager.Instance.Rules.FirstOrDefault(r => r.Name == "kkredirector" && (r.Direction == FirewallDirection.Inbound));
                 if( allowRule == null ) {
                     //安全原因，必须先指定配置文件，才能设置方向，再指定规则类型，然后是协议， 最后才能添加端口
-                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kkredirector", FirewallAction.Allow, localPath);
+                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kkredirector", FirewallAction.Allow, redirectorPath);
                     appRule.Direction = FirewallDirection.Inbound;
                     FirewallManager.Instance.Rules.Add(appRule);
                     LogHepler.WriteLog("add firewall int_redirector_rule", "log\\firewall.log");
                 }
-                else if( allowRule.ApplicationName.Equals(localPath) ) {
+                else if( allowRule.ApplicationName.Equals(redirectorPath) ) {
                     LogHepler.WriteLog("firewall kk int_redirector_rule exist", "log\\firewall.log");
                 }
                 else {
-                    allowRule.ApplicationName = localPath;
+                    allowRule.ApplicationName = redirectorPath;
                     LogHepler.WriteLog("firewall kk int_redirector_rule path changed", "log\\firewall.log");
                 }
                 var outallowRule = FirewallManager.Instance.Rules.FirstOrDefault(r => r.Name == "kkredirector" && (r.Direction == FirewallDirection.Outbound));
                 if( outallowRule == null ) {
                     //安全原因，必须先指定配置文件，才能设置方向，再指定规则类型，然后是协议， 最后才能添加端口
-                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kkredirector", FirewallAction.Allow, localPath);
+                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kkredirector", FirewallAction.Allow, redirectorPath);
                     appRule.Direction = FirewallDirection.Outbound;
                     FirewallManager.Instance.Rules.Add(appRule);
                     LogHepler.WriteLog("add firewall out_redirector_rule", "log\\firewall.log");
                 }
-                else if( outallowRule.ApplicationName.Equals(localPath) ) {
+                else if( outallowRule.ApplicationName.Equals(redirectorPath) ) {
                     LogHepler.WriteLog("firewall kk out_redirector_rule exist", "log\\firewall.log");
                 }
                 else {
-                    outallowRule.ApplicationName = localPath;
+                    outallowRule.ApplicationName = redirectorPath;
                     LogHepler.WriteLog("firewall kk out_redirector_rule path changed", "log\\firewall.log");
                 }
                 var localTunRule = FirewallManager.Instance.Rules.FirstOrDefault(r => r.Name == "kklocal" && (r.Direction == FirewallDirection.Inbound));
                 if( localTunRule == null ) {
                     //安全原因，必须先指定配置文件，才能设置方向，再指定规则类型，然后是协议， 最后才能添加端口
-                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kklocal", FirewallAction.Allow, modelPath);
+                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kklocal", FirewallAction.Allow, proxyPath);
                     appRule.Direction = FirewallDirection.Inbound;
                     FirewallManager.Instance.Rules.Add(appRule);
                     LogHepler.WriteLog("add firewall in_local_rule", "log\\firewall.log");
                 }
-                else if( localTunRule.ApplicationName.Equals(modelPath) ) {
+                else if( localTunRule.ApplicationName.Equals(proxyPath) ) {
                     LogHepler.WriteLog("firewall kk in_local_rule exist", "log\\firewall.log");
                 }
                 else {
-                    localTunRule.ApplicationName = modelPath;
+                    localTunRule.ApplicationName = proxyPath;
                     LogHepler.WriteLog("firewall kk in_local_rule path changed", "log\\firewall.log");
                 }
                 var outlocalTunRule = FirewallManager.Instance.Rules.FirstOrDefault(r => r.Name == "kklocal" && (r.Direction == FirewallDirection.Outbound));
                 if( outlocalTunRule == null ) {
                     //安全原因，必须先指定配置文件，才能设置方向，再指定规则类型，然后是协议， 最后才能添加端口
-                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kklocal", FirewallAction.Allow, modelPath);
+                    var appRule = FirewallManager.Instance.CreateApplicationRule(FirewallProfiles.Domain | FirewallProfiles.Private | FirewallProfiles.Public, "kklocal", FirewallAction.Allow, proxyPath);
                     appRule.Direction = FirewallDirection.Outbound;
                     FirewallManager.Instance.Rules.Add(appRule);
                     LogHepler.WriteLog("add firewall out_local_rule", "log\\firewall.log");
                 }
-                else if( outlocalTunRule.ApplicationName.Equals(modelPath) ) {
+                else if( outlocalTunRule.ApplicationName.Equals(proxyPath) ) {
                     LogHepler.WriteLog("firewall kk out_local_rule exist", "log\\firewall.log");
                 }
                 else {
-                    outlocalTunRule.ApplicationName = modelPath;
+                    outlocalTunRule.ApplicationName = proxyPath;
                     LogHepler.WriteLog("firewall kk out_local_rule path changed", "log\\firewall.log");
                 }
                 var ghostRule = FirewallManager.Instance.Rules.FirstOrDefault(r => r.Name == "kkgwhost" && (r.Direction == FirewallDirection.Inbound));
