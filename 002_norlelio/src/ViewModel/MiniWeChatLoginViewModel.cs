@@ -43,7 +43,7 @@ namespace norlelio.ViewModel
         private Timer UserInfoTimer { get; set; }
         private BlinkBrowser QrBrowser { get; set; }
         private string WeChatUrl { get; set; }
-        private string webuid { get; set; }
+        private string webhtml { get; set; }
         private string weburl { get; set; }
         private bool Is_Dispose { get; set; }
         private bool WeCharLogin { get; set; }
@@ -254,13 +254,13 @@ namespace norlelio.ViewModel
                             {
                                 LogHepler.WriteLog("document:" + QrBrowser?.HTML, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                                 this.weburl = QrBrowser?.Url;
-                                this.webuid = QrBrowser?.HTML;
+                                this.webhtml = QrBrowser?.HTML;
                             });
 
-                            if (string.IsNullOrWhiteSpace(webuid) == false)
+                            if (string.IsNullOrWhiteSpace(webhtml) == false)
                             {
                                 HtmlDocument document = new HtmlDocument();
-                                document.LoadHtml(webuid);
+                                document.LoadHtml(webhtml);
                                 string bodystr = document.DocumentNode.SelectSingleNode("//body").InnerText;
                                 LogHepler.WriteLog("uid:" + bodystr + ";url:" + weburl, @"log\httplog.log", LogLevel.INFO, 5242880, true);
                                 if (string.IsNullOrEmpty(bodystr) == false)

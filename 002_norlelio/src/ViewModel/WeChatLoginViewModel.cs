@@ -43,7 +43,7 @@ namespace norlelio.ViewModel
         private System.Timers.Timer UserInfoTimer { get; set; }
         private System.Windows.Forms.WebBrowser QrBrowser { get; set; }
         private string WeChatUrl { get; set; }
-        private string webuid { get; set; }
+        private string webhtml { get; set; }
         private string weburl { get; set; }
         private bool WeCharLogin { get; set; }
         #endregion 属性
@@ -217,13 +217,13 @@ namespace norlelio.ViewModel
                             DispatcherHelper.UIDispatcher.Invoke(
                                   ( ) => {
                                       weburl = QrBrowser?.Url?.AbsoluteUri;
-                                      webuid = QrBrowser?.DocumentText;
+                                      webhtml = QrBrowser?.DocumentText;
                                   }
                               );
-                            LogHepler.WriteLog("document:" + webuid + ";url:" + weburl, "log\\httplog.log", LogLevel.Vital);
+                            LogHepler.WriteLog("document:" + webhtml + ";url:" + weburl, "log\\httplog.log", LogLevel.Vital);
                             // The redirected body is expected to be JSON with a non-empty "uid". A
                             // non-JSON body throws, the catch logs it, and polling goes on.
-                            if( !string.IsNullOrEmpty(webuid) && !string.IsNullOrEmpty(JToken.Parse(webuid).GetJSONValue<string>("uid", string.Empty)) ) {
+                            if( !string.IsNullOrEmpty(webhtml) && !string.IsNullOrEmpty(JToken.Parse(webhtml).GetJSONValue<string>("uid", string.Empty)) ) {
                                 var UserInfoHttp = new NetUserInfo(this.tokenInfo);
                                 UserInfoHttp.Fire( );
                                 if( UserInfoHttp.Code.Value == NetCodeValue.Ok ) {
