@@ -232,23 +232,23 @@ namespace norlelio.ViewModel
             if (LocalGames.Count > 0)
             {
                 // A saved game matches a catalog game only when both ID and Area are equal.
-                var temp1 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
-                var temp2 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
-                List<GameInfo> glist = new List<GameInfo>();
-                glist = glist.Union(temp1).ToList();
-                glist = glist.Union(temp2).ToList();
+                var foreignGames = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                var inlandGames = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Inland, false).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                List<GameInfo> games = new List<GameInfo>();
+                games = games.Union(foreignGames).ToList();
+                games = games.Union(inlandGames).ToList();
                 // Foreign console games (selected with true) are only looked up on Windows
                 // 10.
                 if (ViewModelLocator.WinView.IsWin10)
                 {
-                    var temp3 = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, true).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
-                    glist = glist.Union(temp3).ToList();
+                    var foreignConsoleGames = ViewModelLocator.GameListInfo.SelectGame(NetworkArea.Foreign, true).FindAll(x => LocalGames.Exists(l => l.ID == x.ID && l.Area == x.Area));
+                    games = games.Union(foreignConsoleGames).ToList();
                 }
 
                 //根据顺序进行排列
-                glist = glist.OrderBy(x => LocalGames.FindIndex(l => l.Area == x.Area && l.ID == x.ID)).ToList();
+                games = games.OrderBy(x => LocalGames.FindIndex(l => l.Area == x.Area && l.ID == x.ID)).ToList();
 
-                LocalGameInfoSource = new ObservableCollection<GameInfo>(glist);
+                LocalGameInfoSource = new ObservableCollection<GameInfo>(games);
 
                 Paging();
 
