@@ -189,7 +189,6 @@ namespace norlelio.ViewModel
             {
                 if (ViewModelLocator.UserLogInfo.LoginState == LoginStatus.Login)
                 {
-                    var infos = this.TaskDataConent.ToList();
                     // Only a tick at the 1000 ms interval refreshes tasks. That tick lengthens the
                     // interval to 180000 ms (three minutes), so later ticks do not refresh.
                     if (TaskTimer.Interval == 1000)
@@ -244,8 +243,8 @@ namespace norlelio.ViewModel
                 // Matches on the game, not the task, so the first label holding any task for that
                 // game is chosen. If no label matches, First throws, the error is logged and the
                 // window stays closed.
-                var newest = TaskLabelDateConent.Where(l => l.Tasks.Exists(x => x.Game_ID.Equals(task.Game_ID))).First();
-                TaskLabelIndex = TaskLabelDateConent.IndexOf(newest);
+                var label = TaskLabelDateConent.Where(l => l.Tasks.Exists(x => x.Game_ID.Equals(task.Game_ID))).First();
+                TaskLabelIndex = TaskLabelDateConent.IndexOf(label);
 
                 WindowManagementHelper.WinShow<UserTaskWin>(WindowsResources.UserTaskWin, WindowsResources.AccelerMain, true);
             }
@@ -320,18 +319,18 @@ namespace norlelio.ViewModel
 
                 bool hasnext = true;
 
-                var pagecallback = pagindex;
+                var page = pagindex;
                 NetUserTaskQuery quest = null;
                 while (hasnext)
                 {
-                    quest = new NetUserTaskQuery(ViewModelLocator.UserLogInfo?.UserInfo.Token, gameid, pagecallback, limit);
+                    quest = new NetUserTaskQuery(ViewModelLocator.UserLogInfo?.UserInfo.Token, gameid, page, limit);
                     quest.Fire();
 
                     quest.TasksQuery?.TaskInfoList?.ForEach(x => { taskContents.Add(x); });
 
                     hasnext = quest.Has_Next;
                     // The page number goes up by one, not by limit.
-                    pagecallback += 1;
+                    page += 1;
                 }
 
                 return new UserTaskInfo { Tasks = taskContents, TaskLabels = quest?.TaskLabels?.FindAll(x=>x.Tasks != null && x.Tasks.Any()) };
