@@ -90,7 +90,7 @@ namespace norlelio.ViewModel
             }).ContinueWith((restbind) =>
             {
                 //写入用户日志
-                briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo?.UserInfo.UID);
+                KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, ViewModelLocator.UserLogInfo?.UserInfo.UID);
 
                 // The attempt has already been logged whatever the result; only code 200 counts as
                 // success.
@@ -99,9 +99,9 @@ namespace norlelio.ViewModel
                     Task.Factory.StartNew(() =>
                     {
                         // Uses the token returned by the bind, not UserToken.
-                        NetUserInfo NetUserInfo = new NetUserInfo(restbind.Result.Token);
-                        NetUserInfo.Fire();
-                        return NetUserInfo;
+                        NetUserInfo info = new NetUserInfo(restbind.Result.Token);
+                        info.Fire();
+                        return info;
 
                     }).ContinueWith((userinforest) =>
                     {
@@ -172,15 +172,15 @@ namespace norlelio.ViewModel
             }).ContinueWith((restbind) =>
             {
                 //写入用户日志
-                briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo.UserInfo.UID);
+                KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, ViewModelLocator.UserLogInfo.UserInfo.UID);
 
                 if (restbind.Result.Code.Value == NetCodeValue.Ok)
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        NetUserInfo NetUserInfo = new NetUserInfo(restbind.Result.Token);
-                        NetUserInfo.Fire();
-                        return NetUserInfo;
+                        NetUserInfo info = new NetUserInfo(restbind.Result.Token);
+                        info.Fire();
+                        return info;
 
                     }).ContinueWith((userinforest) =>
                     {
@@ -299,9 +299,9 @@ namespace norlelio.ViewModel
             Task.Factory.StartNew<NetSMSCode>(() =>
             {
                 // Requested with the REG code type.
-                NetSMSCode NetSMSCode = new NetSMSCode(AccountString, NetSMSCodeType.REG);
-                NetSMSCode.Fire();
-                return NetSMSCode;
+                NetSMSCode sms = new NetSMSCode(AccountString, NetSMSCodeType.REG);
+                sms.Fire();
+                return sms;
             }).ContinueWith(rest =>
             {
                 // On failure the button is re-enabled, but the timer keeps running and updating
