@@ -246,9 +246,9 @@ namespace norlelio.ViewModel
             }
         }
 
-        public void FilterMsg(List<Elem> msg, TMessage message, List<IMLocalUserInfo> user_infos, bool ishall = true)
+        public void FilterMsg(List<Elem> elems, TMessage message, List<IMLocalUserInfo> user_infos, bool ishall = true)
         {
-            foreach (var item in msg)
+            foreach (var item in elems)
             {
                 var sender = CheckUsersInfo(user_infos, message?.kTIMMsgSender, ishall);
 
