@@ -173,7 +173,7 @@ namespace norlelio.ViewModel
             // FINISHED for each paid order.
             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
             {
-                PayStatus = (KKPayStatus)KKPayStatus.STARTPAY
+                PayStatus = KKPayStatus.STARTPAY
             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
 
 
@@ -217,10 +217,10 @@ namespace norlelio.ViewModel
                 // document is ready.
                 webBrowser.DocumentReadyCallback += () =>
                 {
-                    var s = RegInputValue(webBrowser.HTML, "qrCode");
-                    if (!string.IsNullOrWhiteSpace(s))
+                    var qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                    if (!string.IsNullOrWhiteSpace(qrText))
                     {
-                        var qrcode = new QRCoder.QRCodeGenerator().CreateQrCode(s, QRCodeGenerator.ECCLevel.Q);
+                        var qrcode = new QRCoder.QRCodeGenerator().CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                         var qr = new QRCoder.XamlQRCode(qrcode);
                         var m = qr.GetGraphic(20);
                         ALPayQr = m;
@@ -597,7 +597,7 @@ namespace norlelio.ViewModel
         {
             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
             {
-                PayStatus = (KKPayStatus)KKPayStatus.QUITPAY
+                PayStatus = KKPayStatus.QUITPAY
             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
 
             // Disposing the timer also clears OrderConfirmTimer through its Disposed handler.

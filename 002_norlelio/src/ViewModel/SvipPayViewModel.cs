@@ -142,11 +142,11 @@ namespace norlelio.ViewModel
               // cleared it before navigating.
               webBrowser.DocumentReadyCallback += delegate
                   {
-                      string orderid = RegInputValue(webBrowser.HTML, "qrCode");
-                      if (!string.IsNullOrWhiteSpace(orderid))
+                      string qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                      if (!string.IsNullOrWhiteSpace(qrText))
                       {
                           var qrGenerator = new QRCodeGenerator();
-                          var qrCodeData = qrGenerator.CreateQrCode(orderid, QRCodeGenerator.ECCLevel.Q);
+                          var qrCodeData = qrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                           var qrCode = new QRCoder.XamlQRCode(qrCodeData);
                           var qrCodeAsXaml = qrCode.GetGraphic(20);
                           ALPayQr = qrCodeAsXaml;

@@ -170,11 +170,11 @@ namespace norlelio.ViewModel
                 // page is ready.
                 webBrowser.DocumentReadyCallback += () =>
                 {
-                    var html = RegInputValue(webBrowser.HTML, "qrCode");
-                    if (!String.IsNullOrWhiteSpace(html))
+                    var qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                    if (!String.IsNullOrWhiteSpace(qrText))
                     {
                         QRCodeGenerator QrGenerator = new QRCodeGenerator();
-                        QRCodeData CodeData = QrGenerator.CreateQrCode(html, QRCodeGenerator.ECCLevel.Q);
+                        QRCodeData CodeData = QrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                         XamlQRCode QrCode = new XamlQRCode(CodeData);
                         DrawingImage QrBitmap = QrCode.GetGraphic(20);
                         ALPayQr = QrBitmap;
@@ -460,7 +460,7 @@ namespace norlelio.ViewModel
                 {
                     OrderID = order.OrderID,
                     PayStatus = KKPayStatus.支付完成点击,
-                    PayMethod = (PayMethod)order.PayType
+                    PayMethod = order.PayType
                 }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
             });
             WindowManagementHelper.WinClose(Windows.WindowsResources.PurchaseWin);
