@@ -297,14 +297,14 @@ namespace norlelio.ViewModel
                     // A failure writing the encrypted UID is logged and does not undo the sign-in.
                     File.WriteAllText("last_info", Config.PasswordProtect.EncryptPassword(UserInfo.UID) ?? "");
                 }
-                catch (Exception o)
+                catch (Exception ex)
                 {
-                    o.ErrorPutting("write userinfo error");
+                    ex.ErrorPutting("write userinfo error");
                 }
             }
-            catch (Exception o)
+            catch (Exception ex)
             {
-                o.ErrorPutting("SetUserInfo");
+                ex.ErrorPutting("SetUserInfo");
             }
 
         }

@@ -291,10 +291,10 @@ namespace norlelio.ViewModel
                         MessageTimer.Interval = 60 * 10 * 1000;
                         // Takes the popup message with the highest numeric ID. A non-numeric ID
                         // makes int.Parse throw into the outer catch.
-                        var mes = messages
+                        var popups = messages
                             .FindAll(x => x.DisplayType == (int)MessageDisplayType.Popup || x.DisplayType == (int)MessageDisplayType.Popup_Tip)
                             ?.OrderByDescending(t => int.Parse(t.ID)).ToList();//彈框
-                        if (mes != null && mes.Count > 0)
+                        if (popups != null && popups.Count > 0)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -302,9 +302,9 @@ namespace norlelio.ViewModel
                                 {
                                     // Shows only a non-empty abstract that differs from the last
                                     // one shown, so the same message doesn't pop up twice.
-                                    if (!string.IsNullOrEmpty(mes[0].Abstract) && PopupMessageString != mes[0].Abstract)
+                                    if (!string.IsNullOrEmpty(popups[0].Abstract) && PopupMessageString != popups[0].Abstract)
                                     {
-                                        PopupMessageString = mes[0].Abstract;//添加信息
+                                        PopupMessageString = popups[0].Abstract;//添加信息
                                         WindowManagementHelper.WinShow<MessagePopupWin>(WindowsResources.MessagePopupWin);
                                     }
                                 }

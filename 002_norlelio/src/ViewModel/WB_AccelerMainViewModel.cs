@@ -32,7 +32,7 @@ namespace norlelio.ViewModel
             }
 
             AccelerCurrentPage = AccelerPages["AddGame"];
-            TabIndex = 1; ;
+            TabIndex = 1;
 
             // The loading page shows until the queued swap to GameListPage below.
             this.AllGamePage = AccelerPages["GameLoading"];
