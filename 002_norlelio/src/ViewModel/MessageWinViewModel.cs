@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using norlelio.LocalModel;
-using norlelio.Windows;
 using System;
 
 namespace norlelio.ViewModel

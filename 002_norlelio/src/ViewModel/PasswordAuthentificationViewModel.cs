@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using norlelio.Windows;
-using System.Windows;
 
 namespace norlelio.ViewModel
 {

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using norlelio.LocalModel;
 using norlelio.WinPage;
-using briredor.BLL;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;

@@ -1,12 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using norlelio.WinPage;
-using briredor;
-using briredor.BLL;
-using briredor.BLL.Model;
-using briredor.BLL.NetService;
-using briredor.KKLog;
-using briredor.Tools;
 using System.Collections.Generic;
 using System.Windows.Controls;
 

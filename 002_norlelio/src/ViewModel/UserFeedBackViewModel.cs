@@ -6,7 +6,6 @@ using norlelio.LocalModel;
 using briredor.BLL.NetService;
 using briredor.NetService;
 using briredor.Tools;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 

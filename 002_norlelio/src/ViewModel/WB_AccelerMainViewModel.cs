@@ -6,7 +6,6 @@ using norlelio.WinPage;
 using briredor.NetService;
 using briredor.BLL.NetService;
 using briredor.NetLog;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace norlelio.ViewModel

@@ -12,7 +12,6 @@ using System.Net;
 using briredor.Tools;
 using norlelio.LocalModel;
 using briredor.NetLog;
-using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace norlelio.ViewModel
