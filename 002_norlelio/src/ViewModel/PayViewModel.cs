@@ -1,27 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Security;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.TextFormatting;
-using MiniBlinkPinvoke;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using norlelio.LocalModel;
-using norlelio.WinPage;
-using briredor;
-using briredor.BLL;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;
@@ -32,8 +22,6 @@ using Timer = System.Timers.Timer;
 
 namespace norlelio.ViewModel
 {
-    using MiniBlinkPinvoke;
-    using briredor.BLL.Model;
     /// <summary>
     /// Drives the purchase window. It loads the monthly plans, creates orders for the selected
     /// plan, polls them every 5 s until one is paid, then switches MainPage to the completion page.
@@ -181,7 +169,7 @@ namespace norlelio.ViewModel
             // FINISHED for each paid order.
             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
             {
-                PayStatus = (KKPayStatus)KKPayStatus.STARTPAY
+                PayStatus = KKPayStatus.STARTPAY
             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
 
 
@@ -225,10 +213,10 @@ namespace norlelio.ViewModel
                 // document is ready.
                 webBrowser.DocumentReadyCallback += () =>
                 {
-                    var s = RegInputValue(webBrowser.HTML, "qrCode");
-                    if (!string.IsNullOrWhiteSpace(s))
+                    var qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                    if (!string.IsNullOrWhiteSpace(qrText))
                     {
-                        var qrcode = new QRCoder.QRCodeGenerator().CreateQrCode(s, QRCodeGenerator.ECCLevel.Q);
+                        var qrcode = new QRCoder.QRCodeGenerator().CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                         var qr = new QRCoder.XamlQRCode(qrcode);
                         var m = qr.GetGraphic(20);
                         ALPayQr = m;
@@ -605,7 +593,7 @@ namespace norlelio.ViewModel
         {
             KKLogServer.Instance.LogPost(new KKPurchaseStatus()
             {
-                PayStatus = (KKPayStatus)KKPayStatus.QUITPAY
+                PayStatus = KKPayStatus.QUITPAY
             }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
 
             // Disposing the timer also clears OrderConfirmTimer through its Disposed handler.

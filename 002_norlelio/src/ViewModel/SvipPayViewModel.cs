@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -143,11 +142,11 @@ namespace norlelio.ViewModel
               // cleared it before navigating.
               webBrowser.DocumentReadyCallback += delegate
                   {
-                      string orderid = RegInputValue(webBrowser.HTML, "qrCode");
-                      if (!string.IsNullOrWhiteSpace(orderid))
+                      string qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                      if (!string.IsNullOrWhiteSpace(qrText))
                       {
                           var qrGenerator = new QRCodeGenerator();
-                          var qrCodeData = qrGenerator.CreateQrCode(orderid, QRCodeGenerator.ECCLevel.Q);
+                          var qrCodeData = qrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                           var qrCode = new QRCoder.XamlQRCode(qrCodeData);
                           var qrCodeAsXaml = qrCode.GetGraphic(20);
                           ALPayQr = qrCodeAsXaml;

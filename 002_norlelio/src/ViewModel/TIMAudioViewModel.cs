@@ -1,29 +1,25 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Threading;
+using briredor.BLL.NetService;
 using briredor.Model;
 using briredor.NetService;
 using briredor.Tools;
-using norlelio.ViewModel;
 using norlelio.WinPage;
 using norlelio.Windows;
 using norlelio.IM;
 using norlelio.LocalModel;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using TIMSDK;
 using TIMSDK.Core.Client;
 using TIMSDK.Model;
-using TIMSDK.API.Core;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 
@@ -250,9 +246,9 @@ namespace norlelio.ViewModel
             }
         }
 
-        public void FilterMsg(List<Elem> msg, TMessage message, List<IMLocalUserInfo> user_infos, bool ishall = true)
+        public void FilterMsg(List<Elem> elems, TMessage message, List<IMLocalUserInfo> user_infos, bool ishall = true)
         {
-            foreach (var item in msg)
+            foreach (var item in elems)
             {
                 var sender = CheckUsersInfo(user_infos, message?.kTIMMsgSender, ishall);
 
@@ -518,7 +514,7 @@ namespace norlelio.ViewModel
                 var net_halls = new NetIMHalls(ViewModelLocator.UserLogInfo.UserInfo.Token, "", offset, 1500);
                 net_halls.Fire();
                 has_next = net_halls.Has_Next;
-                if ((int)net_halls.Code.Value == 200)
+                if (net_halls.Code.Value == NetCodeValue.Ok)
                 {
                     if (net_halls.Halls != null)
                     {
@@ -733,7 +729,7 @@ namespace norlelio.ViewModel
             var netimuser_info = new NetIMUserInfo(ViewModelLocator.UserLogInfo.UserInfo.Token);
             netimuser_info.Fire();
 
-            if ((int)netimuser_info.Code.Value == 200)
+            if (netimuser_info.Code.Value == NetCodeValue.Ok)
             {
                 IMUserInfo = netimuser_info.MUserInfo;
             }
@@ -756,7 +752,7 @@ namespace norlelio.ViewModel
                     var id = match.Value;
                     var netimroom = new NetIMRoomInfo(ViewModelLocator.UserLogInfo.UserInfo.Token, id);
                     netimroom.Fire();
-                    if ((int)netimroom.Code.Value == 200)
+                    if (netimroom.Code.Value == NetCodeValue.Ok)
                     {
                         return new LocalCustomFilter() { MsgType = LocalCustomElemType.share_room, FilterData = netimroom.IMRommInfo };
                     }

@@ -2,8 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using norlelio.LocalModel;
 using norlelio.WinPage;
-using briredor;
-using briredor.BLL;
 using briredor.BLL.Model;
 using briredor.BLL.NetService;
 using briredor.KKLog;
@@ -14,9 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -173,11 +169,11 @@ namespace norlelio.ViewModel
                 // page is ready.
                 webBrowser.DocumentReadyCallback += () =>
                 {
-                    var html = RegInputValue(webBrowser.HTML, "qrCode");
-                    if (!String.IsNullOrWhiteSpace(html))
+                    var qrText = RegInputValue(webBrowser.HTML, "qrCode");
+                    if (!String.IsNullOrWhiteSpace(qrText))
                     {
                         QRCodeGenerator QrGenerator = new QRCodeGenerator();
-                        QRCodeData CodeData = QrGenerator.CreateQrCode(html, QRCodeGenerator.ECCLevel.Q);
+                        QRCodeData CodeData = QrGenerator.CreateQrCode(qrText, QRCodeGenerator.ECCLevel.Q);
                         XamlQRCode QrCode = new XamlQRCode(CodeData);
                         DrawingImage QrBitmap = QrCode.GetGraphic(20);
                         ALPayQr = QrBitmap;
@@ -463,7 +459,7 @@ namespace norlelio.ViewModel
                 {
                     OrderID = order.OrderID,
                     PayStatus = KKPayStatus.支付完成点击,
-                    PayMethod = (PayMethod)order.PayType
+                    PayMethod = order.PayType
                 }, ViewModelLocator.UserLogInfo.UserInfo?.UID);
             });
             WindowManagementHelper.WinClose(Windows.WindowsResources.PurchaseWin);

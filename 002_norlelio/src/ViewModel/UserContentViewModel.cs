@@ -1,16 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using norlelio.LocalModel;
 using norlelio.WinPage;
-using norlelio.Windows;
-using briredor;
-using briredor.BLL;
-using briredor.BLL.Model;
-using briredor.BLL.NetService;
-using briredor.KKLog;
-using briredor.Tools;
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace norlelio.ViewModel

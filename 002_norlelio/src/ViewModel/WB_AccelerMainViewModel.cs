@@ -1,15 +1,11 @@
 using GalaSoft.MvvmLight.Threading;
 using briredor.KKLog;
 using briredor.Tools;
-using norlelio.UI.Command;
 using norlelio.Windows;
 using norlelio.WinPage;
-using System.Windows;
 using briredor.NetService;
 using briredor.BLL.NetService;
 using briredor.NetLog;
-using System.Net;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace norlelio.ViewModel
@@ -35,7 +31,7 @@ namespace norlelio.ViewModel
             }
 
             AccelerCurrentPage = AccelerPages["AddGame"];
-            TabIndex = 1; ;
+            TabIndex = 1;
 
             // The loading page shows until the queued swap to GameListPage below.
             this.AllGamePage = AccelerPages["GameLoading"];

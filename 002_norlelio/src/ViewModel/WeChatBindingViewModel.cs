@@ -8,7 +8,6 @@ using briredor.KKLog;
 using norlelio.LocalModel;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using System.Windows;
 using System.Windows.Input;
 using norlelio.Windows;
 using briredor.Tools;
@@ -91,22 +90,22 @@ namespace norlelio.ViewModel
             }).ContinueWith((restbind) =>
             {
                 //写入用户日志
-                briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo?.UserInfo.UID);
+                KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, ViewModelLocator.UserLogInfo?.UserInfo.UID);
 
                 // The attempt has already been logged whatever the result; only code 200 counts as
                 // success.
-                if ((int)restbind.Result.Code.Value == 200)
+                if (restbind.Result.Code.Value == NetCodeValue.Ok)
                 {
                     Task.Factory.StartNew(() =>
                     {
                         // Uses the token returned by the bind, not UserToken.
-                        NetUserInfo NetUserInfo = new NetUserInfo(restbind.Result.Token);
-                        NetUserInfo.Fire();
-                        return NetUserInfo;
+                        NetUserInfo info = new NetUserInfo(restbind.Result.Token);
+                        info.Fire();
+                        return info;
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code.Value == 200)
+                        if (userinforest.Result.Code.Value == NetCodeValue.Ok)
                         {
                             Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                                 LocalModel.PageStatues.PageLoaded,
@@ -173,19 +172,19 @@ namespace norlelio.ViewModel
             }).ContinueWith((restbind) =>
             {
                 //写入用户日志
-                briredor.KKLog.KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, norlelio.ViewModel.ViewModelLocator.UserLogInfo.UserInfo.UID);
+                KKLogServer.Instance.LogPost(new KKWeCatBindingAction { Account = AccountString }, ViewModelLocator.UserLogInfo.UserInfo.UID);
 
-                if ((int)restbind.Result.Code.Value == 200)
+                if (restbind.Result.Code.Value == NetCodeValue.Ok)
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        NetUserInfo NetUserInfo = new NetUserInfo(restbind.Result.Token);
-                        NetUserInfo.Fire();
-                        return NetUserInfo;
+                        NetUserInfo info = new NetUserInfo(restbind.Result.Token);
+                        info.Fire();
+                        return info;
 
                     }).ContinueWith((userinforest) =>
                     {
-                        if ((int)userinforest.Result.Code.Value == 200)
+                        if (userinforest.Result.Code.Value == NetCodeValue.Ok)
                         {
                             //全局消息
                             ViewModelLocator.MessageWin.Message = "手机号与微信绑定成功。";
@@ -300,14 +299,14 @@ namespace norlelio.ViewModel
             Task.Factory.StartNew<NetSMSCode>(() =>
             {
                 // Requested with the REG code type.
-                NetSMSCode NetSMSCode = new NetSMSCode(AccountString, NetSMSCodeType.REG);
-                NetSMSCode.Fire();
-                return NetSMSCode;
+                NetSMSCode sms = new NetSMSCode(AccountString, NetSMSCodeType.REG);
+                sms.Fire();
+                return sms;
             }).ContinueWith(rest =>
             {
                 // On failure the button is re-enabled, but the timer keeps running and updating
                 // CodeMsg until it reaches zero.
-                if ((int)rest.Result.Code.Value != 200)
+                if (rest.Result.Code.Value != NetCodeValue.Ok)
                 {
                     Messenger.Default.Send<LoginPageResult>(new LoginPageResult(
                         LocalModel.PageStatues.PageLoaded,

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Timers;
 using System.Windows.Media.Imaging;
 using System.Windows.Forms;
@@ -13,10 +12,7 @@ using System.Net;
 using briredor.Tools;
 using norlelio.LocalModel;
 using briredor.NetLog;
-using GalaSoft.MvvmLight.Command;
-using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
-using norlelio.BLL.AcceleService;
 
 namespace norlelio.ViewModel
 {
@@ -46,7 +42,7 @@ namespace norlelio.ViewModel
         private System.Timers.Timer UserInfoTimer { get; set; }
         private System.Windows.Forms.WebBrowser QrBrowser { get; set; }
         private string WeChatUrl { get; set; }
-        private string webuid { get; set; }
+        private string webhtml { get; set; }
         private string weburl { get; set; }
         private bool WeCharLogin { get; set; }
         #endregion 属性
@@ -220,13 +216,13 @@ namespace norlelio.ViewModel
                             DispatcherHelper.UIDispatcher.Invoke(
                                   ( ) => {
                                       weburl = QrBrowser?.Url?.AbsoluteUri;
-                                      webuid = QrBrowser?.DocumentText;
+                                      webhtml = QrBrowser?.DocumentText;
                                   }
                               );
-                            LogHepler.WriteLog("document:" + webuid + ";url:" + weburl, "log\\httplog.log", LogLevel.Vital);
+                            LogHepler.WriteLog("document:" + webhtml + ";url:" + weburl, "log\\httplog.log", LogLevel.Vital);
                             // The redirected body is expected to be JSON with a non-empty "uid". A
                             // non-JSON body throws, the catch logs it, and polling goes on.
-                            if( !string.IsNullOrEmpty(webuid) && !string.IsNullOrEmpty(JToken.Parse(webuid).GetJSONValue<string>("uid", string.Empty)) ) {
+                            if( !string.IsNullOrEmpty(webhtml) && !string.IsNullOrEmpty(JToken.Parse(webhtml).GetJSONValue<string>("uid", string.Empty)) ) {
                                 var UserInfoHttp = new NetUserInfo(this.tokenInfo);
                                 UserInfoHttp.Fire( );
                                 if( UserInfoHttp.Code.Value == NetCodeValue.Ok ) {
