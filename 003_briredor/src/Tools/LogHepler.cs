@@ -112,8 +112,9 @@ namespace briredor.Tools
         public static void WriteErrorLog(Exception error, LogLevel level = LogLevel.Error, long maxLength = 5242880, bool isExtension = true, string extension = "nk", string errorPath = "", bool asyn = true)
         {
             // errorPath is the target file or directory. There is no instance Path to fall back
-            // on, so an empty errorPath writes a yyMMdd.log in the application's folder.
-            WriteLogBasicAsyn($"msg:{error?.Message},source:{error?.Source},stack_trace:{error?.StackTrace},tartget_site:{error?.TargetSite}", !string.IsNullOrWhiteSpace(errorPath) ? errorPath : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"{DateTime.Now.ToString("yyMMdd")}.log"), level, maxLength, isExtension, extension, true, asyn);
+            // on, so an empty errorPath names the application's folder, where the entry goes into
+            // the day's yyMMdd.log as for any directory.
+            WriteLogBasicAsyn($"msg:{error?.Message},source:{error?.Source},stack_trace:{error?.StackTrace},tartget_site:{error?.TargetSite}", !string.IsNullOrWhiteSpace(errorPath) ? errorPath : AppDomain.CurrentDomain.BaseDirectory, level, maxLength, isExtension, extension, true, asyn);
         }
         /// <summary>
         /// 日志输出
