@@ -436,9 +436,9 @@ namespace norlelio.ViewModel
 
                         currpagindex++;
 
-                        // A successful page with Has_Next false ends paging, whatever next was set
-                        // to above.
-                        if (fireMessage.Code.Value == NetCodeValue.Ok && fireMessage.Has_Next == false)
+                        // A page with Has_Next false ends paging, whatever next was set to above
+                        // (a failed page has already ended it).
+                        if (fireMessage.Has_Next == false)
                         {
                             next = false;
                             // IDs are numbers sent as strings, so they are ordered by length and
