@@ -115,13 +115,13 @@ namespace norlelio
         private void Submit()
         {
             // The path goes on the LocalGames entry with the same ID and Area, which is added when
-            // there is none yet. When gameinfo is null, nothing is saved and the window still
-            // closes.
+            // there is none yet (the save fills in the rest from the game list). When gameinfo is
+            // null, nothing is saved and the window still closes.
             if (gameinfo != null)
             {
                 var localgame = ViewModelLocator.UserGamesInfo.LocalGames.FirstOrDefault(x => x.ID ==gameinfo.ID &&x.Area == gameinfo.Area);
                 if (localgame == null)
-                    ViewModelLocator.UserGamesInfo.LocalGames.Add(localgame = new Config.LocalGames { ID = gameinfo.ID, Area = gameinfo.Area, Name = gameinfo.Name, IsConsoleGame = gameinfo.IsConsoleGame });
+                    ViewModelLocator.UserGamesInfo.LocalGames.Add(localgame = new Config.LocalGames { ID = gameinfo.ID, Area = gameinfo.Area });
                 localgame.LocalPath = GameLocalPath;
 
                 ViewModelLocator.UserGamesInfo.SaveLocalGames();
